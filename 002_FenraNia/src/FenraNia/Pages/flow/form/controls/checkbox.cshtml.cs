@@ -1,0 +1,17 @@
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.RazorPages;
+using Microsoft.AspNetCore.Authorization;
+
+namespace FenraNia.Pages.flow.form.controls
+{
+	[Authorize]
+	public class checkboxModel : PageModel
+	{
+		#region  OnGet
+		public void OnGet()
+		{
+		}
+		#endregion
+
+	}
+}

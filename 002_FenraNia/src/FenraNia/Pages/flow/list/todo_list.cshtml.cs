@@ -1,0 +1,18 @@
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.RazorPages;
+using Microsoft.Extensions.Localization;
+using Microsoft.AspNetCore.Authorization;
+
+namespace FenraNia.Pages.flow.list;
+
+[Authorize]
+public class todo_listModel : PageModel
+{
+    #region 声明
+    public string strHtmlText;
+    #endregion
+
+    public void OnGet()
+    {
+    }
+}

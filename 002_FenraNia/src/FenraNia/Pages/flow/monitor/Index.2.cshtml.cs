@@ -1,0 +1,48 @@
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Rendering;
+using Microsoft.AspNetCore.Mvc.RazorPages;
+using Microsoft.Extensions.Localization;
+using System.Data;
+using System.Collections.Generic;
+
+namespace FenraNia.Pages.flow.monitor
+{
+    [ValidateAntiForgeryToken]
+    [Authorize]
+    public class fixup_entrustModel : PageModel
+    {
+        private readonly IStringLocalizer<fixup_entrustModel> _stringLocalizer;
+
+        public fixup_entrustModel(IStringLocalizer<fixup_entrustModel> stringLocalizer)
+        {
+            _stringLocalizer = stringLocalizer;
+        }
+        /// <summary>
+        /// Bound on GET and POST alike. A missing or non-numeric run_id leaves it 0.
+        /// </summary>
+        [BindProperty(Name = "run_id", SupportsGet = true)]
+        public long longRunId { get; set; }
+        /// <summary>
+        /// Bound only on POST, so on GET these stay null until the page fills them.
+        /// </summary>
+        [BindProperty] public List<SelectListItem> listToUserId { get; set; }
+        [BindProperty] public string strToUserId { get; set; }
+        /// <summary>
+        /// Fields are not model-bound, so each request must refill them.
+        /// </summary>
+        public string strRunName;
+        public DataView dvwPassed;
+        public string strLitUser;
+        public string strCurrentPrcsId;
+        public string strCurrentPrcsName;
+        public bool isbtnSubmitVisible;
+        public string strMessage;
+        public void OnGet()
+        {
+        }
+        public void OnPost()
+        {
+        }
+    }
+}

@@ -1,0 +1,260 @@
+using System.Data;
+using System.Text;
+using FenraNia;
+using FenraNia.Const;
+using FenraNia.Data;
+using FenraNia.Flow;
+using FenraNia.Identity;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Rendering;
+using Microsoft.AspNetCore.Mvc.RazorPages;
+using Microsoft.Extensions.Localization;
+
+namespace FenraNia.Pages.flow.monitor;
+
+/// <summary>
+/// 流程管理 流程监控
+/// </summary>
+[Authorize]
+public class indexModel : PageModel
+{
+    private readonly IStringLocalizer<indexModel> _stringLocalizer;
+
+    public indexModel(IStringLocalizer<indexModel> stringLocalizer)
+    {
+        _stringLocalizer = stringLocalizer;
+    }
+
+    [BindProperty(Name = "flow_id", SupportsGet = true)]
+    public int intFlowId { get; set; } = 0;
+
+    [BindProperty]
+    public string strFlowId { get; set; } = null!;
+
+    [BindProperty]
+    public List<SelectListItem> listFlowId { get; set; } = null!;
+
+    /// <summary>
+    /// ajax.js 使用
+    /// </summary>
+    public int ajaxInterval;
+
+    public int TotalItems;
+
+    public string strListText = null!;
+
+    public string strMessage = null!;
+
+    /// <summary>
+    /// 获取信息，返回页面
+    /// </summary>
+    public void OnGet()
+    {
+        string strSql;
+        listFlowId = getFlowSortTree(0);
+
+        //未选择任何流程时  默认选择第一个
+        if (intFlowId == 0)
+        {
+            strSql = " SELECT FLOW_ID FROM flow_type WHERE 1=1 ";
+            if (TDeptPrivMent.OwnFlows != "ALL")
+                strSql += " AND FLOW_ID in(" + (TDeptPrivMent.OwnFlows != ""
+                        ? TDeptPrivMent.OwnFlows
+                        : "''")
+                            + ")";
+            strSql += "  AND COALESCE(IS_FOLDER, '0') = '0' ";
+            strSql += " order by row_index";
+            strSql = _entitySqlBuilder.ParseQuerySql(strSql);
+            object objFlowId = SystemConfig.DBA!.GetScalar(strSql);
+            if (objFlowId != null)
+            {
+                intFlowId = Conv.ToInt(objFlowId);
+            }
+        }
+
+        //查看是否有流程列表查看所有流程的权限，如果没有只能查看本人有权限的流程
+        var scopeMonitor = TDeptPrivMent.ScopeMonitor(User.GetUserId());
+
+        strSql = " SELECT FLOW_SORT,FLOW_ID FROM flow_type WHERE 1=1 ";
+        if (scopeMonitor == 4 && TDeptPrivMent.OwnFlows != "ALL")
+            strSql += " AND FLOW_ID in(" + (TDeptPrivMent.OwnFlows != "" ? TDeptPrivMent.OwnFlows : "''") + ") ";
+        strSql += " AND COALESCE(IS_FOLDER, '0') = '0' ";
+        strSql += " ORDER BY ROW_INDEX ";
+        strSql = _entitySqlBuilder.ParseQuerySql(strSql);
+        DataView dv = SystemConfig.DBA!.GetDataView(strSql);
+
+        if (dv.Count > 0)
+        {
+            TDeptPriv TDeptPriv = new(0, User.GetUserId(), User.GetDeptId(), User.GetUserRoleId(), SystemConfig.DBA!);
+            if (intFlowId != 0)
+            {
+                if (TDeptPriv.HasFlowPriv(intFlowId.ToString()))
+                {
+                    StringBuilder sb = new();
+                    for (int i = 0; i < dv.Count; i++)
+                    {
+                        if (dv[i]["FLOW_ID"].ToString() == intFlowId.ToString())
+                        {
+                            sb.Append($@"<tr height='25' class='TableLine1' onMouseOver=""this.className='TableControl'""
+							onMouseOut=""this.className='TableLine1'"">
+							<td colspan='2' width='100%' nowrap " + @$"style='cursor: pointer; color:red' onclick=""location='index.cshtml?flow_id={dv[i][TDeptPrivMent.fields.FLOW_ID].ToString()}'"">
+							<img src='/admin/images/wft.gif' align='absmiddle'> <b>{dv[i][TDeptPrivMent.fields.FLOW_SORT].ToString()}</b></td></tr>");
+                        }
+                    }
+                    strListText = sb.ToString();
+                    strMessage = "";
+                }
+                else
+                {
+                    intFlowId = Conv.ToInt(dv[0][TDeptPrivMent.fields.FLOW_ID]);
+                    strListText = "";
+                    strMessage = _stringLocalizer["the_flow_type_will_be_defaulted_because_there_is_no_permission_for_the_current_flow_type"];
+                }
+            }
+            else
+            {
+                StringBuilder sb = new();
+                for (int i = 0; i < dv.Count; i++)
+                {
+                    if (TDeptPriv.HasFlowPriv(dv[i][TDeptPrivMent.fields.FLOW_ID].ToString()))
+                    {
+                        sb.Append($@"<tr height='25' class='TableLine1' onMouseOver=""this.className='TableControl'""
+						onMouseOut=""this.className='TableLine1'"">
+						<td colspan='2' width='100%' nowrap " + @$"style='cursor: pointer; color:red' onclick=""location='index.cshtml?flow_id={dv[i][TDeptPrivMent.fields.FLOW_ID].ToString()}'"">
+						<img src='/admin/images/wft.gif' align='absmiddle'> <b>{dv[i][TDeptPrivMent.fields.FLOW_SORT].ToString()}</b></td></tr>");
+                    }
+                }
+                strListText = sb.ToString();
+            }
+        }
+    }
+
+    public string TimeoutCss(long runId, int prcsId, int timeout, string strCssClassName)
+    {
+        string strTimer = CostTime(runId, prcsId, timeout);
+        if (strTimer == _stringLocalizer["normal"])
+            return "font-weight:normal";
+        else
+            return "font-weight:bold;" + strCssClassName;
+    }
+
+    public string formatUserNameWithDeptName(string userName, string deptName)
+    {
+        return userName + (string.IsNullOrEmpty(deptName) ? "" : "[" + deptName + "]");
+    }
+
+    public string CostTime(long runId, int prcsId, int timeout)
+    {
+        string strSql;
+        strSql = @$"SELECT 
+						PRCS_ID, 
+						CREATE_TIME, 
+						END_TIME ,
+						TIMEOUT 
+						FROM flow_run_process 
+						WHERE RUN_ID = '{runId}' 
+						 AND COALESCE(PRCS_FLAG, '') <> '5'  
+						ORDER BY PRCS_ID DESC ";
+        strSql = _entitySqlBuilder.ParseQuerySql(strSql);
+        DataView dv = SystemConfig.DBA!.GetDataView(strSql);
+        if (dv.Count > 0)
+        {
+            for (int i = 0; i < dv.Count; i++)
+            {
+                var PRCS_ID = Conv.ToInt(dv[i]["PRCS_ID"]);
+                var TIMEOUT = Conv.ToInt(dv[i]["TIMEOUT"]);
+                var CREATE_TIME = Conv.ToDateTime(dv[i]["CREATE_TIME"]);
+                var END_TIME = Conv.ToDateTime(dv[i]["END_TIME"]);
+                if (CREATE_TIME == DateTime.MinValue)
+                    continue;
+                if (PRCS_ID == prcsId)
+                {
+                    if (END_TIME != DateTime.MinValue)
+                    {
+                        TimeSpan ts = END_TIME.Subtract(CREATE_TIME);
+                        string cost = TimeSpanFormat(ts);
+
+                        if (timeout == 0)
+                            return cost;
+                        if (timeout == 1)
+                        {
+                            if (ts.CompareTo(new TimeSpan(timeout * 8, 0, 0)) > 0)
+                                return cost + "<br>(<span class='error'>" + _stringLocalizer["limited_time_exceeded"] + "</span>)";
+                            else
+                                return cost;
+                        }
+                        if (timeout == 2)
+                        {
+                            if (ts.CompareTo(new TimeSpan(timeout * 24, 0, 0)) > 0)
+                                return cost + "<br>(<span class='error'>" + _stringLocalizer["limited_time_exceeded"] + "</span>)";
+                            else
+                                return cost;
+                        }
+                        if (timeout > 2)
+                        {
+                            if (ts.CompareTo(new TimeSpan(timeout * 24, 0, 0)) > 0)
+                                return cost + "<br>(<span class='error'>" + _stringLocalizer["limited_time_exceeded"] + "</span>)";
+                            else
+                                return cost;
+                        }
+                    }
+                    else
+                    {
+                        if (timeout > 0)
+                        {
+                            var timeSpan = DateTime.Now.Subtract(CREATE_TIME);
+                            string usetimeDays = timeSpan.Days + _stringLocalizer["day"] + timeSpan.Hours.ToString("00") + _stringLocalizer["hour"];
+
+                            TimeSpan ts;
+
+                            if (timeout == 1)
+                                ts = new TimeSpan(timeout * 8, 0, 0);
+                            else if (timeout == 2)
+                                ts = new TimeSpan(timeout * 24, 0, 0);
+                            else
+                                ts = new TimeSpan(timeout * 24, 0, 0);
+
+                            if (TimeSpan.Compare(timeSpan, ts) > 0)
+                                return usetimeDays + "<br>(<span class='error'>" + _stringLocalizer["limited_time_exceeded"].Value + "</span>)";
+                            else
+                                return usetimeDays;
+                        }
+                    }
+                }
+            }
+            return "";
+        }
+        else
+            return "";
+    }
+
+    protected string TimePass(DateTime prcsTime)
+    {
+        TimeSpan timeWait = DateTime.Now.Subtract(prcsTime);
+        string rtStr = "";
+        if (timeWait.Days != 0)
+            rtStr = rtStr + timeWait.Days + _stringLocalizer["day"] + _stringLocalizer["time_unit_"];
+
+        if (timeWait.Hours != 0)
+            rtStr = rtStr + timeWait.Hours + _stringLocalizer["hour"] + _stringLocalizer["time_unit_"];
+
+        if (timeWait.Minutes != 0)
+            rtStr = rtStr + timeWait.Minutes + _stringLocalizer["minute"] + _stringLocalizer["time_unit_"];
+        return rtStr;
+    }
+
+    private string TimeSpanFormat(TimeSpan span)
+    {
+        string RtStr = "";
+        if (span.Days != 0)
+            RtStr = RtStr + span.Days + _stringLocalizer["day"] + _stringLocalizer["time_unit_"];
+
+        if (span.Hours != 0)
+            RtStr = RtStr + span.Hours + _stringLocalizer["hour"] + _stringLocalizer["time_unit_"];
+
+        if (span.Minutes != 0)
+            RtStr = RtStr + span.Minutes + _stringLocalizer["minute"] + _stringLocalizer["time_unit_"];
+        return RtStr;
+    }
+}

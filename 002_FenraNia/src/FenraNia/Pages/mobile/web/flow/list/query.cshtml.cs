@@ -1,0 +1,68 @@
+using System.Data;
+using System.Data.Common;
+using FenraNia.Code;
+using FenraNia.Base;
+
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.RazorPages;
+using Microsoft.Extensions.Localization;
+using Microsoft.AspNetCore.Authorization;
+
+namespace FenraNia.Pages.mobile.web.flow.list
+{
+    /// <summary>
+    /// Every handler requires a signed-in user, and the page also carries the antiforgery filter.
+    /// </summary>
+    [ValidateAntiForgeryToken]
+    [Authorize]
+    public class queryModel : PageModel
+    {
+        private readonly IStringLocalizer<queryModel> _stringLocalizer;
+
+        public queryModel(IStringLocalizer<queryModel> stringLocalizer)
+        {
+            _stringLocalizer = stringLocalizer;
+        }
+
+        /// <summary>
+        /// Bound as text on POST only, so binding does not parse it. An empty field binds as null,
+        /// and any other text reaches the handler unchanged.
+        /// </summary>
+        [BindProperty]
+        public string strRunId { get; set; }
+
+        /// <summary>
+        /// Fields are not model-bound; the handler fills them for the view.
+        /// </summary>
+        public long TotalItems;
+
+        public DataTable dtbFlowRun;
+        public string strMenu;
+
+        public bool isPost;
+
+        public string strPrintIcons;
+
+        public string strMessage;
+
+        private string strWhere;
+
+        public void OnGet()
+        {
+
+        }
+
+        public void OnPost()
+        {
+
+        }
+
+        public bool DisplayCallback(long runId)
+        {
+            return true;
+        }
+
+    }
+
+}

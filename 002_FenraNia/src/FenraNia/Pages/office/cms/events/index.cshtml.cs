@@ -1,0 +1,63 @@
+using System;
+using System.Data;
+using FenraNia.Code;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.RazorPages;
+using Microsoft.AspNetCore.Authorization;
+using System.Transactions;
+using Microsoft.Extensions.Localization;
+
+namespace FenraNia.Pages.office.cms.events
+{
+	[Authorize]
+	public class indexModel : PageModel
+	{
+		private readonly IStringLocalizer<indexModel> _stringLocalizer;
+		
+		public indexModel(IStringLocalizer<indexModel> stringLocalizer)
+		{
+			_stringLocalizer = stringLocalizer;
+		}
+
+		private long addQueryRows = 0;
+	 
+	    [BindProperty(Name = "pager", SupportsGet = true)]
+	    public long CurrentPage { get; set; } = 1;
+	    
+	    public long TotalItems = 0;
+	    
+	    public int PageSize = Convert.ToInt32(CmsFunction.FetchSysPara("CMS", "EventsPageDataQty"));
+	    
+	    public string strPager = "";
+	    public DataTable dtbCmsPost;
+	    public string strMessage = "";
+	    
+	    public long TotalPages => PageSize > 0 ? (int)Math.Ceiling(TotalItems / (decimal)PageSize) : 0;
+	    
+	    public void OnGet()
+		{
+		    using (TransactionScope transactionScope = new TransactionScope(TransactionScopeOption.Suppress))
+	        {
+				HttpRequest request = HttpContext.Request;
+		
+				ParaDate paraDate = new ParaDate(DateTime.Now, DateTime.Now);
+				string strRecentUrl = WebFlow.ExtractUrl(request) + "pager={0}";
+		        string strPoster = User.Identity.Name;
+		        bool hasAddPermission = CmsFunction.ValidActionPrivilege(User.Identity.Name, 0);
+				dtbCmsPost = CmsFunction.GetRecentEventList(strPoster, hasAddPermission);
+		        TotalItems = dtbCmsPost.Rows.Count;	
+				long PageCount = TotalPages;
+		        strPager = Pager.CreateDefault().GetPagerHtml(CurrentPage, PageCount, strRecentUrl, Pager.enumType.Page4);
+		    }
+		}
+			 
+		public string GetNew(string readers)
+		{
+		    string strUserId = User.Identity.Name;
+		    string tmpl = CmsFunction.CheckNewSign(readers, DateTime.Now, strUserId);
+		
+		    return tmpl;
+		}
+	}
+}

@@ -1,0 +1,25 @@
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.RazorPages;
+using Microsoft.Extensions.Localization;
+using System.Runtime.CompilerServices;
+namespace FenraNia.Pages.office.mgmt.news
+{
+	/// <summary>
+	/// 20971520 bytes is 20 × 1024 × 1024, which is 20 MiB. Both limits must move together, or the
+	/// lower one still applies.
+	/// </summary>
+	[RequestFormLimits(MultipartBodyLengthLimit=20971520)]
+	[RequestSizeLimit(20971520)]
+	[IgnoreAntiforgeryToken]
+	[Authorize]
+	public class upload_imageModel : PageModel
+	{
+		private readonly IStringLocalizer<upload_imageModel> _stringLocalizer;
+		public upload_imageModel(IStringLocalizer<upload_imageModel> stringLocalizer)
+		{
+			_stringLocalizer = stringLocalizer;
+		}
+	}
+}

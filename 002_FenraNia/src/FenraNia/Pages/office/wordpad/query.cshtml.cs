@@ -1,0 +1,34 @@
+using System.Data;
+using FenraNia.Base;
+using FenraNia.Code;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.RazorPages;
+using Microsoft.Extensions.Localization;
+
+namespace FenraNia.Pages.office.wordpad;
+
+[Authorize]
+[ValidateAntiForgeryToken]
+public class queryModel : PageModel {
+    private readonly IStringLocalizer<queryModel> _stringLocalizer;
+
+    private string _sql;
+
+    public long TotalItems;
+
+    public System.Data.DataTable dtbWord;
+
+    public bool isPost;
+
+    public string strMessage;
+
+    [BindProperty]
+    public string strWordSubject { get; set; }
+
+    public queryModel(IStringLocalizer<queryModel> stringLocalizer) { _stringLocalizer = stringLocalizer; }
+
+    public void OnGet() { }
+
+    public void OnPost() { }
+}
