@@ -1,0 +1,6 @@
+namespace Brasator.FenraNia.Models
+{
+    public class UserManagementScopeModel
+    {
+    }
+}

@@ -1,0 +1,53 @@
+using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using MySqlConnector;
+using Xunit;
+
+namespace FenraNia.Tests
+{
+    /// <summary>
+    /// The program as it is joined, on a fresh MariaDB database of its own.
+    /// </summary>
+    public class WebFactory : WebApplicationFactory<Program>
+    {
+        const string MariaDb = "Server=127.0.0.1;Port=3306;User ID=fenrania;Password=fenrania;";
+
+        public WebFactory()
+        {
+            using MySqlConnection conn = new MySqlConnection(MariaDb);
+            conn.Open();
+            new MySqlCommand("DROP DATABASE IF EXISTS fenrania_test", conn).ExecuteNonQuery();
+        }
+
+        protected override void ConfigureWebHost(IWebHostBuilder builder)
+        {
+            builder.UseSetting("ConnectionStrings:Default", MariaDb + "Database=fenrania_test");
+        }
+
+        public HttpClient Anonymous() => CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+
+        public static string Token(string html) =>
+            Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+
+        /// <summary>Gets the page (or the one named by from), then posts the form with its antiforgery token.</summary>
+        public static async Task<HttpResponseMessage> PostForm(HttpClient client, string url, Dictionary<string, string> fields, string from = null)
+        {
+            string html = await client.GetStringAsync(from ?? url);
+            fields["__RequestVerificationToken"] = Token(html);
+            return await client.PostAsync(url, new FormUrlEncodedContent(fields));
+        }
+
+        public async Task<HttpClient> SignIn(string account, string password)
+        {
+            HttpClient client = Anonymous();
+            await PostForm(client, "/login", new() { ["strAccount"] = account, ["strPassword"] = password });
+            return client;
+        }
+    }
+
+    [CollectionDefinition("web")]
+    public class WebCollection : ICollectionFixture<WebFactory>
+    {
+    }
+}
