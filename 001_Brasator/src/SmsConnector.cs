@@ -8,7 +8,7 @@ namespace Brasator;
 public class SmsConnector
 {
     [LambdaFunction]
-    [LambdaSerializer(typeof(JsonSerializer))]
+    [LambdaSerializer(typeof(Amazon.Lambda.Serialization.Json.JsonSerializer))]
     public Stream SendCode(
         SmsRequest smsRequest,
         ILambdaContext context
