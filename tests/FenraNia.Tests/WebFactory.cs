@@ -12,6 +12,7 @@ namespace FenraNia.Tests
     public class WebFactory : WebApplicationFactory<Program>
     {
         const string MariaDb = "Server=127.0.0.1;Port=3306;User ID=fenrania;Password=fenrania;";
+        public static readonly string RootPath = Directory.CreateTempSubdirectory("fenrania-").FullName;
 
         public WebFactory()
         {
@@ -23,6 +24,7 @@ namespace FenraNia.Tests
         protected override void ConfigureWebHost(IWebHostBuilder builder)
         {
             builder.UseSetting("ConnectionStrings:Default", MariaDb + "Database=fenrania_test");
+            builder.UseSetting("RootPath", RootPath);
         }
 
         public HttpClient Anonymous() => CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });

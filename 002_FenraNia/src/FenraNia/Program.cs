@@ -2,12 +2,23 @@ using Microsoft.AspNetCore.RateLimiting;
 using FenraNia.Code;
 using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Http.Features;
+using Microsoft.Extensions.FileProviders;
 
 var builder = WebApplication.CreateBuilder(args);
 
 builder.Services.AddRazorPages();
 builder.Services.AddAuthentication(CookieAuthenticationDefaults.AuthenticationScheme)
-    .AddCookie(options => options.LoginPath = "/login");
+    .AddCookie(options =>
+    {
+        options.LoginPath = "/login";
+        // The pages read the user from the session too: a sign-in that outlives its session is ended.
+        options.Events.OnValidatePrincipal = context =>
+        {
+            if (context.HttpContext.Session.GetString("UserId") == null)
+                context.RejectPrincipal();
+            return Task.CompletedTask;
+        };
+    });
 builder.Services.AddDistributedMemoryCache();
 builder.Services.AddSession();
 builder.Services.AddLocalization();
@@ -23,6 +34,11 @@ var app = builder.Build();
 
 SqlDb.ConnectionString = app.Configuration.GetConnectionString("Default");
 SqlDb.CreateDatabase(Path.Combine(app.Environment.ContentRootPath, "db"));
+Global.HttpContextAccessor = app.Services.GetRequiredService<IHttpContextAccessor>();
+Global.Logger = app.Logger;
+Global.blDebug = app.Environment.IsDevelopment();
+Global.RootPath = Path.GetFullPath(app.Configuration["RootPath"], app.Environment.ContentRootPath);
+Directory.CreateDirectory(Global.RootPath);
 
 // Kestrel has no server variables; REMOTE_ADDR comes from the connection, as IIS gives it.
 app.Use((context, next) =>
@@ -30,11 +46,12 @@ app.Use((context, next) =>
     context.Features.Set<IServerVariablesFeature>(new ServerVariables(context));
     return next(context);
 });
+app.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(Global.RootPath) });
 app.UseRouting();
 app.UseRateLimiter();
+app.UseSession();
 app.UseAuthentication();
 app.UseAuthorization();
-app.UseSession();
 app.MapRazorPages();
 
 app.Run();

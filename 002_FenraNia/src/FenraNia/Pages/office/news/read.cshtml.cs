@@ -58,7 +58,7 @@ namespace FenraNia.Pages.office.news
                     strDeptName = FenraNia.Dept.GetDeptName(FenraNia.News.GetNewsDeptId(intNewsId), Global.strLoginLanguageId);
                     strUserName = FenraNia.User.GetUserName(FenraNia.News.GetNewsPublishId(intNewsId), Global.strLoginLanguageId);
                     strSendTime = Global.GetShortDateString(FenraNia.News.GetNewsCreateTime(intNewsId));
-                    strViewCount = _stringLocalizer["ViewCountText"].ToString().Replace("[TEXT]", strHits.Length.ToString());
+                    strViewCount = _stringLocalizer["ViewCountText"].ToString().Replace("[TEXT]", strHits);
                     strNewsContent = FenraNia.News.GetNewsContent(intNewsId);
                     strAttachment = FenraNia.Common.DisplayAttachment(FenraNia.News.GetNewsAttachment(intNewsId), _stringLocalizer["Read the attached file."], Global.enumAttachmentCSS.attachment, true);
 
@@ -128,6 +128,9 @@ namespace FenraNia.Pages.office.news
             {
                 Global.WriteDebug("*** " + FenraNia.News.GetNewsSubject(intNewsId) + " ***");
 
+                if (!string.IsNullOrWhiteSpace(strContent))
+                    FenraNia.News.AddNewsComment(intNewsId, 0, Global.strLoginUserId, new TextChecker().CheckText(strContent, false, 2000, ""));
+
                 string strHits = FenraNia.News.GetNewsHits(intNewsId);
                 Global.WriteDebug("*** News hits is " + strHits + " ***");
                 string strUserId = Global.GetCookieString(Global.xmlSite, Global.strCkeLoginUserId, false);
@@ -143,7 +146,7 @@ namespace FenraNia.Pages.office.news
                 strDeptName = FenraNia.Dept.GetDeptName(FenraNia.News.GetNewsDeptId(intNewsId), Global.strLoginLanguageId);
                 strUserName = FenraNia.User.GetUserName(FenraNia.News.GetNewsPublishId(intNewsId), Global.strLoginLanguageId);
                 strSendTime = Global.GetShortDateString(FenraNia.News.GetNewsCreateTime(intNewsId));
-                strViewCount = _stringLocalizer["ViewCountText"].ToString().Replace("[TEXT]", strHits.Length.ToString());
+                strViewCount = _stringLocalizer["ViewCountText"].ToString().Replace("[TEXT]", strHits);
                 strNewsContent = FenraNia.News.GetNewsContent(intNewsId);
                 strAttachment = FenraNia.Common.DisplayAttachment(FenraNia.News.GetNewsAttachment(intNewsId), _stringLocalizer["Read the attached file."]);
 

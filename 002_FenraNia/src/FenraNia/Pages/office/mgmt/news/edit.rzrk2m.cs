@@ -17,11 +17,11 @@ namespace FenraNia.Pages.office.mgmt.news
 	{
 		private readonly IStringLocalizer<editModel> _stringLocalizer;
 		public string strAttach;
-		public long intMaxFileSize;
-		public string strAttachMaxSize;
+		public long intMaxFileSize = Global.digFileSize * 1024 * Global.int1024;
+		public string strAttachMaxSize = Global.digFileSize.ToString();
 		public bool isPost;
 		public string strMessage;
-		public string strStorageError;
+		public string strStorageError = Global.strStorageApiError;
 		public editModel(IStringLocalizer<editModel> stringLocalizer)
 		{
 			_stringLocalizer = stringLocalizer;
@@ -54,5 +54,41 @@ namespace FenraNia.Pages.office.mgmt.news
 		public string strNewsContentRichtext { get; set; }
 		[BindProperty]
 		public string strTempGuid { get; set; }
+
+		public void OnGet()
+		{
+			strMessage = "";
+			try
+			{
+				strSubject = FenraNia.News.GetNewsSubject(intNewsId);
+				strNewsContent = FenraNia.News.GetNewsContent(intNewsId);
+				ToId = FenraNia.News.GetNewsReaders(intNewsId);
+				ToUser = FenraNia.News.GetNewsType(intNewsId).ToString();
+				strTempGuid = FenraNia.News.GetNewsAttachment(intNewsId);
+				strAttach = FenraNia.Common.DisplayAttachment(strTempGuid);
+			}
+			catch (Exception ex)
+			{
+				strMessage = Global.CompriseLoadErrorMessage(_stringLocalizer, ex);
+			}
+		}
+
+		public async Task OnPostAsync()
+		{
+			isPost = true;
+			strMessage = "";
+			try
+			{
+				TextChecker textChecker = new TextChecker();
+				await FenraNia.Common.SaveAttachmentsFromFormAsync(Request.Form.Files, strTempGuid);
+				FenraNia.News.UpdateNews(intNewsId, textChecker.CheckText(strSubject, false, 200, ""), textChecker.CheckText(strNewsContent, true, int.MaxValue, ""), Convert.ToInt32(ToUser), ToId ?? "", strTempGuid);
+				strAttach = FenraNia.Common.DisplayAttachment(strTempGuid);
+				strMessage = Global.CompriseMessage(_stringLocalizer["Save news successfully."], "");
+			}
+			catch (Exception ex)
+			{
+				strMessage = Global.CompriseLoadErrorMessage(_stringLocalizer, ex);
+			}
+		}
 	}
 }

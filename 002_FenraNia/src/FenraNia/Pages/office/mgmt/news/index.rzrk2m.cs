@@ -29,5 +29,21 @@ namespace FenraNia.Pages.office.mgmt.news
 		[BindProperty(Name="pager", SupportsGet=true)]
 		public long CurrentPage { get; set; }
 		public long TotalPages { get; }
+
+		public void OnGet()
+		{
+			strMessage = "";
+			try
+			{
+				PageSize = Global.intDefaultPageSize;
+				TotalItems = FenraNia.News.GetNewsCount("");
+				dtbNews = FenraNia.News.GetNewsList(CurrentPage, PageSize, "");
+				strPager = Global.MakePagination("office/mgmt/news/index", (int)Math.Max(CurrentPage, 1), PageSize, 50, TotalItems, "[tag:id]", "30", "", -1);
+			}
+			catch (Exception ex)
+			{
+				strMessage = Global.CompriseLoadErrorMessage(_stringLocalizer, ex);
+			}
+		}
 	}
 }

@@ -15,11 +15,11 @@ namespace FenraNia.Pages.office.mgmt.news
 	public class newModel : PageModel
 	{
 		private readonly IStringLocalizer<newModel> _stringLocalizer;
-		public long intMaxFileSize;
-		public string strAttachMaxSize;
+		public long intMaxFileSize = Global.digFileSize * 1024 * Global.int1024;
+		public string strAttachMaxSize = Global.digFileSize.ToString();
 		public bool isPost;
 		public string strMessage;
-		public string strStorageError;
+		public string strStorageError = Global.strStorageApiError;
 		public newModel(IStringLocalizer<newModel> stringLocalizer)
 		{
 			_stringLocalizer = stringLocalizer;
@@ -37,5 +37,27 @@ namespace FenraNia.Pages.office.mgmt.news
 		public string strNewsContent { get; set; }
 		[BindProperty]
 		public string strTempGuid { get; set; }
+
+		public void OnGet()
+		{
+			strTempGuid = Guid.NewGuid().ToString("N");
+		}
+
+		public async Task OnPostAsync()
+		{
+			isPost = true;
+			strMessage = "";
+			try
+			{
+				TextChecker textChecker = new TextChecker();
+				await FenraNia.Common.SaveAttachmentsFromFormAsync(Request.Form.Files, strTempGuid);
+				FenraNia.News.AddNews(textChecker.CheckText(strSubject, false, 200, ""), textChecker.CheckText(strNewsContent, true, int.MaxValue, ""), Convert.ToInt32(ToUser), ToId ?? "", strTempGuid, Global.strLoginUserId, Global.strLoginDeptId);
+				strMessage = Global.CompriseMessage(_stringLocalizer["Add news successfully."], "");
+			}
+			catch (Exception ex)
+			{
+				strMessage = Global.CompriseLoadErrorMessage(_stringLocalizer, ex);
+			}
+		}
 	}
 }

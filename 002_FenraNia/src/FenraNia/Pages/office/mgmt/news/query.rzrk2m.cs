@@ -32,5 +32,26 @@ namespace FenraNia.Pages.office.mgmt.news
 		public string strBeginTime { get; set; }
 		[BindProperty]
 		public string strEndTime { get; set; }
+
+		public void OnGet()
+		{
+		}
+
+		public void OnPost()
+		{
+			isPost = true;
+			strMessage = "";
+			try
+			{
+				string strCondition = " AND [Subject] LIKE @0 AND [CreateTime]>=@1 AND [CreateTime]<=@2";
+				object[] args = { "%" + new TextChecker().CheckText(strSubject, false, 64, "") + "%", string.IsNullOrEmpty(strBeginTime) ? "1976-06-06" : strBeginTime, (string.IsNullOrEmpty(strEndTime) ? "2999-12-31" : strEndTime) + " 23:59:59" };
+				TotalItems = FenraNia.News.GetNewsCount(strCondition, args);
+				dtbNews = FenraNia.News.GetNewsList(0, 0, strCondition, args);
+			}
+			catch (Exception ex)
+			{
+				strMessage = Global.CompriseLoadErrorMessage(_stringLocalizer, ex);
+			}
+		}
 	}
 }

@@ -35,5 +35,38 @@ namespace FenraNia.Pages.office.mgmt.news
 		/// </summary>
 		[BindProperty]
 		public string strContent { get; set; }
+
+		public void OnGet()
+		{
+			LoadNews();
+		}
+
+		public void OnPost()
+		{
+			if (!string.IsNullOrWhiteSpace(strContent))
+				FenraNia.News.AddNewsComment(intNewsId, 0, Global.strLoginUserId, new TextChecker().CheckText(strContent, false, 2000, ""));
+			LoadNews();
+		}
+
+		void LoadNews()
+		{
+			strMessage = "";
+			try
+			{
+				strSubject = FenraNia.News.GetNewsSubject(intNewsId);
+				strDeptName = FenraNia.Dept.GetDeptName(FenraNia.News.GetNewsDeptId(intNewsId), Global.strLoginLanguageId);
+				strUserName = FenraNia.User.GetUserName(FenraNia.News.GetNewsPublishId(intNewsId), Global.strLoginLanguageId);
+				strSendTime = Global.GetShortDateString(FenraNia.News.GetNewsCreateTime(intNewsId));
+				strViewCount = _stringLocalizer["ViewCountText"].ToString().Replace("[TEXT]", FenraNia.News.GetNewsHits(intNewsId));
+				strNewsContent = FenraNia.News.GetNewsContent(intNewsId);
+				strAttachment = FenraNia.Common.DisplayAttachment(FenraNia.News.GetNewsAttachment(intNewsId), _stringLocalizer["Read the attached file."], Global.enumAttachmentCSS.attachment, true);
+				dtbNewsComment = FenraNia.News.GetNewsCommentList(intNewsId, Global.strLoginLanguageId, 0, 0, " AND [CommentId]=0");
+				TotalItems = dtbNewsComment.Rows.Count;
+			}
+			catch (Exception ex)
+			{
+				strMessage = Global.CompriseLoadErrorMessage(_stringLocalizer, ex);
+			}
+		}
 	}
 }

@@ -21,5 +21,17 @@ namespace FenraNia.Pages.office.mgmt.news
 		{
 			_stringLocalizer = stringLocalizer;
 		}
+
+		/// <summary>
+		/// Keeps the editor's image and answers its URL.
+		/// </summary>
+		public async Task<ActionResult> OnPostAsync(IFormFile upload)
+		{
+			if (upload == null)
+				return new JsonResult(new { uploaded = 0, error = new { message = _stringLocalizer["There is no image."].Value } });
+			string strGuid = Guid.NewGuid().ToString("N");
+			await FenraNia.Common.SaveAttachmentsFromFormAsync(Request.Form.Files, strGuid);
+			return new JsonResult(new { uploaded = 1, fileName = upload.FileName, url = "/" + Global.strFileUploadPath + strGuid + "/" + Uri.EscapeDataString(Path.GetFileName(upload.FileName)) });
+		}
 	}
 }
