@@ -12,18 +12,19 @@ namespace FenraNia.Tests
     public class WebFactory : WebApplicationFactory<Program>
     {
         const string MariaDb = "Server=127.0.0.1;Port=3306;User ID=fenrania;Password=fenrania;";
+        static readonly string Database = Environment.GetEnvironmentVariable("FENRANIA_TEST_DB") ?? "fenrania_test";
         public static readonly string RootPath = Directory.CreateTempSubdirectory("fenrania-").FullName;
 
         public WebFactory()
         {
             using MySqlConnection conn = new MySqlConnection(MariaDb);
             conn.Open();
-            new MySqlCommand("DROP DATABASE IF EXISTS fenrania_test", conn).ExecuteNonQuery();
+            new MySqlCommand("DROP DATABASE IF EXISTS " + Database, conn).ExecuteNonQuery();
         }
 
         protected override void ConfigureWebHost(IWebHostBuilder builder)
         {
-            builder.UseSetting("ConnectionStrings:Default", MariaDb + "Database=fenrania_test");
+            builder.UseSetting("ConnectionStrings:Default", MariaDb + "Database=" + Database);
             builder.UseSetting("RootPath", RootPath);
         }
 

@@ -20,7 +20,7 @@ namespace FenraNia.Code
 
         static MySqlCommand Command(MySqlConnection conn, string sql, object[] args)
         {
-            MySqlCommand cmd = new MySqlCommand(sql, conn);
+            MySqlCommand cmd = new MySqlCommand(TSql.Rewrite(sql), conn);
             for (int i = 0; i < args.Length; i++)
                 cmd.Parameters.AddWithValue("@" + i, args[i] ?? DBNull.Value);
             return cmd;
@@ -62,8 +62,9 @@ namespace FenraNia.Code
             }
             if (Convert.ToInt64(Scalar("SELECT COUNT(*) FROM information_schema.tables WHERE table_schema = DATABASE()")) > 0)
                 return;
+            using MySqlConnection db = Open();
             foreach (string file in Directory.GetFiles(folder, "*.sql").Order())
-                Execute(File.ReadAllText(file));
+                new MySqlCommand(File.ReadAllText(file), db).ExecuteNonQuery();
         }
     }
 }
