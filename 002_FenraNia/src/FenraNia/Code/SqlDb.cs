@@ -13,14 +13,15 @@ namespace FenraNia.Code
 
         public static MySqlConnection Open()
         {
-            MySqlConnection conn = new MySqlConnection(ConnectionString);
+            // Open runs keep the zero date as their end time: it is read as DateTime.MinValue.
+            MySqlConnection conn = new MySqlConnection(ConnectionString + ";ConvertZeroDateTime=true");
             conn.Open();
             return conn;
         }
 
-        static MySqlCommand Command(MySqlConnection conn, string sql, object[] args)
+        static MySqlCommand Command(MySqlConnection conn, string sql, object[] args, MySqlTransaction tran = null)
         {
-            MySqlCommand cmd = new MySqlCommand(TSql.Rewrite(sql), conn);
+            MySqlCommand cmd = new MySqlCommand(TSql.Rewrite(sql), conn, tran);
             for (int i = 0; i < args.Length; i++)
                 cmd.Parameters.AddWithValue("@" + i, args[i] ?? DBNull.Value);
             return cmd;
@@ -44,6 +45,12 @@ namespace FenraNia.Code
         {
             using MySqlConnection conn = Open();
             return Command(conn, sql, args).ExecuteNonQuery();
+        }
+
+        /// <summary>Runs the statement inside the open transaction tran.</summary>
+        public static int Execute(MySqlTransaction tran, string sql, params object[] args)
+        {
+            return Command(tran.Connection, sql, args, tran).ExecuteNonQuery();
         }
 
         /// <summary>

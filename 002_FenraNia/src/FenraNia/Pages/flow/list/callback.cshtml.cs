@@ -90,7 +90,7 @@ public class callbackModel : PageModel
 
                     //修改流程信息
                     string UPDATE_START_FLOW_RUN = $@"UPDATE flow_run SET PRCS_ID = '1',PRCS_FLAG = '1',
-						TO_ID = '{TO_ID}',PRCS_TIME = {prcsTime},END_TIME =  {SystemConfig.DBA!.getDbEm().getDateEmpty},
+						TO_ID = '{TO_ID}',PRCS_TIME = '{prcsTime}',END_TIME =  {SystemConfig.DBA!.getDbEm().getDateEmpty},
 						DELETE_FLAG=NULL WHERE RUN_ID=  {longRunId}";
                     UPDATE_START_FLOW_RUN = _entitySqlBuilder.ParseQuerySql(UPDATE_START_FLOW_RUN);
                     SystemConfig.DBA!.ExecuteNonQuery(UPDATE_START_FLOW_RUN);
@@ -112,5 +112,11 @@ public class callbackModel : PageModel
         {
             strMessage = _stringLocalizer["you_have_changed_the_data_so_you_cannot_revoke_the_operation"]!;
         }
+    }
+
+    /// <summary>The run's number among the runs of its flow.</summary>
+    private long GetNextRunId(string runId, int flowId)
+    {
+        return Convert.ToInt64(SystemConfig.DBA!.GetScalar("SELECT COUNT(*) FROM flow_run WHERE FLOW_ID = @0 AND RUN_ID <= @1", flowId, runId));
     }
 }

@@ -53,13 +53,13 @@ public class data_finishModel : PageModel
                 {
                     DateTime endTimme = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.UtcNow, "UTC", Configs.OrganizationTimeZone);
                     strSql = @$"UPDATE flow_run SET PRCS_ID = '0',
-						PRCS_FLAG = '4',TO_ID = NULL,END_TIME = '{endTimme}',
+						PRCS_FLAG = '4',TO_ID = NULL,END_TIME = '{endTimme:yyyy-MM-dd HH:mm:ss}',
 						DELETE_FLAG = NULL WHERE RUN_ID=  '{longRunId}'";
                     strSql = _entitySqlBuilder.ParseQuerySql(strSql);
                     SystemConfig.DBA.ExecuteNonQuery(strSql);
 
                     strSql = @$"UPDATE flow_run_process SET PRCS_FLAG = '4',
-						DELIVER_TIME = '{endTimme}',
+						DELIVER_TIME = '{endTimme:yyyy-MM-dd HH:mm:ss}',
 						DELETE_FLAG = NULL WHERE RUN_ID='{longRunId}' AND PRCS_FLAG<>'3'";
                     strSql = _entitySqlBuilder.ParseQuerySql(strSql);
                     SystemConfig.DBA.ExecuteNonQuery(strSql);

@@ -1,4 +1,3 @@
-using FenraNia.Attachment;
 using FenraNia.Const;
 using FenraNia.Data;
 using FenraNia.Identity;
@@ -28,7 +27,7 @@ public class delete_comment_attachModel : PageModel
 
     public string strResponse { get; set; } = null!;
 
-    public void OnGet()
+    public void OnPost()
     {
         try
         {
@@ -67,15 +66,15 @@ public class delete_comment_attachModel : PageModel
             var path = Path.Combine(attach, delInfo);
             if (!IsInsideFolder(attach, path))
                 continue;
-            FileHelpers.DeleteIfExists(path);
+            FileHelper.DeleteIfExists(path);
 
             //delete thumbnail
             path = Path.Combine(attach, delInfo + AttachConstant.AttachSpecial.FileSmallThumb);
-            FileHelpers.DeleteIfExists(path);
+            FileHelper.DeleteIfExists(path);
 
             //delete mini thumbnail
             path = Path.Combine(attach, delInfo + AttachConstant.AttachSpecial.FileMinThumb);
-            FileHelpers.DeleteIfExists(path);
+            FileHelper.DeleteIfExists(path);
         }
 
         if (!TAutoIdService.IsAutoId(TAutoIdService.PARENT_ID_NAME_ATTACH, longRunId))

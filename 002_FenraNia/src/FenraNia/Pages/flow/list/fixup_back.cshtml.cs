@@ -207,7 +207,25 @@ public class fixup_backModel : PageModel
         }
     }
 
+    /// <summary>Rolls the run back to the step strPrcsId ("N(name)", "0" the first), as a retract does, and logs it.</summary>
     public void OnPost()
     {
+        int intPrcsId = strPrcsId == "0" ? 1 : Conv.ToInt(strPrcsId.Split('(')[0]);
+        DataView dvTo = SystemConfig.DBA!.GetDataView("SELECT P.USER_ID, P.FLOW_PRCS, R.FLOW_ID, R.PRCS_ID FROM flow_run_process P JOIN flow_run R ON R.RUN_ID = P.RUN_ID" +
+            " WHERE P.RUN_ID = @0 AND P.PRCS_ID = @1 ORDER BY P.OP_FLAG LIMIT 1", longRunId, intPrcsId);
+        if (dvTo.Count == 0)
+        {
+            strMessage = _stringLocalizer["the_workflow_does_not_exist"];
+            return;
+        }
+        object objFromPrcs = SystemConfig.DBA.GetScalar("SELECT FLOW_PRCS FROM flow_run_process WHERE RUN_ID = @0 AND PRCS_ID = @1 ORDER BY OP_FLAG LIMIT 1", longRunId, dvTo[0]["PRCS_ID"]);
+        SystemConfig.DBA.ExecuteNonQuery("DELETE FROM flow_run_process WHERE RUN_ID = @0 AND PRCS_ID > @1", longRunId, intPrcsId);
+        SystemConfig.DBA.ExecuteNonQuery($"UPDATE flow_run_process SET DELIVER_TIME = {SystemConfig.DBA.getDbEm().getDateEmpty}, OP_FLAG = 1, PRCS_FLAG = 1 WHERE RUN_ID = @0 AND PRCS_ID = @1",
+            longRunId, intPrcsId);
+        SystemConfig.DBA.ExecuteNonQuery($"UPDATE flow_run SET PRCS_ID = @1, PRCS_FLAG = 1, TO_ID = @2, END_TIME = {SystemConfig.DBA.getDbEm().getDateEmpty}, DELETE_FLAG = NULL WHERE RUN_ID = @0",
+            longRunId, intPrcsId, dvTo[0]["USER_ID"]);
+        SystemConfig.DBA.ExecuteNonQuery("INSERT INTO flow_run_log (RUN_ID, FLOW_ID, PRCS_ID, FROM_PRCS, FLOW_PRCS, OP_FLAG, USER_ID) VALUES (@0, @1, @2, @3, @4, 2, @5)",
+            longRunId, dvTo[0]["FLOW_ID"], intPrcsId, Conv.ToInt(objFromPrcs), dvTo[0]["FLOW_PRCS"], User.GetUserId().ToString());
+        strMessage = _stringLocalizer["operation_success"];
     }
 }

@@ -97,13 +97,13 @@ public class indexModel : PageModel
 
             strWhereFlow += $" OR exists (SELECT * FROM T_USER USER" +
                             $" WHERE USER.USER_ID = {SystemValue.int_UserID}" +
-                            $" AND find_in_set(		{SystemValue.DataBase.FindInSet("USER.USER_PRIV", "A.MANAGE_PRIV_ID")}		)>0)";
+                            $" AND {SystemValue.DataBase.FindInSet("USER.USER_PRIV", "A.MANAGE_PRIV_ID")})";
 
             strWhereFlow += $" OR (A.MANAGE_DEPT_ID <> '' AND find_in_set({SystemValue.int_UserDeptID}, A.MANAGE_DEPT_ID))";
 
             strWhereFlow += ")";
 
-            DataTable dtbFlow = SystemValue.DataBase.GetDataTable("FLOW_TYPE,T_FLOW A,T_USER B",
+            DataTable dtbFlow = SystemValue.DataBase.GetDataTable("T_FLOW_TYPE FLOW_TYPE,T_FLOW A,T_USER B",
                                      "A.FLOW_ID,A.FLOW_NAME," +
                                      "A.FLOW_COUNTER," +
                                      "FLOW_TYPE.FLOW_TYPE_ID," +
@@ -133,7 +133,7 @@ public class indexModel : PageModel
         }
 
         // 3. 读取列表自动刷新间隔
-        DataTable dtbTemp = SystemValue.DataBase.GetDataTable("T_PARAMETER PARAM", "PARAM.PARA_VALUE", $"PARAM.PARA_NAME = {SystemValue.DataBase.ToField("AJAX_LIST_RELOAD_INTERVAL")}");
+        DataTable dtbTemp = SystemValue.DataBase.GetDataTable("T_PARAMETER PARAM", "PARAM.PARA_VALUE", "PARAM.PARA_NAME = 'AJAX_LIST_RELOAD_INTERVAL'");
         ajaxInterval = GeneralTool.StrToInt(Convert.ToString(dtbTemp.Rows[0]["PARA_VALUE"]));
 
     }
@@ -195,11 +195,16 @@ public class indexModel : PageModel
                     strTemp = strTemp + " AND P.FLOW_ID=" + intFlowId;
                 }
 
-                strTemp += " ORDER BY P.RUN_ID, P.PRCS_ID";
+                strTemp += " ORDER BY RUN_ID, PRCS_ID";
 
                 break;
         }
-        return Content(strTemp); 
+        SystemValue.DataBase.ReadData(strTemp, out DataTable dtbRun);
+        strRunIds = string.Join(",", dtbRun.Rows.Cast<DataRow>().Select(row => row["RUN_ID"]).Distinct());
+        TotalItems = dtbRun.Rows.Count;
+        strListText = string.Concat(dtbRun.Rows.Cast<DataRow>().Select(row =>
+            $"<tr><td>{row["RUN_ID"]}</td><td>{row["PRCS_ID"]}</td><td>{GeneralTool.convertHTML(FenraNia.User.GetUserName(Convert.ToString(row["BEGIN_USER"]), Global.strLoginLanguageId))}</td></tr>"));
+        return Content(strListText, "text/html");
     }
     #endregion
 }

@@ -26,9 +26,9 @@ public class myModel : PageModel
     #endregion
 
     #region 声明
-    public long TotalPages { get; }
+    public long TotalPages => (TotalItems + PageSize - 1) / PageSize;
     public long TotalItems = 0;
-    public int PageSize = 0;
+    public int PageSize = Global.intDefaultPageSize;
     public string strPager;
     public DateTime runStartTime = DateTime.Now;
     #endregion
@@ -56,7 +56,7 @@ public class myModel : PageModel
         strTemp = "T_FLOW_RUN RUN";
         SystemValue.DataBase.LeftJoin(ref strTemp, "T_FLOW_PROCESS PRCS", $"RUN.RUN_ID = PRCS.RUN_ID AND PRCS.USER_ID = '{SystemValue.StrLoginUserID}'");
 
-        strTemp =
+        string strFields =
             DataBaseAccess.CombinString(", ",
             "RUN.FLOW_ID",
             "RUN.FLOW_NAME",
@@ -68,7 +68,7 @@ public class myModel : PageModel
             "RUN.BEGIN_USER",
             $"(CASE WHEN(RUN.RUN_ID = PRCS.RUN_ID AND PRCS.USER_ID = '{SystemValue.StrLoginUserID}') THEN (CASE WHEN({SystemValue.DataBase.RIGHT_EQ("RUN.RUN_NAME", "- 已删除")})  THEN 3 WHEN (RUN.END_TIME = '0000-00-00 00:00:00' OR RUN.END_TIME IS NULL) THEN 0 ELSE 2 END) ELSE 4 END) AS STATUS_ID");
 
-        dtbFlowRun = SystemValue.DataBase.GetPageDataTable(strTemp, "DISTINCT RUN_ID, RUN_NAME, FLOW_NAME, END_TIME, BEGIN_TIME",
+        dtbFlowRun = SystemValue.DataBase.GetPageDataTable(strTemp, "DISTINCT RUN.RUN_NAME, " + strFields,
             $"(PRCS.USER_ID = '{SystemValue.StrLoginUserID}' " +
             $" OR RUN.BEGIN_USER = " + $" '{SystemValue.StrLoginUserID}' " +
             $" OR PRCS.INPUT_USER = " + $" '{SystemValue.StrLoginUserID}' " +
@@ -93,6 +93,7 @@ public class myModel : PageModel
                 $"  OR COALESCE(PRCS.PRCS_TIME, '{SystemValue.Date0}') = '{SystemValue.Date0}')" +
                 $"  AND RUN.END_TIME <> '{SystemValue.Date0}'";
         SystemValue.DataBase.ReadData(strTemp, out TotalItems);
+        strPager = Global.MakePagination("flow/list/my", (int)intPageNo, PageSize, 10, TotalItems, "", "", "", 0);
     }
     #endregion
 

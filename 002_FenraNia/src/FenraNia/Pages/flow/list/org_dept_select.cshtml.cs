@@ -35,7 +35,7 @@ public class org_dept_selectModel : PageModel
     int index;
     string strTemp, strClassName;
     public string strDeptList;
-    private StringBuilder sbDept;
+    public StringBuilder sbDept;
     public string strDeptText;
 
     public void OnGet()

@@ -36,6 +36,8 @@ public class postModel : PageModel
 
     public void OnPost()
     {
+        strResponse = HtmlSanitizer(Request.Form["strContent"]);
+        SqlDb.Execute("INSERT INTO flow_run_feedback (RUN_ID, USER_ID, CONTENT) VALUES (@0, @1, @2)", longRunId, Global.strLoginUserId, strResponse);
     }
 
     #region HtmlSanitizer 转译html特殊字符

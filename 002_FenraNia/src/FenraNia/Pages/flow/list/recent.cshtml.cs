@@ -57,16 +57,16 @@ public class recentModel : PageModel
             strWhereTypeId = strWhereTypeId.Length > 0 ? " (" + strWhereTypeId + ") AND" : "";
         }
 
-        strSqlFlow = "(SELECT " +
-            "FLOW_TYPE_ID, " +
-            $"FLOW_TYPE_NAME " +
+        strSqlFlow = "SELECT FLOW_ID, FLOW_NAME FROM (SELECT " +
+            "FLOW_TYPE_ID AS FLOW_ID, " +
+            $"FLOW_TYPE_NAME AS FLOW_NAME, ORDER_NO, 0 AS CLASS_ORDER " +
             $"FROM T_FLOW_TYPE";
 
         strSqlTemp = "SELECT " +
                 "A.FLOW_ID," +
-                $"A.FLOW_NAME " +
-                "FROM T_FLOW A, FLOW_TYPE " +
-                "WHERE" + strWhereTypeId +
+                $"A.FLOW_NAME, FLOW_TYPE.ORDER_NO, A.CLASS_ORDER " +
+                "FROM T_FLOW A, T_FLOW_TYPE FLOW_TYPE, T_USER B " +
+                $"WHERE B.USER_ID = {SystemValue.int_UserID} AND" + strWhereTypeId +
                 " A.FLOW_TYPE=FLOW_TYPE.FLOW_TYPE_ID" +
                 $" AND A.AUTO_NAME = ''" +
                 $" AND (A.LEVEL_LIMIT = 0" +
@@ -75,12 +75,11 @@ public class recentModel : PageModel
                 $"    (A.MANAGE_USER_ID = '' AND A.MANAGE_DEPT_ID = '' AND A.MANAGE_PRIV_ID = 0)" +
                 $" OR (A.MANAGE_USER_ID <> '' AND find_in_set({SystemValue.int_UserID}, A.MANAGE_USER_ID))" +
                 $" OR exists (SELECT * FROM T_USER USER WHERE USER.USER_ID = {SystemValue.int_UserID}" +
-                " AND find_in_set(" + SystemValue.DataBase.FindInSet("USER.USER_PRIV", "A.MANAGE_PRIV_ID") + ")>0)" +
+                " AND " + SystemValue.DataBase.FindInSet("USER.USER_PRIV", "A.MANAGE_PRIV_ID") + ")" +
                 $" OR (A.MANAGE_DEPT_ID <> '' AND find_in_set({UserPurview.GetUserDeptId(this.HttpContext)}, A.MANAGE_DEPT_ID))" +
-                $" )" +
-                $"  ORDER BY FLOW.ORDER_NO, A.CLASS_ORDER";
+                $" )";
 
-        strSqlFlow += " UNION " + strSqlTemp + ") FLOW";
+        strSqlFlow += " UNION " + strSqlTemp + ") FLOW ORDER BY FLOW.ORDER_NO, FLOW.CLASS_ORDER";
 
         switch (SystemValue.int_DefaultPage)
         {
@@ -154,7 +153,7 @@ public class recentModel : PageModel
         strTemp = "T_FLOW_RUN RUN";
         SystemValue.DataBase.OuterJoin(ref strTemp, "T_FLOW_PROCESS PRCS", $"RUN.RUN_ID = PRCS.RUN_ID AND PRCS.USER_ID = '{SystemValue.StrLoginUserID}'");
 
-        strTemp =
+        string strFields =
             DataBaseAccess.CombinString(", ",
             "RUN.FLOW_ID",
             "RUN.FLOW_NAME",
@@ -170,7 +169,7 @@ public class recentModel : PageModel
             $"WHEN (RUN.END_TIME = '0000-00-00 00:00:00' OR RUN.END_TIME IS NULL) THEN 0 ELSE 2 END) ELSE 4 END) AS STATUS_ID");
 
         dtbFlowRun = SystemValue.DataBase.GetPageDataTable(
-            strTemp, "DISTINCT RUN_ID, RUN_NAME, FLOW_NAME, END_TIME, BEGIN_TIME",
+            strTemp, "DISTINCT RUN.RUN_NAME, " + strFields,
             $"(PRCS.USER_ID = '{SystemValue.StrLoginUserID}' " +
             $" OR RUN.BEGIN_USER = " + $" '{UserPurview.GetLoginUserId(this.HttpContext)}' " +
             $" OR PRCS.INPUT_USER = " + $" '{UserPurview.GetLoginUserId(this.HttpContext)}' " +
@@ -240,7 +239,7 @@ public class recentModel : PageModel
         }
 
         dba.InnerJoin(ref strString, strInnerJoin, "USER.USER_ID = PRCS.PRCS_USER");
-        string strTemp = $"{strSQLString}(DISTINCT PRCS.PRCS_NAME, '') || '<BR>' || {strSQLString}(PRCS.PRCS_USER_NAME, '') AS NOW_PRCS_NAME";
+        string strTemp = $"{strSQLString}(PRCS.PRCS_NAME, '') || '<BR>' || {strSQLString}(PRCS.PRCS_USER_NAME, '') AS NOW_PRCS_NAME";
 
         strSQLString = $"PRCS.RUN_ID = {runId} AND (PRCS.FLOW_PRCS = 0 OR PRCS.FLOW_PRCS is NULL) AND PRCS.PRCS_FLAG != 3";
 

@@ -14,5 +14,6 @@ public class todo_listModel : PageModel
 
     public void OnGet()
     {
+        strHtmlText = new indexModel(null) { PageContext = PageContext }.OnGetList() is ContentResult result ? result.Content : "";
     }
 }

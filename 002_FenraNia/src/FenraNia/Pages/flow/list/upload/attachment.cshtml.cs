@@ -31,6 +31,19 @@ public class attachmentModel : PageModel
     #region FileUpload
     public ActionResult OnPost(IList<IFormFile> uploadFiles)
     {
+        string strPath = GeneralTool.GetAttachPath(0, longRunId, 0);
+        Directory.CreateDirectory(strPath);
+        foreach (IFormFile file in uploadFiles)
+        {
+            long intAttachId = Convert.ToInt64(SqlDb.Scalar("INSERT INTO T_ATTACHMENT (RUN_ID, ITEM_ID, ATTACH_CLASS, ATTACH_NAME, USER_ID) VALUES (@0, @1, @2, @3, @4); SELECT LAST_INSERT_ID()",
+                longRunId, strItemId ?? "", FenraNia.Data.TAttachmentService.CLASS_OA, Path.GetFileName(file.FileName), SystemValue.StrLoginUserID));
+            string strName = intAttachId + "_" + Path.GetFileName(file.FileName);
+            using (FileStream stream = System.IO.File.Create(strPath + strName))
+                file.CopyTo(stream);
+            SqlDb.Execute("UPDATE flow_run SET ATTACHMENT_ID = CONCAT(COALESCE(ATTACHMENT_ID, ''), @0, ','), ATTACHMENT_NAME = CONCAT(COALESCE(ATTACHMENT_NAME, ''), @1, '*') WHERE RUN_ID = @2",
+                intAttachId, strName, longRunId);
+            strResponse += intAttachId + ",";
+        }
         return Content(strResponse);
     }
     #endregion
@@ -124,7 +137,7 @@ public class attachmentModel : PageModel
             if (System.IO.File.Exists(newFileName) == true)
                 System.IO.File.Delete(newFileName);
 
-            System.IO.File.Move(oldFilePath + fileName + ".$$$", newFileName);
+            System.IO.File.Move(oldFilePath + fileName + (isBackup == 0 ? ".$$$" : ""), newFileName);
         }
 
         return;

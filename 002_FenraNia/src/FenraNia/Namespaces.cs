@@ -1,0 +1,2 @@
+// Namespaces that pages import and use nothing from.
+namespace FenraNia.Email { }
