@@ -13,7 +13,7 @@ namespace FenraNia.Pages.open
         public string strHtmlText;
         public void OnGet()
         {
-
+            strHtmlText = new LibCommon(HttpContext).LoadFileText("325", strId, strId + ".css");
         }
     }
 }

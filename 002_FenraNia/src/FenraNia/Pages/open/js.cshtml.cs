@@ -14,7 +14,8 @@ namespace FenraNia.Pages.open
         public string strName { get; set; }
         public string strHtmlText;
         public void OnGetAsync()
-        {           
+        {
+            strHtmlText = new LibCommon(HttpContext).LoadFileText("325", strId, strName + ".js");
         }
     }
 }

@@ -125,6 +125,8 @@ namespace FenraNia.Pages.system.appearance
             {
                 strIcpPublicSecurity = strCloudConfigSecret;
             }
+            strCloudConfigSecret = pubCls.ReturnCloudConfig(LibEnumHelper.GetEnumDescription(LibEnumHelper.CloudConfig.LOGINWALLPAPER), _configuration);
+            strLitLoginWallpaper = strCloudConfigSecret.StartsWith("http") || strCloudConfigSecret == "" ? strCloudConfigSecret : "/open/images?id=" + strCloudConfigSecret.Substring(5);
         }
         public void OnPost()
         {
@@ -139,6 +141,36 @@ namespace FenraNia.Pages.system.appearance
                 isCopyright = true;
                 isCommunity = true;
             }
+            Dictionary<LibEnumHelper.CloudConfig, string> values = new Dictionary<LibEnumHelper.CloudConfig, string>
+            {
+                [LibEnumHelper.CloudConfig.LOGINTITLE] = strLoginTitle,
+                [LibEnumHelper.CloudConfig.LOGINTOP] = strLoginTop,
+                [LibEnumHelper.CloudConfig.LOGINHELLO] = strLoginHello,
+                [LibEnumHelper.CloudConfig.LOGINBOTTOM] = strLoginBottom,
+                [LibEnumHelper.CloudConfig.WEBTITLE] = strTitle,
+                [LibEnumHelper.CloudConfig.BROWSERTITLE] = strBrowserTitle,
+                [LibEnumHelper.CloudConfig.LOGOIMG] = strLogoImg,
+                [LibEnumHelper.CloudConfig.PWASHORTNAME] = strPwaShortName,
+                [LibEnumHelper.CloudConfig.ICPNUMBER] = strIcpNumber,
+                [LibEnumHelper.CloudConfig.ICPPUBLICSECURITY] = strIcpPublicSecurity
+            };
+            List<LibSystemConfigModel> modelSystemConfig = values.Select(item => new LibSystemConfigModel { var_name = LibEnumHelper.GetEnumDescription(item.Key), var_value = item.Value }).ToList();
+            if (fileLoginWallpaper != null)
+            {
+                // The new wallpaper is a file record of module 325 that open/images serves; the old one goes.
+                OnPostDeleteWallpaperAsync();
+                string strFileId = SqlDb.Scalar("INSERT INTO document_file_parameter (module_id, file_path) VALUES ('325', 'wallpaper'); UPDATE document_file_parameter SET file_name = CONCAT(document_file_id, '.png') WHERE document_file_id = LAST_INSERT_ID(); SELECT LAST_INSERT_ID()").ToString();
+                string strFile = PathShareUtility.Map("sources/1/325/wallpaper/" + strFileId + ".png");
+                Directory.CreateDirectory(Path.GetDirectoryName(strFile));
+                using (FileStream stream = System.IO.File.Create(strFile))
+                {
+                    fileLoginWallpaper.CopyTo(stream);
+                }
+                modelSystemConfig.Add(new LibSystemConfigModel { var_name = "LOGINWALLPAPER", var_value = "file:" + strFileId });
+            }
+            pubCls.SystemConfig(modelSystemConfig);
+            OnGet();
+            strMessage = _stringLocalizer["The settings are saved."];
         }
         public ActionResult OnPostDeleteWallpaperAsync()
         {
