@@ -1,6 +1,11 @@
 using System.Security.Cryptography;
 using System.Text;
+using Amazon.S3;
+using Amazon.S3.Model;
+using Azure.Storage.Blobs;
 using FenraNia.Code;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace FenraNia.Tests
@@ -248,6 +253,29 @@ namespace FenraNia.Tests
             string strFile = Path.Combine(WebFactory.RootPath, "stored.txt");
             File.WriteAllText(strFile, "stored text");
             Assert.Equal("stored text", await user.GetStringAsync("/flow/list/js?guid=" + Uri.EscapeDataString(Guid(strFile + ",disk"))));
+        }
+
+        /// <summary>Needs scripts/stores: S3 and R2 on moto_server (S3's endpoint from AWS_ENDPOINT_URL_S3), Azure Blob on Azurite.</summary>
+        [Fact]
+        public async Task JsServesAFileFromTheS3R2AndBlobStores()
+        {
+            (HttpClient user, _) = await SignInBoth();
+            IConfiguration config = web.Services.GetRequiredService<IConfiguration>();
+            string strS3 = Environment.GetEnvironmentVariable("AWS_ENDPOINT_URL_S3") ?? "http://127.0.0.1:5090";
+            Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_S3", strS3);
+            foreach ((string strUrl, string strKind) in new[] { (strS3, "Bucket"), ("https://" + config["SetConfig:R2AccountId"], "R2Bucket") })
+            {
+                using AmazonS3Client s3 = new AmazonS3Client("fenrania", "fenrania", new AmazonS3Config { ServiceURL = strUrl, ForcePathStyle = true });
+                await s3.PutBucketAsync(config["SetConfig:" + strKind + "Name"]);
+                await s3.PutObjectAsync(new PutObjectRequest { BucketName = config["SetConfig:" + strKind + "Name"], Key = "flow/" + strKind + ".txt", ContentBody = "text at " + strUrl });
+            }
+            BlobContainerClient container = new BlobServiceClient(config["SetConfig:Connection"]).GetBlobContainerClient(config["SetConfig:BlobContainerName"]);
+            await container.CreateIfNotExistsAsync();
+            await container.GetBlobClient("flow/blob.txt").UploadAsync(BinaryData.FromString("text in the blob"), true);
+
+            Assert.Equal("text at " + strS3, await user.GetStringAsync("/flow/list/js?guid=" + Uri.EscapeDataString(Guid("flow/Bucket.txt,s3"))));
+            Assert.Equal("text at https://" + config["SetConfig:R2AccountId"], await user.GetStringAsync("/flow/list/js?guid=" + Uri.EscapeDataString(Guid("flow/R2Bucket.txt,r2"))));
+            Assert.Equal("text in the blob", await user.GetStringAsync("/flow/list/js?guid=" + Uri.EscapeDataString(Guid("flow/blob.txt,bs"))));
         }
 
         [Fact]
