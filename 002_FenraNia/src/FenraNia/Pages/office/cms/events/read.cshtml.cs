@@ -64,7 +64,7 @@ namespace FenraNia.Pages.office.cms.events
 			var customCulture = new System.Globalization.CultureInfo(oPara.strDefaultCulture);
 			strDeptName = dr["strDeptName"].ToString();
 			strUserName = dr["strUserName"].ToString();
-			strPostTime = Convert.ToDateTime(dr["dtePostTime"]).ToString(WFElement.MomentShortDatePattern(customCulture.Name), customCulture.DateTimeFormat);
+			strPostTime = Convert.ToDateTime(dr["dtePostTime"]).ToString("d", customCulture.DateTimeFormat);
 			strViewCount = dr["intViewCount"].ToString();
 			strPostContent = CmsFunction.ReplacePostPic(dr["strPostContent"].ToString());
 			strAttachment = CmsFunction.GetAttachmentFiles(intPostId, 0, 99);
@@ -80,8 +80,12 @@ namespace FenraNia.Pages.office.cms.events
 		{
 			using (TransactionScope transactionScope = new TransactionScope(TransactionScopeOption.Suppress))
 	        {
-				
+				if (CmsFunction.ValidActionPrivilege(User.Identity.Name, 2) && !string.IsNullOrEmpty(strContent))
+				{
+					CmsFunction.AddComment(intPostId, User.Identity.Name, strContent);
+				}
 			}
+			OnGet();
 		}
     }
 }

@@ -17,6 +17,7 @@ using Microsoft.Net.Http.Headers;
 using Microsoft.AspNetCore.Http.Features;
 using System.Threading.Tasks.Dataflow;
 using FenraNia.Movement;
+using Brasator.FenraNia.Data;
 
 
 namespace FenraNia.Pages.office.mgmt.cms.events
@@ -40,7 +41,47 @@ namespace FenraNia.Pages.office.mgmt.cms.events
 
 		public void OnGet()
 		{
-			
+			var session = new FenraNia.Code.SessionService(this.HttpContext);
+			if ((session.GetString("strUserId") ?? "") == "" || session.GetString("strUserIsDepartmentManager") != "Y")
+			{
+				return;
+			}
+
+			_postId = intPostId;
+			_page = intPage;
+			var dbContext = new HRMDbContext(FenraNia.Code.SQLConn.HRMDbContext());
+			var clsCmsPost = dbContext.cmsPosts.Where(x => x.CmsPostId == _postId).Execute();
+			if (clsCmsPost.Count == 0)
+			{
+				return;
+			}
+
+			// The post goes with its comments, their replies, its files and their folders.
+			var fileService = new FileService(new AppSettings());
+			foreach (var comment in dbContext.cmsComments.Where(x => x.CmsPostId == _postId).Execute())
+			{
+				foreach (var reply in dbContext.cmsReplies.Where(x => x.CmsCommentId == comment.CmsCommentId).Execute())
+				{
+					DeleteFolder(fileService.GetAttachPath(reply.CmsReplyId, "", "cmsReplies"));
+					dbContext.cmsReplies.Remove(reply);
+				}
+				dbContext.cmsComments.Remove(comment);
+			}
+			dbContext.cmsAttachments.RemoveRange(dbContext.cmsAttachments.Where(x => x.CmsPostId == _postId).Execute());
+			dbContext.cmsViewRecords.RemoveRange(dbContext.cmsViewRecords.Where(x => x.CmsPostId == _postId).Execute());
+			dbContext.cmsPosts.Remove(clsCmsPost[0]);
+			dbContext.SaveChanges();
+			DeleteFolder(fileService.GetAttachPath(0, "", "cmsPosts", _postId));
+
+			Response.Redirect("index?pager=" + _page);
+		}
+
+		static void DeleteFolder(string strPath)
+		{
+			if (System.IO.Directory.Exists(strPath))
+			{
+				System.IO.Directory.Delete(strPath, true);
+			}
 		}
 
     }//End of public class deleteModel : PageModel

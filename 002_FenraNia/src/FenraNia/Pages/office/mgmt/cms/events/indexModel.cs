@@ -47,7 +47,24 @@ namespace FenraNia.Pages.office.mgmt.cms.events
 
 		public void OnGet()
 		{
-			
+			var session = new FenraNia.Code.SessionService(this.HttpContext);
+			string _strUserId = session.GetString("strUserId") ?? "";
+			if (_strUserId == "" || session.GetString("strUserIsDepartmentManager") != "Y")
+			{
+				strMessage = _stringLocalizer["msgNoPermission"];
+				return;
+			}
+
+			_currentPage = Math.Max(CurrentPage, 1);
+			PageSize = Convert.ToInt32(CmsFunction.FetchSysPara("CMS", "EventsPageDataQty"));
+			var dt = queryModel.GetEventList(_strUserId);
+			TotalItems = dt.Rows.Count;
+			dtbCmsPost = dt.Clone();
+			foreach (System.Data.DataRow dr in dt.Rows.Cast<System.Data.DataRow>().Skip((int)(_currentPage - 1) * PageSize).Take(PageSize))
+			{
+				dtbCmsPost.ImportRow(dr);
+			}
+			strPager = Pager.CreateDefault().GetPagerHtml(_currentPage, TotalPages, WebFlow.ExtractUrl(Request) + "pager={0}", Pager.enumType.Page4);
 		}
     }//End of public class indexModel : PageModel
 }//End of namespace FenraNia.Pages.office.mgmt.cms.events

@@ -62,7 +62,9 @@ namespace FenraNia.Pages.office.mgmt.cms.events
                 
         public void OnGet()
         {
-            
+            strTempGuid = Guid.NewGuid().ToString();
+            intMaxFileSize = new AppSettings().intMaxFileSizeKB * 1024;
+            strAttachMaxSize = new AppSettings().intMaxFileSizeKB + " KB";
         }
 
         public void OnPost()

@@ -79,34 +79,7 @@ namespace FenraNia.Pages.office.mgmt.cms.events
                 filter = JsonSerializer.Deserialize<JsonElement>(Request.Form["filter"].ToString());
             }
     
-            var sb = new StringBuilder();
-            
-            sb.AppendLine("""
-                select distinct cmsPostId, subject, createTime
-                , departments.name as deptName
-                , users.name as userName
-                , (
-                    SELECT count(*) AS Expr1
-                    FROM cmsAttachment
-                    WHERE cmsAttachment.cmsPostId = cmsPost.cmsPostId
-                ) AS atts
-                FROM cmsPost
-                left join users on cmsPost.createUserId = users.userId
-                left join departments on cmsPost.createDepartmentId = departments.departmentId
-                left join uxregister on uxregister.toId = cmsPost.postToId and uxregister.userId <> cmsPost.createUserId
-                WHERE 1=1 and cmsPost.cmsChannelId = 1
-            """);
-            sb.AppendLine("""
-            and cmsPost.isPublished = 1 and (cmsPost.postToId = N'{0}' and cmsPost.postToType = 'U') 
-            and (cmsPost.beginTime is null or cmsPost.beginTime<=getdate()) 
-            and (cmsPost.endTime is null or cmsPost.endTime>=getdate())
-            """.Replace("{0}", this._strUserId.Replace("'", "''")));
-            
-            // ***指定公告
-            
-            sb.AppendLine($"  order by cmsPostId desc ");
-
-            var dt = SQLConn.GetDataTable(sb.ToString());
+            var dt = GetEventList(this._strUserId);
             
             var vOmit = new int[] { };
             var strFilterRules = "";
@@ -174,6 +147,39 @@ namespace FenraNia.Pages.office.mgmt.cms.events
             
             
             
+        }
+
+        /// <summary>The published, current events to the user, newest first (the manager's list of index too).</summary>
+        public static DataTable GetEventList(string strUserId)
+        {
+            var sb = new StringBuilder();
+            
+            sb.AppendLine("""
+                select distinct cmsPostId, subject, createTime
+                , departments.name as deptName
+                , users.name as userName
+                , (
+                    SELECT count(*) AS Expr1
+                    FROM cmsAttachment
+                    WHERE cmsAttachment.cmsPostId = cmsPost.cmsPostId
+                ) AS atts
+                FROM cmsPost
+                left join users on cmsPost.createUserId = users.userId
+                left join departments on cmsPost.createDepartmentId = departments.departmentId
+                left join uxregister on uxregister.toId = cmsPost.postToId and uxregister.userId <> cmsPost.createUserId
+                WHERE 1=1 and cmsPost.cmsChannelId = 1
+            """);
+            sb.AppendLine("""
+            and cmsPost.isPublished = 1 and (cmsPost.postToId = N'{0}' and cmsPost.postToType = 'U') 
+            and (cmsPost.beginTime is null or cmsPost.beginTime<=getdate()) 
+            and (cmsPost.endTime is null or cmsPost.endTime>=getdate())
+            """.Replace("{0}", strUserId.Replace("'", "''")));
+            
+            // ***指定公告
+            
+            sb.AppendLine($"  order by cmsPostId desc ");
+
+            return SQLConn.GetDataTable(sb.ToString());
         }
     }
 }

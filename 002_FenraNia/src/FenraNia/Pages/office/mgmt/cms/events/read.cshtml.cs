@@ -109,7 +109,8 @@ namespace FenraNia.Pages.office.mgmt.cms.events
                     this.strAttachment = this.strAttachment.Replace("{1}", f);
                 }
             }
-            
+
+            this.dtbCmsComment = CmsFunction.GetCmsCommentList(intPostId);
         }
         
         

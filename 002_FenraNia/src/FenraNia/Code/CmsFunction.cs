@@ -1,0 +1,96 @@
+using System.Data;
+using System.Net;
+
+namespace FenraNia.Code
+{
+    /// <summary>
+    /// The CMS folders as their readers see them, over the one post store (cmsPost, cmsComment, cmsAttachment,
+    /// cmsViewRecord) through SqlDb. A folder's posts are told apart by CmsChannelId.
+    /// </summary>
+    public static class CmsFunction
+    {
+        static readonly Dictionary<string, int> Channels = new() { ["events"] = 1 };
+
+        const string strPostSelect = @"SELECT p.CmsPostId AS intPostId, p.Subject AS strPostTitle, d.Name AS strDeptName, u.Name AS strUserName,
+            p.CreateTime AS dtePostTime, p.ViewCount AS intViewCount, p.Content AS strPostContent,
+            (SELECT GROUP_CONCAT(v.UserId) FROM cmsViewRecord v WHERE v.CmsPostId = p.CmsPostId) AS strReaders
+            FROM cmsPost p LEFT JOIN users u ON u.UserId = p.CreateUserId LEFT JOIN departments d ON d.DepartmentId = p.CreateDepartmentId ";
+
+        /// <summary>The posts of channel @0 that user @1 may read: published to him and current, or, when @2, written by him.</summary>
+        const string strReadable = @"WHERE p.CmsChannelId = @0 AND ((p.isPublished = 1 AND p.PostToType = 'U' AND p.PostToId = @1
+            AND (p.BeginTime IS NULL OR p.BeginTime <= NOW()) AND (p.EndTime IS NULL OR p.EndTime >= NOW())) OR (@2 AND p.CreateUserId = @1)) ";
+
+        /// <summary>The setting strGroup:strKey of appsettings.json, such as CMS:EventsPageDataQty.</summary>
+        public static string FetchSysPara(string strGroup, string strKey)
+        {
+            return ConfigService.GetConfig(strGroup + ":" + strKey);
+        }
+
+        /// <summary>Whether the user may do the action: 0 (add posts) an administrator, whom sign-in makes a department manager; any other, such as 2 (comment), every user.</summary>
+        public static bool ValidActionPrivilege(string strUserId, int intAction)
+        {
+            DataTable dtbUser = SqlDb.Query("SELECT IsAdmin FROM users WHERE UserId = @0", strUserId);
+            return dtbUser.Rows.Count > 0 && (intAction != 0 || Convert.ToBoolean(dtbUser.Rows[0]["IsAdmin"]));
+        }
+
+        public static DataTable GetRecentEventList(string strUserId, bool hasAddPermission)
+        {
+            return SqlDb.Query(strPostSelect + strReadable + "ORDER BY p.CmsPostId DESC", Channels["events"], strUserId, hasAddPermission);
+        }
+
+        /// <summary>The posts of a folder that the user may read, whose title has strPostTitle, written in the days of paraDate.</summary>
+        public static DataTable GetPostStatistics(string strKind, string strUserId, string strPostTitle, ParaDate paraDate)
+        {
+            return SqlDb.Query(strPostSelect + strReadable + "AND p.Subject LIKE CONCAT('%', @3, '%') AND (@4 IS NULL OR p.CreateTime >= @4) AND (@5 IS NULL OR p.CreateTime < @5) ORDER BY p.CmsPostId DESC",
+                Channels[strKind], strUserId, ValidActionPrivilege(strUserId, 0), strPostTitle ?? "", paraDate.dteBegin, paraDate.dteEnd?.AddDays(1));
+        }
+
+        /// <summary>A "new" sign unless the user is among the post's readers (user ids, comma-separated).</summary>
+        public static string CheckNewSign(string strReaders, DateTime dteNow, string strUserId)
+        {
+            return ("," + strReaders + ",").Contains("," + strUserId + ",") ? "" : "<b>New</b>";
+        }
+
+        /// <summary>One more view of the post, and the signed-in user among its readers.</summary>
+        public static void AddViewCount(long intPostId)
+        {
+            SqlDb.Execute("UPDATE cmsPost SET ViewCount = COALESCE(ViewCount, 0) + 1 WHERE CmsPostId = @0", intPostId);
+            SqlDb.Execute(@"INSERT INTO cmsViewRecord (CmsPostId, UserId, DepartmentId, ViewTime) SELECT @0, UserId, DepartmentId, NOW() FROM users
+                WHERE UserId = @1 AND NOT EXISTS (SELECT 1 FROM cmsViewRecord WHERE CmsPostId = @0 AND UserId = @1)", intPostId, Global.strLoginUserId);
+        }
+
+        /// <summary>Post intPostId (only when published, if intPublished is 1).</summary>
+        public static DataTable GetAllCmsPostList(string strKind, long intPostId, int intCategoryId, int intPublished, int intPage, int intPageSize, string strScope)
+        {
+            return SqlDb.Query(strPostSelect + "WHERE p.CmsPostId = @0 AND (@1 = 0 OR p.isPublished = 1)", intPostId, intPublished);
+        }
+
+        /// <summary>The content as a page shows it: its pictures stay where the editor put them, in served folders.</summary>
+        public static string ReplacePostPic(string strContent)
+        {
+            return strContent;
+        }
+
+        /// <summary>Links to the post's files, intCount of them from intStart on.</summary>
+        public static string GetAttachmentFiles(long intPostId, int intStart, int intCount)
+        {
+            FileService fileService = new FileService(new AppSettings());
+            IEnumerable<string> files = SqlDb.Query("SELECT Attachments FROM cmsAttachment WHERE CmsPostId = @0", intPostId).Rows.Cast<DataRow>()
+                .SelectMany(row => row["Attachments"].ToString().Split(',', StringSplitOptions.RemoveEmptyEntries));
+            return string.Join(" ", files.Skip(intStart).Take(intCount)
+                .Select(f => "<a href='" + fileService.GetAttachUrl(intPostId, "cmsPosts", f) + "'>" + WebUtility.HtmlEncode(f) + "</a>"));
+        }
+
+        public static DataTable GetCmsCommentList(long intPostId)
+        {
+            return SqlDb.Query(@"SELECT c.CmsCommentId AS intCommentId, u.Name AS strUserName, c.ReplyTime AS dteReplyTime, c.ReplyContent AS strContent
+                FROM cmsComment c LEFT JOIN users u ON u.UserId = c.UserId WHERE c.CmsPostId = @0 ORDER BY c.CmsCommentId", intPostId);
+        }
+
+        public static void AddComment(long intPostId, string strUserId, string strContent)
+        {
+            SqlDb.Execute(@"INSERT INTO cmsComment (CmsPostId, UserId, DepartmentId, RoleId, AnswerUserId, AnswerTime, ReplyContent, ContentFormat, ReplyTime)
+                SELECT @0, UserId, DepartmentId, RoleId, UserId, NOW(), @1, 'html', NOW() FROM users WHERE UserId = @2", intPostId, strContent, strUserId);
+        }
+    }
+}
