@@ -41,5 +41,80 @@ namespace FenraNia
                 await file.CopyToAsync(stream);
             }
         }
+
+        /// <summary>
+        /// Keeps the editor's posted image in a folder of its own under temp/webapp and answers the
+        /// CKEditor callback script with its URL (shared by the pages' upload_image).
+        /// </summary>
+        public static string UploadEditorImage(HttpRequest Request)
+        {
+            var file = Request.Form.Files.Count > 0 ? Request.Form.Files[0] : null;
+            string strPath = "/data/userdata/temp/webapp";
+            // 遠端儲存裝置是否啟用
+            if (!Global.getStorageEnable().Equals("N"))
+                strPath = "/temp/webapp";
+            if (file != null)
+            {
+                var strGuid = Guid.NewGuid().ToString("N");
+                // 遠端儲存裝置是否啟用
+                if (Global.getStorageEnable().Equals("N"))
+                {
+                    if (!System.IO.Directory.Exists(Global.strStorageDevice + strPath))
+                    {
+                        System.IO.Directory.CreateDirectory(Global.strStorageDevice + strPath);
+                    }
+
+                    // 判斷實體路徑是否存在
+                    if (!System.IO.Directory.Exists(Global.strStorageDevice + strPath + "/" + strGuid))
+                    {
+                        System.IO.Directory.CreateDirectory(Global.strStorageDevice + strPath + "/" + strGuid);
+                    }
+                }
+                else
+                {
+                    if (!System.IO.Directory.Exists(Global.strApplicationPath + strPath))
+                    {
+                        System.IO.Directory.CreateDirectory(Global.strApplicationPath + strPath);
+                    }
+
+                    // 判斷實體路徑是否存在
+                    if (!System.IO.Directory.Exists(Global.strApplicationPath + strPath + "/" + strGuid))
+                    {
+                        System.IO.Directory.CreateDirectory(Global.strApplicationPath + strPath + "/" + strGuid);
+                    }
+                }
+                // 遠端儲存裝置是否啟用
+                if (Global.getStorageEnable().Equals("N"))
+                {
+                    using (var fileStream = new FileStream(Global.strStorageDevice + strPath + "/" + strGuid + "/" + System.IO.Path.GetFileName(file.FileName), FileMode.Create, FileAccess.Write))
+                    {
+                        Task tastk = file.CopyToAsync(fileStream);
+                        Task.WaitAll(tastk); //等待非同步寫入完成
+                    }
+                }
+                else
+                {
+                    using (var fileStream = new FileStream(Global.strApplicationPath + strPath + "/" + strGuid + "/" + System.IO.Path.GetFileName(file.FileName), FileMode.Create, FileAccess.Write))
+                    {
+                        Task tastk = file.CopyToAsync(fileStream);
+                        Task.WaitAll(tastk); //等待非同步寫入完成
+                    }
+                }
+                string strUrl = strPath + "/" + strGuid + "/" + file.FileName;
+                // 若遠端寫入服務未啟動，會導致圖片無法正常顯示
+                // 遠端儲存裝置是否啟用
+                if (!Global.getStorageEnable().Equals("N"))
+                    strUrl = "/data" + strUrl;
+                string CKEditorFuncNum = Request.Query["CKEditorFuncNum"];
+                string url = @"<script>window.parent.CKEDITOR.tools.callFunction(" + CKEditorFuncNum + @", '" + strUrl + @"', '檔案上傳成功!!')</script>";
+                return url;
+            }
+            else
+            {
+                string CKEditorFuncNum = Request.Query["CKEditorFuncNum"];
+                string url = @"<script>window.parent.CKEDITOR.tools.callFunction(" + CKEditorFuncNum + @", null, '無圖片!!')</script>";
+                return url;
+            }
+        }
     }
 }

@@ -38,6 +38,7 @@ Global.HttpContextAccessor = app.Services.GetRequiredService<IHttpContextAccesso
 Global.Logger = app.Logger;
 Global.blDebug = app.Environment.IsDevelopment();
 Global.RootPath = Path.GetFullPath(app.Configuration["RootPath"], app.Environment.ContentRootPath);
+ConfigService.Configuration = app.Configuration;
 Directory.CreateDirectory(Global.RootPath);
 
 // Kestrel has no server variables; REMOTE_ADDR comes from the connection, as IIS gives it.

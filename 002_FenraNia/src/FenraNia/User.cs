@@ -8,5 +8,11 @@ namespace FenraNia
         {
             return Convert.ToString(SqlDb.Scalar("SELECT Name FROM users WHERE UserId = @0", strUserId));
         }
+
+        /// <summary>The names of the users in a comma-separated id list.</summary>
+        public static string GetUserNames(string strUserIds)
+        {
+            return Convert.ToString(SqlDb.Scalar("SELECT GROUP_CONCAT(Name ORDER BY UserId SEPARATOR ', ') FROM users WHERE FIND_IN_SET(UserId, @0)", strUserIds));
+        }
     }
 }

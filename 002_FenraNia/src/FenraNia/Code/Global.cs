@@ -28,6 +28,11 @@ namespace FenraNia.Code
         public static long int1024 = 1024;
         public static string strStorageApiError = "";
 
+        /// <summary>"N": no remote storage; files are kept on this machine's disk under strStorageDevice.</summary>
+        public static string getStorageEnable() => "N";
+        public static string strStorageDevice => RootPath;
+        public static string strApplicationPath => RootPath;
+
         public static string xmlSite = "site";
         public static string strCkeLoginUserId = "UserId";
         public static string strUnknownUserId = "";

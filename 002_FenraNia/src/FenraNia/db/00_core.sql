@@ -1,6 +1,7 @@
 CREATE TABLE departments (
     DepartmentId VARCHAR(20) NOT NULL PRIMARY KEY,
-    Name NVARCHAR(100) NOT NULL
+    Name NVARCHAR(100) NOT NULL,
+    ParentId VARCHAR(20) NOT NULL DEFAULT '0'
 );
 
 CREATE TABLE users (
@@ -15,6 +16,7 @@ CREATE TABLE users (
 );
 
 INSERT INTO departments (DepartmentId, Name) VALUES ('1', N'Administration'), ('2', N'Sales');
+UPDATE departments SET ParentId = '1' WHERE DepartmentId = '2';
 
 INSERT INTO users (UserId, Account, Password, Name, DepartmentId, RoleId, IsAdmin, DomainName) VALUES
     ('1', 'admin', SHA2('admin123', 256), N'Administrator', '1', '1', 1, 'fenrania'),

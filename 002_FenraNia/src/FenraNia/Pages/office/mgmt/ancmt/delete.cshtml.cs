@@ -130,7 +130,7 @@ namespace FenraNia.Pages.office.mgmt.ancmt
             dbContext.announcements.Where(x => x.AnnouncementId == intAnnouncementId.ToString()).ExecuteDelete();
             
             
-            Response.Redirect("./list?page="+intPage);
+            Response.Redirect("./index?pager="+intPage);
         }
     }
 }

@@ -291,7 +291,7 @@ namespace FenraNia.Pages.office.mgmt.ancmt
                 break;
             }
             
-            _isPost = true;
+            isPost = true;
             
             
             
@@ -325,38 +325,9 @@ namespace FenraNia.Pages.office.mgmt.ancmt
             }
             
             // continue post
-            DateTime dAnnouncementBeginTime;
-            if (!DateTime.TryParseExact(strBeginDate, "yyyy/MM/dd", null, System.Globalization.DateTimeStyles.None, out dAnnouncementBeginTime))
+            strMessage = CheckAnnouncement(strBeginDate, strEndDate, strSubject, out DateTime dAnnouncementBeginTime, out DateTime dAnnouncementEndTime);
+            if (strMessage != null)
             {
-                strMessage = "開始日期的日期時間格式不正確";
-                return;
-            }
-            if (dAnnouncementBeginTime == DateTime.Parse("1753/01/01")) dAnnouncementBeginTime = DateTime.Parse("1900/01/01");
-
-            
-            if (dAnnouncementBeginTime.CompareTo(DateTime.Parse("1900/01/01"))<0 || dAnnouncementBeginTime.CompareTo(DateTime.Parse("2199/12/31"))>0)
-            {
-                strMessage = "開始日期的日期時間格式不在取值範圍 - "+dAnnouncementBeginTime.ToString("hh:mm");
-                return;
-            }
-        
-            DateTime dAnnouncementEndTime;
-            if (!DateTime.TryParseExact(strEndDate, "yyyy/MM/dd", null, System.Globalization.DateTimeStyles.None, out dAnnouncementEndTime))
-            {
-                strMessage = "結束日期的日期時間格式不正確";
-                return;
-            }
-            if (dAnnouncementEndTime == DateTime.Parse("1753/01/01")) dAnnouncementEndTime = DateTime.Parse("1900/01/01");
-            
-            if (dAnnouncementEndTime.CompareTo(DateTime.Parse("1900/01/01"))<0 || dAnnouncementEndTime.CompareTo(DateTime.Parse("2199/12/31"))>0)
-            {
-                strMessage = "結束日期的日期時間格式不在取值範圍 - "+dAnnouncementEndTime.ToString("hh:mm");
-                return;
-            }
-
-            if (strSubject.Length>50)
-            {
-                strMessage =  "主旨長度不得超過50字元";
                 return;
             }
             
@@ -388,14 +359,51 @@ namespace FenraNia.Pages.office.mgmt.ancmt
             _strAnnouncementContent = strAnnouncementContent;
             
             strMessage = "修改公告已成功，返回公告新列表。";
-            Response.Redirect("./list?id="+intPage);
+            Response.Redirect("./index?pager="+intPage);
+        }
+
+        /// <summary>
+        /// Reads the posted dates (yyyy/MM/dd, 1900/01/01-2199/12/31) and checks the subject (at most 50
+        /// characters): the message that refuses them, or null.
+        /// </summary>
+        public static string CheckAnnouncement(string strBeginDate, string strEndDate, string strSubject, out DateTime dAnnouncementBeginTime, out DateTime dAnnouncementEndTime)
+        {
+            dAnnouncementEndTime = DateTime.MinValue;
+            if (!DateTime.TryParseExact(strBeginDate, "yyyy/MM/dd", null, System.Globalization.DateTimeStyles.None, out dAnnouncementBeginTime))
+            {
+                return "開始日期的日期時間格式不正確";
+            }
+            if (dAnnouncementBeginTime == DateTime.Parse("1753/01/01")) dAnnouncementBeginTime = DateTime.Parse("1900/01/01");
+
+            
+            if (dAnnouncementBeginTime.CompareTo(DateTime.Parse("1900/01/01"))<0 || dAnnouncementBeginTime.CompareTo(DateTime.Parse("2199/12/31"))>0)
+            {
+                return "開始日期的日期時間格式不在取值範圍 - "+dAnnouncementBeginTime.ToString("hh:mm");
+            }
+        
+            if (!DateTime.TryParseExact(strEndDate, "yyyy/MM/dd", null, System.Globalization.DateTimeStyles.None, out dAnnouncementEndTime))
+            {
+                return "結束日期的日期時間格式不正確";
+            }
+            if (dAnnouncementEndTime == DateTime.Parse("1753/01/01")) dAnnouncementEndTime = DateTime.Parse("1900/01/01");
+            
+            if (dAnnouncementEndTime.CompareTo(DateTime.Parse("1900/01/01"))<0 || dAnnouncementEndTime.CompareTo(DateTime.Parse("2199/12/31"))>0)
+            {
+                return "結束日期的日期時間格式不在取值範圍 - "+dAnnouncementEndTime.ToString("hh:mm");
+            }
+
+            if (strSubject.Length>50)
+            {
+                return "主旨長度不得超過50字元";
+            }
+            return null;
         }
 
         public ActionResult OnGetDeleteFile()
         {
             String strAttachment;
             
-            strAttachment = Request.Form["strAttachment"].ToString();
+            strAttachment = Request.Query["strAttachment"].ToString();
             
             if (HttpContext.Session.GetString("strUserId") == "")
             {
@@ -440,8 +448,7 @@ namespace FenraNia.Pages.office.mgmt.ancmt
             String[] strFilename;
             int intAttachIndex;
             
-            HttpContext.Request.ReadFormAsync();
-            strAttach = Request.Form["strAttachs"].ToString();
+            strAttach = Request.Query["strAttachs"].ToString();
             
             strNewFilename = strAttach;
             strFilename = strAttach.Split(';');
@@ -464,7 +471,7 @@ namespace FenraNia.Pages.office.mgmt.ancmt
             }
             
             return Redirect(
-                (string) (new CmsService()).Image(intAnnouncementId, "uploader/"+SQLConn.GetValue("userAlias"), strNewFilename, "", "no-image.png")
+                (string) (new CmsService()).Image(intAnnouncementId, "uploader/"+SQLConn.GetValue("userAlias"), strFilename[intAttachIndex], "", "no-image.png")
             );
         }
     }

@@ -32,11 +32,14 @@ namespace FenraNia.Pages.office.mgmt.ancmt
 		public string strPager;
 
 		/// <summary>
-		/// Get-only, so only the constructor could assign it.
+		/// How many pages TotalItems fills at PageSize each.
 		/// </summary>
 		public long TotalPages
 		{
-			get;
+			get
+			{
+				return PageSize < 1 ? 0 : (TotalItems + PageSize - 1) / PageSize;
+			}
 		}
 		public DataTable dtbAnnouncement;
 
@@ -49,31 +52,49 @@ namespace FenraNia.Pages.office.mgmt.ancmt
 
 		public void OnGet()
 		{
+			strMessage = "";
+			try
+			{
+				PageSize = Global.intDefaultPageSize;
+				TotalItems = Convert.ToInt64(FenraNia.Code.SqlDb.Scalar("SELECT COUNT(*) FROM announcements"));
+				dtbAnnouncement = FenraNia.Code.SqlDb.Query("SELECT * FROM announcements ORDER BY CreateTime DESC, AnnouncementId DESC LIMIT @0 OFFSET @1", PageSize, (Math.Max(CurrentPage, 1) - 1) * PageSize);
+				strPager = Global.MakePagination("office/mgmt/ancmt/index", (int)Math.Max(CurrentPage, 1), PageSize, 50, TotalItems, "[tag:id]", "30", "", -1);
+			}
+			catch (Exception ex)
+			{
+				strMessage = Global.CompriseLoadErrorMessage(_stringLocalizer, ex);
+			}
 		}
 
+		/// <summary>Not yet begun, published, or past its end date.</summary>
 		public string GetAnnouncementStatus(string strBeginDate, string strEndDate)
 		{
-			return null;
+			if (DateTime.Now < Convert.ToDateTime(strBeginDate))
+				return _stringLocalizer["Waiting"];
+			if (DateTime.Today > Convert.ToDateTime(strEndDate))
+				return _stringLocalizer["Expired"];
+			return _stringLocalizer["Published"];
 		}
 
+		/// <summary>How many users read it: the ids in readers.</summary>
 		public string GetCount(string readers)
 		{
-			return null;
+			return readers.Split(',', StringSplitOptions.RemoveEmptyEntries).Length.ToString();
 		}
 
 		public string GetUserNames(string userIds)
 		{
-			return null;
+			return FenraNia.User.GetUserNames(userIds);
 		}
 
 		public string GetDeptNames(string deptIds)
 		{
-			return null;
+			return FenraNia.Dept.GetDeptNames(deptIds);
 		}
 
 		public string DisplayAttachment(string attachmentId)
 		{
-			return null;
+			return FenraNia.Common.DisplayAttachment(attachmentId);
 		}
 	}
 }

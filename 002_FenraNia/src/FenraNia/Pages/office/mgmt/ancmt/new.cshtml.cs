@@ -89,7 +89,7 @@ namespace FenraNia.Pages.office.mgmt.ancmt
 		public string strAttachMaxSize;
 
 		/// <summary>
-		/// Round-trips with the form and is null on GET.
+		/// Made on GET; round-trips with the form.
 		/// </summary>
 		[BindProperty]
 		public string strTempGuid
@@ -111,10 +111,33 @@ namespace FenraNia.Pages.office.mgmt.ancmt
 
 		public void OnGet()
 		{
+			strTempGuid = Guid.NewGuid().ToString("N");
+			intMaxFileSize = Global.digFileSize * 1024 * Global.int1024;
+			strAttachMaxSize = Global.digFileSize.ToString();
+			strStorageError = Global.strStorageApiError;
 		}
 
-		public void OnPost()
+		/// <summary>Publishes the announcement, with the files posted beside it as its attachment strTempGuid.</summary>
+		public async Task OnPostAsync()
 		{
+			isPost = true;
+			strMessage = editModel.CheckAnnouncement(strBeginDate, strEndDate, strSubject, out DateTime dtmBeginDate, out DateTime dtmEndDate);
+			if (strMessage != null)
+				return;
+			try
+			{
+				_userId = Global.strLoginUserId;
+				_deptId = Global.strLoginDeptId;
+				string strContent = new TextChecker().CheckText(strAnnouncementContent, true, int.MaxValue, "");
+				await FenraNia.Common.SaveAttachmentsFromFormAsync(Request.Form.Files, strTempGuid);
+				FenraNia.Code.SqlDb.Execute("INSERT INTO announcements (ToId, ToTypeCode, Important, Subject, BeginDate, EndDate, Richtext, Content, DepartmentId, Attachment, PublisherId, CreateTime) VALUES (@0, @1, @2, @3, @4, @5, @6, @6, @7, @8, @9, NOW())",
+					ToId ?? "", ToUser, isImportant, strSubject, dtmBeginDate, dtmEndDate, strContent, _deptId, strTempGuid, _userId);
+				strMessage = _stringLocalizer["Announcement published."];
+			}
+			catch (Exception ex)
+			{
+				strMessage = Global.CompriseLoadErrorMessage(_stringLocalizer, ex);
+			}
 		}
 	}
 }

@@ -62,33 +62,49 @@ namespace FenraNia.Pages.office.mgmt.ancmt
 		{
 		}
 
+		/// <summary>The announcements whose subject holds strSubject, published from strBeginTime to strEndTime (either may be empty).</summary>
 		public void OnPost()
 		{
+			isPost = true;
+			strMessage = "";
+			try
+			{
+				_userId = Global.strLoginUserId;
+				string strCondition = " WHERE Subject LIKE @0" + (string.IsNullOrEmpty(strBeginTime) ? "" : " AND CreateTime >= @1") + (string.IsNullOrEmpty(strEndTime) ? "" : " AND CreateTime < DATE_ADD(@2, INTERVAL 1 DAY)");
+				object[] args = { "%" + (strSubject ?? "") + "%", strBeginTime, strEndTime };
+				TotalItems = Convert.ToInt64(FenraNia.Code.SqlDb.Scalar("SELECT COUNT(*) FROM announcements" + strCondition, args));
+				dtbAnnouncement = FenraNia.Code.SqlDb.Query("SELECT * FROM announcements" + strCondition + " ORDER BY CreateTime DESC, AnnouncementId DESC", args);
+			}
+			catch (Exception ex)
+			{
+				strMessage = Global.CompriseLoadErrorMessage(_stringLocalizer, ex);
+			}
 		}
 
 		public string GetCount(string readers)
 		{
-			return null;
+			return readers.Split(',', StringSplitOptions.RemoveEmptyEntries).Length.ToString();
 		}
 
+		/// <summary>The new-mark when the signed-in user is not among its readers.</summary>
 		public string GetNew(string readers)
 		{
-			return null;
+			return readers.Split(',').Contains(_userId) ? "" : "<img src=\"" + Global.strImagePath + "new.gif\" alt=\"new\" />";
 		}
 
 		public string GetUserNames(string userIds)
 		{
-			return null;
+			return FenraNia.User.GetUserNames(userIds);
 		}
 
 		public string GetDeptNames(string deptIds)
 		{
-			return null;
+			return FenraNia.Dept.GetDeptNames(deptIds);
 		}
 
 		public string DisplayAttachment(string attachmentId)
 		{
-			return null;
+			return FenraNia.Common.DisplayAttachment(attachmentId);
 		}
 	}
 }

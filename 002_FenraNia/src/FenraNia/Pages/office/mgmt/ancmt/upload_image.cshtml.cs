@@ -24,7 +24,7 @@ namespace FenraNia.Pages.office.mgmt.ancmt
 		/// </summary>
 		public ActionResult OnPost(IFormFile upload)
 		{
-			return null;
+			return Content(FenraNia.Common.UploadEditorImage(Request), "text/html");
 		}
 	}
 }

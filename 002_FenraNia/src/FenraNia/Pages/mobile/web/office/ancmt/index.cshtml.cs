@@ -41,8 +41,24 @@ namespace FenraNia.Pages.mobile.web.office.ancmt
         public string strMenu;
         public string strMessage;
 
+        /// <summary>The announcements to the user or to their department, from their begin date to their end date.</summary>
         public void OnGet()
         {
+            strMessage = "";
+            strMenu = _stringLocalizer["Announcements"];
+            PageSize = Global.intDefaultPageSize;
+            try
+            {
+                longUserId = Convert.ToInt64(Global.strLoginUserId);
+                string strCondition = " WHERE FIND_IN_SET(CASE ToTypeCode WHEN 'U' THEN @0 ELSE @1 END, ToId) AND BeginDate <= NOW() AND EndDate >= CURDATE()";
+                TotalItems = Convert.ToInt64(SqlDb.Scalar("SELECT COUNT(*) FROM announcements" + strCondition, longUserId, Global.strLoginDeptId));
+                dtbAnnouncement = SqlDb.Query("SELECT * FROM announcements" + strCondition + " ORDER BY Important DESC, BeginDate DESC, AnnouncementId DESC LIMIT @2 OFFSET @3", longUserId, Global.strLoginDeptId, PageSize, (Math.Max(CurrentPage, 1) - 1) * PageSize);
+                strPager = Global.MakePagination("mobile/web/office/ancmt/index", (int)Math.Max(CurrentPage, 1), PageSize, 50, TotalItems, "[tag:id]", "30", "", -1);
+            }
+            catch (Exception ex)
+            {
+                strMessage = Global.CompriseLoadErrorMessage(_stringLocalizer, ex);
+            }
         }
     }
 }

@@ -35,8 +35,30 @@ namespace FenraNia.Pages.mobile.web.office.ancmt
         public string strMenu;
         public string strMessage;
 
+        /// <summary>Shows the announcement; the user is now among its readers.</summary>
         public void OnGet()
         {
+            strMessage = "";
+            strMenu = _stringLocalizer["Announcements"];
+            try
+            {
+                intUserId = Convert.ToInt32(Global.strLoginUserId);
+                var clsAnnouncement = FenraNia.Pages.office.mgmt.ancmt.readModel.Read(new Brasator.FenraNia.Data.HRMDbContext(SQLConn.HRMDbContext()), intAnnouncementId, intUserId.ToString());
+                if (clsAnnouncement == null)
+                {
+                    strMessage = _stringLocalizer["notexists"];
+                    return;
+                }
+                strSubject = clsAnnouncement.Subject;
+                strUserName = FenraNia.User.GetUserName(clsAnnouncement.PublisherId, Global.strLoginLanguageId);
+                strSendTime = Global.GetShortDateString(clsAnnouncement.CreateTime);
+                strAnnouncementAttach = FenraNia.Common.DisplayAttachment(clsAnnouncement.Attachment);
+                strAnnouncementContent = clsAnnouncement.Richtext;
+            }
+            catch (Exception ex)
+            {
+                strMessage = Global.CompriseLoadErrorMessage(_stringLocalizer, ex);
+            }
         }
     }
 }

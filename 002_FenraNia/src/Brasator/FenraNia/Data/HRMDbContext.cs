@@ -1,0 +1,84 @@
+using Microsoft.EntityFrameworkCore;
+
+namespace Brasator.FenraNia.Data
+{
+    /// <summary>
+    /// The one EF Core context over the application's database. Each DbSet is named as its table.
+    /// </summary>
+    public class HRMDbContext : DbContext
+    {
+        public HRMDbContext(DbContextOptions<HRMDbContext> options) : base(options)
+        {
+        }
+
+        public DbSet<announcement> announcements { get; set; }
+        public DbSet<uxdepartmentrole> uxdepartmentroles { get; set; }
+        public DbSet<uxregister> uxregisters { get; set; }
+        public DbSet<user> users { get; set; }
+        public DbSet<department> departments { get; set; }
+
+        protected override void OnModelCreating(ModelBuilder modelBuilder)
+        {
+            // The pages compare the id as text; the table numbers it.
+            modelBuilder.Entity<announcement>().Property(x => x.AnnouncementId).HasConversion<long>().ValueGeneratedNever();
+        }
+    }
+
+    public static class QueryableExtensions
+    {
+        /// <summary>Runs the query: the rows it gives are tracked, so SaveChanges keeps what is changed on them.</summary>
+        public static List<T> Execute<T>(this IQueryable<T> query)
+        {
+            return query.ToList();
+        }
+    }
+
+    /// <summary>An announcement to one user ("U") or department ("D"); Readers lists the ids of the users who read it.</summary>
+    public class announcement
+    {
+        [System.ComponentModel.DataAnnotations.Key]
+        public string AnnouncementId { get; set; }
+        public string ToId { get; set; }
+        public string ToTypeCode { get; set; }
+        public bool Important { get; set; }
+        public string Subject { get; set; }
+        public DateTime BeginDate { get; set; }
+        public DateTime EndDate { get; set; }
+        public string Richtext { get; set; }
+        public string Content { get; set; }
+        public string DepartmentId { get; set; }
+        public string Readers { get; set; }
+        public string Attachment { get; set; }
+        public string PublisherId { get; set; }
+        public DateTime CreateTime { get; set; }
+        public long Views { get; set; }
+    }
+
+    public class uxdepartmentrole
+    {
+        public long Id { get; set; }
+        public string UserId { get; set; }
+        public int RoleId { get; set; }
+    }
+
+    public class uxregister
+    {
+        public long Id { get; set; }
+        public string UserId { get; set; }
+        public string DepartmentId { get; set; }
+        public int EmployeeRoleId { get; set; }
+        public string EmployeeTypeCode { get; set; }
+    }
+
+    public class user
+    {
+        public string UserId { get; set; }
+        public string Name { get; set; }
+    }
+
+    public class department
+    {
+        public string DepartmentId { get; set; }
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,4 @@
+// Namespaces that the pages import and use nothing from.
+namespace FenraNia.Tables { }
+namespace FenraNia.Base { }
+namespace Microsoft.FluentUI.AspNetCore.Components { }
