@@ -142,14 +142,22 @@ namespace FenraNia.Tests
         }
 
         [Fact]
-        public async Task ReadPostKeepsTheCommentAndDeleteReplyDropsIt()
+        public async Task ReadPostKeepsTheComment()
         {
             long id = await Create("Commented notice");
             HttpClient admin = await web.SignIn("admin", "admin123");
             string html = await (await WebFactory.PostForm(admin, "/office/mgmt/ancmt/read?id=" + id, new() { ["strContent"] = "First comment" })).Content.ReadAsStringAsync();
+            Assert.Contains("<td>Administrator</td>", html);
             Assert.Contains("First comment", html);
-            object replyId = SqlDb.Scalar("SELECT Id FROM announcement_comments WHERE AnnouncementId = @0 AND UserId = '1'", id);
-            HttpResponseMessage response = await admin.GetAsync("/office/mgmt/ancmt/read?handler=DeleteReply&id=" + id + "&reply_id=" + replyId);
+            Assert.Equal("First comment", SqlDb.Scalar("SELECT Content FROM announcement_comments WHERE AnnouncementId = @0 AND UserId = '1'", id));
+        }
+
+        [Fact]
+        public async Task DeleteReplyDropsTheCommentAndGoesBackToRead()
+        {
+            long id = await Create("Answered notice");
+            object replyId = SqlDb.Scalar("INSERT INTO announcement_comments (AnnouncementId, UserId, Content, CreateTime) VALUES (@0, '2', 'Reply', NOW()); SELECT LAST_INSERT_ID()", id);
+            HttpResponseMessage response = await (await web.SignIn("admin", "admin123")).GetAsync("/office/mgmt/ancmt/read?handler=DeleteReply&id=" + id + "&reply_id=" + replyId);
             Assert.Equal("read?id=" + id, response.Headers.Location.ToString());
             Assert.Equal(0L, SqlDb.Scalar("SELECT COUNT(*) FROM announcement_comments WHERE AnnouncementId = @0", id));
         }
