@@ -2,4 +2,5 @@
 namespace FenraNia.Tables { }
 namespace FenraNia.Movement { }
 namespace FenraNia.Web { }
+namespace FenraNia.Base { }
 namespace Microsoft.FluentUI.AspNetCore.Components { }

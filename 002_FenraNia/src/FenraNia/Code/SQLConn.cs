@@ -16,5 +16,11 @@ namespace FenraNia.Code
         {
             return SqlDb.Query(sql);
         }
+
+        /// <summary>An application value from the settings, "" when it is not set.</summary>
+        public static string GetValue(string strKey)
+        {
+            return ConfigService.GetConfig(strKey);
+        }
     }
 }

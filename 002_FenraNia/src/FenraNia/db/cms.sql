@@ -58,12 +58,5 @@ CREATE TABLE cmsViewRecord (
     ViewTime DATETIME NULL
 );
 
--- The employee register (uxregisters, as office/mgmt/ancmt keeps it), as events/query reads it: an employee is addressed by his user id.
-CREATE TABLE IF NOT EXISTS uxregisters (
-    Id BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
-    UserId VARCHAR(20) NOT NULL,
-    DepartmentId VARCHAR(20) NOT NULL,
-    EmployeeRoleId INT NOT NULL,
-    EmployeeTypeCode VARCHAR(10) NOT NULL
-);
+-- The employee register (uxregisters, db/ancmt.sql) as events/query reads it: an employee is addressed by his user id.
 CREATE VIEW uxregister AS SELECT UserId AS toId, UserId AS userId FROM uxregisters;
