@@ -1,2 +1,7 @@
-// Namespaces that pages import and use nothing from.
+// Namespaces that the pages import and use nothing from.
+namespace FenraNia.Tables { }
+namespace FenraNia.Movement { }
+namespace FenraNia.Web { }
+namespace FenraNia.Base { }
+namespace Microsoft.FluentUI.AspNetCore.Components { }
 namespace FenraNia.Email { }
