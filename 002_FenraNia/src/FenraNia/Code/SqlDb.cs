@@ -14,7 +14,7 @@ namespace FenraNia.Code
         public static MySqlConnection Open()
         {
             // Open runs keep the zero date as their end time: it is read as DateTime.MinValue.
-            MySqlConnection conn = new MySqlConnection(ConnectionString + ";ConvertZeroDateTime=true");
+            MySqlConnection conn = new MySqlConnection(ConnectionString.TrimEnd(';') + ";ConvertZeroDateTime=true");
             conn.Open();
             return conn;
         }
