@@ -1,4 +1,7 @@
+using System.Net;
 using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using MySqlConnector;
@@ -26,6 +29,21 @@ namespace FenraNia.Tests
         {
             builder.UseSetting("ConnectionStrings:Default", MariaDb + "Database=" + Database);
             builder.UseSetting("RootPath", RootPath);
+            builder.ConfigureServices(services => services.AddTransient<IStartupFilter, LoopbackClient>());
+        }
+
+        /// <summary>The test server's requests have no remote address; a browser's on this machine has the loopback one.</summary>
+        class LoopbackClient : IStartupFilter
+        {
+            public Action<IApplicationBuilder> Configure(Action<IApplicationBuilder> next) => app =>
+            {
+                app.Use((context, nextMiddleware) =>
+                {
+                    context.Connection.RemoteIpAddress ??= IPAddress.Loopback;
+                    return nextMiddleware(context);
+                });
+                next(app);
+            };
         }
 
         public HttpClient Anonymous() => CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });

@@ -53,14 +53,14 @@ CREATE VIEW art AS
         art_other_subview3_title, art_other_subview3_fields, art_other_subview3_fields_url
     FROM flow_type;
 
--- Step definitions of a flow.
+-- Step definitions of a flow (run_id NULL); a row with a run_id belongs to that run.
 CREATE TABLE flow_process (
     ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
     FLOW_ID INT NOT NULL,
     PRCS_ID INT NOT NULL,
     PRCS_NAME NVARCHAR(200) NOT NULL,
     PARENT_PRCS INT NOT NULL DEFAULT 0,
-    run_id BIGINT NOT NULL DEFAULT 0,
+    run_id BIGINT,
     flow_run_func NVARCHAR(200) NOT NULL DEFAULT '',
     function_id INT NOT NULL DEFAULT 0
 );

@@ -26,7 +26,6 @@ using Brasator.CloudStorageBase;
 using Brasator.Code;
 using Brasator.Dao;
 using Brasator.Data;
-using Brasator.DataColumn;
 using Brasator.DataDictionary;
 using Brasator.Dept;
 using Brasator.Entities;

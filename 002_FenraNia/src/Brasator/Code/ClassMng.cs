@@ -1,0 +1,90 @@
+using System.Data;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.RazorPages;
+using FenraNia.Code;
+
+namespace Brasator.Code
+{
+    /// <summary>
+    /// The flow pages' manager (flow/query, flow/recover, flow/serverless, flow/type): the page sets its paths and the
+    /// signed-in account, then InitDataBaseData; its SQL goes through SqlDb. A where clause is a run of " AND ..." terms.
+    /// </summary>
+    public class ClassMng
+    {
+        public string strWebRootPath;
+        public string strContentRootPath;
+        public string strConnectionString;
+        public string strSiteDataFolder;
+        public string strBaseRemoteIP;
+        public string strBaseRemoteHost;
+        public string strUrlRoot;
+        public string strLoginAcctionName;
+        public string strFlowRootPath;
+        public string strFlowPhpExec;
+        public string strPhpIni;
+        public string strMoreWebConfigPath;
+        public string LogOnUserLoginName;
+        private DataRow rowLoginUser;
+
+        /// <summary>Loads the signed-in account's user row (none when the page set no account).</summary>
+        public void InitDataBaseData()
+        {
+            DataTable dtbUser = SqlDb.Query("SELECT UserId, IsAdmin FROM users WHERE Account = @0", strLoginAcctionName ?? LogOnUserLoginName ?? "");
+            rowLoginUser = dtbUser.Rows.Count > 0 ? dtbUser.Rows[0] : null;
+        }
+
+        public int ExecuteSql(string strSql) => SqlDb.Execute(strSql);
+
+        public DataTable GetDataTable(string strSql) => SqlDb.Query(strSql);
+
+        /// <summary>The users who hold one of the roles, a comma list of role numbers.</summary>
+        public DataTable GetRoleDataListByRoleNo(string strRoleNo) =>
+            SqlDb.Query("SELECT UserId, Name, RoleId FROM users WHERE FIND_IN_SET(RoleId, @0)", strRoleNo);
+
+        public DateTime GetMonthFirstDay(DateTime dt) => new DateTime(dt.Year, dt.Month, 1);
+
+        public long GetDays(int year, int month) => DateTime.DaysInMonth(year, month);
+
+        /// <summary>The term that keeps the rows whose column holds a value.</summary>
+        public string GetWhereLocaleSqlExpress(string strColumn, string strTable = null) =>
+            " AND " + (strTable == null ? "" : strTable + ".") + strColumn + " IS NOT NULL";
+
+        /// <summary>The column, an empty text where it is null, LIKE the given literal.</summary>
+        public string strCheckEmptyLikeContent(string strColumn, string strLike) => "COALESCE(" + strColumn + ",'') LIKE " + strLike;
+
+        public long GetTableRecordCount(string strTable, string strWhere) =>
+            Convert.ToInt64(SqlDb.Scalar("select count(*) from " + strTable + " where 1=1 " + strWhere));
+
+        /// <summary>The page (from 1) of size rows.</summary>
+        public DataTable GetTablePagerData(string strFields, string strTable, string strWhere, string strOrder, string strPage, string strSize)
+        {
+            long lngSize = long.TryParse(strSize, out long size) && size > 0 ? size : 1;
+            long lngPage = long.TryParse(strPage, out long page) && page > 0 ? page : 1;
+            return SqlDb.Query("select " + strFields + " from " + strTable + " where 1=1 " + strWhere + " " + strOrder + " limit @0 offset @1",
+                lngSize, (lngPage - 1) * lngSize);
+        }
+
+        /// <summary>The delete link of a run, for the administrator and for the user who began it; otherwise nothing.</summary>
+        public string DisplayFlowDeleteCheck(long runId, string beginUser, int status, PageModel page)
+        {
+            if (rowLoginUser == null || !(Convert.ToBoolean(rowLoginUser["IsAdmin"]) || rowLoginUser["UserId"].ToString() == beginUser))
+                return "";
+            return "<a href=\"" + page.Url.Page("/flow/query/delete", new { run_id = runId }) + "\">Delete</a>";
+        }
+    }
+
+    public class big5
+    {
+    }
+
+    /// <summary>The text helper of the flow pages.</summary>
+    public class big5Count
+    {
+        /// <summary>The entries of the JSON file, none when there is no such file.</summary>
+        public List<big5> LoadData(string strFile) =>
+            File.Exists(strFile) ? System.Text.Json.JsonSerializer.Deserialize<List<big5>>(File.ReadAllText(strFile)) : new List<big5>();
+
+        /// <summary>The text as it may stand inside a quoted SQL literal.</summary>
+        public string VarCheckStr(string strText, string strCharset) => (strText ?? "").Replace("\\", "\\\\").Replace("'", "''");
+    }
+}
