@@ -91,6 +91,12 @@ namespace FenraNia.Code
             return CompriseMessage(localizer["Could not load page."], localizer["Please contact system administrator for assistant."]);
         }
 
+        /// <summary>The site's value of data: for var_db_schema, the name of the database.</summary>
+        public string GetData(StdData data)
+        {
+            return new MySqlConnector.MySqlConnectionStringBuilder(SqlDb.ConnectionString).Database;
+        }
+
         /// <summary>Links to the pages of a list, at most intMaxLinks of them around the current page.</summary>
         public static string MakePagination(string strPath, int intPage, int intPageSize, int intMaxLinks, long intTotal, string strTag, string strWidth, string strQuery, int intStyle)
         {

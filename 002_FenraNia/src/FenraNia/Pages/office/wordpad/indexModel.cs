@@ -66,7 +66,7 @@ namespace FenraNia.Pages.office.wordpad
                         if (!string.IsNullOrEmpty(strSavedSearch))
                         {
                             //redirect to query page and add query arguments (if have any)
-                            WebHelper.abrk(HttpContext, "/office/wordpad" + strSavedSearch);
+                            WebHelper.abrk(HttpContext, "/office/wordpad?search=" + HttpUtility.UrlEncode(strSavedSearch));
                         }
                         else
                         {
@@ -78,7 +78,7 @@ namespace FenraNia.Pages.office.wordpad
                 }
             }
 
-            string strSubject = strWordSubject; //get subject of title from textbox
+            string strSubject = strSearch; //get subject of title from textbox
             if (strSubject == null)
             {
                 strSubject = "";
@@ -161,7 +161,7 @@ namespace FenraNia.Pages.office.wordpad
             WebCore.obatWrite = true;
 
             //execute SP
-            WebCore.obatExecuteSP("spOaWord000007Act","");
+            WebCore.obatExecuteSP("spOaWord000007Act", "add", 0, strSubject, strContent);
 
             //get return string
             string strReturn = "0";
@@ -198,7 +198,7 @@ namespace FenraNia.Pages.office.wordpad
             WebCore.obatWrite = true;
 
             //execute SP
-            WebCore.obatExecuteSP("spOaWord000007Act","");
+            WebCore.obatExecuteSP("spOaWord000007Act", "update", intWordId, strSubject, strContent);
 
             //get return string
             string strReturn = "0";
@@ -224,7 +224,7 @@ namespace FenraNia.Pages.office.wordpad
             WebCore.obatWrite = true;
 
             //execute SP
-            WebCore.obatExecuteSP("spOaWord000007Act","");
+            WebCore.obatExecuteSP("spOaWord000007Act", "delete", strWordIdArg, "", "");
 
             //end write transation
             //restore write transaction
@@ -245,7 +245,7 @@ namespace FenraNia.Pages.office.wordpad
             WebCore.obatWrite = true;
 
             //execute SP
-            WebCore.obatExecuteSP("spOaWord000007Act","");
+            WebCore.obatExecuteSP("spOaWord000007Act", "clone", strWordIdArg, "", "");
 
             //end write transation
             //restore write transaction

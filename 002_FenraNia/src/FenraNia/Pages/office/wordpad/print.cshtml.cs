@@ -50,7 +50,13 @@ public class printModel : PageModel {
         _httpClientFactory = httpClientFactory;
     }
 
-    public void OnGet() { }
+    public void OnGet() { this.LoadDocument(); }
+
+    //读取文档（内容以 HTML 编码保存）
+    private void LoadDocument() {
+        this.strTitle = Convert.ToString(SqlDb.Scalar("SELECT OaSubject FROM OaWord WHERE OaId = @0", this.intWordId));
+        this.strWordContent = System.Net.WebUtility.HtmlDecode(Convert.ToString(SqlDb.Scalar("SELECT OaContent FROM OaWord WHERE OaId = @0", this.intWordId)));
+    }
 
     public ActionResult OnGetPdf() {
         this._tokenJson = "{\"id\":" + this.intWordId.ToString() + "}";
@@ -61,6 +67,7 @@ public class printModel : PageModel {
 
             return this.Page();
         }
+        this.LoadDocument();
         var rootDirectory = PaiUrlHelper.ContentRoot; //部分内容 
         var uri = PaiUrlHelper.GetHostURL(); //部分样式文件路径
         var htmlCode = "<html><head>";
@@ -132,6 +139,7 @@ public class printModel : PageModel {
 
             return this.Page();
         }
+        this.LoadDocument();
         var rootDirectory = PaiUrlHelper.ContentRoot; //部分内容 
         var uri = PaiUrlHelper.GetHostURL(); //部分样式文件路径
         var htmlCode = "<html><head>";
@@ -199,7 +207,7 @@ public class printModel : PageModel {
                       strSchemaDatabase = glo.GetData(StdData.var_db_schema),
                       strUserNumber = this._userNumber.ToString()
                   };
-        var strChange = ooo.strSchemaDatabase + "/Attachments/" + this.intWordId + "_html.docx";
+        var strChange = rootDirectory + "/Attachments/" + this.intWordId + "_html.docx";
         //删除文件
         FileHelper.WriteFile(strChange, "");
         MemoryStream ms = new();

@@ -30,5 +30,11 @@ public class queryModel : PageModel {
 
     public void OnGet() { }
 
-    public void OnPost() { }
+    public void OnPost() {
+        this._sql = "SELECT OaId, OaSubject FROM OaWord WHERE OaSubject LIKE @0 ORDER BY OaSubject, OaId";
+        this.dtbWord = SqlDb.Query(this._sql, "%" + (this.strWordSubject ?? "") + "%");
+        this.TotalItems = this.dtbWord.Rows.Count;
+        this.isPost = true;
+        this.strMessage = this.TotalItems == 0 ? _stringLocalizer["No document was found."] : "";
+    }
 }
