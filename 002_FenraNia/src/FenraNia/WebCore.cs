@@ -2,7 +2,7 @@ using System.Data;
 
 namespace FenraNia
 {
-    /// <summary>Data access and settings of the office pages, handed on to SqlDb and the app's configuration.</summary>
+    /// <summary>Data access and settings of the office pages, handed on to SqlDb and ConfigService.</summary>
     public static class WebCore
     {
         /// <summary>Set by the pages while they read or write.</summary>
@@ -24,10 +24,10 @@ namespace FenraNia
             Context.Items["obatTable000002"] = SqlDb.Query("CALL " + strProcedure + "(" + string.Join(", ", args.Select((arg, i) => "@" + i)) + ")", args);
         }
 
-        /// <summary>The setting key of the app's configuration (appsettings.json), or null.</summary>
+        /// <summary>The setting key of appsettings.json, "" when it is not set.</summary>
         public static string abaqa(string key)
         {
-            return Context.RequestServices.GetRequiredService<IConfiguration>()[key];
+            return ConfigService.GetConfig(key);
         }
     }
 }
