@@ -1,49 +1,75 @@
 using System.Data;
+using System.Data.Common;
 using MySqlConnector;
 
 namespace FenraNia.Code
 {
     /// <summary>
     /// The one data-access class: every facade that the pages call hands on to it.
-    /// Plain values in args are bound in order to @0, @1, ...
+    /// Plain values in args are bound in order to @0, @1, ...; a DbParameter in args is bound by its own name.
+    /// Statements join the transaction that BeginTransaction opened in this flow of work, until Commit or Rollback.
     /// </summary>
     public static class SqlDb
     {
         public static string ConnectionString;
+        static readonly AsyncLocal<MySqlTransaction> transaction = new AsyncLocal<MySqlTransaction>();
 
         public static MySqlConnection Open()
         {
-            MySqlConnection conn = new MySqlConnection(ConnectionString);
+            MySqlConnection conn = new MySqlConnection(new MySqlConnectionStringBuilder(ConnectionString) { AllowUserVariables = true }.ConnectionString);
             conn.Open();
             return conn;
         }
 
-        static MySqlCommand Command(MySqlConnection conn, string sql, object[] args)
+        public static void BeginTransaction()
         {
-            MySqlCommand cmd = new MySqlCommand(TSql.Rewrite(sql), conn);
+            transaction.Value = Open().BeginTransaction();
+        }
+
+        /// <summary>Ends the open transaction, keeping its changes or not; nothing when there is none.</summary>
+        public static void EndTransaction(bool commit)
+        {
+            MySqlTransaction open = transaction.Value;
+            transaction.Value = null;
+            if (open == null)
+                return;
+            MySqlConnection conn = open.Connection;
+            if (commit)
+                open.Commit();
+            conn.Dispose();
+        }
+
+        static T Run<T>(string sql, object[] args, Func<MySqlCommand, T> run)
+        {
+            MySqlTransaction open = transaction.Value;
+            using MySqlConnection own = open == null ? Open() : null;
+            MySqlCommand cmd = new MySqlCommand(TSql.Rewrite(sql), open?.Connection ?? own, open);
             for (int i = 0; i < args.Length; i++)
-                cmd.Parameters.AddWithValue("@" + i, args[i] ?? DBNull.Value);
-            return cmd;
+                if (args[i] is DbParameter parameter)
+                    cmd.Parameters.AddWithValue(parameter.ParameterName, parameter.Value ?? DBNull.Value);
+                else
+                    cmd.Parameters.AddWithValue("@" + i, args[i] ?? DBNull.Value);
+            return run(cmd);
         }
 
         public static DataTable Query(string sql, params object[] args)
         {
-            using MySqlConnection conn = Open();
-            DataTable table = new DataTable();
-            new MySqlDataAdapter(Command(conn, sql, args)).Fill(table);
-            return table;
+            return Run(sql, args, cmd =>
+            {
+                DataTable table = new DataTable();
+                new MySqlDataAdapter(cmd).Fill(table);
+                return table;
+            });
         }
 
         public static object Scalar(string sql, params object[] args)
         {
-            using MySqlConnection conn = Open();
-            return Command(conn, sql, args).ExecuteScalar();
+            return Run(sql, args, cmd => cmd.ExecuteScalar());
         }
 
         public static int Execute(string sql, params object[] args)
         {
-            using MySqlConnection conn = Open();
-            return Command(conn, sql, args).ExecuteNonQuery();
+            return Run(sql, args, cmd => cmd.ExecuteNonQuery());
         }
 
         /// <summary>

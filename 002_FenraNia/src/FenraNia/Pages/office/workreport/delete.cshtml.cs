@@ -22,6 +22,15 @@ namespace FenraNia.Pages.office.workreport
         public long CurrentPage { get; set; }
         public void OnGet()
         {
+            LibCommon pubCls = new LibCommon(HttpContext);
+            List<SqlParameter> _sqlParas = new List<SqlParameter>
+            {
+                new SqlParameter("@record_id", intReportId),
+                new SqlParameter("@user_id", Convert.ToInt64(HttpContext.User.FindFirst(ClaimTypes.Sid).Value))
+            };
+            pubCls.ExecuteSqlNoReturn("update OaSocial set OaDeleteFromFlag='1' where OaId=@record_id and OaFromUser=@user_id", ref _sqlParas);
+            pubCls.ExecuteSqlNoReturn("update OaSocial set OaDeleteToFlag='1' where OaId=@record_id and OaToUser=@user_id", ref _sqlParas);
+            Response.Redirect("/office/workreport?pager=" + CurrentPage);
         }
     }
 }

@@ -31,7 +31,7 @@ namespace FenraNia.Pages.office.workreport
 
             }
         }
-        public int PageSize = int.Parse(ConfigurationManager.AppSettings["PageCount"]);   //这个属性用来表示每一页的个数即每个页码显示的数量 
+        public int PageSize = int.Parse(System.Configuration.ConfigurationManager.AppSettings["PageCount"]);   //这个属性用来表示每一页的个数即每个页码显示的数量 
         public string strPager = "";  //这个变量用来接收最终跳转页的路径
         public DataTable dtbReport;
         public string strMessage;

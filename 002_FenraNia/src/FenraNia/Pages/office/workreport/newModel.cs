@@ -57,6 +57,16 @@ namespace FenraNia.Pages.office.workreport
         /* get memory */
         public void OnGet()
         {
+            listReportType = new List<SelectListItem>
+            {
+                new SelectListItem(_stringLocalizer["Daily report"], WebHelper.msabk2),
+                new SelectListItem(_stringLocalizer["Weekly report"], WebHelper.msabk3),
+                new SelectListItem(_stringLocalizer["Monthly report"], WebHelper.msabk4),
+                new SelectListItem(_stringLocalizer["Yearly report"], WebHelper.msabk5)
+            };
+            intMaxFileSize = Global.digFileSize * 1024 * Global.int1024;
+            strAttachMaxSize = Global.digFileSize + " MB";
+            strTempGuid = Guid.NewGuid().ToString();
         }
 
         /* post memory */
@@ -70,8 +80,8 @@ namespace FenraNia.Pages.office.workreport
 
             //select employee data
             strEmployee = WebCore.OaSelectComma(isPooled, strConnection, strDatabase,
-                                                "OaUserID",
                                                 "OaEmployee",
+                                                "OaUserID",
                                                 "convert(varchar(30),OaUserID)='" + strUserId + "'",
                                                 ",");
             if (strEmployee == "")
@@ -236,10 +246,10 @@ namespace FenraNia.Pages.office.workreport
                     WebCore.obatExecuteNonQuery(isPooled, strConnection, strDatabase,
                                             "update AA set AA.ColumnKey = OA.OaId from OaSocial OA inner join OaFile AA on AA.AIOaGuid = @tempguid where OA.OaId = @oaid and convert(varchar(30),AIOaGuid) = @tempguid;" +
                                             "update OaSocial set OaCaption = Convert(varchar(max), OaCaption) + '[" +
-                                                    "file:' + OaTitle + ';" +
+                                                    "file:' + OaFile.OaTitle + ';" +
                                                         "size:' + Convert(Varchar(30), OaMemo1) + ';" +
-                                                        "rfid:' + Convert(Varchar(30), OaId) + ';" +
-                                                        "face1:' + '" + strUserId.PadLeft(8, '0') + "';" +
+                                                        "rfid:' + Convert(Varchar(30), OaFile.OaId) + ';" +
+                                                        "face1:' + '" + strUserId.PadLeft(8, '0') + ";" +
                                                         "face2:' + OaFrameId + '|]'" +
                                                         "from OaFile where AIOaGuid = @tempguid and OaSocial.OaId = @oaid;",
                                             tempGuid, Convert.ToDecimal(strSocialId));

@@ -198,11 +198,11 @@ namespace FenraNia.Pages.office.workreport
             }
             if (strBegin != "")
             {
-                strWhere = strWhere + "and datediff(day,OKDate,'" + strBegin + "')<=0 ";
+                strWhere = strWhere + "and cast(OKDate as date)>='" + strBegin + "' ";
             }
             if (strEnd != "")
             {
-                strWhere = strWhere + "and datediff(day,OKDate,'" + strEnd + "')>=0 ";
+                strWhere = strWhere + "and cast(OKDate as date)<='" + strEnd + "' ";
             }
             if (strFromId != "")
             {
@@ -245,7 +245,7 @@ select  TotalCount,
         OKReadFlag,
         OKImage 
   from HelpA000026 (@P1, @P2, @P3, @P4, @P5)  order by OKDate Desc;",
-"," + intBox + "," + WebHelper.msabk2 + "," + strWhere + "',0,0");
+"," + intBox + "," + WebHelper.msabk2 + "," + strWhere + ",0,0");
                 }
                 else
                 {
@@ -273,7 +273,7 @@ select  TotalCount,
         OKReadFlag,
         OKImage 
   from HelpA000026 (@P1, @P2, @P3, @P4, @P5)  order by OKDate Desc;",
- "," + intBox + "," + WebHelper.msabk2 + "," + strWhere + intReadState + ",0");
+ "," + intBox + "," + WebHelper.msabk2 + "," + strWhere + "," + intReadState + ",0");
                 }
             }
             else
@@ -301,7 +301,7 @@ select  TotalCount,
         OKFileMemo,
         OKReadFlag,
         OKImage   from HelpA000026 (@P1, @P2, @P3, @P4, @P5)  order by OKDate Desc;",
-                  "," + intBox + "," + WebHelper.msabk2 + "," + strWhere + "',0,0");
+                  "," + intBox + "," + WebHelper.msabk2 + "," + strWhere + ",0,0");
             }
 
             //結束transaction

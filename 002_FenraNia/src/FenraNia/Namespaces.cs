@@ -1,0 +1,5 @@
+// Namespaces that the code imports and uses nothing from.
+namespace Amazon.S3 { }
+namespace Amazon.S3.Model { }
+namespace Azure.Storage.Blobs { }
+namespace Azure.Storage.Blobs.Specialized { }
