@@ -1,20 +1,30 @@
 using System.ComponentModel;
-using System.Reflection;
 using Microsoft.Extensions.Localization;
 
 namespace CoreNet.Service
 {
     public static class LibEnumHelper
     {
-        /// <summary>The settings that ReturnCloudConfig reads, each by its description (its name when it has none).</summary>
-        public enum CloudConfig { OSSSLEEPY, INSTANTMESSAGING }
-
-        public static string GetEnumDescription(Enum value)
+        /// <summary>The keys of the settings in system_config.</summary>
+        public enum CloudConfig
         {
-            return value.GetType().GetField(value.ToString()).GetCustomAttribute<DescriptionAttribute>()?.Description ?? value.ToString();
+            COPYRIGHTBY, LOGINTITLE, LOGINTOP, LOGINHELLO, LOGINBOTTOM, WEBTITLE, BROWSERTITLE, LOGOIMG, PWASHORTNAME, ICPNUMBER, ICPPUBLICSECURITY, LOGINWALLPAPER,
+            HOMELAYOUT, TOPBARABOUT, MENUWIDTH, ONLINENUMBER, DEPTLISTWIDTH, HEIGHT, WIDTH,
+            ESIGNCOLOR, ESIGNREALCOLOR, ESIGNTIPSIZE, ESIGNHEIGHT, OSSSLEEPY, INSTANTMESSAGING
         }
 
-        /// <summary>The text of key, as a plain string.</summary>
+        public enum JsonTransmit { UPLOAD }
+
+        /// <summary>The [Description] of the value, else its name.</summary>
+        public static string GetEnumDescription(Enum value)
+        {
+            DescriptionAttribute description = (DescriptionAttribute)Attribute.GetCustomAttribute(value.GetType().GetField(value.ToString()), typeof(DescriptionAttribute));
+            return description?.Description ?? value.ToString();
+        }
+    }
+
+    public static class LocalizerExtensions
+    {
         public static string GetEnString(this IStringLocalizer localizer, string key)
         {
             return localizer[key].Value;
