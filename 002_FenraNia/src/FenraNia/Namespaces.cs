@@ -1,4 +1,9 @@
 // Namespaces that the code imports and uses nothing from.
+namespace FenraNia.Tables { }
+namespace FenraNia.Movement { }
+namespace FenraNia.Web { }
+namespace FenraNia.Base { }
+namespace Microsoft.FluentUI.AspNetCore.Components { }
 namespace Amazon.S3 { }
 namespace Amazon.S3.Model { }
 namespace Azure.Storage.Blobs { }

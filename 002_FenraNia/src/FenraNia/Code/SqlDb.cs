@@ -7,7 +7,7 @@ namespace FenraNia.Code
     /// <summary>
     /// The one data-access class: every facade that the pages call hands on to it.
     /// Plain values in args are bound in order to @0, @1, ...; a DbParameter in args is bound by its own name.
-    /// Statements join the transaction that BeginTransaction opened in this flow of work, until Commit or Rollback.
+    /// Statements join the transaction that BeginTransaction opened in this flow of work, until EndTransaction.
     /// </summary>
     public static class SqlDb
     {
