@@ -1,6 +1,6 @@
 using System.Data;
-using System.Text.RegularExpressions;
 using Microsoft.Data.SqlClient;
+using MySqlConnector;
 
 namespace CoreNet.Service
 {
@@ -79,17 +79,47 @@ namespace CoreNet.Service
                 File.Delete(path);
         }
 
-        public void ExecuteSqlNoReturn(string sql, ref List<SqlParameter> parameters)
+        public DataTable SqlQuery(string sql, ref List<SqlParameter> parameters)
         {
-            SqlDb.Execute(Positional(sql, parameters), parameters.Select(p => p.Value).ToArray());
+            return SqlDb.Query(sql, parameters.ToArray());
         }
 
-        /// <summary>The sql with each named parameter replaced by its position (@0, @1, ...), as SqlDb binds them.</summary>
-        static string Positional(string sql, List<SqlParameter> parameters)
+        public T SqlScalar<T>(string sql, ref List<SqlParameter> parameters)
         {
-            foreach (SqlParameter parameter in parameters.OrderByDescending(p => p.ParameterName.Length))
-                sql = Regex.Replace(sql, Regex.Escape(parameter.ParameterName) + @"\b", "@" + parameters.IndexOf(parameter));
-            return sql;
+            return (T)Convert.ChangeType(SqlDb.Scalar(sql, parameters.ToArray()), typeof(T));
+        }
+
+        public void ExecuteSqlNoReturn(string sql, ref List<SqlParameter> parameters)
+        {
+            SqlDb.Execute(sql, parameters.ToArray());
+        }
+
+        /// <summary>The ORDER BY clause of column in direction ("asc"/"desc").</summary>
+        public string OrderbyString(string type, string column, string direction, string column2, string direction2, string column3)
+        {
+            return "order by " + column + " " + direction;
+        }
+
+        public string CurrentDBName()
+        {
+            return new MySqlConnectionStringBuilder(SqlDb.ConnectionString).Database;
+        }
+
+        public string GetWebRootPath()
+        {
+            return Global.RootPath;
+        }
+
+        /// <summary>As LoadDataDynamicIntoJson, in the database named.</summary>
+        public string LoadStringDynamic(string database, string moduleId, string id, string sql)
+        {
+            return LoadDataDynamicIntoJson(moduleId, id, sql);
+        }
+
+        /// <summary>The setting stored under key.</summary>
+        public string CheckString(string key)
+        {
+            return ReturnCloudConfig(key, null);
         }
 
         /// <summary>length random characters: letters for "L", else letters and digits.</summary>
