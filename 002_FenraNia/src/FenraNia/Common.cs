@@ -30,6 +30,22 @@ namespace FenraNia
             return blShowText && strLinks != "" ? strText + " " + strLinks : strLinks;
         }
 
+        public static string SetNullToEmpty(object objValue)
+        {
+            return objValue == null || objValue == DBNull.Value ? "" : objValue.ToString();
+        }
+
+        /// <summary>The value as a number, 0 when it is empty or no number.</summary>
+        public static int SetObjToInt(object objValue)
+        {
+            return int.TryParse(SetNullToEmpty(objValue), out int intValue) ? intValue : 0;
+        }
+
+        public static string SetDateTimeToString(object objValue)
+        {
+            return Convert.ToDateTime(objValue).ToString("yyyy-MM-dd HH:mm:ss");
+        }
+
         /// <summary>Keeps the posted files in the attachment folder strGuid.</summary>
         public static async Task SaveAttachmentsFromFormAsync(IFormFileCollection files, string strGuid)
         {

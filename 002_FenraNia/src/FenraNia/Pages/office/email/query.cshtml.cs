@@ -97,7 +97,7 @@ namespace FenraNia.Pages.office.email
             }
             if (!Common.SetNullToEmpty(ToId).Equals(""))
             {                
-                strWhere += $" AND a.subject like {$"N'%{DbExpression.DbEncodeSqlString(ToId)}%'"} ";
+                strWhere += $" AND a.to_id = N'{DbExpression.DbEncodeSqlString(ToId)}' ";
             }
             if (!Common.SetNullToEmpty(strSubject).Equals(""))
             {

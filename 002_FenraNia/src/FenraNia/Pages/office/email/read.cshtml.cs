@@ -125,10 +125,10 @@ namespace FenraNia.Pages.office.email
                     strReadFlag = Common.SetNullToEmpty(dr["readflag"]);
                     if (!longToId.Equals(1000000000L))
                     {
-                        if (!strReadFlag.Equals("1"))
+                        if (!strReadFlag.Equals("0"))
                         {
                             // 将邮件设置为已读
-                            SQLHelper.ExecuteSqlTran("update sys_email_inbox set readflag='1',readtime=getdate() where id=" + intEmailId);
+                            SQLHelper.ExecuteSqlTran("update sys_email_inbox set readflag='0',readtime=getdate() where id=" + intEmailId);
                         }
                     }
                 }

@@ -1,0 +1,2 @@
+// Namespaces that the pages import and use nothing from.
+namespace Brasator.FenraNia.Resources { }
