@@ -1,2 +1,5 @@
 // Namespaces that the pages import and use nothing from.
 namespace Brasator.FenraNia.Resources { }
+namespace FenraNia.Tables { }
+namespace FenraNia.Base { }
+namespace Microsoft.FluentUI.AspNetCore.Components { }
