@@ -1,3 +1,4 @@
+using System.Data;
 using Brasator.FenraNia.Data;
 using Microsoft.EntityFrameworkCore;
 
@@ -9,6 +10,11 @@ namespace FenraNia.Code
         public static DbContextOptions<HRMDbContext> HRMDbContext()
         {
             return new DbContextOptionsBuilder<HRMDbContext>().UseMySql(SqlDb.ConnectionString, new MariaDbServerVersion(new Version(10, 11))).Options;
+        }
+
+        public static DataTable GetDataTable(string sql)
+        {
+            return SqlDb.Query(sql);
         }
 
         /// <summary>An application value from the settings, "" when it is not set.</summary>

@@ -22,5 +22,5 @@ INSERT INTO users (UserId, Account, Password, Name, DepartmentId, RoleId, IsAdmi
     ('1', 'admin', SHA2('admin123', 256), N'Administrator', '1', '1', 1, 'fenrania'),
     ('2', 'user', SHA2('user123', 256), N'Ordinary User', '2', '2', 0, 'fenrania');
 
--- T-SQL's GETDATE(), which the given SQL calls.
-CREATE FUNCTION getdate() RETURNS DATETIME RETURN NOW();
+-- T-SQL's GETDATE(), which the given SQL of several areas calls.
+CREATE FUNCTION IF NOT EXISTS GETDATE() RETURNS DATETIME RETURN NOW();
