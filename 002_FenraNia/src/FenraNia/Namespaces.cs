@@ -1,7 +1,11 @@
-// Namespaces that the pages import and use nothing from.
+// Namespaces that the code imports and uses nothing from.
 namespace Brasator.FenraNia.Resources { }
 namespace FenraNia.Tables { }
 namespace FenraNia.Movement { }
 namespace FenraNia.Web { }
 namespace FenraNia.Base { }
 namespace Microsoft.FluentUI.AspNetCore.Components { }
+namespace Amazon.S3 { }
+namespace Amazon.S3.Model { }
+namespace Azure.Storage.Blobs { }
+namespace Azure.Storage.Blobs.Specialized { }
