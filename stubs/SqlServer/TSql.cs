@@ -28,6 +28,8 @@ namespace FenraNia.Code
             sql = Regex.Replace(sql, @"\bisnull\(", "IFNULL(", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\bconvert\(\s*n?varchar\((?:\d+|max)\)\s*,\s*([^()]+?)\)", "CAST($1 AS CHAR)", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\bcast\(([^()]+?)\s+as\s+n?varchar\)", "CAST($1 AS CHAR)", RegexOptions.IgnoreCase);
+            // Convert(x,AnsiString): x as text
+            sql = Regex.Replace(sql, @"\bconvert\(([^(),]+),\s*AnsiString\s*\)", "CONVERT($1, CHAR)", RegexOptions.IgnoreCase);
             // SELECT ROW_NUMBER() OVER(...) AS n,* : the star must come first
             sql = Regex.Replace(sql, @"\bselect\s+(ROW_NUMBER\(\)\s*OVER\s*\((?:[^()]|\([^()]*\))*\)\s+AS\s+\w+)\s*,\s*\*", "SELECT *, $1", RegexOptions.IgnoreCase);
             sql = RewriteTop(sql);

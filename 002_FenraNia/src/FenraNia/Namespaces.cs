@@ -3,7 +3,6 @@ namespace Brasator.FenraNia.Resources { }
 namespace FenraNia.Tables { }
 namespace FenraNia.Movement { }
 namespace FenraNia.Web { }
-namespace FenraNia.Base { }
 namespace Microsoft.FluentUI.AspNetCore.Components { }
 namespace Amazon.S3 { }
 namespace Amazon.S3.Model { }

@@ -6,7 +6,7 @@ using MySqlConnector;
 namespace FenraNia
 {
     /// <summary>
-    /// Data access of the office pages, handed on to SqlDb. Each statement runs for the signed-in user: the
+    /// Data access and settings of the office pages, handed on to SqlDb and ConfigService. Each statement runs for the signed-in user: the
     /// database's OaLoginUser() gives him to the views. The connection arguments (pooled, connection, database)
     /// name SqlDb's one database, so they are not read.
     /// </summary>
@@ -86,6 +86,18 @@ namespace FenraNia
             where = where == "" ? "" : " WHERE " + where;
             table = Query("SELECT * FROM " + tableName + where + " ORDER BY " + orderBy + " LIMIT @0 OFFSET @1", [pageSize, (Math.Max(page, 1) - 1) * pageSize]);
             return Convert.ToInt64(Query("SELECT COUNT(" + keyColumn + ") FROM " + tableName + where, []).Rows[0][0]);
+        }
+
+        /// <summary>Calls the stored procedure with args bound in order; its rows are kept in the request's Items["obatTable000002"].</summary>
+        public static void obatExecuteSP(string strProcedure, params object[] args)
+        {
+            Global.HttpContextAccessor.HttpContext.Items["obatTable000002"] = Query("CALL " + strProcedure + "(" + string.Join(", ", args.Select((arg, i) => "@" + i)) + ")", args);
+        }
+
+        /// <summary>The setting key of appsettings.json, "" when it is not set.</summary>
+        public static string abaqa(string key)
+        {
+            return ConfigService.GetConfig(key);
         }
 
         /// <summary>The rows of sql with @P1, @P2, ... written as the values of a list that leads each with a comma.</summary>
