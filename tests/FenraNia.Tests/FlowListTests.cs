@@ -159,11 +159,12 @@ namespace FenraNia.Tests
             long id = NewRun(3, Open, null, (1, "2", 2, 4), (2, "1", 1, 4));
             string url = "/flow/list/fixup_back?run_id=" + id;
             Assert.Contains("value=\"1(Apply)\"", await admin.GetStringAsync(url));
-            HttpResponseMessage response = await WebFactory.PostForm(admin, url, new() { ["strPrcsId"] = "1(Apply)", ["isNotification"] = "false" });
+            HttpResponseMessage response = await WebFactory.PostForm(admin, url, new() { ["strPrcsId"] = "1(Apply)", ["isNotification"] = "true" });
             Assert.Contains("operation_success", await response.Content.ReadAsStringAsync());
             Assert.Equal(1L, Value("SELECT COUNT(*) FROM flow_run_process WHERE RUN_ID = @0 AND PRCS_ID = 1 AND OP_FLAG = 1 AND PRCS_FLAG = 1", id));
             Assert.Equal(0L, Value("SELECT COUNT(*) FROM flow_run_process WHERE RUN_ID = @0 AND PRCS_ID = 2", id));
             Assert.Equal("1", Value("SELECT USER_ID FROM flow_run_log WHERE RUN_ID = @0 AND OP_FLAG = 2 AND FROM_PRCS = 2 AND FLOW_PRCS = 1", id));
+            Assert.Equal(1L, Value("SELECT COUNT(*) FROM sys_email_inbox WHERE to_id = 2 AND from_id = 1 AND subject = @0", "Run " + id + ": rollback_to_the_step 1(Apply)"));
         }
 
         [Fact]
