@@ -1,7 +1,6 @@
 using System.Data;
 using FenraNia.Code;
 using Microsoft.AspNetCore.Mvc.Rendering;
-using MySqlConnector;
 
 namespace FenraNia.Data
 {
@@ -14,8 +13,6 @@ namespace FenraNia.Data
     /// <summary>Hands each statement on to SqlDb; between BeginTransaction and its end, the statements run in that transaction.</summary>
     public class DbAccess
     {
-        MySqlTransaction tran;
-
         public DataView GetDataView(string strSql, params object[] args) => SqlDb.Query(strSql, args).DefaultView;
 
         /// <summary>The first value, or null when there is none.</summary>
@@ -27,36 +24,17 @@ namespace FenraNia.Data
 
         public object GetSingle(string strSql, params object[] args) => GetScalar(strSql, args);
 
-        public int ExecuteNonQuery(string strSql, params object[] args) => tran == null ? SqlDb.Execute(strSql, args) : SqlDb.Execute(tran, strSql, args);
+        public int ExecuteNonQuery(string strSql, params object[] args) => SqlDb.Execute(strSql, args);
 
         public DbAccess BeginTransaction()
         {
-            tran = SqlDb.Open().BeginTransaction();
+            SqlDb.BeginTransaction();
             return this;
         }
 
-        public void Commit() => End(true);
+        public void Commit() => SqlDb.EndTransaction(true);
 
-        public void Rollback() => End(false);
-
-        void End(bool blCommit)
-        {
-            if (tran == null)
-                return;
-            MySqlConnection conn = tran.Connection;
-            try
-            {
-                if (blCommit)
-                    tran.Commit();
-                else
-                    tran.Rollback();
-            }
-            finally
-            {
-                tran = null;
-                conn.Dispose();
-            }
-        }
+        public void Rollback() => SqlDb.EndTransaction(false);
 
         public DbAccess getDbEm() => this;
 

@@ -207,11 +207,11 @@ public class fixup_backModel : PageModel
         }
     }
 
-    /// <summary>Rolls the run back to the step strPrcsId ("N(name)", "0" the first), as a retract does, and logs it.</summary>
+    /// <summary>Rolls the run back to the step strPrcsId ("N(name)", "0" the first), as a retract does, logs it and, with isNotification, mails its handler.</summary>
     public void OnPost()
     {
         int intPrcsId = strPrcsId == "0" ? 1 : Conv.ToInt(strPrcsId.Split('(')[0]);
-        DataView dvTo = SystemConfig.DBA!.GetDataView("SELECT P.USER_ID, P.FLOW_PRCS, R.FLOW_ID, R.PRCS_ID FROM flow_run_process P JOIN flow_run R ON R.RUN_ID = P.RUN_ID" +
+        DataView dvTo = SystemConfig.DBA!.GetDataView("SELECT P.USER_ID, P.FLOW_PRCS, R.FLOW_ID, R.PRCS_ID, R.RUN_NAME FROM flow_run_process P JOIN flow_run R ON R.RUN_ID = P.RUN_ID" +
             " WHERE P.RUN_ID = @0 AND P.PRCS_ID = @1 ORDER BY P.OP_FLAG LIMIT 1", longRunId, intPrcsId);
         if (dvTo.Count == 0)
         {
@@ -226,6 +226,11 @@ public class fixup_backModel : PageModel
             longRunId, intPrcsId, dvTo[0]["USER_ID"]);
         SystemConfig.DBA.ExecuteNonQuery("INSERT INTO flow_run_log (RUN_ID, FLOW_ID, PRCS_ID, FROM_PRCS, FLOW_PRCS, OP_FLAG, USER_ID) VALUES (@0, @1, @2, @3, @4, 2, @5)",
             longRunId, dvTo[0]["FLOW_ID"], intPrcsId, Conv.ToInt(objFromPrcs), dvTo[0]["FLOW_PRCS"], User.GetUserId().ToString());
+        if (isNotification)
+        {
+            string strText = $"{dvTo[0]["RUN_NAME"]}: {_stringLocalizer["rollback_to_the_step"]} {strPrcsId}";
+            new global::Brasator.FenraNia.Office.EmailManager().Insert("", User.GetUserId(), Conv.ToStr(dvTo[0]["USER_ID"]), strText, strText, "", 0);
+        }
         strMessage = _stringLocalizer["operation_success"];
     }
 }
