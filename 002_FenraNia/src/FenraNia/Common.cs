@@ -1,4 +1,8 @@
+using System.Data;
 using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Xml;
 using FenraNia.Code;
 
 namespace FenraNia
@@ -30,16 +34,85 @@ namespace FenraNia
             return blShowText && strLinks != "" ? strText + " " + strLinks : strLinks;
         }
 
+        public static string Display(string strAttachmentId)
+        {
+            return DisplayAttachment(strAttachmentId);
+        }
+
         /// <summary>Keeps the posted files in the attachment folder strGuid.</summary>
-        public static async Task SaveAttachmentsFromFormAsync(IFormFileCollection files, string strGuid)
+        public static async Task<List<Attachment>> SaveAttachmentsFromFormAsync(IFormFileCollection files, string strGuid)
         {
             string strFolder = Global.RootPath + "/" + Global.strFileUploadPath + Path.GetFileName(strGuid);
-            Directory.CreateDirectory(strFolder);
+            List<Attachment> attachments = new List<Attachment>();
             foreach (IFormFile file in files)
             {
-                using FileStream stream = File.Create(strFolder + "/" + Path.GetFileName(file.FileName));
-                await file.CopyToAsync(stream);
+                await SaveFileAsync(file, strFolder);
+                attachments.Add(new Attachment { strAttachmentId = Path.GetFileName(strGuid), strFileName = Path.GetFileName(file.FileName) });
             }
+            return attachments;
+        }
+
+        /// <summary>Keeps a posted file in strFolder, under its own name.</summary>
+        public static async Task SaveFileAsync(IFormFile file, string strFolder)
+        {
+            Directory.CreateDirectory(strFolder);
+            using FileStream stream = File.Create(strFolder + "/" + Path.GetFileName(file.FileName));
+            await file.CopyToAsync(stream);
+        }
+
+        public static string GetGuid()
+        {
+            return Guid.NewGuid().ToString();
+        }
+
+        public enum enumWorkflowBlock { Horizontal }
+
+        /// <summary>
+        /// The steps of a workflow (rows of GetWorkflowList's fields, Manager as a name) side by side, the done ones
+        /// marked; blDetail adds their times and manager.
+        /// </summary>
+        public static string GetWorkflowStep(enumWorkflowBlock block, DataTable dtbStep, bool blDetail)
+        {
+            StringBuilder sbStep = new StringBuilder("<table class=\"workflow\"><tr>");
+            foreach (DataRow row in dtbStep.Rows)
+            {
+                sbStep.Append("<td>" + (Convert.ToString(row["Status"]) == "1" ? "&#10003; " : "") + WebUtility.HtmlEncode(Convert.ToString(row["Step"])) + " (" + row["WorkflowProgress"] + "%)");
+                if (blDetail)
+                    sbStep.Append("<br />" + row["StartTime"] + " - " + row["LimitTime"] + "<br />" + row["CompleteTime"] + "<br />" + WebUtility.HtmlEncode(Convert.ToString(row["Manager"])));
+                sbStep.Append("</td>");
+            }
+            return sbStep.Append("</tr></table>").ToString();
+        }
+
+        /// <summary>
+        /// The workflow XML of a plan's content: each line "n. step name (p%, d days)" is a step that brings the plan
+        /// to p% when done, d days after strDate at the latest; content without such lines is one step to 100%.
+        /// </summary>
+        public static string MakeWorkflowFromExample(string strContent, string strDate)
+        {
+            XmlDocument xmlWorkflow = new XmlDocument();
+            XmlElement root = xmlWorkflow.CreateElement("Workflow");
+            xmlWorkflow.AppendChild(root);
+            DateTime dtStart = Convert.ToDateTime(strDate);
+            MatchCollection steps = Regex.Matches(WebUtility.HtmlDecode(Regex.Replace(strContent ?? "", "<[^>]*>", "\n")), @"^\s*(\d+)\.\s*(.+?)\s*\((\d+)%(?:,\s*(\d+)\s*days?)?\)", RegexOptions.Multiline);
+            int intDays = 0;
+            foreach (Match step in steps)
+            {
+                intDays += step.Groups[4].Success ? Convert.ToInt32(step.Groups[4].Value) : 0;
+                AddStep(root, step.Groups[1].Value, step.Groups[2].Value, step.Groups[3].Value, Global.GetShortDateString(dtStart), step.Groups[4].Success ? Global.GetShortDateString(dtStart.AddDays(intDays)) : "noLimit");
+            }
+            if (steps.Count == 0)
+                AddStep(root, "1", "Plan", "100", Global.GetShortDateString(dtStart), "noLimit");
+            return xmlWorkflow.OuterXml;
+        }
+
+        static void AddStep(XmlElement root, params string[] values)
+        {
+            XmlElement step = root.OwnerDocument.CreateElement("Step");
+            string[] names = { "Number", "EnglishName", "WorkflowProgress", "StartTime", "LimitTime", "CompleteTime", "Postponements", "ManagerUserId", "Status" };
+            for (int i = 0; i < names.Length; i++)
+                step.AppendChild(root.OwnerDocument.CreateElement(names[i])).InnerText = i < values.Length ? values[i] : i == 6 || i == 8 ? "0" : "";
+            root.AppendChild(step);
         }
     }
 }

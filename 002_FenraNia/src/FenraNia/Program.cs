@@ -39,6 +39,8 @@ Global.Logger = app.Logger;
 Global.blDebug = app.Environment.IsDevelopment();
 Global.RootPath = Path.GetFullPath(app.Configuration["RootPath"], app.Environment.ContentRootPath);
 Directory.CreateDirectory(Global.RootPath);
+Global.strModelsPath = Path.GetRelativePath(Global.RootPath, Path.Combine(app.Environment.ContentRootPath, "models")) + "/";
+Global.xmlPlan.Load(Path.Combine(app.Environment.ContentRootPath, "models", "plan.xml"));
 
 // Kestrel has no server variables; REMOTE_ADDR comes from the connection, as IIS gives it.
 app.Use((context, next) =>

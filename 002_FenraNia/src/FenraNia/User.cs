@@ -8,5 +8,11 @@ namespace FenraNia
         {
             return Convert.ToString(SqlDb.Scalar("SELECT Name FROM users WHERE UserId = @0", strUserId));
         }
+
+        /// <summary>Whether the user is a member (or, with isOwnerIncluded, the owner) of a team.</summary>
+        public static bool CheckUserJoined(long intUserId, bool isOwnerIncluded)
+        {
+            return Convert.ToInt64(SqlDb.Scalar("SELECT COUNT(*) FROM Team WHERE Members LIKE CONCAT('%[', @0, ']%') OR (@1 AND OwnerId = @0)", intUserId, isOwnerIncluded)) > 0;
+        }
     }
 }

@@ -2,6 +2,8 @@ using System.Globalization;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
+using System.Xml;
 using Microsoft.Extensions.Localization;
 
 namespace FenraNia.Code
@@ -27,6 +29,15 @@ namespace FenraNia.Code
         public static long digFileSize = 20;
         public static long int1024 = 1024;
         public static string strStorageApiError = "";
+        public static string strExportPath = "upload/export/";
+        /// <summary>The folder of the plan settings and example, relative to RootPath (set at start).</summary>
+        public static string strModelsPath = "models/";
+        public static string strAppPath => RootPath + "/";
+        public static string emptyQuery = "?";
+        public static string unknownImage = "?";
+        public static string tinyToImage = "&gt;";
+        /// <summary>Plan settings: status names, progress values, the plan limit.</summary>
+        public static XmlDocument xmlPlan = new XmlDocument();
 
         public static string xmlSite = "site";
         public static string strCkeLoginUserId = "UserId";
@@ -46,10 +57,11 @@ namespace FenraNia.Code
             return Context.User.FindFirst(key)?.Value ?? strUnknownUserId;
         }
 
-        public static void WriteDebug(string text)
+        /// <summary>Logs text when debugging; each "%s" in it takes the next of args.</summary>
+        public static void WriteDebug(string text, params object[] args)
         {
             if (blDebug)
-                Logger.LogDebug(text);
+                Logger.LogDebug(text.Replace("%s", "{Arg}"), args);
         }
 
         public static void WriteTrace(string text)
@@ -71,6 +83,25 @@ namespace FenraNia.Code
         public static string Encrypt(string text, string key)
         {
             return Convert.ToHexString(HMACSHA256.HashData(Encoding.UTF8.GetBytes(key), Encoding.UTF8.GetBytes(text))).ToLower();
+        }
+
+        /// <summary>text without the matches of strPattern.</summary>
+        public static string RegMatch(string text, string strPattern)
+        {
+            return Regex.Replace(text, strPattern, "");
+        }
+
+        public static string Left(string text, int intLength)
+        {
+            return text.Length > intLength ? text.Substring(0, intLength) : text;
+        }
+
+        /// <summary>Deletes the temp upload folder RootPath/strPath (one in strFileUploadPath) with what is left in it.</summary>
+        public static void CleanTempFiles(string strPath, string strPattern, string strExcept)
+        {
+            string strFolder = Path.GetFullPath(RootPath + "/" + strPath);
+            if (strFolder.StartsWith(Path.GetFullPath(RootPath + "/" + strFileUploadPath)) && Directory.Exists(strFolder))
+                Directory.Delete(strFolder, true);
         }
 
         public static string CompriseMessage(string message, string detail, string advice = "")

@@ -23,11 +23,11 @@ public class commentModel : PageModel {
 
     private string _storagePath;
 
-    public long intMaxFileSize;
+    public long intMaxFileSize = Global.digFileSize * 1024 * Global.int1024;
 
     public bool isPost;
 
-    public string strAttachMaxSize;
+    public string strAttachMaxSize = Global.digFileSize.ToString();
 
     public string strCommentToUserName;
 
@@ -45,7 +45,7 @@ public class commentModel : PageModel {
 
     public string strPercent;
 
-    public string strStorageError;
+    public string strStorageError = Global.strStorageApiError;
 
     public long TotalItems;
 
@@ -65,9 +65,45 @@ public class commentModel : PageModel {
 
     public commentModel(IStringLocalizer<commentModel> stringLocalizer) { _stringLocalizer = stringLocalizer; }
 
-    public void OnGet() { }
+    public void OnGet() { this.LoadPlan(); }
 
-    public void OnPost() { }
+    public async Task OnPost() {
+        this.isPost = true;
+        try {
+            var content = new TextChecker().CheckText(this.strCommentContent, false, 2000, "");
+            if(content == "") {
+                this.strMessage = Global.CompriseMessage(this._stringLocalizer["Please enter the comment."], "");
+            }
+            else {
+                var commentId = FenraNia.Plan.AddComment(this.intPlanId, this.strCommentGuid ?? "", Global.strLoginUserId, content,
+                    string.Join("|", this.Request.Form.Files.Select(file => Path.GetFileName(file.FileName))));
+                foreach(var file in this.Request.Form.Files) {
+                    await FenraNia.Common.SaveFileAsync(file, PaiUrlHelper.ContentRoot + "/Attachments/Plan/" + this.intPlanId + "/Comment/" + commentId);
+                }
+
+                this.strCommentContent = "";
+                this.strMessage = Global.CompriseMessage(this._stringLocalizer["Comment the plan successfully."], "");
+            }
+        }
+        catch(Exception ex) {
+            this.strMessage = Global.CompriseLoadErrorMessage(this._stringLocalizer, ex);
+        }
+
+        this.LoadPlan();
+    }
+
+    private void LoadPlan() {
+        try {
+            (this.strName, this.strPercent, this.strDeptName, this.strCreatorName, this.strCreateDate) = FenraNia.Plan.GetPlanHeader(this.intPlanId, this._stringLocalizer);
+            this.strLastProgress = Convert.ToString(FenraNia.Plan.GetPlan(this.intPlanId)["Progress"]);
+            this.strCommentToUserName = FenraNia.Plan.GetCommentUserName(this.strCommentGuid ?? "");
+            this.dtbComment = FenraNia.Plan.GetComments(this.intPlanId);
+            this.TotalItems = this.dtbComment.Rows.Count;
+        }
+        catch(Exception ex) {
+            this.strMessage = Global.CompriseLoadErrorMessage(this._stringLocalizer, ex);
+        }
+    }
 
     public string GetReply(string strGuid) {
         var sbrCode = new System.Text.StringBuilder();
@@ -113,7 +149,7 @@ public class commentModel : PageModel {
 
     public string Display(string attachmentId) {
         var path = "";
-        var index = attachmentId.LastIndexOf('_');
+        var index = attachmentId.IndexOf('_');
         if(index == -1) {
             return path;
         }

@@ -1,3 +1,4 @@
+using System.Data;
 using FenraNia.Base;
 using FenraNia.Code;
 using Microsoft.AspNetCore.Authorization;
@@ -46,7 +47,24 @@ public class contentModel : PageModel {
 
     public contentModel(IStringLocalizer<contentModel> stringLocalizer) { _stringLocalizer = stringLocalizer; }
 
-    public void OnGet() { }
+    public void OnGet() {
+        this._planId = this.intPlanId;
+        try {
+            (this.strName, this.strPercent, this.strDeptName, this.strCreatorName, this.strCreateDate) = FenraNia.Plan.GetPlanHeader(this.intPlanId, this._stringLocalizer);
+            DataRow plan = FenraNia.Plan.GetPlan(this.intPlanId);
+            this.strToName = Convert.ToString(plan["TeamName"]);
+            this.strLeaderName = FenraNia.User.GetUserName(Convert.ToString(plan["OwnerId"]), Global.strLoginLanguageId);
+            this.strParticipatorName = FenraNia.Plan.GetMemberNames(Convert.ToString(plan["Participator"]));
+            this.strManagerName = FenraNia.Plan.GetMemberNames(Convert.ToString(plan["Manager"]));
+            this.strPlanContent = Convert.ToString(plan["PlanContent"]);
+            this.strAttachment = FenraNia.Common.DisplayAttachment(Convert.ToString(plan["Attachment"]));
+            this.strLastProgress = Convert.ToString(plan["Progress"]);
+            this.strWorkflow = this.GetWorkflow(this.intPlanId);
+        }
+        catch(Exception ex) {
+            this.strMessage = Global.CompriseLoadErrorMessage(this._stringLocalizer, ex);
+        }
+    }
 
     public string GetAction(long teamId) {
         var oUser = new cmw_user();

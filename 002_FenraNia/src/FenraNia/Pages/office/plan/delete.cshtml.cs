@@ -27,5 +27,13 @@ public class deleteModel : PageModel {
 
     public deleteModel(IStringLocalizer<deleteModel> stringLocalizer) { _stringLocalizer = stringLocalizer; }
 
-    public void OnGet() { }
+    public void OnGet() {
+        try {
+            this.strMessage = "";
+            FenraNia.Plan.DeletePlan(this.intPlanId);
+        }
+        catch(Exception e) {
+            this.strMessage = "Internal error - " + e.Message;
+        }
+    }
 }

@@ -17,11 +17,11 @@ public class fileModel : PageModel {
 
     private string _sql;
 
-    public long intMaxFileSize;
+    public long intMaxFileSize = Global.digFileSize * 1024 * Global.int1024;
 
     public bool isPost;
 
-    public string strAttachMaxSize;
+    public string strAttachMaxSize = Global.digFileSize.ToString();
 
     public string strCreateDate;
 
@@ -35,7 +35,7 @@ public class fileModel : PageModel {
 
     public string strPercent;
 
-    public string strStorageError;
+    public string strStorageError = Global.strStorageApiError;
 
     public long TotalItems;
 
@@ -49,13 +49,39 @@ public class fileModel : PageModel {
 
     public fileModel(IStringLocalizer<fileModel> stringLocalizer) { _stringLocalizer = stringLocalizer; }
 
-    public void OnGet() { }
+    public void OnGet() { this.LoadPlan(); }
 
-    public void OnPost() { }
+    public async Task OnPost() {
+        this.isPost = true;
+        try {
+            foreach(var file in this.Request.Form.Files) {
+                var fileId = FenraNia.Plan.AddPlanFile(this.intPlanId, Path.GetFileName(file.FileName), Global.strLoginUserId);
+                await FenraNia.Common.SaveFileAsync(file, PaiUrlHelper.ContentRoot + "/Attachments/Plan/" + this.intPlanId + "/Other/" + fileId);
+            }
+
+            this.strMessage = Global.CompriseMessage(this._stringLocalizer["Upload the files successfully."], "");
+        }
+        catch(Exception ex) {
+            this.strMessage = Global.CompriseLoadErrorMessage(this._stringLocalizer, ex);
+        }
+
+        this.LoadPlan();
+    }
+
+    private void LoadPlan() {
+        try {
+            (this.strName, this.strPercent, this.strDeptName, this.strCreatorName, this.strCreateDate) = FenraNia.Plan.GetPlanHeader(this.intPlanId, this._stringLocalizer);
+            this.dtbPlanFile = FenraNia.Plan.GetPlanFiles(this.intPlanId);
+            this.TotalItems = this.dtbPlanFile.Rows.Count;
+        }
+        catch(Exception ex) {
+            this.strMessage = Global.CompriseLoadErrorMessage(this._stringLocalizer, ex);
+        }
+    }
 
     public string Display(string attachmentId) {
         var path = "";
-        var index = attachmentId.LastIndexOf('_');
+        var index = attachmentId.IndexOf('_');
         if(index == -1) {
             return path;
         }

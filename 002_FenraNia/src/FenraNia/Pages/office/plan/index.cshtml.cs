@@ -157,7 +157,7 @@ namespace FenraNia.Pages.office.plan
             if (manager.Contains(Global.strLoginUserId) == true)
             {
                 if (Global.strLoginUserId.Equals(creator) == true || FenraNia.Team.CheckUserJoined(Convert.ToInt64(teamId), false) == true)
-                    strURL = "/office/plan/mgmt/edit" + Global.emptyQuery;
+                    strURL = "/office/plan/edit" + Global.emptyQuery;
             }
 
             return strURL;

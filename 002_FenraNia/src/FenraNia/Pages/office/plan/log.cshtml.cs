@@ -80,7 +80,7 @@ namespace FenraNia.Pages.office.plan
         public string strMessage = "";
         public string strStorageError = Global.strStorageApiError;
 
-        public async void OnGet()
+        public async Task OnGet()
         {
             try
             {
@@ -160,7 +160,7 @@ namespace FenraNia.Pages.office.plan
             }
         }
 
-        public async void OnPost()
+        public async Task OnPost()
         {
             isPost = true;
             strMessage = "";
@@ -236,8 +236,8 @@ namespace FenraNia.Pages.office.plan
                 if (Directory.Exists(FenraNia.Code.Global.RootPath + "/" + strPath) == false)
                     Directory.CreateDirectory(FenraNia.Code.Global.RootPath + "/" + strPath);
 
-                if (Directory.Exists(Global.strExportPath) == false)
-                    Directory.CreateDirectory(Global.strExportPath);
+                if (Directory.Exists(FenraNia.Code.Global.RootPath + "/" + Global.strExportPath) == false)
+                    Directory.CreateDirectory(FenraNia.Code.Global.RootPath + "/" + Global.strExportPath);
 
                 List<FenraNia.Attachment> attachments = await Common.SaveAttachmentsFromFormAsync(Request.Form.Files, strTempGuid);
                 await FenraNia.Plan.AddLogAsync(intPlanId.ToString(), strLastProgress, rbProgress: strProgress, content: strChkLogContent, attachments);

@@ -139,7 +139,7 @@ namespace FenraNia.Pages.office.plan
             strPlanContent = FenraNia.IO.ReadFile(strRootPath + "/" + Global.strModelsPath + "NewPlanDefault.txt");
         }
 
-        public async void OnPost()
+        public async Task OnPost()
         {
             try
             {
@@ -222,8 +222,8 @@ namespace FenraNia.Pages.office.plan
                     if (Directory.Exists(FenraNia.Code.Global.RootPath + "/" + strPath) == false)
                         Directory.CreateDirectory(FenraNia.Code.Global.RootPath + "/" + strPath);
 
-                    if (Directory.Exists(Global.strExportPath) == false)
-                        Directory.CreateDirectory(Global.strExportPath);
+                    if (Directory.Exists(FenraNia.Code.Global.RootPath + "/" + Global.strExportPath) == false)
+                        Directory.CreateDirectory(FenraNia.Code.Global.RootPath + "/" + Global.strExportPath);
 
                     string strRootPath = Global.strAppPath;
 

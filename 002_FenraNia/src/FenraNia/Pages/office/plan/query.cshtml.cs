@@ -45,7 +45,7 @@ namespace FenraNia.Pages.office.plan
         }
         string _beginDate;
 
-        [BindProperty]
+        [BindProperty(Name = "beginDate")]
         public string strBeginDate
         {
             get
@@ -59,7 +59,7 @@ namespace FenraNia.Pages.office.plan
         }
         string _endDate;
 
-        [BindProperty]
+        [BindProperty(Name = "endDate")]
         public string strEndDate
         {
             get
@@ -87,7 +87,7 @@ namespace FenraNia.Pages.office.plan
             strMessage = "";
             try
             {
-                if (strBeginDate != "" && FenraNia.CheckString.IsDateTime(strBeginDate) == false)
+                if (!string.IsNullOrEmpty(strBeginDate) && FenraNia.CheckString.IsDateTime(strBeginDate) == false)
                 {
                     strMessage = Global.CompriseMessage(
                         _stringLocalizer["Please enter begin date."],
@@ -95,7 +95,7 @@ namespace FenraNia.Pages.office.plan
                         "<span class='w3-text-red'>" + strBeginDate + "</span>"
                     );
                 }
-                else if (strEndDate != "" && FenraNia.CheckString.IsDateTime(strEndDate) == false)
+                else if (!string.IsNullOrEmpty(strEndDate) && FenraNia.CheckString.IsDateTime(strEndDate) == false)
                 {
                     strMessage = Global.CompriseMessage(
                         _stringLocalizer["Please enter end date (default: today)."],
@@ -142,6 +142,9 @@ namespace FenraNia.Pages.office.plan
                         beginDate = (FenraNia.CheckNumber.IsInt64(strQueryUserId) == true) ? BEGINDATE1 : beginDate;
                     else
                         beginDate = strBeginDate;
+
+                    if (strEndDate != "")
+                        endDate = Global.GetShortDateString(Convert.ToDateTime(strEndDate)) + " 23:59:59";
 
                     if (FenraNia.CheckNumber.IsInt64(strQueryUserId) == false)
                         endDate = BEGINDATE2;
@@ -253,7 +256,7 @@ namespace FenraNia.Pages.office.plan
             if (manager.Contains(Global.strLoginUserId) == true)
             {
                 if (Global.strLoginUserId.Equals(creator) == true || FenraNia.Team.CheckUserJoined(Convert.ToInt64(teamId), false) == true)
-                    strURL = Global.strMainPath + "office/plan/mgmt/edit" + Global.emptyQuery;
+                    strURL = Global.strMainPath + "office/plan/edit" + Global.emptyQuery;
             }
 
             return strURL;

@@ -1,0 +1,10 @@
+namespace FenraNia
+{
+    public static class CheckString
+    {
+        public static bool IsDateTime(string strText)
+        {
+            return DateTime.TryParse(strText, out _);
+        }
+    }
+}

@@ -1,0 +1,3 @@
+// Namespaces that the pages import and use nothing from.
+namespace AngleSharp { }
+namespace AngleSharp.Dom { }

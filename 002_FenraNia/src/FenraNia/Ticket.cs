@@ -1,0 +1,7 @@
+namespace FenraNia
+{
+    public static class Ticket
+    {
+        public const int intDefaultSubjectLength = 100;
+    }
+}
