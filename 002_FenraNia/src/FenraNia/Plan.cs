@@ -230,7 +230,7 @@ namespace FenraNia
         /// <summary>The author of comment strGuid, "" when there is none.</summary>
         public static string GetCommentUserName(string strGuid)
         {
-            return Convert.ToString(SqlDb.Scalar("SELECT S.Name FROM Plan_Comment C JOIN users S ON S.UserId = C.UserId WHERE C.Guid = @0", strGuid)) ?? "";
+            return Convert.ToString(SqlDb.Scalar("SELECT S.Name FROM Plan_Comment C JOIN users S ON S.UserId = C.UserId WHERE C.Guid = @0", strGuid));
         }
 
         /// <summary>Stores a comment (a reply to comment strParentGuid unless it is ""), strAttachment the names of its files ("|" between them); gives its id.</summary>
