@@ -98,11 +98,18 @@ namespace FenraNia.Tests
         [Fact]
         public async Task NewRefusesAnUnknownTeamAManagerNotInIdFormAndOneWhoHasNotJoined()
         {
-            SqlDb.Execute("INSERT IGNORE INTO users (UserId, Account, Password, Name, DepartmentId, RoleId, DomainName) VALUES ('3', 'loner', '', 'Loner', '2', '2', 'fenrania')");
             HttpClient admin = await web.SignIn("admin", "admin123");
             Assert.Contains("Could not identify target team.", await PostMultipart(admin, "/office/plan/new", NewPlan("Refused plan", strTeam: "99")));
             Assert.Contains("There is not any manager in this plan.", await PostMultipart(admin, "/office/plan/new", NewPlan("Refused plan", "2")));
-            Assert.Contains("This user has not joined in this team.", await PostMultipart(admin, "/office/plan/new", NewPlan("Refused plan", "[3]")));
+            SqlDb.Execute("INSERT INTO users (UserId, Account, Password, Name, DepartmentId, RoleId, DomainName) VALUES ('3', 'loner', '', 'Loner', '2', '2', 'fenrania')");
+            try
+            {
+                Assert.Contains("This user has not joined in this team.", await PostMultipart(admin, "/office/plan/new", NewPlan("Refused plan", "[3]")));
+            }
+            finally
+            {
+                SqlDb.Execute("DELETE FROM users WHERE UserId = '3'");
+            }
             Assert.Equal(0L, SqlDb.Scalar("SELECT COUNT(*) FROM plans WHERE Name = 'Refused plan'"));
         }
 

@@ -208,7 +208,7 @@ namespace FenraNia
         /// <summary>The names of the users in a member field ("[1][2]"), comma-separated.</summary>
         public static string GetMemberNames(string strMembers)
         {
-            return string.Join(", ", OfficialDocument.ProcessMemberField(strMembers, isRemoveBrackets: true).Split(',', StringSplitOptions.RemoveEmptyEntries).Select(strId => User.GetUserName(strId, Global.strLoginLanguageId)));
+            return User.GetUserNames(OfficialDocument.ProcessMemberField(strMembers, isRemoveBrackets: true));
         }
 
         public static DataTable GetPlanFiles(long intPlanId)

@@ -38,6 +38,7 @@ Global.HttpContextAccessor = app.Services.GetRequiredService<IHttpContextAccesso
 Global.Logger = app.Logger;
 Global.blDebug = app.Environment.IsDevelopment();
 Global.RootPath = Path.GetFullPath(app.Configuration["RootPath"], app.Environment.ContentRootPath);
+ConfigService.Configuration = app.Configuration;
 Directory.CreateDirectory(Global.RootPath);
 Global.strModelsPath = Path.GetRelativePath(Global.RootPath, Path.Combine(app.Environment.ContentRootPath, "models")) + "/";
 Global.xmlPlan.Load(Path.Combine(app.Environment.ContentRootPath, "models", "plan.xml"));

@@ -39,6 +39,11 @@ namespace FenraNia.Code
         /// <summary>Plan settings: status names, progress values, the plan limit.</summary>
         public static XmlDocument xmlPlan = new XmlDocument();
 
+        /// <summary>"N": no remote storage; files are kept on this machine's disk under strStorageDevice.</summary>
+        public static string getStorageEnable() => "N";
+        public static string strStorageDevice => RootPath;
+        public static string strApplicationPath => RootPath;
+
         public static string xmlSite = "site";
         public static string strCkeLoginUserId = "UserId";
         public static string strUnknownUserId = "";
