@@ -173,6 +173,19 @@ namespace FenraNia.Tests
             await Log(user, id, "100");
             Assert.Equal((int)Plan.enumPlanStatus.Completed, SqlDb.Scalar("SELECT Status FROM plans WHERE Id = @0", id));
             Assert.DoesNotContain("Plan to complete", await user.GetStringAsync("/office/plan"));
+            Assert.Equal(1L, SqlDb.Scalar("SELECT COUNT(*) FROM sys_email_inbox WHERE to_id = 1 AND from_id = 2 AND subject = 'Plan accomplished: Plan to complete'"));
+        }
+
+        [Fact]
+        public async Task HalfOfAMajorVersionMailsTheCongratulationAndHalfOfAnotherPlanDoesNot()
+        {
+            long idMajor = await CreatePlan("Release 3.0");
+            long idOther = await CreatePlan("Release 3.1");
+            HttpClient user = await web.SignIn("user", "user123");
+            await Log(user, idMajor, "50");
+            await Log(user, idOther, "50");
+            Assert.Equal(1L, SqlDb.Scalar("SELECT COUNT(*) FROM sys_email_inbox WHERE to_id = 1 AND subject LIKE 'Congratulations: Release 3.%'"));
+            Assert.Contains("Congratulations: Release 3.0 is half done", await (await web.SignIn("admin", "admin123")).GetStringAsync("/office/email"));
         }
 
         [Fact]

@@ -1,8 +1,8 @@
 // Namespaces that the code imports and uses nothing from.
+namespace Brasator.FenraNia.Resources { }
 namespace FenraNia.Tables { }
 namespace FenraNia.Movement { }
 namespace FenraNia.Web { }
-namespace FenraNia.Base { }
 namespace Microsoft.FluentUI.AspNetCore.Components { }
 namespace Amazon.S3 { }
 namespace Amazon.S3.Model { }

@@ -192,16 +192,28 @@ namespace FenraNia
             return System.Text.RegularExpressions.Regex.IsMatch(Convert.ToString(GetPlan(Convert.ToInt64(strPlanId))["Name"]), @"\b\d+\.0\b");
         }
 
-        /// <summary>The congratulation mail at 50% of a major version: it waits for the Mail issue's tables.</summary>
+        /// <summary>Mails the plan's people the congratulation at 50% of a major version.</summary>
         public static Task MajorProgressCongratulationAsync(long intPlanId)
         {
+            MailPlanPeople(intPlanId, Global.strLoginUserId, "MajorProgressCongratulation");
             return Task.CompletedTask;
         }
 
-        /// <summary>Completes the plan (its mail okMailTemplate waits for the Mail issue's tables).</summary>
+        /// <summary>Internal mail of template strTemplate (plan settings; {0} the plan's name) from the user to the plan's other people.</summary>
+        static void MailPlanPeople(long intPlanId, string strUserId, string strTemplate)
+        {
+            DataRow plan = GetPlan(intPlanId);
+            XmlNode template = Global.xmlPlan.SelectSingleNode("/Plan/Mail/" + strTemplate);
+            string strName = System.Net.WebUtility.HtmlEncode(Convert.ToString(plan["Name"]));
+            IEnumerable<string> toIds = OfficialDocument.ProcessMemberField("[" + plan["CreatorId"] + "]" + plan["Participator"] + plan["Manager"], isRemoveBrackets: true).Split(',').Where(strId => strId != strUserId);
+            new Brasator.FenraNia.Office.EmailManager().Insert("", Convert.ToInt64(strUserId), string.Join(",", toIds), string.Format(Xml.GetNodeText(template, "Subject"), plan["Name"]), string.Format(Xml.GetNodeText(template, "Content"), strName), "", 0);
+        }
+
+        /// <summary>Completes the plan and mails its people the template okMailTemplate.</summary>
         public static Task ProcessSetCompleteAsync(string strPlanId, string strUserId, string okMailTemplate, bool isPost)
         {
             SqlDb.Execute("UPDATE plans SET Status = @1, CompletedPercent = 100, CheckTime = NOW() WHERE Id = @0", Convert.ToInt64(strPlanId), (int)enumPlanStatus.Completed);
+            MailPlanPeople(Convert.ToInt64(strPlanId), strUserId, okMailTemplate);
             return Task.CompletedTask;
         }
 
