@@ -6,7 +6,15 @@ using Microsoft.Extensions.FileProviders;
 
 var builder = WebApplication.CreateBuilder(args);
 
-builder.Services.AddRazorPages();
+builder.Services.AddRazorPages(options =>
+{
+    // The archive pages that a reply to a CMS column post returns to show the post.
+    options.Conventions.AddPageRoute("/office/mgmt/cms/post/read", "office/mgmt/cms/post/knowledge.shtml");
+    options.Conventions.AddPageRoute("/office/mgmt/cms/post/read", "office/mgmt/cms/post/resource.shtml");
+});
+builder.Services.AddSingleton<FenraNia.CommonLocalizationService>();
+// Pages redirect to URLs with their messages' text in them (Response.Redirect of ASP.NET sent it encoded): send it as UTF-8.
+builder.WebHost.ConfigureKestrel(options => options.ResponseHeaderEncodingSelector = _ => System.Text.Encoding.UTF8);
 builder.Services.AddAuthentication(CookieAuthenticationDefaults.AuthenticationScheme)
     .AddCookie(options =>
     {

@@ -55,6 +55,20 @@ namespace FenraNia.Code
             return Path.Combine(Global.RootPath, settings.strAttachPath, strFolder, (intPostId > 0 ? intPostId : intId).ToString());
         }
 
+        /// <summary>Moves the files of the user's temp folder strPath into strFolder and removes the temp folder; answers their names.</summary>
+        public string[] MoveTempFolder(string strUserId, string strPath, string strFolder)
+        {
+            string path = GetTempPath(strUserId, strPath);
+            if (!Directory.Exists(path))
+                return [];
+            Directory.CreateDirectory(strFolder);
+            string[] names = Directory.GetFiles(path).Select(Path.GetFileName).ToArray();
+            foreach (string name in names)
+                File.Move(Path.Combine(path, name), Path.Combine(strFolder, name), true);
+            Directory.Delete(path, true);
+            return names;
+        }
+
         public string GetAttachUrl(long intId, string strFolder, string strFile)
         {
             return "/" + settings.strAttachPath + strFolder + "/" + intId + "/" + Uri.EscapeDataString(strFile);

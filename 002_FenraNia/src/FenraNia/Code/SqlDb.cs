@@ -29,20 +29,36 @@ namespace FenraNia.Code
         public static DataTable Query(string sql, params object[] args)
         {
             using MySqlConnection conn = Open();
-            DataTable table = new DataTable();
-            new MySqlDataAdapter(Command(conn, sql, args)).Fill(table);
-            return table;
+            return Query(conn, sql, args);
         }
 
         public static object Scalar(string sql, params object[] args)
         {
             using MySqlConnection conn = Open();
-            return Command(conn, sql, args).ExecuteScalar();
+            return Scalar(conn, sql, args);
         }
 
         public static int Execute(string sql, params object[] args)
         {
             using MySqlConnection conn = Open();
+            return Execute(conn, sql, args);
+        }
+
+        /// <summary>Query, Scalar and Execute on an open connection of the caller's, inside its transaction.</summary>
+        public static DataTable Query(MySqlConnection conn, string sql, params object[] args)
+        {
+            DataTable table = new DataTable();
+            new MySqlDataAdapter(Command(conn, sql, args)).Fill(table);
+            return table;
+        }
+
+        public static object Scalar(MySqlConnection conn, string sql, params object[] args)
+        {
+            return Command(conn, sql, args).ExecuteScalar();
+        }
+
+        public static int Execute(MySqlConnection conn, string sql, params object[] args)
+        {
             return Command(conn, sql, args).ExecuteNonQuery();
         }
 

@@ -23,11 +23,13 @@ namespace Brasator.FenraNia.Data
         public DbSet<cmsViewRecord> cmsViewRecords { get; set; }
         public DbSet<user> users { get; set; }
         public DbSet<department> departments { get; set; }
+        public DbSet<USysHomeControl> sysHomeControls { get; set; }
 
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
             // The pages compare the id as text; the table numbers it.
             modelBuilder.Entity<announcement>().Property(x => x.AnnouncementId).HasConversion<long>().ValueGeneratedNever();
+            modelBuilder.Entity<USysHomeControl>().HasKey(x => new { x.Code, x.LocaleCode });
         }
     }
 
@@ -156,5 +158,27 @@ namespace Brasator.FenraNia.Data
         public string UserId { get; set; }
         public string DepartmentId { get; set; }
         public DateTime? ViewTime { get; set; }
+    }
+
+    /// <summary>A home page category in one locale; TypeCodeSelected and LocaleCodeSelected name the row that a request means.</summary>
+    [Table("sysHomeControls")]
+    public class USysHomeControl : ICloneable
+    {
+        public string Code { get; set; }
+        public string Name { get; set; }
+        public string LocaleCode { get; set; }
+        public string LocaleName { get; set; }
+        public int? StatusId { get; set; }
+        public string StatusName { get; set; }
+        public int? TypeId { get; set; }
+        [NotMapped]
+        public string TypeCodeSelected { get; set; }
+        [NotMapped]
+        public string LocaleCodeSelected { get; set; }
+
+        public object Clone()
+        {
+            return MemberwiseClone();
+        }
     }
 }

@@ -41,7 +41,7 @@ namespace FenraNia.Pages.office.mgmt.cms.config
             
         }
         
-        public ActionResult OnGetSelect()
+        public ActionResult OnPostSelect()
         {
             var dbContext = new HRMDbContext(FenraNia.Code.SQLConn.HRMDbContext());
             var session = new FenraNia.Code.SessionService(this.HttpContext);
@@ -120,7 +120,7 @@ namespace FenraNia.Pages.office.mgmt.cms.config
             });
         }
         
-        public ActionResult OnGetDelete()
+        public ActionResult OnPostDelete()
         {
             var dbContext = new HRMDbContext(FenraNia.Code.SQLConn.HRMDbContext());
             var session = new FenraNia.Code.SessionService(this.HttpContext);

@@ -125,6 +125,7 @@ namespace FenraNia.Pages.office.mgmt.cms.post
                 {
                     strToName = strToName + _stringLocalizer["的信息"];
                 }
+                ToId = strToId; ToName = strToName; ToUser = strToUser; ToUserName = strToUserName;
 
                 //判断是否授权
                 if (strToId == "AllUsers")
@@ -279,6 +280,7 @@ namespace FenraNia.Pages.office.mgmt.cms.post
             for (int k = 1; k <= intUploadCount; k++)
             {
                 {
+                    l = k - 1;
                     //获取文件名和类型
                     string strFilePath = Request.Form.Files[l].FileName;
                     string strExtension = System.IO.Path.GetExtension(strFilePath).ToLower();
@@ -337,7 +339,6 @@ namespace FenraNia.Pages.office.mgmt.cms.post
             {
                 Int64 intPostId2 = this.intPostId;
                 //初始化参数
-                string strAttach = "";
                 DateTime datInstant = Convert.ToDateTime("2099-12-31");
 
                 //设置状态
@@ -376,7 +377,6 @@ namespace FenraNia.Pages.office.mgmt.cms.post
             {
                 //状态判断
                 Int64 intPostId2 = this.intPostId;
-                string strAttach = "";
                 DateTime datInstant = Convert.ToDateTime("2999-12-31");
 
                 if (isGenerateFile == false)
@@ -417,6 +417,12 @@ namespace FenraNia.Pages.office.mgmt.cms.post
             string strDeptName = (HttpContext.Session.GetString("DeptName") ?? "");
             string strMessage = "";
             string msReq = "file:" + code + ";".ToString();
+            cmsPostManage.dbUnit.GetDataResult("UPDATE CmsPost SET Attachment = REPLACE(Attachment, ?, '') WHERE PostId = ?", new object[] { msReq, intPostId });
+            foreach (string strFile in PostFiles(code))
+            {
+                System.IO.File.Delete(strFile);
+                cmsPostManage.dbUnit.GetDataResult("UPDATE cmsAttachment SET Attachments = TRIM(BOTH ',' FROM REPLACE(CONCAT(',', Attachments, ','), CONCAT(',', ?, ','), ',')) WHERE CmsPostId = ?", new object[] { Path.GetFileName(strFile), intPostId });
+            }
 
             Microsoft.AspNetCore.Http.HttpResponse response = HttpContext.Response;
             response.Headers.Add("inline", "filename=" + System.Web.HttpUtility.UrlEncode("deletefile.txt") + "");
@@ -426,7 +432,7 @@ namespace FenraNia.Pages.office.mgmt.cms.post
 
         public ActionResult OnGetHomePicture()
         {
-            return null;
+            return Content(ComFunc.MessageJson(_stringLocalizer[PostFiles(Request.Query["code"]).Length > 0 ? "设置成功！" : "文件不存在！"]).ToString());
         }
     }
 }

@@ -34,7 +34,7 @@ namespace FenraNia.Pages.office.mgmt.cms.post
         //intPage
         [BindProperty(Name = "pager", SupportsGet = true)] public long CurrentPage { get; set; }
 
-        public long TotalPages { get; }
+        public long TotalPages { get; set; }
 
         public void OnGet()
         {
@@ -61,7 +61,6 @@ namespace FenraNia.Pages.office.mgmt.cms.post
             string strSord;
             long intTotalRows = 0;
             long intTotalPages = 0;
-            string strTypeId;
             string strFieldUpdateDate;
             string strFieldDepartment;
             string strFieldUserName;
@@ -104,7 +103,7 @@ namespace FenraNia.Pages.office.mgmt.cms.post
 
                 //判断编辑权限
                 strWhere = "";
-                if ((HttpContext.Session.GetString("IsOrgManage") == "True" && strDeptId.Substring(0, 2) == "00") || isModCmsType == true)
+                if ((HttpContext.Session.GetString("IsOrgManage") == "True" && strDeptId.StartsWith("00")) || isModCmsType == true)
                 {
                     strWhere = strWhere + " AND DeptId=PublishOrgId";
                 }
@@ -122,7 +121,7 @@ namespace FenraNia.Pages.office.mgmt.cms.post
                 }
 
                 //计数
-                intFirstItem = (CurrentPage - 1) * 30;
+                intFirstItem = (CurrentPage - 1) * 30 + 1;
                 dtbInstant = cmsPostManage.dbUnit.CreateDataTable("SELECT Count(PostTitle) AS TotalRows FROM " + strPostTable + " " + strWhere, new object[] { strTypeId });
                 if (dtbInstant.Rows.Count > 0)
                 {
@@ -137,6 +136,7 @@ namespace FenraNia.Pages.office.mgmt.cms.post
                     {
                         intTotalPages = (intTotalRows / 30) + 1;
                     }
+                    TotalPages = intTotalPages;
                 }
                 if (intTotalRows == 0) { strMessage = _stringLocalizer["没有符合条件的记录"]; }
                 //处理排序

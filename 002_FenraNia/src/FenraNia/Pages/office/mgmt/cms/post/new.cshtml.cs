@@ -118,6 +118,8 @@ namespace FenraNia.Pages.office.mgmt.cms.post
 
             // 获取栏目名称
             strTypeName = AppHelper.GetTypeName(ComFunc.so_int(strTypeId));
+
+            strTempGuid = ComFunc.Getws_prefix + AppHelper.NewTempGuid() + ComFunc.Getws_suffix;
         }
 
         #endregion

@@ -87,6 +87,23 @@ namespace FenraNia.Pages.office.mgmt.cms.post
         public void OnPost()
         {
             OnGet();
+            if(!isPost)
+            {
+                return;
+            }
+
+            using(System.Data.Common.DbConnection conn=ConnFactory.CreateConnection())
+            {
+                DataTable dtbCondition = new DataTable();
+                foreach(string strColumn in new[] { "search", "filter", "order", "ascend", "page", "begin", "end" })
+                {
+                    dtbCondition.Columns.Add(strColumn);
+                }
+                dtbCondition.Rows.Add(strPostTitle, "", "", "", "0", strBeginTime, strEndTime);
+                dtbCmsPost = CmsPostDal.ListPosts(conn, dtbCondition, ComFunc.so_int(strTypeId), User.Identity.Name);
+                strMessage = ComFunc.nvl(dtbCmsPost.Rows[0]["result"]) == "session" ? _stringLocalizer["请重新登录！"] : ComFunc.nvl(dtbCmsPost.Rows[0]["message"]);
+                TotalItems = Convert.ToInt64(ComFunc.nvl(dtbCmsPost.Rows[0]["totalItems"], "0"));
+            }
         }
 
         #endregion

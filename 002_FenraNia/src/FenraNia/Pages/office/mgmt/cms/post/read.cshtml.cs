@@ -121,7 +121,7 @@ namespace FenraNia.Pages.office.mgmt.cms.post
                 }
 
                 // 获取文章回帖列表
-                dtbCmsComment = CmsCommentDal.GetPostData(conn,new DataTable(),intPostId, Convert.ToInt64(strTypeId), User.Identity.Name).Tables[0];
+                dtbCmsComment = CmsCommentDal.GetPostData(conn,new DataTable(),intPostId, Convert.ToInt64(strTypeId), User.Identity.Name).Tables[2];
 
 
                 AppHelper.CommitTransaction(conn);
@@ -164,7 +164,7 @@ namespace FenraNia.Pages.office.mgmt.cms.post
                 AppHelper.BeginTransaction(conn);
                 // 调用删除回复存储方法
                 DataTable dtbCmsPost = new DataTable();
-                DataSet dsCmsPost = CmsCommentDal.DeleteComment(conn,dtbCmsPost, intReplyId, intPostId, ComFunc.so_int(strTypeId), User.Identity.Name, HttpContext.Connection.RemoteIpAddress.ToString());
+                DataSet dsCmsPost = CmsCommentDal.DeleteComment(conn,dtbCmsPost, intReplyId, intPostId, ComFunc.so_int(strTypeId), User.Identity.Name, HttpContext.Connection.RemoteIpAddress?.ToString());
                 dtbCmsPost = dsCmsPost.Tables[0];
 
                 // There must be exactly one status row. The commit happens only on "success", and
@@ -252,7 +252,7 @@ namespace FenraNia.Pages.office.mgmt.cms.post
 
                 AppHelper.BeginTransaction(conn);
                 DataTable dtbCmsPost = new DataTable();
-                DataSet dsCmsPost = CmsCommentDal.AddComment(conn,dtbCmsPost, strTypeId, intPostId, strContent, User.Identity.Name, HttpContext.Connection.RemoteIpAddress.ToString());
+                DataSet dsCmsPost = CmsCommentDal.AddComment(conn,dtbCmsPost, strTypeId, intPostId, strContent, User.Identity.Name, HttpContext.Connection.RemoteIpAddress?.ToString());
                 dtbCmsPost = dsCmsPost.Tables[0];
 
                 if(dtbCmsPost.Rows.Count == 1)
