@@ -1,22 +1,18 @@
 using System.Data.Common;
-using MySqlConnector;
 
 namespace FenraNia
 {
     public static class AppHelper
     {
-        /// <summary>
-        /// Starts a transaction on the connection: closing it without CommitTransaction rolls it back. It reads what
-        /// is committed meanwhile, such as the work of helpers on connections of their own.
-        /// </summary>
+        /// <summary>Starts the transaction that the statements of this flow of work join, until CommitTransaction or until conn closes without it.</summary>
         public static void BeginTransaction(DbConnection conn)
         {
-            SqlDb.Execute((MySqlConnection)conn, "SET TRANSACTION ISOLATION LEVEL READ COMMITTED; START TRANSACTION");
+            SqlDb.BeginTransaction();
         }
 
         public static void CommitTransaction(DbConnection conn)
         {
-            SqlDb.Execute((MySqlConnection)conn, "COMMIT");
+            SqlDb.EndTransaction(true);
         }
 
         public static string NewTempGuid()
