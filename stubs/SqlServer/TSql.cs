@@ -24,6 +24,10 @@ namespace FenraNia.Code
 
         static string Statement(string sql)
         {
+            // name @0, @1: a batch of one procedure call without EXEC, as T-SQL runs it
+            Match procedure = Regex.Match(sql, @"^\s*(?:EXEC(?:UTE)?\s+)?(\w+)\s+(@\w+(?:\s*,\s*@\w+)*)\s*$", RegexOptions.IgnoreCase);
+            if (procedure.Success && !Regex.IsMatch(procedure.Groups[1].Value, "^(SELECT|SET|DO|CALL)$", RegexOptions.IgnoreCase))
+                return "CALL " + procedure.Groups[1].Value + "(" + procedure.Groups[2].Value + ")";
             sql = Regex.Replace(sql, @"\bdbo\.", "", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\bisnull\(", "IFNULL(", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\bconvert\(\s*n?varchar\((?:\d+|max)\)\s*,\s*([^()]+?)\)", "CAST($1 AS CHAR)", RegexOptions.IgnoreCase);

@@ -1,5 +1,6 @@
 using System.Data;
 using System.Net;
+using FenraNia.Storage;
 
 namespace FenraNia.Code
 {
@@ -75,16 +76,66 @@ namespace FenraNia.Code
         public static string GetAttachmentFiles(long intPostId, int intStart, int intCount)
         {
             FileService fileService = new FileService(new AppSettings());
-            IEnumerable<string> files = SqlDb.Query("SELECT Attachments FROM cmsAttachment WHERE CmsPostId = @0", intPostId).Rows.Cast<DataRow>()
-                .SelectMany(row => row["Attachments"].ToString().Split(',', StringSplitOptions.RemoveEmptyEntries));
+            // A row of a list of names in the post's folder, or (with a folder in it) one file that clsAttachmentService keeps.
+            IEnumerable<(string url, string name)> files = SqlDb.Query("SELECT CmsAttachmentId, Attachments FROM cmsAttachment WHERE CmsPostId = @0", intPostId).Rows.Cast<DataRow>()
+                .SelectMany(row => row["Attachments"].ToString().Contains('/')
+                    ? new[] { (clsAttachmentService.GetUrl(Convert.ToInt64(row["CmsAttachmentId"]), row["Attachments"].ToString()), Path.GetFileName(row["Attachments"].ToString())) }
+                    : row["Attachments"].ToString().Split(',', StringSplitOptions.RemoveEmptyEntries).Select(f => (fileService.GetAttachUrl(intPostId, "cmsPosts", f), f)));
             return string.Join(" ", files.Skip(intStart).Take(intCount)
-                .Select(f => "<a href='" + fileService.GetAttachUrl(intPostId, "cmsPosts", f) + "'>" + WebUtility.HtmlEncode(f) + "</a>"));
+                .Select(f => "<a href='" + f.url + "'>" + WebUtility.HtmlEncode(f.name) + "</a>"));
         }
 
         public static DataTable GetCmsCommentList(long intPostId)
         {
             return SqlDb.Query(@"SELECT c.CmsCommentId AS intCommentId, u.Name AS strUserName, c.ReplyTime AS dteReplyTime, c.ReplyContent AS strContent
                 FROM cmsComment c LEFT JOIN users u ON u.UserId = c.UserId WHERE c.CmsPostId = @0 ORDER BY c.CmsCommentId", intPostId);
+        }
+
+        /// <summary>The gallery's albums (category 5) as their readers see them: published, with the cover and the first image.</summary>
+        static readonly string strGallerySelect = @"SELECT p.HomePicture AS intHomePicture, COALESCE(p.CmsGuid, '') AS strFileGuid,
+            (SELECT MIN(f.strFileId) FROM sys_comm_file f WHERE f.lngParentId = p.CmsPostId AND f.intIfImg = 1) AS intAttachmentId, "
+            + strPostSelect.Substring("SELECT ".Length) + "WHERE p.CategoryId = 5 AND p.isPublished = 1 ";
+
+        /// <summary>Page intPage (from 1) of the albums written up to the last day of paraDate, newest first; intTotal counts them all.</summary>
+        public static DataTable GetRecentGalleryList(string strUserId, int intPageSize, long intPage, ParaDate paraDate, ref long intTotal)
+        {
+            DateTime? dteBefore = paraDate.dteEnd?.AddDays(1);
+            intTotal = Convert.ToInt64(SqlDb.Scalar("SELECT COUNT(*) FROM (" + strGallerySelect + "AND (@0 IS NULL OR p.CreateTime < @0)) t", dteBefore));
+            return SqlDb.Query(strGallerySelect + "AND (@0 IS NULL OR p.CreateTime < @0) ORDER BY p.CmsPostId DESC LIMIT @1 OFFSET @2",
+                dteBefore, intPageSize, (Math.Max(intPage, 1) - 1) * intPageSize);
+        }
+
+        /// <summary>The albums whose title has strPostTitle, written in the days of paraDate.</summary>
+        public static DataTable GetGalleryStatistics(string strUserId, string strPostTitle, ParaDate paraDate)
+        {
+            return SqlDb.Query(strGallerySelect + "AND p.Subject LIKE CONCAT('%', @0, '%') AND (@1 IS NULL OR p.CreateTime >= @1) AND (@2 IS NULL OR p.CreateTime < @2) ORDER BY p.CmsPostId DESC",
+                strPostTitle ?? "", paraDate.dteBegin, paraDate.dteEnd?.AddDays(1));
+        }
+
+        /// <summary>The URL of the album's cover (homePicture, else the file attachmentId), or of a blank image when it has none.</summary>
+        public static string GetGalleryPreview(string strPostId, string strAttachmentId, string strHomePicture)
+        {
+            string strId = strHomePicture != "0" && strHomePicture != "" ? strHomePicture : strAttachmentId;
+            object strAttachments = SqlDb.Scalar("SELECT Attachments FROM cmsAttachment WHERE CmsAttachmentId = @0 AND CmsPostId = @1", strId, strPostId);
+            return strAttachments == null ? "/transparent.gif" : clsAttachmentService.GetUrl(Convert.ToInt64(strId), strAttachments.ToString());
+        }
+
+        /// <summary>A preview of picture strAttachmentId of the user, intWidth by intHeight, or "" when there is no such file.</summary>
+        public static string GetUserPicturePreviewTemplate(string strUserId, string strAttachmentId, string strTitle, string strCss, string intWidth, string intHeight, string strCulture)
+        {
+            object strAttachments = SqlDb.Scalar("SELECT Attachments FROM cmsAttachment WHERE CmsAttachmentId = @0 AND CreateUserId = @1", strAttachmentId, strUserId);
+            return strAttachments == null ? "" : "<img src=\"" + clsAttachmentService.GetUrl(Convert.ToInt64(strAttachmentId), strAttachments.ToString()) + "\" width=\"" + intWidth + "\" height=\"" + intHeight + "\" />";
+        }
+
+        /// <summary>The folder of a post among the gallery's dated folders.</summary>
+        public static string GetVarPathString(long intPostId)
+        {
+            return intPostId.ToString();
+        }
+
+        public static void DirectoryPath(string strPath)
+        {
+            Directory.CreateDirectory(strPath);
         }
 
         public static void AddComment(long intPostId, string strUserId, string strContent)

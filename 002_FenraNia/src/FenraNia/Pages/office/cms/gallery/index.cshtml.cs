@@ -41,6 +41,7 @@ public class indexModel : PageModel
 			if (!SysPara.ValidGroupMember("gallery_admin") && !SysPara.ValidGroupMember("gallery_upload") && !SysPara.ValidGroupMember("gallery_member") && !SysPara.ValidGroupMember("administrator"))
 			{
 				Response.Redirect(ConfigSettings.ApplicationPath + "denied");
+				return;
 			}
 
 			var request = HttpContext.Request;

@@ -46,6 +46,7 @@ public class queryModel : PageModel
 			if (!SysPara.ValidGroupMember("gallery_admin") && !SysPara.ValidGroupMember("gallery_upload") && !SysPara.ValidGroupMember("gallery_member") && !SysPara.ValidGroupMember("administrator"))
 			{
 				Response.Redirect(ConfigSettings.ApplicationPath + "denied");
+				return;
 			}
 
 			strPostTitle = "";
@@ -63,6 +64,7 @@ public class queryModel : PageModel
 			if (!SysPara.ValidGroupMember("gallery_admin") && !SysPara.ValidGroupMember("gallery_upload") && !SysPara.ValidGroupMember("gallery_member") && !SysPara.ValidGroupMember("administrator"))
 			{
 				Response.Redirect(ConfigSettings.ApplicationPath + "denied");
+				return;
 			}
 
 			ParaDate paraDate = new ParaDate(DateTime.Now, DateTime.Now);

@@ -48,6 +48,7 @@ public class readModel : PageModel
 			if (!SysPara.ValidGroupMember("gallery_admin") && !SysPara.ValidGroupMember("gallery_upload") && !SysPara.ValidGroupMember("gallery_member") && !SysPara.ValidGroupMember("administrator"))
 			{
 				Response.Redirect(ConfigSettings.ApplicationPath + "denied");
+				return;
 			}
 
 			ParaClient oPara = SysPara.GetClientPara();
@@ -67,7 +68,7 @@ public class readModel : PageModel
 			var customCulture = new System.Globalization.CultureInfo(oPara.strDefaultCulture);
 			strDeptName = dr["strDeptName"].ToString();
 			strUserName = dr["strUserName"].ToString();
-			strPostTime = Convert.ToDateTime(dr["dtePostTime"]).ToString(FenraNia.Web.WFElement.MomentShortDatePattern(customCulture.Name), customCulture.DateTimeFormat);
+			strPostTime = Convert.ToDateTime(dr["dtePostTime"]).ToString("d", customCulture.DateTimeFormat);
 			strViewCount = dr["intViewCount"].ToString();
 			strPostContent = CmsFunction.ReplacePostPic(dr["strPostContent"].ToString());
 			strAttachment = CmsFunction.GetAttachmentFiles(intPostId, 0, 99);
@@ -92,7 +93,13 @@ public class readModel : PageModel
 			if (!SysPara.ValidGroupMember("gallery_admin") && !SysPara.ValidGroupMember("gallery_upload") && !SysPara.ValidGroupMember("gallery_member") && !SysPara.ValidGroupMember("administrator"))
 			{
 				Response.Redirect(ConfigSettings.ApplicationPath + "denied");
+				return;
+			}
+			if (CmsFunction.ValidActionPrivilege(User.Identity.Name, 2) && !string.IsNullOrEmpty(strContent))
+			{
+				CmsFunction.AddComment(intPostId, User.Identity.Name, strContent);
 			}
 		}
+		OnGet();
 	}
 }

@@ -133,7 +133,7 @@ namespace FenraNia.Pages.office.mgmt.cms.gallery
                         isAllowComment = (dtbCmsPost.Rows[0]["strAllowComment"].ToString() == "Y");
 
                         //取得附檔列表
-                        strAttach = clsAttachmentService.List(_stringLocalizer, 7, intPostId.ToString(), User);
+                        strAttach = clsAttachmentService.List(_stringLocalizer, 5, intPostId.ToString(), User);
 
 
                         //新建戰情系統的 guid 格式文號, 預設為空

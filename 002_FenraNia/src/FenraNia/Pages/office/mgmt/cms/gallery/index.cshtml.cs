@@ -57,14 +57,10 @@ namespace FenraNia.Pages.office.mgmt.cms.gallery
             objSQL.ArrParameters.Add(5); //@intCategoryId--> 新聞分類
             objSQL.ArrParameters.Add(0); //@intTeacherId
             objSQL.ArrParameters.Add(""); //@strStudentId
-            objSQL.ArrParameters.Add(strUserIdSession); //@strPublishedTeacherUserId
-            objSQL.ArrParameters.Add(2023); //子分類
             objSQL.ArrParameters.Add(""); //@strPostTitle
             objSQL.ArrParameters.Add("2020-01-01"); //@strBeginTime
             objSQL.ArrParameters.Add(DateTime.Now.ToString("yyyy-MM-dd")); //@strEndTime
-            objSQL.ArrParameters.Add("N"); //@strOnlyTransfer
-            objSQL.ArrParameters.Add(""); //@strCaseNo
-            objSQL.ArrParameters.Add(0); //@intDetailId
+            objSQL.ArrParameters.Add(0); //@intEventId
 
             objSQL.ArrParameters.Add(intPage2 - 1);
             objSQL.ArrParameters.Add(PageSize);
@@ -126,7 +122,7 @@ namespace FenraNia.Pages.office.mgmt.cms.gallery
             {
 
                 //return a transparent pixel image
-                return HttpUtility.HtmlEncode("https://" + Request.Host + "/transparent.gif");
+                return HttpUtility.HtmlEncode(Request.Scheme + "://" + Request.Host + "/transparent.gif");
 
             }
             else
@@ -137,7 +133,7 @@ namespace FenraNia.Pages.office.mgmt.cms.gallery
 
                     if (homePicture != "0" && homePicture != "" && homePicture == dtbResult.Rows[i]["intId"].ToString())
                     {
-                        return HttpUtility.HtmlEncode("https://" + Request.Host + "/get_picture?action=attachment&value=small&id=" + clsSysSecurity.CleanString(Convert.ToString(intEntId)));
+                        return HttpUtility.HtmlEncode(Request.Scheme + "://" + Request.Host + "/get_picture?action=attachment&value=small&id=" + clsSysSecurity.CleanString(Convert.ToString(intEntId)));
                     }
 
                 }
@@ -155,7 +151,7 @@ namespace FenraNia.Pages.office.mgmt.cms.gallery
                 {
                     //return first attachment file
                     intEntId = Convert.ToInt64(~((Convert.ToInt64(dtbResult.Rows[0]["intId"]) - Convert.ToInt32(postId)) & 0x7FFFFFFF));
-                    return HttpUtility.HtmlEncode("https://" + Request.Host + "/get_picture?action=attachment&value=small&id=" + clsSysSecurity.CleanString(Convert.ToString(intEntId)));
+                    return HttpUtility.HtmlEncode(Request.Scheme + "://" + Request.Host + "/get_picture?action=attachment&value=small&id=" + clsSysSecurity.CleanString(Convert.ToString(intEntId)));
                 }
             }
         }

@@ -20,6 +20,8 @@ using System.Runtime.InteropServices.ObjectiveC;
 
 
 using FenraNia.Movement;
+using FenraNia.Component;
+using FenraNia.Storage;
 
 
 namespace FenraNia.Pages.office.mgmt.cms.gallery
@@ -67,12 +69,50 @@ namespace FenraNia.Pages.office.mgmt.cms.gallery
 
 		public void OnGet()
 		{
-			
+			if (!IsManager())
+				return;
+			strTempGuid = Guid.NewGuid().ToString();
+			intMaxFileSize = new AppSettings().intMaxFileSizeKB * 1024;
+			strAttachMaxSize = new AppSettings().intMaxFileSizeKB + " KB";
 		}
 
+		/// <summary>Creates the album (category 5) with the posted files and those uploaded for it (storage "cms").</summary>
 		public void OnPost()
 		{
-			
+			if (!IsManager())
+				return;
+			clsUserInfo objUserInfo = new();
+			string strUserIdSession = objUserInfo.GetUserId(User);
+			string strUserGroupId = objUserInfo.GetUserGroupId(User);
+			string strStorageCategory = "cms";
+			string strMission = new clsStorageService(HttpContext.RequestServices).MkDir(strStorageCategory, strTempGuid);
+			clsAttachmentService.Upload(_stringLocalizer, 5, 0, strStorageCategory + strTempGuid, 0, strStorageCategory, strTempGuid, strUserIdSession,
+				DateTime.Now.ToString("yyyyMMddHHmmssffff"), strUserIdSession, strUserGroupId, objUserInfo.GetUserLanguage(User), strMission, out strAttachMaxSize, out strStorageError);
+
+			clsSQL objSQL = new();
+			objSQL.strProcedureName = "cmsPostNew";
+			objSQL.ArrParameters.AddRange(new object[] { 5, 0, 0, strUserIdSession, strUserGroupId, clsSysSecurity.CleanString(ToId), clsSysSecurity.CleanString(ToUser),
+				clsSysSecurity.ShrinkString(clsSysSecurity.CleanString(strPostTitle), 500), "", "", "N", Request.Form["isPublished"] == "1" ? "Y" : "N",
+				Request.Form["isAllowComment"] == "1" ? "Y" : "N", clsSysSecurity.CleanString(strPostContent), 0, strUserIdSession, strUserGroupId });
+			clsDataAccess.ExecuteNonQuery(objSQL.strProcedureName + " " + objSQL.SQLParameters1(), objSQL.ArrParameters, out Dictionary<string, object> outputParameters);
+
+			isPost = true;
+			strMessage = _stringLocalizer["cms_gallery_create_success"];
+			ToId = null;
+			ToUser = null;
+			strPostTitle = "";
+			strPostContent = "";
+			strTempGuid = Guid.NewGuid().ToString();
+		}
+
+		/// <summary>Only system managers and administrators make albums: others are sent to the denied page.</summary>
+		bool IsManager()
+		{
+			clsUserInfo objUserInfo = new();
+			if (objUserInfo.GetIsSysMgmt(User) || objUserInfo.GetIsAdmin(User))
+				return true;
+			Response.Redirect(ConfigSettings.ApplicationPath + "denied");
+			return false;
 		}
 
     }//End of public class newModel : PageModel

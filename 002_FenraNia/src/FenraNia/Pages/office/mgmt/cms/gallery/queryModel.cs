@@ -15,6 +15,7 @@ using Microsoft.AspNetCore.DataProtection.KeyManagement;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Localization;
+using FenraNia.Component;
 
 
 
@@ -51,17 +52,32 @@ namespace FenraNia.Pages.office.mgmt.cms.gallery
 
 		public void OnGet()
 		{
-			
+			strBeginTime = DateTime.Now.AddDays(-30).ToString("yyyy-MM-dd");
+			strEndTime = DateTime.Now.ToString("yyyy-MM-dd");
 		}
 
+		/// <summary>The albums (category 5) whose title has strPostTitle, written from strBeginTime to strEndTime.</summary>
 		public void OnPost()
 		{
-			
+			isPost = true;
+			string strPostTitleEscape = clsSysSecurity.EscapeSqlLike(clsSysSecurity.CleanString(strPostTitle));
+			string strBeginDatetime = string.IsNullOrEmpty(strBeginTime) ? "2020-01-01" : strBeginTime + " 00:00:00.000";
+			string strEndDatetime = string.IsNullOrEmpty(strEndTime) ? DateTime.Now.ToString("yyyy-MM-dd") : strEndTime + " 23:59:59.997";
+
+			clsSQL objSQL = new();
+			objSQL.strProcedureName = "cmsPostListByPage1";
+			objSQL.ArrParameters.AddRange(new object[] { 5, 0, "", strPostTitleEscape, strBeginDatetime, strEndDatetime, 0, -1, 10 });
+			dtbCmsPost = clsDataAccess.GetTableBySQL(objSQL.strProcedureName + " " + objSQL.SQLParameters1(), objSQL.ArrParameters, out TotalItems);
+
+			if (dtbCmsPost.Rows.Count <= 0)
+			{
+				strMessage += _stringLocalizer["post_data_not_found"] + "<br />";
+			}
 		}
 
 		public string DisplayGalleryThumbnail(string postId, string attachmentId, string homePicture)
 		{
-			return "";
+			return new indexModel(null) { PageContext = PageContext }.DisplayGalleryThumbnail(postId, attachmentId, homePicture);
 		}
 		
     }//End of public class queryModel : PageModel

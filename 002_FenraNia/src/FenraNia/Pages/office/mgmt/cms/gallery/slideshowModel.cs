@@ -49,9 +49,17 @@ namespace FenraNia.Pages.office.mgmt.cms.gallery
 		public string strPostTitle;
 		public string strMessage;
 
+		/// <summary>The album's images and title, as the readers' slideshow (office/cms/gallery/slideshow) gives them.</summary>
 		public void OnGet()
 		{
-			
+			var slideshow = new FenraNia.Pages.office.cms.gallery.slideshowModel(HttpContext.RequestServices.GetRequiredService<IStringLocalizer<FenraNia.Pages.office.cms.gallery.slideshowModel>>())
+			{
+				PageContext = PageContext, intPostId = intPostId, strFileGuid = strFileGuid
+			};
+			slideshow.OnGet();
+			listImages = slideshow.listImages;
+			strPostTitle = slideshow.strPostTitle;
+			strMessage = slideshow.strMessage;
 		}
     }//End of public class slideshowModel : PageModel
 }//End of namespace FenraNia.Pages.office.mgmt.cms.gallery

@@ -10,6 +10,8 @@ using Microsoft.AspNetCore.DataProtection.KeyManagement;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Localization;
+using FenraNia.Component;
+using FenraNia.Storage;
 
 namespace FenraNia.Pages.office.mgmt.cms.gallery
 {
@@ -25,9 +27,18 @@ namespace FenraNia.Pages.office.mgmt.cms.gallery
         {
             _stringLocalizer = stringLocalizer;
         }
+        /// <summary>Keeps the editor's image (storage "cms", category 5) until its album is saved; answers its URL.</summary>
         public ActionResult OnPost(IFormFile upload)
         {
-			return null;
+			clsUserInfo objUserInfo = new();
+			string strUserIdSession = objUserInfo.GetUserId(User);
+			string strStorageCategory = "cms";
+			string strStorageGuid = Request.Form["strTempGuid"] + "_content";
+			string strMission = new clsStorageService(HttpContext.RequestServices).MkDir(strStorageCategory, strStorageGuid);
+			string strAttachId = clsAttachmentService.Upload(_stringLocalizer, 5, 0, strStorageCategory + strStorageGuid, 0, strStorageCategory, strStorageGuid, strUserIdSession, "",
+				strUserIdSession, objUserInfo.GetUserGroupId(User), objUserInfo.GetUserLanguage(User), strMission, out string strAttachMaxSize, out string strStorageError, upload);
+			string strPictureUrl = strAttachId == "0" ? "" : clsAttachmentService.GetUrl(Convert.ToInt64(strAttachId), strStorageCategory + "/" + upload.FileName);
+			return new JsonResult(new { url = strPictureUrl, uploaded = strAttachId == "0" ? 0 : 1, error = new { message = strStorageError } });
 		}
     }//End of public class upload_imageModel : PageModel
 }//End of namespace FenraNia.Pages.office.mgmt.cms.gallery
