@@ -99,14 +99,21 @@ namespace FenraNia.Tests
         [Fact]
         public async Task AUserInNoGroupIsSentToDenied()
         {
-            SqlDb.Execute("INSERT IGNORE INTO users (UserId, Account, Password, Name, DepartmentId, RoleId, IsAdmin, DomainName) VALUES ('90', 'outsider', SHA2('out123', 256), 'Outsider', '2', '2', 0, 'fenrania')");
             long id = await CreateAlbum("Hidden album");
-            HttpClient outsider = await web.SignIn("outsider", "out123");
-            HttpResponseMessage response = await outsider.GetAsync("/office/cms/gallery/read?id=" + id);
-            Assert.Equal("/denied", response.Headers.Location.ToString());
-            Assert.DoesNotContain("About Hidden album", await response.Content.ReadAsStringAsync());
-            Assert.Equal("/denied", (await outsider.GetAsync("/office/cms/gallery")).Headers.Location.ToString());
-            Assert.Equal("/denied", (await outsider.GetAsync(Mgmt + "/new")).Headers.Location.ToString());
+            SqlDb.Execute("INSERT INTO users (UserId, Account, Password, Name, DepartmentId, RoleId, IsAdmin, DomainName) VALUES ('90', 'outsider', SHA2('out123', 256), 'Outsider', '2', '2', 0, 'fenrania')");
+            try
+            {
+                HttpClient outsider = await web.SignIn("outsider", "out123");
+                HttpResponseMessage response = await outsider.GetAsync("/office/cms/gallery/read?id=" + id);
+                Assert.Equal("/denied", response.Headers.Location.ToString());
+                Assert.DoesNotContain("About Hidden album", await response.Content.ReadAsStringAsync());
+                Assert.Equal("/denied", (await outsider.GetAsync("/office/cms/gallery")).Headers.Location.ToString());
+                Assert.Equal("/denied", (await outsider.GetAsync(Mgmt + "/new")).Headers.Location.ToString());
+            }
+            finally
+            {
+                SqlDb.Execute("DELETE FROM users WHERE UserId = '90'");
+            }
         }
 
         [Fact]
