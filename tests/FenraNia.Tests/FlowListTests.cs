@@ -16,7 +16,7 @@ namespace FenraNia.Tests
         const string Open = "0000-00-00 00:00:00";
 
         /// <summary>A run of the seeded flow begun by the ordinary user, with its steps (number, user, OP_FLAG, PRCS_FLAG).</summary>
-        static long NewRun(int intRunFlag, object endTime, int? deleteFlag, params (int prcs, string user, int op, int flag)[] steps)
+        internal static long NewRun(int intRunFlag, object endTime, int? deleteFlag, params (int prcs, string user, int op, int flag)[] steps)
         {
             long id = Convert.ToInt64(SqlDb.Scalar("INSERT INTO flow_run (RUN_NAME, FLOW_ID, BEGIN_USER, BEGIN_TIME, END_TIME, PRCS_ID, PRCS_FLAG, DELETE_FLAG)" +
                 " VALUES ('', 1, '2', NOW(), @0, @1, @2, @3); SELECT LAST_INSERT_ID()", endTime, steps.Length, intRunFlag, deleteFlag));

@@ -57,7 +57,7 @@ namespace FenraNia.Flow
         }
     }
 
-    public static class FlowRun
+    public static partial class FlowRun
     {
         /// <summary>(0 in hand, 1 delegated by the user, 2 ended; the user it was delegated to; the run exists).</summary>
         public static Tuple<int, int, bool> CheckFlowRun(int intRunId, TUser user)

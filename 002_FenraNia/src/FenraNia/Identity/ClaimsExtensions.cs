@@ -18,6 +18,12 @@ namespace FenraNia.Identity
         public static string GetUserPriv(this ClaimsPrincipal user) =>
             Convert.ToString(SqlDb.Scalar("SELECT IsAdmin FROM users WHERE UserId = @0", user.GetUserId().ToString()));
 
+        public static int GetDeptId(this ClaimsPrincipal user) =>
+            GeneralTool.StrToInt(Convert.ToString(SqlDb.Scalar("SELECT DepartmentId FROM users WHERE UserId = @0", user.GetUserId().ToString())));
+
+        public static int GetUserRoleId(this ClaimsPrincipal user) =>
+            GeneralTool.StrToInt(Convert.ToString(SqlDb.Scalar("SELECT RoleId FROM users WHERE UserId = @0", user.GetUserId().ToString())));
+
         public static TUser ToTUser(this ClaimsPrincipal user) => user.Identity.IsAuthenticated ? new TUser { UserId = user.GetUserId() } : null;
 
         public static AttachmentSystem GetSys(this ClaimsPrincipal user) => new AttachmentSystem();

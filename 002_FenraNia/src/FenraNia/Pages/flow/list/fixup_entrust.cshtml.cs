@@ -129,15 +129,7 @@ public partial class fixup_entrustModel : PageModel
 
     public void OnPost()
     {
-        string strUserId = User.GetUserId().ToString();
-        int intCount = SystemConfig.DBA!.ExecuteNonQuery("UPDATE flow_run_process SET USER_ID = @0 WHERE RUN_ID = @1 AND USER_ID = @2 AND PRCS_FLAG IN (1, 2)" +
-            " AND EXISTS (SELECT 1 FROM users WHERE UserId = @0)", strToUserId, longRunId, strUserId);
-        if (intCount > 0)
-        {
-            SystemConfig.DBA.ExecuteNonQuery("UPDATE flow_run SET TO_ID = @0 WHERE RUN_ID = @1 AND TO_ID = @2", strToUserId, longRunId, strUserId);
-            SystemConfig.DBA.ExecuteNonQuery("INSERT INTO flow_run_log (RUN_ID, FLOW_ID, OP_FLAG, USER_ID, TO_USER) SELECT RUN_ID, FLOW_ID, 3, @0, @1 FROM flow_run WHERE RUN_ID = @2",
-                strUserId, strToUserId, longRunId);
-        }
-        strMessage = intCount > 0 ? _stringLocalizer["operation_success"] : _stringLocalizer["execution_failed"];
+        bool isDone = FlowRun.Entrust(longRunId, User.GetUserId().ToString(), strToUserId);
+        strMessage = isDone ? _stringLocalizer["operation_success"] : _stringLocalizer["execution_failed"];
     }
 }

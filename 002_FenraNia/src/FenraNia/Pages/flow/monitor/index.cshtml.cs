@@ -47,12 +47,18 @@ public class indexModel : PageModel
     public string strMessage = null!;
 
     /// <summary>
+    /// The open runs of the flow at their current steps (OnGetList)
+    /// </summary>
+    public DataView dvwRun = null!;
+
+    /// <summary>
     /// 获取信息，返回页面
     /// </summary>
     public void OnGet()
     {
         string strSql;
         listFlowId = getFlowSortTree(0);
+        ajaxInterval = Conv.ToInt(SystemConfig.DBA!.GetScalar("SELECT PARA_VALUE FROM T_PARAMETER WHERE PARA_NAME = 'AJAX_LIST_RELOAD_INTERVAL'"));
 
         //未选择任何流程时  默认选择第一个
         if (intFlowId == 0)
@@ -98,7 +104,7 @@ public class indexModel : PageModel
                         {
                             sb.Append($@"<tr height='25' class='TableLine1' onMouseOver=""this.className='TableControl'""
 							onMouseOut=""this.className='TableLine1'"">
-							<td colspan='2' width='100%' nowrap " + @$"style='cursor: pointer; color:red' onclick=""location='index.cshtml?flow_id={dv[i][TDeptPrivMent.fields.FLOW_ID].ToString()}'"">
+							<td colspan='2' width='100%' nowrap " + @$"style='cursor: pointer; color:red' onclick=""location='/flow/monitor?flow_id={dv[i][TDeptPrivMent.fields.FLOW_ID].ToString()}'"">
 							<img src='/admin/images/wft.gif' align='absmiddle'> <b>{dv[i][TDeptPrivMent.fields.FLOW_SORT].ToString()}</b></td></tr>");
                         }
                     }
@@ -121,13 +127,47 @@ public class indexModel : PageModel
                     {
                         sb.Append($@"<tr height='25' class='TableLine1' onMouseOver=""this.className='TableControl'""
 						onMouseOut=""this.className='TableLine1'"">
-						<td colspan='2' width='100%' nowrap " + @$"style='cursor: pointer; color:red' onclick=""location='index.cshtml?flow_id={dv[i][TDeptPrivMent.fields.FLOW_ID].ToString()}'"">
+						<td colspan='2' width='100%' nowrap " + @$"style='cursor: pointer; color:red' onclick=""location='/flow/monitor?flow_id={dv[i][TDeptPrivMent.fields.FLOW_ID].ToString()}'"">
 						<img src='/admin/images/wft.gif' align='absmiddle'> <b>{dv[i][TDeptPrivMent.fields.FLOW_SORT].ToString()}</b></td></tr>");
                     }
                 }
                 strListText = sb.ToString();
             }
         }
+    }
+
+    /// <summary>
+    /// The flows the user may watch, under their categories (intFlowSort 0: all categories)
+    /// </summary>
+    private List<SelectListItem> getFlowSortTree(int intFlowSort)
+    {
+        List<SelectListItem> list = new();
+        DataView dv = SystemConfig.DBA!.GetDataView("SELECT T.FLOW_TYPE_NAME, F.FLOW_ID, F.FLOW_NAME FROM T_FLOW_TYPE T JOIN flow_type F ON F.FLOW_SORT = T.FLOW_TYPE_ID" +
+            " WHERE COALESCE(F.IS_FOLDER, 0) = 0 AND (@0 = 0 OR T.FLOW_TYPE_ID = @0) AND (@1 = 'ALL' OR FIND_IN_SET(F.FLOW_ID, @1)) ORDER BY T.ORDER_NO, F.ROW_INDEX",
+            intFlowSort, TDeptPrivMent.OwnFlows);
+        foreach (DataRowView row in dv)
+        {
+            SelectListGroup group = list.LastOrDefault()?.Group;
+            if (group?.Name != Conv.ToStr(row["FLOW_TYPE_NAME"]))
+                group = new SelectListGroup { Name = Conv.ToStr(row["FLOW_TYPE_NAME"]) };
+            list.Add(new SelectListItem(Conv.ToStr(row["FLOW_NAME"]), Conv.ToStr(row["FLOW_ID"])) { Group = group });
+        }
+        return list;
+    }
+
+    /// <summary>
+    /// The rows of the chosen flow's open runs, for the page to reload every ajaxInterval seconds
+    /// </summary>
+    public IActionResult OnGetList()
+    {
+        TDeptPriv TDeptPriv = new(0, User.GetUserId(), User.GetDeptId(), User.GetUserRoleId(), SystemConfig.DBA!);
+        dvwRun = SystemConfig.DBA!.GetDataView("SELECT R.RUN_ID, R.RUN_NAME, R.FLOW_MODEL, P.PRCS_ID, P.PRCS_FLAG, P.TIMEOUT, P.CREATE_TIME, S.PRCS_NAME, U.Name AS USER_NAME, D.Name AS DEPT_NAME" +
+            " FROM flow_run R JOIN flow_run_process P ON P.RUN_ID = R.RUN_ID AND P.PRCS_ID = R.PRCS_ID LEFT JOIN flow_process S ON S.FLOW_ID = P.FLOW_ID AND S.PRCS_ID = P.FLOW_PRCS" +
+            " LEFT JOIN users U ON U.UserId = P.USER_ID LEFT JOIN departments D ON D.DepartmentId = U.DepartmentId" +
+            " WHERE R.FLOW_ID = @0 AND R.END_TIME = @1 AND COALESCE(R.DELETE_FLAG, 0) = 0 AND @2 = 1 ORDER BY R.RUN_ID, P.OP_FLAG",
+            intFlowId, SystemValue.Date0, TDeptPriv.HasFlowPriv(intFlowId.ToString()) ? 1 : 0);
+        TotalItems = dvwRun.Count;
+        return Page();
     }
 
     public string TimeoutCss(long runId, int prcsId, int timeout, string strCssClassName)
@@ -229,7 +269,7 @@ public class indexModel : PageModel
             return "";
     }
 
-    protected string TimePass(DateTime prcsTime)
+    public string TimePass(DateTime prcsTime)
     {
         TimeSpan timeWait = DateTime.Now.Subtract(prcsTime);
         string rtStr = "";

@@ -1,3 +1,7 @@
+using FenraNia.Data;
+using FenraNia.Flow;
+using FenraNia.Grant;
+using FenraNia.Identity;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Rendering;
@@ -40,9 +44,22 @@ namespace FenraNia.Pages.flow.monitor
         public string strMessage;
         public void OnGet()
         {
+            listToUserId = TDeptUserMent.GetUsers(User, 0, 0).GetSelectListItem(CodeTable.fields.CODE_NO, CodeTable.fields.CODE_NAME);
+            strMessage = FlowRun.OpenStep(longRunId, User.ToTUser(), out dvwPassed) is string strKey ? _stringLocalizer[strKey] : "";
+            if (dvwPassed.Count > 0)
+            {
+                strRunName = Conv.ToStr(dvwPassed[0][TFlowRunPrcsService.fields.RUN_NAME]);
+                strCurrentPrcsId = Conv.ToStr(dvwPassed[0][TFlowRunPrcsService.fields.FLOW_PRCS]);
+                strCurrentPrcsName = Conv.ToStr(dvwPassed[0][TFlowRunPrcsService.fields.PRCS_NAME]);
+                strLitUser = global::FenraNia.User.GetUserName(User.GetUserId().ToString(), "");
+            }
+            isbtnSubmitVisible = strMessage == "";
         }
         public void OnPost()
         {
+            bool isDone = FlowRun.Entrust(longRunId, User.GetUserId().ToString(), strToUserId);
+            OnGet();
+            strMessage = _stringLocalizer[isDone ? "operation_success" : "execution_failed"];
         }
     }
 }

@@ -1,3 +1,6 @@
+using FenraNia.Data;
+using FenraNia.Flow;
+using FenraNia.Identity;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.RazorPages;
@@ -36,6 +39,16 @@ namespace FenraNia.Pages.flow.monitor
         public string strTitle;
         public void OnGet()
         {
+            strMessage = FlowRun.OpenStep(longRunId, User.ToTUser(), out _) is string strKey ? _stringLocalizer[strKey] : "";
+            DataView dvStep = FlowRun.CurrentStep(longRunId, User.GetUserId());
+            if (dvStep.Count == 0)
+                return;
+            intCurrentDeptId = User.GetDeptId();
+            dvwUser = FlowRun.StepUsers(Conv.ToInt(dvStep[0]["FLOW_ID"]), intPrcsTo, intCurrentDeptId);
+            dvwDept = dvwUser.ToTable(true, "DEPT_ID", "DEPT_NAME").DefaultView;
+            strUserList = string.Join(",", dvwUser.Cast<DataRowView>().Select(row => row["USER_ID"]));
+            strTitle = FlowRun.NextSteps(Conv.ToInt(dvStep[0]["FLOW_ID"]), Conv.ToInt(dvStep[0]["FLOW_PRCS"])).Cast<DataRowView>()
+                .Where(row => Conv.ToInt(row["PRCS_ID"]) == intPrcsTo).Select(row => Conv.ToStr(row["PRCS_NAME"])).FirstOrDefault();
         }
     }
 }

@@ -1,3 +1,6 @@
+using FenraNia.Data;
+using FenraNia.Flow;
+using FenraNia.Identity;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.RazorPages;
@@ -29,9 +32,15 @@ namespace FenraNia.Pages.flow.monitor
         public string strMessage;
         public void OnGet()
         {
+            strMessage = FlowRun.OpenStep(longRunId, User.ToTUser(), out dvwPassed) is string strKey ? _stringLocalizer[strKey] : "";
+            if (dvwPassed.Count > 0)
+                strRunName = Conv.ToStr(dvwPassed[0]["RUN_NAME"]);
         }
         public void OnPost()
         {
+            bool isDone = FlowRun.Complete(longRunId, User.GetUserId());
+            OnGet();
+            strMessage = _stringLocalizer[isDone ? "operation_success" : "execution_failed"];
         }
     }
 }

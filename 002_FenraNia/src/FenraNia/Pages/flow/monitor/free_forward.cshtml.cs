@@ -1,3 +1,6 @@
+using FenraNia.Data;
+using FenraNia.Flow;
+using FenraNia.Identity;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.RazorPages;
@@ -33,9 +36,22 @@ namespace FenraNia.Pages.flow.monitor
         public string strMessage;
         public void OnGet()
         {
+            strMessage = FlowRun.OpenStep(longRunId, User.ToTUser(), out dvwPassed) is string strKey ? _stringLocalizer[strKey] : "";
+            DataView dvStep = FlowRun.CurrentStep(longRunId, User.GetUserId());
+            if (dvStep.Count > 0)
+            {
+                strRunName = Conv.ToStr(dvStep[0]["RUN_NAME"]);
+                strCurrentPrcsId = Conv.ToStr(dvStep[0]["FLOW_PRCS"]);
+                strNextPrcsId = (Conv.ToInt(dvStep[0]["FLOW_PRCS"]) + 1).ToString();
+                strCurrentUserName = global::FenraNia.User.GetUserName(User.GetUserId().ToString(), "");
+            }
         }
         public void OnPost()
         {
+            OnGet();
+            bool isDone = FlowRun.Forward(longRunId, User.GetUserId(), Conv.ToInt(strNextPrcsId), ToId, ToId, false, false, false, _stringLocalizer["forwarded"]);
+            OnGet();
+            strMessage = _stringLocalizer[isDone ? "operation_success" : "execution_failed"];
         }
     }
 }

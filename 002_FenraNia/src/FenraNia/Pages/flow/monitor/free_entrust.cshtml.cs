@@ -1,3 +1,6 @@
+using FenraNia.Data;
+using FenraNia.Flow;
+using FenraNia.Identity;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.RazorPages;
@@ -31,9 +34,18 @@ namespace FenraNia.Pages.flow.monitor
         public string strMessage;
         public void OnGet()
         {
+            strMessage = FlowRun.OpenStep(longRunId, User.ToTUser(), out dvwPassed) is string strKey ? _stringLocalizer[strKey] : "";
+            if (dvwPassed.Count > 0)
+            {
+                strRunName = Conv.ToStr(dvwPassed[0]["RUN_NAME"]);
+                strCurrentPrcsId = Conv.ToStr(dvwPassed[0]["FLOW_PRCS"]);
+            }
         }
         public void OnPost()
         {
+            bool isDone = FlowRun.Entrust(longRunId, User.GetUserId().ToString(), ToId);
+            OnGet();
+            strMessage = _stringLocalizer[isDone ? "operation_success" : "execution_failed"];
         }
     }
 }

@@ -1,3 +1,6 @@
+using FenraNia.Data;
+using FenraNia.Flow;
+using FenraNia.Identity;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Rendering;
@@ -67,9 +70,45 @@ namespace FenraNia.Pages.flow.monitor
         public string strMessage { get; set; }
         public void OnGet()
         {
+            strMessage = FlowRun.OpenStep(longRunId, User.ToTUser(), out dvwPassed) is string strKey ? _stringLocalizer[strKey] : "";
+            DataView dvStep = FlowRun.CurrentStep(longRunId, User.GetUserId());
+            if (dvStep.Count == 0)
+                return;
+            strRunName = Conv.ToStr(dvStep[0]["RUN_NAME"]);
+            strCurrentPrcsId = Conv.ToStr(dvStep[0]["FLOW_PRCS"]);
+            strCurrentPrcsName = Conv.ToStr(dvStep[0]["PRCS_NAME"]);
+            strCurrentUserName = global::FenraNia.User.GetUserName(User.GetUserId().ToString(), "");
+            DataView dvNext = FlowRun.NextSteps(Conv.ToInt(dvStep[0]["FLOW_ID"]), Conv.ToInt(strCurrentPrcsId));
+            listFlowPrcs = dvNext.GetSelectListItem("PRCS_ID", "PRCS_NAME");
+            DataRowView rowNext = dvNext.Cast<DataRowView>().FirstOrDefault(row => Conv.ToStr(row["PRCS_ID"]) == strPrcsTo) ?? (dvNext.Count > 0 ? dvNext[0] : null);
+            if (rowNext == null)
+            {
+                strPrcsMessage = _stringLocalizer["this_is_the_last_step"];
+                return;
+            }
+            intPrcsTo = Conv.ToInt(rowNext["PRCS_ID"]);
+            strSelectFlowPrcs = Conv.ToStr(rowNext["PRCS_NAME"]);
+            intUserFilter = Conv.ToInt(rowNext["USER_FILTER"]);
+            intAutoType = Conv.ToInt(rowNext["AUTO_TYPE"]);
+            intUserLock = Conv.ToInt(rowNext["USER_LOCK"]);
+            isTopDefault = Conv.ToInt(rowNext["TOP_DEFAULT"]) == 1;
+            DataView dvUser = FlowRun.StepUsers(Conv.ToInt(dvStep[0]["FLOW_ID"]), intPrcsTo, User.GetDeptId());
+            listHostUserId = dvUser.GetSelectListItem("USER_ID", "USER_NAME");
+            if (isTopDefault && dvUser.Count > 0)
+            {
+                strPrcsUserId = Conv.ToStr(dvUser[0]["USER_ID"]);
+                strPrcsUserName = Conv.ToStr(dvUser[0]["USER_NAME"]);
+            }
+            isUserVisible = dvUser.Count > 0;
+            isNotificationVisible = true;
         }
         public void OnPost()
         {
+            OnGet();
+            bool isDone = listFlowPrcs?.Any(item => item.Value == intPrcsTo.ToString()) == true
+                && FlowRun.Forward(longRunId, User.GetUserId(), intPrcsTo, strToUserId, strHostUserId, isNotification, isWorkflowNoticeCreateUser, isWorkflowNoticeAllUser, _stringLocalizer["forwarded"]);
+            OnGet();
+            strMessage = _stringLocalizer[isDone ? "operation_success" : "execution_failed"];
         }
     }
 }
