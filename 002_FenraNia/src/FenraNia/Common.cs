@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Net;
 using FenraNia.Code;
 
@@ -40,6 +41,30 @@ namespace FenraNia
                 using FileStream stream = File.Create(strFolder + "/" + Path.GetFileName(file.FileName));
                 await file.CopyToAsync(stream);
             }
+        }
+
+        /// <summary>The value as text; "" for null and DBNull.</summary>
+        public static string SetNullToEmpty(object value)
+        {
+            return value is null or DBNull ? "" : value.ToString();
+        }
+
+        public static long? SetObjToLong(object value)
+        {
+            return value is null or DBNull ? null : Convert.ToInt64(value);
+        }
+
+        /// <summary>The date in the text, or DBNull (an SQL value) when there is none.</summary>
+        public static object SetStringToDateTime(string text)
+        {
+            return DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime date) ? date : DBNull.Value;
+        }
+
+        /// <summary>SQL parameters from name, value, name, value, ...; a name without "@" gets one.</summary>
+        public static System.Data.SqlClient.SqlParameter[] SetSqlParametersShort(params object[] nameValuePairs)
+        {
+            return nameValuePairs.Chunk(2).Select(pair => new System.Data.SqlClient.SqlParameter(
+                pair[0].ToString().StartsWith('@') ? pair[0].ToString() : "@" + pair[0], pair[1] ?? DBNull.Value)).ToArray();
         }
     }
 }

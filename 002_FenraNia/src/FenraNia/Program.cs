@@ -29,6 +29,7 @@ builder.Services.AddRateLimiter(options => options.AddFixedWindowLimiter("openEn
 }));
 builder.Services.AddHttpClient();
 builder.Services.AddHttpContextAccessor();
+builder.Services.AddSingleton<FenraNia.CommonLocalizationService>();
 
 var app = builder.Build();
 

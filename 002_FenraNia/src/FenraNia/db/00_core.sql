@@ -19,3 +19,6 @@ INSERT INTO departments (DepartmentId, Name) VALUES ('1', N'Administration'), ('
 INSERT INTO users (UserId, Account, Password, Name, DepartmentId, RoleId, IsAdmin, DomainName) VALUES
     ('1', 'admin', SHA2('admin123', 256), N'Administrator', '1', '1', 1, 'fenrania'),
     ('2', 'user', SHA2('user123', 256), N'Ordinary User', '2', '2', 0, 'fenrania');
+
+-- T-SQL's GETDATE(), which the given SQL of several areas calls.
+CREATE FUNCTION IF NOT EXISTS GETDATE() RETURNS DATETIME RETURN NOW();

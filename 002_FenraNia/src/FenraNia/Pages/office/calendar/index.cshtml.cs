@@ -17,7 +17,7 @@ namespace FenraNia.Pages.office.calendar
             _stringLocalizer = stringLocalizer;
         }
         
-        [BindProperty]
+        [BindProperty(SupportsGet = true)]
         public long longEventId { get; set; }
         
         [BindProperty]

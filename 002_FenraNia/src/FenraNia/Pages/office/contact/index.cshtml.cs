@@ -139,7 +139,7 @@ namespace FenraNia.Pages.office.contact
             }
             else
             {
-                sqlWhere.Add("a.group_cnt > 0");
+                sqlWhere.Add("a.group_cnt <> 0");
                 sqlWhere.Add("a.id IN (SELECT contact_id FROM DOM_CONTACT_RELATION b WHERE a.id = b.contact_id AND b.group_id ="
                     + intGroupId + " AND b.status = 0)");
             }            
@@ -526,7 +526,7 @@ namespace FenraNia.Pages.office.contact
                 if (hrPersonInfo.UserId != null)
                     longPersonId = (long)hrPersonInfo.UserId;
 
-            string strSql = "INSERT INTO DOM_CONTACT_GROUP(person_id,is_public,name,notes,update_flag,last_modified,status,create_time,version) VALUES(@person_id,@is_public,@name,@notes,@update_flag,GETDATE(),@status,GETDATE(),@version)";
+            string strSql = "INSERT INTO DOM_CONTACT_GROUP(person_id,public,name,notes,update_flag,last_modified,status,create_time,version) VALUES(@person_id,@is_public,@name,@notes,@update_flag,GETDATE(),@status,GETDATE(),@version)";
 
             SQLHelper.ExecuteSqlByTime(strSql,
                 Common.SetSqlParametersShort(
@@ -719,7 +719,7 @@ namespace FenraNia.Pages.office.contact
             string strSql = "SELECT a.* FROM DOM_CONTACT_GROUP a WHERE a.status=0 AND a.public="
                 + (is_public == true ? "1" : "0") + " AND a.person_id=" + longPersonId
                 + (keyId.Equals("") ? "" : (" AND a.name like " + "N'%" + DbExpression.DbEncodeSqlString(keyId) + "%'"))
-                + "ORDER BY a.id";
+                + " ORDER BY a.id";
 
             int total;
             object result;

@@ -79,7 +79,7 @@ namespace FenraNia.Pages.office.contact
             }
             else
             {
-                sqlWhere.Add("a.group_cnt > 0");
+                sqlWhere.Add("a.group_cnt <> 0");
                 sqlWhere.Add("a.id IN (SELECT contact_id FROM DOM_CONTACT_RELATION b WHERE a.id = b.contact_id AND b.group_id ="
                     + intGroupId + " AND b.status = 0)");
             }
@@ -152,7 +152,7 @@ namespace FenraNia.Pages.office.contact
 
             string strSql = "SELECT a.* FROM DOM_CONTACT_GROUP a WHERE a.status=0 AND a.public=1"
                 + (keyId.Equals("") ? "" : (" AND a.name like " + "N'%" + DbExpression.DbEncodeSqlString(keyId) + "%'"))
-                + "ORDER BY a.id";
+                + " ORDER BY a.id";
 
             int total;
             object result;

@@ -21,8 +21,8 @@ public class indexModel : PageModel
 		_stringLocalizer = stringLocalizer;
 	}
 
-	protected StringBuilder sbDept;
-		protected string strTemp;
+	public StringBuilder sbDept;
+		public string strTemp;
 		private string strClassName;
 		public string strUserText;
 		public string strMessage;
@@ -51,7 +51,7 @@ public class indexModel : PageModel
 				{
 					int treeDeptId = (int)dr["intDeptId"];
 					
-					strTemp += (string)dr["intDeptDepth"] + "级";
+					strTemp += dr["intDeptDepth"] + "级";
 			
 					Boolean ifLeaf = Convert.ToBoolean(dr["intIfLeaf"]);
 

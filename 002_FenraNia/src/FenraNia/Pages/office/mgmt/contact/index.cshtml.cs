@@ -28,8 +28,8 @@ namespace FenraNia.Pages.office.mgmt.contact
         #region 屬性  
 
         /// <summary>
-        /// Without SupportsGet these are bound only on POST requests, so in the OnGet handlers
-        /// below they keep defaults such as 0 or null.
+        /// Without SupportsGet these are bound only on POST requests: the OnGet handlers read their keys from
+        /// the query.
         /// </summary>
         [BindProperty]
         public long intContactId { get; set; }
@@ -95,7 +95,35 @@ namespace FenraNia.Pages.office.mgmt.contact
         /// </summary>
         public string MomentShortDatePattern()
         {
-            return string.Empty;
+            return Book().MomentShortDatePattern();
+        }
+
+        /// <summary>
+        /// The address book page on this page's request and values: this page's handlers hand on to it, the
+        /// script sending is_public=true for the public book.
+        /// </summary>
+        private FenraNia.Pages.office.contact.indexModel Book()
+        {
+            return new FenraNia.Pages.office.contact.indexModel(_localization,
+                HttpContext.RequestServices.GetRequiredService<IStringLocalizer<FenraNia.Pages.office.contact.indexModel>>())
+            {
+                PageContext = PageContext,
+                intContactId = intContactId,
+                intGroupId = intGroupId,
+                strGroupName = strGroupName,
+                strContactName = strContactName,
+                intContactGroupId = intContactGroupId,
+                intSex = intSex,
+                strBirthday = strBirthday,
+                strCompanyName = strCompanyName,
+                strJobTitle = strJobTitle,
+                strDepartment = strDepartment,
+                strMobilePhone = strMobilePhone,
+                strLandline = strLandline,
+                strEmail = strEmail,
+                strAddress = strAddress,
+                strNotes = strNotes
+            };
         }
 
         #endregion
@@ -107,12 +135,7 @@ namespace FenraNia.Pages.office.mgmt.contact
         /// </summary>
         public ActionResult OnGetSelectContact()
         {
-            // Reached by GET with handler=SelectContact. Renaming an OnGet or OnPost method
-            // changes the handler name the page script must send.
-            string strstrResult = string.Empty;
-            // A string passed to JsonResult is serialized as a JSON string, so the caller receives
-            // a quoted value, not an object.
-            return new JsonResult(strstrResult);
+            return Book().OnGetSelectContact();
         }
 
         /// <summary>
@@ -120,8 +143,7 @@ namespace FenraNia.Pages.office.mgmt.contact
         /// </summary>
         public ActionResult OnPostAddContact()
         {
-            string strstrResult = string.Empty;
-            return new JsonResult(strstrResult);
+            return Book().OnPostAddContact();
         }
 
         /// <summary>
@@ -129,8 +151,7 @@ namespace FenraNia.Pages.office.mgmt.contact
         /// </summary>
         public ActionResult OnPostUpdateContact()
         {
-            string strstrResult = string.Empty;
-            return new JsonResult(strstrResult);
+            return Book().OnPostUpdateContact();
         }
 
         /// <summary>
@@ -138,10 +159,7 @@ namespace FenraNia.Pages.office.mgmt.contact
         /// </summary>
         public ActionResult OnGetDeleteContact()
         {
-            // This runs on GET, so intContactId and the other bound properties are not filled from
-            // the request here.
-            string strstrResult = string.Empty;
-            return new JsonResult(strstrResult);
+            return Book().OnGetDeleteContact();
         }
 
         /// <summary>
@@ -149,8 +167,7 @@ namespace FenraNia.Pages.office.mgmt.contact
         /// </summary>
         public ActionResult OnPostAddGroup()
         {
-            string strstrResult = string.Empty;
-            return new JsonResult(strstrResult);
+            return Book().OnPostAddGroup();
         }
 
         /// <summary>
@@ -158,8 +175,7 @@ namespace FenraNia.Pages.office.mgmt.contact
         /// </summary>
         public ActionResult OnPostUpdateGroup()
         {
-            string strstrResult = string.Empty;
-            return new JsonResult(strstrResult);
+            return Book().OnPostUpdateGroup();
         }
 
         /// <summary>
@@ -167,9 +183,7 @@ namespace FenraNia.Pages.office.mgmt.contact
         /// </summary>
         public ActionResult OnGetDeleteGroup()
         {
-            // As with contact delete, intGroupId is not bound on this GET handler.
-            string strstrResult = string.Empty;
-            return new JsonResult(strstrResult);
+            return Book().OnGetDeleteGroup();
         }
 
         /// <summary>
@@ -177,8 +191,7 @@ namespace FenraNia.Pages.office.mgmt.contact
         /// </summary>
         public ActionResult OnGetSelectGroupTag()
         {
-            string strstrResult = string.Empty;
-            return new JsonResult(strstrResult);
+            return Book().OnGetSelectGroupTag();
         }
 
         /// <summary>
@@ -186,8 +199,7 @@ namespace FenraNia.Pages.office.mgmt.contact
         /// </summary>
         public ActionResult OnGetSelectContactGroup()
         {
-            string strstrResult = string.Empty;
-            return new JsonResult(strstrResult);
+            return Book().OnGetSelectContactGroup();
         }
 
         #endregion
