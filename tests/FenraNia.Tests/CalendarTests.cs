@@ -69,8 +69,7 @@ namespace FenraNia.Tests
         public async Task ManagedCalendarShowsTheDepartmentTreeWithItsUsers()
         {
             string html = await (await web.SignIn("admin", "admin123")).GetStringAsync("/office/calendar/managed");
-            Assert.Contains("<li id='2'>Sales<ul><li>Ordinary User</li></ul></li>", html);
-            Assert.Contains("<li id='1'>Administration<ul><li>Administrator</li></ul></li>", html);
+            Assert.Contains("<li id='1'>Administration<ul><li>Administrator</li></ul><li id='2'>Sales<ul><li>Ordinary User</li></ul></li></li>", html);
             Assert.Contains("Class level: 1", html);
         }
     }

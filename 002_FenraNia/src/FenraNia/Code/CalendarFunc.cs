@@ -69,14 +69,14 @@ namespace FenraNia.Code
             dtb.Columns.Add("intDeptDepth", typeof(int));
             dtb.Columns.Add("intIfLeaf", typeof(int));
             dtb.Columns.Add("strDeptName", typeof(string));
-            foreach (DataRow row in SqlDb.Query("SELECT d.id, d.name, NOT EXISTS (SELECT 1 FROM DEPARTMENT c WHERE c.company_id = d.id) AS leaf FROM DEPARTMENT d WHERE d.company_id = @0 AND d.id <> @0 ORDER BY d.id", deptId).Rows)
-                dtb.Rows.Add(Convert.ToInt32(row["id"]), Depth(deptId) + 1, Convert.ToInt32(row["leaf"]), row["name"]);
+            foreach (DataRow row in SqlDb.Query("SELECT d.DepartmentId, d.Name, NOT EXISTS (SELECT 1 FROM departments c WHERE c.ParentId = d.DepartmentId) AS leaf FROM departments d WHERE d.ParentId = @0 ORDER BY d.DepartmentId", deptId.ToString()).Rows)
+                dtb.Rows.Add(Convert.ToInt32(row["DepartmentId"]), Depth(deptId) + 1, Convert.ToInt32(row["leaf"]), row["Name"]);
             return dtb;
         }
 
         static int Depth(int deptId)
         {
-            return deptId == SysPara.RootDeptId ? 0 : 1 + Depth(Convert.ToInt32(SqlDb.Scalar("SELECT company_id FROM DEPARTMENT WHERE id = @0", deptId)));
+            return deptId == SysPara.RootDeptId ? 0 : 1 + Depth(Convert.ToInt32(SqlDb.Scalar("SELECT ParentId FROM departments WHERE DepartmentId = @0", deptId.ToString())));
         }
 
         /// <summary>The names of the department's users, as a list.</summary>

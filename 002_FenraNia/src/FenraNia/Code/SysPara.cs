@@ -6,7 +6,7 @@ namespace FenraNia.Code
     /// <summary>Site parameters: the client's culture, the department tree's root and the office settings.</summary>
     public static class SysPara
     {
-        /// <summary>The department whose children are the top of the department tree (DEPARTMENT.company_id).</summary>
+        /// <summary>The department whose children are the top of the department tree (departments.ParentId).</summary>
         public static int RootDeptId = 0;
 
         public static ParaClient GetClientPara()
