@@ -1,7 +1,10 @@
-// Namespaces that the pages import and use nothing from.
+// Namespaces that the code imports and uses nothing from.
 namespace Brasator.FenraNia.Resources { }
 namespace Brasator.FenraNia.Code { }
 namespace FenraNia.Tables { }
 namespace FenraNia.Movement { }
-namespace FenraNia.Base { }
 namespace Microsoft.FluentUI.AspNetCore.Components { }
+namespace Amazon.S3 { }
+namespace Amazon.S3.Model { }
+namespace Azure.Storage.Blobs { }
+namespace Azure.Storage.Blobs.Specialized { }
