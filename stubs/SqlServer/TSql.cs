@@ -32,9 +32,7 @@ namespace FenraNia.Code
             sql = Regex.Replace(sql, @"\bconvert\(([^(),]+),\s*AnsiString\s*\)", "CONVERT($1, CHAR)", RegexOptions.IgnoreCase);
             // SELECT ROW_NUMBER() OVER(...) AS n,* : the star must come first
             sql = Regex.Replace(sql, @"\bselect\s+(ROW_NUMBER\(\)\s*OVER\s*\((?:[^()]|\([^()]*\))*\)\s+AS\s+\w+)\s*,\s*\*", "SELECT *, $1", RegexOptions.IgnoreCase);
-            Match top = Regex.Match(sql, @"\bselect\s+top\s+(\d+)\s+", RegexOptions.IgnoreCase);
-            if (top.Success)
-                sql = sql.Remove(top.Index, top.Length).Insert(top.Index, "SELECT ").TrimEnd() + " LIMIT " + top.Groups[1].Value;
+            sql = RewriteTop(sql);
             // UPDATE t SET ... FROM tables WHERE ... : MariaDB names the tables after UPDATE
             Match update = Regex.Match(sql, @"^\s*update\s+(\w+)\s+set\s+(.+?)\s*\bfrom\s+(.+?)\s+where\s+(.+)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             if (update.Success)
@@ -54,6 +52,38 @@ namespace FenraNia.Code
                 sql = sql.Substring(0, call.Index) + string.Format(function.Value, args) + " " + function.Key + sql.Substring(end + 1);
             }
             return sql;
+        }
+
+        /// <summary>
+        /// "select top n ..." becomes "select ... LIMIT n", the last one first so that inner selects are done before
+        /// the outer ones. MariaDB takes no LIMIT in an IN subquery, so there the select goes into a derived table.
+        /// </summary>
+        static string RewriteTop(string sql)
+        {
+            Match top;
+            while ((top = Regex.Match(sql, @"\bselect\s+top\s+(\d+)\s+", RegexOptions.IgnoreCase | RegexOptions.RightToLeft)).Success)
+            {
+                int end = EndOfSelect(sql, top.Index);
+                string select = "SELECT " + sql.Substring(top.Index + top.Length, end - top.Index - top.Length).TrimEnd() + " LIMIT " + top.Groups[1].Value;
+                if (Regex.IsMatch(sql.Substring(0, top.Index), @"\bin\s*\(\s*$", RegexOptions.IgnoreCase))
+                    select = "SELECT * FROM (" + select + ") t_top";
+                sql = sql.Substring(0, top.Index) + select + sql.Substring(end);
+            }
+            return sql;
+        }
+
+        /// <summary>The index of the parenthesis that closes the select starting at start, or the end of sql.</summary>
+        static int EndOfSelect(string sql, int start)
+        {
+            int depth = 0;
+            for (int i = start; i < sql.Length; i++)
+            {
+                if (sql[i] == '(')
+                    depth++;
+                else if (sql[i] == ')' && depth-- == 0)
+                    return i;
+            }
+            return sql.Length;
         }
 
         /// <summary>col = a + 'text' + b: text joined with + becomes CONCAT(a, 'text', b).</summary>

@@ -31,6 +31,22 @@ namespace FenraNia
             return blShowText && strLinks != "" ? strText + " " + strLinks : strLinks;
         }
 
+        public static string SetNullToEmpty(object objValue)
+        {
+            return objValue == null || objValue == DBNull.Value ? "" : objValue.ToString();
+        }
+
+        /// <summary>The value as a number, 0 when it is empty or no number.</summary>
+        public static int SetObjToInt(object objValue)
+        {
+            return int.TryParse(SetNullToEmpty(objValue), out int intValue) ? intValue : 0;
+        }
+
+        public static string SetDateTimeToString(object objValue)
+        {
+            return Convert.ToDateTime(objValue).ToString("yyyy-MM-dd HH:mm:ss");
+        }
+
         /// <summary>Keeps the posted files in the attachment folder strGuid.</summary>
         public static async Task SaveAttachmentsFromFormAsync(IFormFileCollection files, string strGuid)
         {
@@ -41,12 +57,6 @@ namespace FenraNia
                 using FileStream stream = File.Create(strFolder + "/" + Path.GetFileName(file.FileName));
                 await file.CopyToAsync(stream);
             }
-        }
-
-        /// <summary>The value as text; "" for null and DBNull.</summary>
-        public static string SetNullToEmpty(object value)
-        {
-            return value is null or DBNull ? "" : value.ToString();
         }
 
         public static long? SetObjToLong(object value)

@@ -2,10 +2,10 @@ namespace DbHelperSQL
 {
     public static class DbExpression
     {
-        /// <summary>The text as it stands inside a quoted SQL string: quotes and backslashes doubled.</summary>
-        public static string DbEncodeSqlString(string text)
+        /// <summary>The text as it goes between quotes in SQL: quotes and backslashes doubled.</summary>
+        public static string DbEncodeSqlString(string strText)
         {
-            return text.Replace("\\", "\\\\").Replace("'", "''");
+            return (strText ?? "").Replace("\\", "\\\\").Replace("'", "''");
         }
     }
 }

@@ -5,7 +5,7 @@ using FenraNia.Code;
 namespace DbHelperSQL
 {
     /// <summary>
-    /// The SQL helper of the contact and mail pages, handed on to SqlDb. A page of rows comes back as a list of
+    /// The T-SQL helper of the contact and mail pages, handed on to SqlDb. A page of rows comes back as a list of
     /// rows, which goes to JSON; the pagers' "AS $table" mark is dropped.
     /// </summary>
     public static class SQLHelper
@@ -49,6 +49,11 @@ namespace DbHelperSQL
         public static int ExecuteSqlWithParams(string sql, params DbParameter[] ps)
         {
             return ExecuteSqlByTime(sql, ps);
+        }
+
+        public static int ExecuteSqlTran(string sql)
+        {
+            return ExecuteSqlByTime(sql);
         }
 
         /// <summary>One transaction; current_IDENT is the id of the INSERT before it.</summary>

@@ -1,19 +1,23 @@
 namespace Brasator.FenraNia.Base
 {
-    /// <summary>The signed-in person of a request.</summary>
+    /// <summary>The person signed in on a request.</summary>
     public class Person
     {
         public long? UserId { get; set; }
+        public string UserLoginName { get; set; }
 
-        /// <summary>The signed-in person, or null for a guest.</summary>
+        /// <summary>The signed-in person, or null.</summary>
         public static Person getObject(HttpContext context)
         {
-            return long.TryParse(context.User.FindFirst("UserId")?.Value, out long id) ? new Person { UserId = id } : null;
+            string strUserId = context.User.FindFirst("UserId")?.Value;
+            if (strUserId == null)
+                return null;
+            return new Person { UserId = long.Parse(strUserId), UserLoginName = Convert.ToString(SqlDb.Scalar("SELECT Account FROM users WHERE UserId = @0", strUserId)) };
         }
 
         public static long getPersonId(HttpContext context)
         {
-            return getObject(context)?.UserId ?? 0L;
+            return long.Parse(context.User.FindFirst("UserId").Value);
         }
     }
 }
