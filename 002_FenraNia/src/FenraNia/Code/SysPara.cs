@@ -3,11 +3,23 @@ using Microsoft.AspNetCore.Mvc.RazorPages;
 
 namespace FenraNia.Code
 {
-    /// <summary>Site parameters: the client's culture, the department tree's root and the office settings.</summary>
+    /// <summary>Site parameters: the client's culture, the department tree's root, the groups of users, the attachment and office settings.</summary>
     public static class SysPara
     {
         /// <summary>The department whose children are the top of the department tree (departments.ParentId).</summary>
         public static int RootDeptId = 0;
+
+        /// <summary>Whether the signed-in user is a member of the group (table sysGroupMember).</summary>
+        public static bool ValidGroupMember(string strGroupCode)
+        {
+            return Convert.ToInt64(SqlDb.Scalar("SELECT COUNT(*) FROM sysGroupMember WHERE GroupCode = @0 AND UserId = @1", strGroupCode, Global.strLoginUserId)) > 0;
+        }
+
+        /// <summary>An attachment setting: PhysicalApplicationPath is the writable web root, with a closing "/".</summary>
+        public static string FetchAttaElement(string strKey)
+        {
+            return strKey == "PhysicalApplicationPath" ? Global.RootPath.TrimEnd('/') + "/" : ConfigService.GetConfig("app:office:attachment:" + strKey);
+        }
 
         public static ParaClient GetClientPara()
         {
@@ -25,10 +37,10 @@ namespace FenraNia.Code
             return strCulture.ToLowerInvariant();
         }
 
-        /// <summary>The setting Office:{key} of appsettings.json.</summary>
+        /// <summary>The setting office:{key} of appsettings.json.</summary>
         public static string GetOfficeConfigParaElement(string key)
         {
-            return Global.HttpContextAccessor.HttpContext.RequestServices.GetRequiredService<IConfiguration>()["Office:" + key];
+            return ConfigService.GetConfig("office:" + key);
         }
     }
 }
