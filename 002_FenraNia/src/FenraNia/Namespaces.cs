@@ -8,3 +8,5 @@ namespace Amazon.S3 { }
 namespace Amazon.S3.Model { }
 namespace Azure.Storage.Blobs { }
 namespace Azure.Storage.Blobs.Specialized { }
+namespace AngleSharp { }
+namespace AngleSharp.Dom { }
