@@ -49,4 +49,6 @@ CREATE TABLE DOM_CONTACT_GROUP (
 );
 
 -- The departments as the contact pages read them: one company (0) holds them all.
-CREATE VIEW DEPARTMENT AS SELECT CAST(DepartmentId AS SIGNED) AS id, 0 AS company_id, Name AS name FROM departments;
+-- The workflow pages read it too (DEPT_ID, DEPT_NAME, ...: the columns of flow.sql's T_DEPARTMENT).
+CREATE VIEW DEPARTMENT AS SELECT CAST(DepartmentId AS SIGNED) AS id, 0 AS company_id, Name AS name,
+    DepartmentId AS DEPT_ID, Name AS DEPT_NAME, 0 AS DEPT_PARENT, DepartmentId AS ORDER_NO, DepartmentId AS CLASS_NO FROM departments;
