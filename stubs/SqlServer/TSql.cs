@@ -33,9 +33,9 @@ namespace FenraNia.Code
             // SELECT ROW_NUMBER() OVER(...) AS n,* : the star must come first
             sql = Regex.Replace(sql, @"\bselect\s+(ROW_NUMBER\(\)\s*OVER\s*\((?:[^()]|\([^()]*\))*\)\s+AS\s+\w+)\s*,\s*\*", "SELECT *, $1", RegexOptions.IgnoreCase);
             sql = RewriteTop(sql);
-            // UPDATE t SET ... FROM tables WHERE ... : MariaDB names the tables after UPDATE
+            // UPDATE t SET ... FROM tables WHERE ... : MariaDB names the tables after UPDATE (not a FROM inside a function, such as TRIM's)
             Match update = Regex.Match(sql, @"^\s*update\s+(\w+)\s+set\s+(.+?)\s*\bfrom\s+(.+?)\s+where\s+(.+)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-            if (update.Success)
+            if (update.Success && update.Groups[2].Value.Count(c => c == '(') == update.Groups[2].Value.Count(c => c == ')'))
             {
                 string tables = update.Groups[3].Value;
                 if (!Regex.IsMatch(tables, @"\b" + update.Groups[1].Value + @"\b"))

@@ -9,7 +9,7 @@ namespace FenraNia.Code
     /// </summary>
     public static class CmsFunction
     {
-        static readonly Dictionary<string, int> Channels = new() { ["events"] = 1 };
+        public static readonly Dictionary<string, int> Channels = new() { ["events"] = 1, ["regulation"] = 3 };
 
         const string strPostSelect = @"SELECT p.CmsPostId AS intPostId, p.Subject AS strPostTitle, d.Name AS strDeptName, u.Name AS strUserName,
             p.CreateTime AS dtePostTime, p.ViewCount AS intViewCount, p.Content AS strPostContent,

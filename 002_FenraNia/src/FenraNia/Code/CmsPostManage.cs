@@ -1,10 +1,12 @@
 using System.Data;
+using Microsoft.Extensions.Localization;
 
 namespace FenraNia.Code
 {
     /// <summary>
-    /// The posts of the CMS columns (CmsType) as the manage pages of office/mgmt/cms/post keep them, over the one data-access
-    /// class. A post's files wait in the user's temp folder cms/{guid} until the post is saved, then stay in its folder cmsPosts/{post id}.
+    /// The posts of the CMS columns (CmsType) as the manage pages of office/mgmt/cms/post keep them, and the posts of a kind
+    /// (regulation: CmsFunction.Channels) with their comments, over the one data-access class. A post's files wait in the
+    /// user's temp folder cms/{guid} until the post is saved, then stay in its folder cmsPosts/{post id}.
     /// </summary>
     public class CmsPostManage
     {
@@ -36,13 +38,31 @@ namespace FenraNia.Code
         /// <summary>Deletes a post of the column, with its replies, views and files.</summary>
         public void DeleteCmsPost(string strConnection, int intPostId, string strTypeId)
         {
-            if (SqlDb.Execute("DELETE FROM cmsPost WHERE CmsPostId = @0 AND TypeId = @1", intPostId, ComFunc.so_int(strTypeId)) == 0)
+            if (SqlDb.Execute("DELETE FROM cmsPost WHERE CmsPostId = @0 AND COALESCE(TypeId, 0) = @1", intPostId, ComFunc.so_int(strTypeId)) == 0)
                 return;
             foreach (string strTable in new[] { "cmsComment", "cmsViewRecord", "cmsAttachment" })
                 SqlDb.Execute("DELETE FROM " + strTable + " WHERE CmsPostId = @0", intPostId);
             string strFolder = fileService.GetAttachPath(intPostId, "", "cmsPosts");
             if (Directory.Exists(strFolder))
                 Directory.Delete(strFolder, true);
+        }
+
+        /// <summary>The files of post intPostId that an attachment id (strCode) names.</summary>
+        public string[] GetPostFiles(long intPostId, string strCode)
+        {
+            string strFolder = fileService.GetAttachPath(intPostId, "", "cmsPosts");
+            return Directory.Exists(strFolder) && strCode != "" ? Directory.GetFiles(strFolder, Path.GetFileName(strCode) + ".*") : [];
+        }
+
+        /// <summary>Removes the file that an attachment id names from post intPostId: from its Attachment, its folder and its list of files.</summary>
+        public void DeletePostFile(long intPostId, string strCode)
+        {
+            dbUnit.GetDataResult("UPDATE CmsPost SET Attachment = REPLACE(Attachment, ?, '') WHERE PostId = ?", new object[] { "file:" + strCode + ";", intPostId });
+            foreach (string strFile in GetPostFiles(intPostId, strCode))
+            {
+                File.Delete(strFile);
+                dbUnit.GetDataResult("UPDATE cmsAttachment SET Attachments = TRIM(BOTH ',' FROM REPLACE(CONCAT(',', Attachments, ','), CONCAT(',', ?, ','), ',')) WHERE CmsPostId = ?", new object[] { Path.GetFileName(strFile), intPostId });
+            }
         }
 
         /// <summary>The number of files that this request carries.</summary>
@@ -85,6 +105,92 @@ namespace FenraNia.Code
                 PostToId = COALESCE(NULLIF(@6, ''), PostToId), ToUser = COALESCE(@7, ToUser) WHERE CmsPostId = @8 AND (@9 OR CreateUserId = @10)",
                 strPostTitle, strPostContent, intPublished, intAllowComment, strAttachment, dteExpire, strToId, strToUser, intPostId, isPostCmsManage, strUserId);
             return intSaved == 1 ? "OK" : "记录不存在或您没有修改权限！";
+        }
+
+        /// <summary>The id that the next post takes.</summary>
+        public long CreateCmsPostId()
+        {
+            return Convert.ToInt64(SqlDb.Scalar("SELECT COALESCE(MAX(CmsPostId), 0) + 1 FROM cmsPost"));
+        }
+
+        /// <summary>Adds post intPostId of kind strKind from the user's department, as SaveCmsPost keeps its fields. Answers "OK" or why not.</summary>
+        public string CreateCmsPost(long intPostId, string strTypeId, string strDeptId, string strPostTitle, string strSummary, string strUserId, DateTime dtePostDate,
+            int intPublished, string strAttachment, string strKind, int intAllowComment, int intSticky, DateTime dteExpire, string strPostContent, DateTime dteUpdate,
+            string strToId, string strToUser)
+        {
+            int intAdded = SqlDb.Execute(@"INSERT INTO cmsPost (CmsPostId, CmsChannelId, CategoryId, DepartmentId, PostToId, ToUser, Subject, Content, ContentFormat, isPublished,
+                AllowComment, Attachment, EndTime, CreateTime, CreateDepartmentId, CreateUserId, CreateUserRoleId, ViewCount)
+                SELECT @0, @1, 0, DepartmentId, @2, @3, @4, @5, 'html', @6, @7, @8, @9, @10, DepartmentId, UserId, RoleId, 0 FROM users WHERE UserId = @11",
+                intPostId, CmsFunction.Channels[strKind], strToId ?? "", strToUser ?? "", strPostTitle, strPostContent, intPublished, intAllowComment, strAttachment, dteExpire, dtePostDate, strUserId);
+            return intAdded == 1 ? "OK" : "用户不存在！";
+        }
+
+        /// <summary>The posts that the user may see: published ones, and all when he manages the CMS or wrote them.</summary>
+        const string strKindFrom = @"FROM cmsPost p LEFT JOIN users u ON u.UserId = p.CreateUserId LEFT JOIN departments d ON d.DepartmentId = p.CreateDepartmentId
+            WHERE (p.isPublished = 1 OR @0 OR p.CreateUserId = @1) ";
+
+        const string strKindSelect = @"SELECT p.CmsPostId AS PostId, p.Subject AS PostTitle, d.Name AS DeptName, u.Name AS UserName, p.CreateTime AS PostDate,
+            p.ViewCount, p.Content AS PostContent, p.isPublished, p.Attachment ";
+
+        /// <summary>
+        /// Page intPage (from 1) of the posts of kind strKind whose title has strPostTitle, written from the day strBeginTime
+        /// to the day strEndTime (either may be ""), newest first; intTotal counts them all.
+        /// </summary>
+        public DataTable QueryCmsPost(IStringLocalizer localizer, HttpContext context, string strUserId, bool isPostCmsManage, bool isAll, string strTypeId, int intState,
+            string strKind, string strPostTitle, string strDeptId, string strPostUserId, string strToId, string strOrder, string strBeginTime, string strEndTime,
+            int intPage, int intPageSize, out long intTotal)
+        {
+            string strWhere = strKindFrom + "AND p.CmsChannelId = @2 AND p.Subject LIKE CONCAT('%', @3, '%') AND (@4 IS NULL OR p.CreateTime >= @4) AND (@5 IS NULL OR p.CreateTime < @5) ";
+            object[] args = [isPostCmsManage, strUserId, CmsFunction.Channels[strKind], strPostTitle ?? "", Day(strBeginTime), Day(strEndTime)?.AddDays(1)];
+            intTotal = Convert.ToInt64(SqlDb.Scalar("SELECT COUNT(*) " + strWhere, args));
+            return SqlDb.Query(strKindSelect + strWhere + "ORDER BY p.CmsPostId DESC LIMIT @6 OFFSET @7", [.. args, intPageSize, (Math.Max(intPage, 1) - 1) * intPageSize]);
+        }
+
+        static DateTime? Day(string strDate)
+        {
+            return DateTime.TryParse(strDate, out DateTime dteDay) ? dteDay.Date : null;
+        }
+
+        /// <summary>Post intPostId, when the user may see it; Attachment: the links to its files.</summary>
+        public DataTable GetCmsPostInfo(IStringLocalizer localizer, HttpContext context, string strUserId, bool isPostCmsManage, bool isAll, long intPostId)
+        {
+            DataTable dtbPost = SqlDb.Query(strKindSelect + strKindFrom + "AND p.CmsPostId = @2", isPostCmsManage, strUserId, intPostId);
+            foreach (DataRow row in dtbPost.Rows)
+                row["Attachment"] = CmsFunction.GetAttachmentFiles(intPostId, 0, int.MaxValue);
+            return dtbPost;
+        }
+
+        public void IncrementViewCount(long intPostId)
+        {
+            CmsFunction.AddViewCount(intPostId);
+        }
+
+        /// <summary>Page intPage (from 1) of the comments on post intPostId, oldest first; intTotal counts them all.</summary>
+        public DataTable QueryCmsComment(IStringLocalizer localizer, HttpContext context, string strUserId, bool isPostCmsManage, bool isAll, long intPostId, int intState,
+            int intPage, int intPageSize, out long intTotal)
+        {
+            DataTable dtbComments = CmsFunction.GetCmsCommentList(intPostId);
+            intTotal = dtbComments.Rows.Count;
+            DataTable dtbPage = dtbComments.Clone();
+            foreach (DataRow row in dtbComments.Rows.Cast<DataRow>().Skip((Math.Max(intPage, 1) - 1) * intPageSize).Take(intPageSize))
+                dtbPage.ImportRow(row);
+            return dtbPage;
+        }
+
+        /// <summary>The user's comment on a post that allows comments. Answers "OK" or why not.</summary>
+        public string CreateCmsComment(long intPostId, int intParentId, string strContent, string strUserId, string strUserName, string strUrl, DateTime dteReply)
+        {
+            if (SqlDb.Scalar("SELECT 1 FROM cmsPost WHERE CmsPostId = @0 AND AllowComment = 1", intPostId) == null)
+                return "该信息不存在或不允许回复！";
+            CmsFunction.AddComment(intPostId, strUserId, strContent);
+            return "OK";
+        }
+
+        /// <summary>Deletes comment strCode: the signed-in user's own, or any when he is an administrator.</summary>
+        public void DeleteCmsComment(string strCode)
+        {
+            SqlDb.Execute("DELETE FROM cmsComment WHERE CmsCommentId = @0 AND (UserId = @1 OR EXISTS (SELECT 1 FROM users WHERE UserId = @1 AND IsAdmin = 1))",
+                strCode, Global.strLoginUserId);
         }
 
         /// <summary>Moves the files waiting under the guid into the post's folder, and lists them among its files.</summary>

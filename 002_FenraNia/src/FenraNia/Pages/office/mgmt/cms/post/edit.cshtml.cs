@@ -417,12 +417,7 @@ namespace FenraNia.Pages.office.mgmt.cms.post
             string strDeptName = (HttpContext.Session.GetString("DeptName") ?? "");
             string strMessage = "";
             string msReq = "file:" + code + ";".ToString();
-            cmsPostManage.dbUnit.GetDataResult("UPDATE CmsPost SET Attachment = REPLACE(Attachment, ?, '') WHERE PostId = ?", new object[] { msReq, intPostId });
-            foreach (string strFile in PostFiles(code))
-            {
-                System.IO.File.Delete(strFile);
-                cmsPostManage.dbUnit.GetDataResult("UPDATE cmsAttachment SET Attachments = TRIM(BOTH ',' FROM REPLACE(CONCAT(',', Attachments, ','), CONCAT(',', ?, ','), ',')) WHERE CmsPostId = ?", new object[] { Path.GetFileName(strFile), intPostId });
-            }
+            cmsPostManage.DeletePostFile(intPostId, code);
 
             Microsoft.AspNetCore.Http.HttpResponse response = HttpContext.Response;
             response.Headers.Add("inline", "filename=" + System.Web.HttpUtility.UrlEncode("deletefile.txt") + "");
@@ -432,7 +427,7 @@ namespace FenraNia.Pages.office.mgmt.cms.post
 
         public ActionResult OnGetHomePicture()
         {
-            return Content(ComFunc.MessageJson(_stringLocalizer[PostFiles(Request.Query["code"]).Length > 0 ? "设置成功！" : "文件不存在！"]).ToString());
+            return Content(ComFunc.MessageJson(_stringLocalizer[new CmsPostManage(ConnectionSecret.Decrypt("iiduKiiiiiidK"), 3).GetPostFiles(intPostId, Request.Query["code"]).Length > 0 ? "设置成功！" : "文件不存在！"]).ToString());
         }
     }
 }

@@ -41,12 +41,5 @@ namespace FenraNia.Pages.office.mgmt.cms.post
 
         /// <summary>The user's department as a ToPublish names it (D{id}).</summary>
         string GetAllUserPostDepartmentId() => "D" + HttpContext.Session.GetString("DeptId");
-
-        /// <summary>The files of the post (id) that an attachment id (code) names.</summary>
-        string[] PostFiles(string strCode)
-        {
-            string strFolder = new FileService(new AppSettings()).GetAttachPath(intPostId, "", "cmsPosts");
-            return Directory.Exists(strFolder) && strCode != "" ? Directory.GetFiles(strFolder, Path.GetFileName(strCode) + ".*") : [];
-        }
     }
 }

@@ -21,6 +21,9 @@ namespace FenraNia.Pages.office.mgmt.cms.regulation
 
         public void OnGet()
         {
+            CmsPostManage cmsPostManage = new CmsPostManage(ConnectionSecret.Decrypt("iiduKiiiiiidK"), 3);
+            cmsPostManage.DeleteCmsPost(ConnectionSecret.Decrypt("iiduKiiiiiidK"), (int)intPostId, "");
+            Response.Redirect("index?pager=" + intPage);
         }
     }
 }

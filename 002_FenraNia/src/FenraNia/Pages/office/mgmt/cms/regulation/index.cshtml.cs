@@ -36,6 +36,17 @@ namespace FenraNia.Pages.office.mgmt.cms.regulation
 
         public void OnGet()
         {
+            //初始化参数
+            string strUserId = (HttpContext.Session.GetString("UserId") ?? "");
+            bool isPostCmsManage = (HttpContext.Session.GetString("IsPostCmsManage") == "True");
+
+            //列表查询
+            CmsPostManage cmsPostManage = new CmsPostManage(ConnectionSecret.Decrypt("iiduKiiiiiidK"), 3);
+            PageSize = 10;
+            CurrentPage = Math.Max(CurrentPage, 1);
+            dtbCmsPost = cmsPostManage.QueryCmsPost(_stringLocalizer, HttpContext, strUserId, isPostCmsManage, false, "4", 0, "regulation", "", "", "", "", "", "", "", (int)CurrentPage, PageSize, out TotalItems);
+            strPager = Global.MakePagination("office/mgmt/cms/regulation", (int)CurrentPage, PageSize, 50, TotalItems, "", "30", "", -1);
+            strMessage = (dtbCmsPost.Rows.Count > 0) ? "" : _stringLocalizer["没有符合条件的记录"];
         }
     }
 }

@@ -92,6 +92,7 @@ namespace FenraNia.Pages.office.mgmt.cms.regulation
             isPost = false;
             strMessage = "";
             strStorageError = "";
+            strTempGuid = System.Guid.NewGuid().ToString();
         }
 
         public void OnPost()
