@@ -1,27 +1,65 @@
 using System.Data;
+using System.Data.Common;
+using FenraNia.Code;
 
 namespace DbHelperSQL
 {
-    /// <summary>The T-SQL helper of the pages; it hands each statement to SqlDb.</summary>
+    /// <summary>
+    /// The T-SQL helper of the contact and mail pages, handed on to SqlDb. A page of rows comes back as a list of
+    /// rows, which goes to JSON; the pagers' "AS $table" mark is dropped.
+    /// </summary>
     public static class SQLHelper
     {
-        /// <summary>The first value; a BIGINT count comes as int, as SQL Server's COUNT gives it.</summary>
-        public static object GetScalar(string strSql)
+        static string Prepare(string sql)
         {
-            object objValue = SqlDb.Scalar(strSql);
-            return objValue is long lngValue ? Convert.ToInt32(lngValue) : objValue;
+            return sql.Replace(" AS $table", "");
         }
 
-        public static DataSet Query(string strSql)
+        /// <summary>A COUNT comes back as Int64: one that fits is given as Int32, as the callers unbox it.</summary>
+        public static object GetScalar(string sql, params DbParameter[] ps)
         {
-            DataSet dstResult = new DataSet();
-            dstResult.Tables.Add(SqlDb.Query(strSql));
-            return dstResult;
+            object value = SqlDb.Scalar(Prepare(sql), ps);
+            return value is long l && l >= int.MinValue && l <= int.MaxValue ? (int)l : value;
         }
 
-        public static int ExecuteSqlTran(string strSql)
+        public static DataSet Query(string sql, params DbParameter[] ps)
         {
-            return SqlDb.Execute(strSql);
+            DataSet dst = new DataSet();
+            dst.Tables.Add(SqlDb.Query(Prepare(sql), ps));
+            return dst;
+        }
+
+        /// <summary>The rows of page intPageIndex (from 0), intPageSize rows a page.</summary>
+        public static object ExecuteDataTableWithPage(string sql, int intPageSize, int intPageIndex)
+        {
+            return SqlDb.Rows(SqlDb.Query(Prepare(sql) + " LIMIT @0, @1", intPageIndex * intPageSize, intPageSize));
+        }
+
+        /// <summary>The rows of page intPageNum (from 1).</summary>
+        public static object List(string sql, int intPageNum, int intPageSize)
+        {
+            return ExecuteDataTableWithPage(sql, intPageSize, intPageNum - 1);
+        }
+
+        public static int ExecuteSqlByTime(string sql, params DbParameter[] ps)
+        {
+            return SqlDb.Execute(Prepare(sql), ps);
+        }
+
+        public static int ExecuteSqlWithParams(string sql, params DbParameter[] ps)
+        {
+            return ExecuteSqlByTime(sql, ps);
+        }
+
+        public static int ExecuteSqlTran(string sql)
+        {
+            return ExecuteSqlByTime(sql);
+        }
+
+        /// <summary>One transaction; current_IDENT is the id of the INSERT before it.</summary>
+        public static void ExecuteSqlStringListTran(List<(string sql, System.Data.SqlClient.SqlParameter[] ps)> statements)
+        {
+            SqlDb.ExecuteTransaction(statements.Select(statement => (Prepare(statement.sql), (object[])statement.ps)));
         }
     }
 }
