@@ -29,6 +29,8 @@ builder.Services.AddRateLimiter(options => options.AddFixedWindowLimiter("openEn
 }));
 builder.Services.AddHttpClient();
 builder.Services.AddHttpContextAccessor();
+builder.Services.AddSingleton<FenraNia.CommonLocalizationService>();
+builder.Services.AddHostedService<Brasator.FenraNia.Office.MeetingJobScheduler>();
 builder.Services.AddSingleton<Brasator.WkHtmlToPdf.Contracts.IConverter, Brasator.WkHtmlToPdf.Converter>();
 
 var app = builder.Build();

@@ -9,6 +9,12 @@ namespace FenraNia
             return Convert.ToString(SqlDb.Scalar("SELECT Name FROM users WHERE UserId = @0", strUserId));
         }
 
+        /// <summary>The name of the user strOrgId ("U" + user id).</summary>
+        public string getName(System.Security.Claims.ClaimsPrincipal user, string strOrgId)
+        {
+            return GetUserName(strOrgId.TrimStart('U'), "");
+        }
+
         /// <summary>The names of the users in a comma-separated id list.</summary>
         public static string GetUserNames(string strUserIds)
         {

@@ -33,6 +33,18 @@ namespace FenraNia.Code
         public static string strStorageDevice => RootPath;
         public static string strApplicationPath => RootPath;
 
+        public static string getStorageError() => strStorageApiError;
+
+        /// <summary>The user's client (the domain of the sign-in): its files are kept under /data/userdata/{client}/.</summary>
+        public static string getClientId(System.Security.Claims.ClaimsPrincipal user) => user.FindFirst("DomainName")?.Value;
+
+        public static DateTime getCurrentTime(System.Security.Claims.ClaimsPrincipal user) => DateTime.Now;
+
+        public static string formatDateTimeString(System.Security.Claims.ClaimsPrincipal user, string strDateTime, bool blWithTime)
+        {
+            return DateTime.Parse(strDateTime).ToString(blWithTime ? "yyyy-MM-dd HH:mm" : "yyyy-MM-dd");
+        }
+
         public static string xmlSite = "site";
         public static string strCkeLoginUserId = "UserId";
         public static string strUnknownUserId = "";

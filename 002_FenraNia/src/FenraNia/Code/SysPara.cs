@@ -9,5 +9,16 @@ namespace FenraNia.Code
         {
             return new ParaClient { strDefaultCulture = CultureInfo.CurrentUICulture.Name };
         }
+
+        /// <summary>The office setting strName, "" when it is not set.</summary>
+        public static string GetOfficeConfigParaElement(string strName)
+        {
+            return Convert.ToString(SqlDb.Scalar("SELECT value FROM office_config WHERE name = @0", strName));
+        }
+
+        public static void SetOfficeConfigParaElement(string strName, string strValue)
+        {
+            SqlDb.Execute("REPLACE INTO office_config (name, value) VALUES (@0, @1)", strName, strValue);
+        }
     }
 }

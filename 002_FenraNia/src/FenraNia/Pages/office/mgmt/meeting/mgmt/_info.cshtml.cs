@@ -87,6 +87,10 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
 
             //取會議資訊
             meetingData = Office.getMeetingDataById(User, intMeetingId);
+            strMeetingTitle = meetingData.strTitle;
+            strDeptName = Brasator.FenraNia.Code.Department.getDeptById(User, meetingData.intFromDeptId)?.strName;
+            strUserName = new User().getName(User, meetingData.strFromUserId);
+            strCreateTime = Global.formatDateTimeString(User, meetingData.dtFromTime.ToString(), true);
 
             //取會議記錄
             listRecord = Office.getMeetingMinutesList(User, intMeetingId);

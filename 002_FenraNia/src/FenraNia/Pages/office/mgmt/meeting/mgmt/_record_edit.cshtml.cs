@@ -81,7 +81,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
             set { this._recordContent = value; }
         }
         // 暫存檔路徑
-        [BindProperty]
+        [BindProperty(SupportsGet = true)]
         public string strTempGuid
         {
             get { return this._tempGuid; }
@@ -114,17 +114,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
                 // 會議原始資訊----------------------------------
 
                 //讀取記錄內容
-                String strFileName = Global.strApplicationPath + "/data/userdata/" + Global.getClientId(User) + "/work/office/meeting_mgmt/" + minute.strContent;
-                // 判斷實體檔案是否已經存在
-                if (System.IO.File.Exists(strFileName))
-                {
-                    /// 讀取檔案
-                    if (System.IO.File.Exists(strFileName))
-                    {
-                        byte[] ary = System.IO.File.ReadAllBytes(strFileName);
-                        strRecordContent = System.Text.Encoding.UTF8.GetString(ary);
-                    }
-                }
+                strRecordContent = minute.strContent;
             }
         }
 
@@ -258,17 +248,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
                 // 讀取記錄內容
                 List<Brasator.FenraNia.Office.MeetingMinutesData> minutesList = Brasator.FenraNia.Office.MeetingMinutes.getMeetingMinutesListById(User, intMeetingId);
                 minutes.oid = minutesList[0].Oid;
-                String strFileName = Global.strApplicationPath + "/data/userdata/" + Global.getClientId(User) + "/work/office/meeting_mgmt/" + minutesList[0].strContent;
-                // 判斷實體檔案是否已經存在    
-                if (System.IO.File.Exists(strFileName))
-                {
-                    /// 讀取檔案  
-                    FileInfo fileInfo = new FileInfo(Global.strApplicationPath + "/data/userdata/" + Global.getClientId(User) + "/work/office/meeting_mgmt/" + minutesList[0].strContent);
-                    String strFileSaveName = "MeetingRecord_" + minutesList[0].Oid + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + User.FindFirst(ClaimTypes.Sid).Value + ".txt";
-                    System.IO.File.Move(Global.strApplicationPath + "/data/userdata/" + Global.getClientId(User) + "/work/office/meeting_mgmt/" + minutesList[0].strContent, Global.strApplicationPath + "/data/userdata/" + Global.getClientId(User) + "/work/office/meeting_mgmt/attach/" + strFileSaveName);
-
-                    minutes.strContent = strFileSaveName;
-                }
+                minutes.strContent = strRecordContent;
                 // 增加檔案暫存目錄
                 String strTempGuid = System.Guid.NewGuid().ToString("N");
                 String strTempPath = "/data/userdata/temp/" + strTempGuid + "/";
@@ -338,12 +318,14 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
 
                     string strUserList = Brasator.FenraNia.Office.MeetingData.getMeetingDataById(User, intMeetingId).strToUserId.TrimEnd('-').Replace("-", ", ");
                     string strDeptList = Brasator.FenraNia.Office.MeetingData.getMeetingDataById(User, intMeetingId).strToDeptId.TrimEnd('-').Replace("-", ", ");
+                    // 背景工作在請求結束後執行：先取得使用者
+                    ClaimsPrincipal user = User;
                     Task.Run(() =>
                     {
-                        using (var _context = FenraNia.Controllers.ContextFactory.CreateFlowDbContext(User))
+                        using (var _context = FenraNia.Controllers.ContextFactory.CreateFlowDbContext(user))
                         {
                             Debug.WriteLine("會議記錄修改執行背景工作");
-                            Brasator.FenraNia.Office.MeetingData.sendMeetingNotify(_context, User, intMeetingId, strUserList, strDeptList, Brasator.FenraNia.Office.MeetingData.getMeetingDataById(User, intMeetingId).strTitle, "MeetingRecord");
+                            Brasator.FenraNia.Office.MeetingData.sendMeetingNotify(_context, user, intMeetingId, strUserList, strDeptList, Brasator.FenraNia.Office.MeetingData.getMeetingDataById(user, intMeetingId).strTitle, "MeetingRecord");
                             Debug.WriteLine("會議記錄修改結束執行背景工作");
                         }
                     });
@@ -380,23 +362,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
 
                 string strAttchFileId = "";
                 //讀取記錄內容
-                String strFileName = Global.strApplicationPath + "/data/userdata/" + Global.getClientId(User) + "/work/office/meeting_mgmt/" + minute.strContent;
-                // 判斷實體檔案是否已經存在
-                if (System.IO.File.Exists(strFileName))
-                {
-                    /// 讀取檔案
-                    if (System.IO.File.Exists(strFileName))
-                    {
-                        byte[] ary = System.IO.File.ReadAllBytes(strFileName);
-                        strRecordContent = System.Text.Encoding.UTF8.GetString(ary);
-                    }
-                }
-                else
-                {
-                    String strUserHtml = MeetingData.getMeetingDataById(User, intMeetingId).strTitle;
-                    byte[] bytes = System.Text.Encoding.Default.GetBytes(strUserHtml);
-                    strRecordContent = System.Text.Encoding.UTF8.GetString(bytes);
-                }
+                strRecordContent = minute.strContent;
                 HttpContext.Session.SetString("RecordContent", strRecordContent);
 
                 // 增加檔案暫存目錄

@@ -36,8 +36,12 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
             set { this._meetingId = value; }
         }
 
+        // 會議時段
+        public List<Programs.WorkSchedule> listSchedule;
+
         public void OnGet()
         {
+            listSchedule = Programs.WorkSchedule.getScheduleByCalendarId(User, intMeetingId);
         }
 
         /// <summary>

@@ -18,7 +18,10 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
 
         public void OnGet()
         {
-
+            cMeetingMgmt objMeeting = new cMeetingMgmt();
+            objMeeting.meeting_id = intMeetingId;
+            objMeeting.deleteMeetingMgmt();
+            Response.Redirect("./index?pager=" + intPage);
         }
     }
 }

@@ -80,7 +80,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
         [BindProperty]
         public string strTempGuid { get; set; }
 
-        [BindProperty]
+        [BindProperty(SupportsGet = true)]
         public long intScheduleId { get; set; }
         [BindProperty]
         public string strScheduleStartDate { get; set; }
@@ -106,6 +106,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
             DataSet dsSchedule = new DataSet();
             
             objMeeting.meeting_id = intMeetingId;
+            objSchedule.meeting_id = intMeetingId;
             
             DataSet dsResults = cDB.RunProcSQLMulti(new List<(bool isFunction, dynamic obj, string method, DataSet dsResult)>
             {
@@ -120,6 +121,20 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
                 return;
 
             DataRow row = dsMeeting.Tables[0].Rows[0];
+            Attendee = row["attendee"].ToString();
+            ToId = row["to_content"].ToString();
+            strGuest = row["guest"].ToString();
+            intRoomId = Convert.ToInt32(row["room_id"]);
+            IsMultiDay = Convert.ToInt32(row["is_multi_day"]) == 1;
+            strStartDate = ((DateTime)row["start_time"]).ToString("yyyy-MM-dd");
+            strStartTime = ((DateTime)row["start_time"]).ToString("HH:mm");
+            strEndTime = ((DateTime)row["end_time"]).ToString("HH:mm");
+            strTitle = row["title"].ToString();
+            strMeetingAgenda = row["agenda"].ToString();
+            strMeetingContent = row["content"].ToString();
+            strMeetingRichtext = row["richtext"].ToString();
+            isPublished = Convert.ToInt32(row["is_publish"]) == 1;
+            strAttach = tbm_meetingMgmt.getMeetingFiles(intMeetingId);
 
             // 依議室選項改變按鈕啟用/停用
             ViewData["isOther"] = Convert.ToInt32(row["room_id"]) > 0 ? false : true;
@@ -134,6 +149,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
             }
             var userNamesString = string.Join(";", userNames);
             row["attendee"] = userNamesString.ToString();
+            AttendeeName = userNamesString;
 
             // 顯示部門名稱
             objDeptMgmt.strDeptCodes = row["to_content"].ToString();
@@ -146,6 +162,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
             //連結所有名稱
             var deptNamesString = string.Join(";", deptNames);
             row["to_name"] = deptNamesString.ToString();
+            ToName = deptNamesString;
 
             //取得會議室下拉式選單
             listRoomId = RoomIdSelectItemList(dsRoom.Tables[0]);
@@ -213,8 +230,8 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
                 objMeetingMgmt.room_id = intRoomId;
                 objMeetingMgmt.is_multi_day = IsMultiDay ? 1 : 0;
                 objMeetingMgmt.meeting_start_date = (IsMultiDay ? DateTime.Parse(strStartDate) : DateTime.Parse(strScheduleStartDate)).ToString("yyyy-MM-dd HH:mm:ss");
-                objMeetingMgmt.meeting_start = strStartDate + strStartTime;
-                objMeetingMgmt.meeting_end = strStartDate + strEndTime;
+                objMeetingMgmt.meeting_start = strStartDate + " " + strStartTime;
+                objMeetingMgmt.meeting_end = strStartDate + " " + strEndTime;
                 objMeetingMgmt.meeting_title = strTitle;
                 objMeetingMgmt.meeting_agenda = strMeetingAgenda;
                 objMeetingMgmt.meeting_content = strMeetingContent;

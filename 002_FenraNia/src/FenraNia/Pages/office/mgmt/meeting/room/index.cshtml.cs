@@ -21,7 +21,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.room
             _stringLocalizer = stringLocalizer;
         }
 
-        [BindProperty]
+        [BindProperty(SupportsGet = true)]
         public int intRoomId { get; set; }
 
         [BindProperty]

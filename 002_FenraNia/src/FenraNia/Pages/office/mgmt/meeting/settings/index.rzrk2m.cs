@@ -19,5 +19,16 @@ namespace FenraNia.Pages.office.mgmt.meeting.settings
 		/// </summary>
 		[BindProperty]
 		public int intLockTime { get; set; }
+
+		public void OnGet()
+		{
+			intLockTime = Common.SetObjToInt(SysPara.GetOfficeConfigParaElement("MeetingLockTime"));
+		}
+
+		public void OnPost()
+		{
+			SysPara.SetOfficeConfigParaElement("MeetingLockTime", intLockTime.ToString());
+			strMessage = _stringLocalizer["Saved."];
+		}
 	}
 }
