@@ -102,9 +102,13 @@ namespace FenraNia.Tests
             string html = await client.GetStringAsync(Mgmt + "edit?id=" + id + "&pager=0");
             Assert.Contains("name=\"strTitle\" value=\"Edited meeting\"", html);
             Assert.Contains("name=\"Attendee\" value=\"2\" /> Ordinary User", html);
-            await Post(client, Mgmt + "edit?id=" + id + "&pager=0", new() { ["Attendee"] = "1-2", ["ToId"] = "2", ["intRoomId"] = "0", ["IsMultiDay"] = "true", ["strStartDate"] = "2030-02-01",
-                ["strStartTime"] = "09:15", ["strEndTime"] = "10:45", ["strTitle"] = "Renamed meeting", ["isPublished"] = "true" }, Mgmt + "edit?id=" + id);
-            Assert.Equal(new DateTime(2030, 2, 1, 9, 15, 0), Scalar("SELECT start_time FROM tbm_meeting_mgmt WHERE meeting_id = @0", id));
+            string slot = System.Text.RegularExpressions.Regex.Match(html, "name=\"intScheduleId\" value=\"(\\d+)\"").Groups[1].Value;
+            Assert.Equal(Scalar("SELECT schedule_id FROM tbm_meeting_mgmt_Schedule WHERE meeting_id = @0", id).ToString(), slot);
+            await Post(client, Mgmt + "edit?id=" + id + "&pager=0", new() { ["Attendee"] = "1-2", ["ToId"] = "2", ["intRoomId"] = "0", ["IsMultiDay"] = "false", ["strStartDate"] = "2030-02-01",
+                ["strStartTime"] = "09:15", ["strEndTime"] = "10:45", ["intScheduleId"] = slot, ["strScheduleStartDate"] = "2030-02-01", ["strScheduleStartTime"] = "09:15", ["strScheduleEndTime"] = "10:45",
+                ["strTitle"] = "Renamed meeting", ["isPublished"] = "true" }, Mgmt + "edit?id=" + id);
+            Assert.Equal(new DateTime(2030, 2, 1, 10, 45, 0), Scalar("SELECT end_time FROM tbm_meeting_mgmt WHERE meeting_id = @0", id));
+            Assert.Equal("09:15", Scalar("SELECT start_time FROM tbm_meeting_mgmt_Schedule WHERE schedule_id = @0", slot));
             Assert.Equal("Sales", Scalar("SELECT to_name FROM tbm_meeting_mgmt WHERE meeting_id = @0", id));
         }
 

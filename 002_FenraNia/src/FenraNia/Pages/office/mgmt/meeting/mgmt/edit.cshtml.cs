@@ -189,6 +189,11 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
             if (dsSchedule.Tables[0].Rows.Count > 0)
             {
                 row["strSchedule"] = JsonHelper.Encode(dsSchedule);
+                DataRow scheduleRow = dsSchedule.Tables[0].Rows[0];
+                intScheduleId = Convert.ToInt64(scheduleRow["schedule_id"]);
+                strScheduleStartDate = scheduleRow["date"].ToString();
+                strScheduleStartTime = scheduleRow["start_time"].ToString();
+                strScheduleEndTime = scheduleRow["end_time"].ToString();
             }
 
             //傳入datatable到下拉式選單
