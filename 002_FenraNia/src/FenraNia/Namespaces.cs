@@ -1,10 +1,12 @@
 // Namespaces that the code imports and uses nothing from.
 namespace Brasator.FenraNia.Resources { }
+namespace Brasator.FenraNia.Code { }
 namespace FenraNia.Tables { }
 namespace FenraNia.Movement { }
-namespace FenraNia.Web { }
 namespace Microsoft.FluentUI.AspNetCore.Components { }
 namespace Amazon.S3 { }
 namespace Amazon.S3.Model { }
 namespace Azure.Storage.Blobs { }
 namespace Azure.Storage.Blobs.Specialized { }
+namespace AngleSharp { }
+namespace AngleSharp.Dom { }

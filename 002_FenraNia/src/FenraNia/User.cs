@@ -15,6 +15,12 @@ namespace FenraNia
             return GetUserName(strOrgId.TrimStart('U'), "");
         }
 
+        /// <summary>Whether the user is a member (or, with isOwnerIncluded, the owner) of a team.</summary>
+        public static bool CheckUserJoined(long intUserId, bool isOwnerIncluded)
+        {
+            return Convert.ToInt64(SqlDb.Scalar("SELECT COUNT(*) FROM Team WHERE Members LIKE CONCAT('%[', @0, ']%') OR (@1 AND OwnerId = @0)", intUserId, isOwnerIncluded)) > 0;
+        }
+
         /// <summary>The names of the users in a comma-separated id list.</summary>
         public static string GetUserNames(string strUserIds)
         {
