@@ -1,8 +1,8 @@
 // Namespaces that the code imports and uses nothing from.
 namespace Brasator.FenraNia.Resources { }
+namespace Brasator.FenraNia.Code { }
 namespace FenraNia.Tables { }
 namespace FenraNia.Movement { }
-namespace FenraNia.Web { }
 namespace Microsoft.FluentUI.AspNetCore.Components { }
 namespace FenraNia.Email { }
 namespace Brasator.Asset { }
