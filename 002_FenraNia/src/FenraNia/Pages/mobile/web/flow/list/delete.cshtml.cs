@@ -22,22 +22,18 @@ namespace FenraNia.Pages.mobile.web.flow.list
 
         public string strMenu;
         /// <summary>
-        /// Holds the "{strMessage:}" marker; while null, strMessage reads as "" and ignores writes.
+        /// Holds the "{strMessage:}" marker; while null, strMessage reads as "".
         /// </summary>
         private string xmlOutFix;
 
         /// <summary>
-        /// A write replaces every marker, so later reads return ""; a null value removes the
-        /// marker.
+        /// A write keeps the value on its own line before the marker, which a read returns.
         /// </summary>
         public string strMessage
         {
             set
             {
-                if (xmlOutFix != null)
-                {
-                    xmlOutFix = xmlOutFix.Replace("{strMessage:}", value);
-                }
+                xmlOutFix = "\n" + value + "{strMessage:}";
             }
             get
             {
@@ -71,6 +67,11 @@ namespace FenraNia.Pages.mobile.web.flow.list
 
         public void OnGet()
         {
+            strMenu = MyBase.FlowMenu;
+            var desktop = MyBase.Desktop<FenraNia.Pages.flow.list.deleteModel>(this);
+            desktop.longRunId = longRunId;
+            desktop.OnGet();
+            strMessage = desktop.strMessage;
         }
     }
 }

@@ -32,12 +32,17 @@ namespace FenraNia.Pages.mobile.web.flow.list
 
         public void OnGet()
         {
-
+            strMenu = FenraNia.Base.MyBase.FlowMenu;
+            var desktop = FenraNia.Base.MyBase.Desktop<FenraNia.Pages.flow.list.indexModel>(this);
+            desktop.OnGetList();
+            strListText = desktop.strListText;
+            sbListText = new StringBuilder(strListText);
+            strTotalItems = desktop.TotalItems.ToString();
         }
 
         public string appLink(string strLink)
         {
-            return null;
+            return strLink;
         }
 
     }
