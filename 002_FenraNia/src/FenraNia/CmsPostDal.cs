@@ -31,9 +31,19 @@ namespace FenraNia
                 return Status("session", "");
             object objPostId = SqlDb.Scalar(@"INSERT INTO cmsPost (CmsChannelId, CategoryId, TypeId, DepartmentId, PublishOrgId, PostToId, ToUser, Subject, Content, ContentFormat,
                 isPublished, AllowComment, CreateTime, CreateDepartmentId, CreateUserId, CreateUserRoleId, ViewCount)
-                SELECT 0, 0, @0, DepartmentId, DepartmentId, @1, @2, @3, @4, 'html', @5, @6, NOW(), DepartmentId, UserId, RoleId, 0 FROM users WHERE UserId = @7; SELECT LAST_INSERT_ID()",
+                SELECT 0, COALESCE((SELECT CategoryId FROM CmsType WHERE TypeId = @0), 0), @0, DepartmentId, DepartmentId, @1, @2, @3, @4, 'html', @5, @6, NOW(), DepartmentId, UserId, RoleId, 0 FROM users WHERE UserId = @7; SELECT LAST_INSERT_ID()",
                 ComFunc.so_int(strTypeId), strToId, strToUser ?? "", strPostTitle, strPostContent, intPublished, intAllowComment, strUserId);
             return Status("success", "", objPostId);
+        }
+
+        /// <summary>Saves post intPostId of column strTypeId.</summary>
+        public static DataTable UpdatePost(DbConnection conn, long intPostId, string strTypeId, string strToId, string strToUser, string strPostTitle, string strPostContent, int intPublished, int intAllowComment, string strUserId, string strIp)
+        {
+            if (!IsUser(strUserId))
+                return Status("session", "");
+            int intRows = SqlDb.Execute("UPDATE cmsPost SET PostToId = @0, ToUser = @1, Subject = @2, Content = @3, isPublished = @4, AllowComment = @5 WHERE CmsPostId = @6 AND TypeId = @7",
+                strToId, strToUser ?? "", strPostTitle, strPostContent, intPublished, intAllowComment, intPostId, ComFunc.so_int(strTypeId));
+            return intRows == 1 ? Status("success", "") : Status("error", "记录不存在或编号错误!");
         }
 
         /// <summary>Post intPostId of the column, with the column's name and the links to its files; the read counts as the user's view.</summary>

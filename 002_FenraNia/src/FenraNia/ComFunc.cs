@@ -48,6 +48,12 @@ namespace FenraNia
             return WebUtility.HtmlDecode(strContent);
         }
 
+        /// <summary>A stored flag (1, True or Y) as 1, else 0.</summary>
+        public static int ToFlag(string strValue)
+        {
+            return strValue == "1" || strValue.Equals("true", StringComparison.OrdinalIgnoreCase) || strValue == "Y" ? 1 : 0;
+        }
+
         /// <summary>The save id inside a temp id.</summary>
         public static string GetTempGuid(string strTempGuid)
         {
@@ -58,6 +64,18 @@ namespace FenraNia
         public static string SetSaveGuid(string strTempGuid)
         {
             return GetTempGuid(strTempGuid);
+        }
+
+        /// <summary>{name1: value1, name2: value2}, whose ToString() is the JSON.</summary>
+        public static object ResultJson(string strName1, string strValue1, string strName2, string strValue2)
+        {
+            return JsonSerializer.Serialize(new Dictionary<string, string> { [strName1] = strValue1, [strName2] = strValue2 });
+        }
+
+        /// <summary>A folder number of ten hex digits as text, or the JSON message (starting with "{") when it is not positive.</summary>
+        public static string CheckHex10(Int128 intHex10)
+        {
+            return intHex10 > 0 ? intHex10.ToString() : MessageJson("hex10").ToString();
         }
 
         /// <summary>{"message": text}, whose ToString() is the JSON.</summary>

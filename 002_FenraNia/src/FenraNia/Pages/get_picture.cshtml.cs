@@ -18,14 +18,20 @@ namespace FenraNia.Pages
         {
             System.Data.DataTable dtb = SqlDb.Query(@"SELECT CmsAttachmentId, Attachments FROM cmsAttachment
                 WHERE @0 = 'attachment' AND Attachments LIKE '%/%' AND -CAST((CmsAttachmentId - CmsPostId) & 2147483647 AS SIGNED) - 1 = @1 ORDER BY CmsAttachmentId DESC", action, id);
+            return Picture(this, dtb);
+        }
+
+        /// <summary>The file of the first row (CmsAttachmentId, Attachments), or NotFound.</summary>
+        public static IActionResult Picture(PageModel page, System.Data.DataTable dtb)
+        {
             if (dtb.Rows.Count == 0)
-                return NotFound();
+                return page.NotFound();
             string strPath = clsAttachmentService.GetPath(Convert.ToInt64(dtb.Rows[0]["CmsAttachmentId"]), dtb.Rows[0]["Attachments"].ToString());
             if (!System.IO.File.Exists(strPath))
-                return NotFound();
+                return page.NotFound();
             if (!new FileExtensionContentTypeProvider().TryGetContentType(strPath, out string strContentType))
                 strContentType = "application/octet-stream";
-            return PhysicalFile(strPath, strContentType);
+            return page.PhysicalFile(strPath, strContentType);
         }
     }
 }

@@ -1,8 +1,9 @@
 -- The columns (CmsType) of office/mgmt/cms/post, their posts in the one post store, and the home categories.
--- ToPublish: AllUsers, D<department id> or a user id.
+-- ToPublish: AllUsers, D<department id> or a user id. CategoryId: the category under which the cls* pages keep the column's posts.
 CREATE TABLE CmsType (
     TypeId INT NOT NULL PRIMARY KEY,
     TypeName NVARCHAR(100) NOT NULL,
+    CategoryId INT NOT NULL DEFAULT 0,
     ToPublish VARCHAR(1000) NOT NULL,
     ToUser VARCHAR(1000) NOT NULL DEFAULT '',
     ListType VARCHAR(10) NOT NULL DEFAULT 'cms0',

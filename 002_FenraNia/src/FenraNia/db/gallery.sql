@@ -55,7 +55,7 @@ BEGIN
     END IF;
 END;
 
--- A post of a category, or (category 11) a comment on post p_intParentId; the user's files of head 0 become the post's.
+-- A post of a category (in the column of the category, if any), or (category 11) a comment on post p_intParentId; the user's files of head 0 become the post's.
 CREATE PROCEDURE cmsPostNew(p_intCategoryId INT, p_intParentId BIGINT, p_intTeacherId BIGINT, p_strUserId VARCHAR(20), p_strDeptId VARCHAR(20),
     p_strStudentId VARCHAR(20), p_strStudentName VARCHAR(100), p_strPostTitle VARCHAR(500), p_strArticleUrl VARCHAR(500), p_htmlContent LONGTEXT,
     p_strSticky CHAR(1), p_strPublished CHAR(1), p_strAllowComment CHAR(1), p_strPostContent LONGTEXT, p_intModifyId BIGINT,
@@ -65,9 +65,9 @@ BEGIN
         INSERT INTO cmsComment (CmsPostId, UserId, DepartmentId, RoleId, ReplyContent, ContentFormat, ReplyTime, AnswerUserId, AnswerTime)
             SELECT p_intParentId, UserId, p_strDeptId, RoleId, p_htmlContent, 'text', NOW(), UserId, NOW() FROM users WHERE UserId = p_strUserId;
     ELSE
-        INSERT INTO cmsPost (CmsChannelId, CategoryId, DepartmentId, PostToId, PostToType, Subject, Content, ContentFormat, isPublished, AllowComment,
+        INSERT INTO cmsPost (CmsChannelId, CategoryId, TypeId, DepartmentId, PostToId, PostToType, Subject, Content, ContentFormat, isPublished, AllowComment,
             CreateTime, CreateDepartmentId, CreateUserId, CreateUserRoleId, CmsGuid, ViewCount)
-            SELECT p_intCategoryId, p_intCategoryId, p_strDeptId, p_strStudentId, 'U', p_strPostTitle, COALESCE(NULLIF(p_htmlContent, ''), p_strPostContent),
+            SELECT p_intCategoryId, p_intCategoryId, (SELECT MIN(TypeId) FROM CmsType WHERE CategoryId = p_intCategoryId), p_strDeptId, p_strStudentId, 'U', p_strPostTitle, COALESCE(NULLIF(p_htmlContent, ''), p_strPostContent),
                 'html', p_strPublished = 'Y', p_strAllowComment = 'Y', NOW(), p_strDeptId, UserId, RoleId, UUID(), 0 FROM users WHERE UserId = p_strUserId;
         UPDATE cmsAttachment SET CmsPostId = LAST_INSERT_ID() WHERE CmsPostId = 0 AND CreateUserId = p_strUserId;
     END IF;

@@ -36,14 +36,14 @@ namespace FenraNia.Pages.office.mgmt.cms.learning
         public void OnGet()
         {
             // A negative id returns to the readfile page with the same id and pager. Any other id,
-            // including 0, is redirected to post/delete without the id or pager.
+            // including 0, is handed to the column's delete with the id and pager.
             if(intPostId < 0)
             {
                 Response.Redirect(ws_workstation + $"office/mgmt/cms/learning/readfile.shtml?type_id=16392580&id={intPostId}&pager={intPage}");
                 return;
             }
 
-            Response.Redirect("post/delete");
+            Response.Redirect($"../post/delete?type_id=16392580&id={intPostId}&pager={intPage}");
         }
 
         #endregion

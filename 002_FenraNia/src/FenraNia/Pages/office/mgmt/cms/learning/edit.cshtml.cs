@@ -316,7 +316,7 @@ namespace FenraNia.Pages.office.mgmt.cms.learning
 
                         // The pager value is carried back so the read page returns to the same
                         // list page.
-                        Response.Redirect($"../readfile?type_id={strTypeId}&id={intPostId}&pager={intPage}");
+                        Response.Redirect($"../post/read?type_id={strTypeId}&id={intPostId}&pager={intPage}");
                     }
                     else
                     {

@@ -106,7 +106,7 @@ namespace FenraNia.Pages.office.mgmt.cms.learning
                 // plus the current page as text.
                 dtbCmsPostCondition.Rows.Add("", "", "", "", Convert.ToString(CurrentPage));
                 DataTable dtbCmsPost = CmsPostDal.ListPosts(conn,dtbCmsPostCondition, ComFunc.so_int(strTypeId), User.Identity.Name);
-                if(dtbCmsPost.Rows.Count == 1)
+                if(dtbCmsPost.Rows.Count >= 1)
                 {
                     if(ComFunc.nvl(dtbCmsPost.Rows[0]["result"]) == "success")
                     {

@@ -144,7 +144,7 @@ namespace FenraNia.Pages.office.mgmt.cms.learning
             objSQL.ArrParameters.Add(strToUser); //@strStudentName
             objSQL.ArrParameters.Add(clsSysSecurity.ShrinkString(strPostTitleTrim, 500)); //@strPostTitle
             objSQL.ArrParameters.Add(""); //@strArticleUrl
-            objSQL.ArrParameters.Add(""); //@htmlContent
+            objSQL.ArrParameters.Add(strPostContentTrim); //@htmlContent
             objSQL.ArrParameters.Add("N"); //@strSticky
             objSQL.ArrParameters.Add(strPublished); //@strPublished
             objSQL.ArrParameters.Add(strAllowComment); //@strAllowComment
