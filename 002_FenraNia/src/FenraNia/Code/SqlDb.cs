@@ -16,7 +16,8 @@ namespace FenraNia.Code
 
         public static MySqlConnection Open()
         {
-            MySqlConnection conn = new MySqlConnection(new MySqlConnectionStringBuilder(ConnectionString) { AllowUserVariables = true }.ConnectionString);
+            // Open runs keep the zero date as their end time: it is read as DateTime.MinValue.
+            MySqlConnection conn = new MySqlConnection(new MySqlConnectionStringBuilder(ConnectionString) { AllowUserVariables = true, ConvertZeroDateTime = true }.ConnectionString);
             conn.Open();
             return conn;
         }

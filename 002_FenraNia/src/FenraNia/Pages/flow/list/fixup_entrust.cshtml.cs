@@ -129,6 +129,7 @@ public partial class fixup_entrustModel : PageModel
 
     public void OnPost()
     {
-
+        bool isDone = FlowRun.Entrust(longRunId, User.GetUserId().ToString(), strToUserId);
+        strMessage = isDone ? _stringLocalizer["operation_success"] : _stringLocalizer["execution_failed"];
     }
 }
