@@ -48,5 +48,7 @@ CREATE TABLE DOM_CONTACT_GROUP (
     version INT NOT NULL DEFAULT 1
 );
 
--- The departments as the contact pages read them: one company (0) holds them all.
-CREATE VIEW DEPARTMENT AS SELECT CAST(DepartmentId AS SIGNED) AS id, 0 AS company_id, Name AS name FROM departments;
+-- The departments as the contact pages read them (one company, 0, holds them all) and as flow/list reads them
+-- (the columns of T_DEPARTMENT, flow.sql).
+CREATE VIEW DEPARTMENT AS SELECT CAST(DepartmentId AS SIGNED) AS id, 0 AS company_id, Name AS name,
+    DepartmentId AS DEPT_ID, Name AS DEPT_NAME, 0 AS DEPT_PARENT, DepartmentId AS ORDER_NO, DepartmentId AS CLASS_NO FROM departments;

@@ -7,7 +7,7 @@ CREATE VIEW USER AS SELECT * FROM T_USER;
 CREATE VIEW T_DEPARTMENT AS
     SELECT DepartmentId AS DEPT_ID, Name AS DEPT_NAME, 0 AS DEPT_PARENT, DepartmentId AS ORDER_NO, DepartmentId AS CLASS_NO
     FROM departments;
-CREATE VIEW DEPARTMENT AS SELECT * FROM T_DEPARTMENT;
+-- DEPARTMENT, with these columns too, is in contact.sql.
 
 -- Categories of flows.
 CREATE TABLE T_FLOW_TYPE (
