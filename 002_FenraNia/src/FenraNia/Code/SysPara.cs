@@ -37,10 +37,16 @@ namespace FenraNia.Code
             return strCulture.ToLowerInvariant();
         }
 
-        /// <summary>The setting office:{key} of appsettings.json.</summary>
+        /// <summary>The office setting key as saved (office_config), else office:{key} of appsettings.json.</summary>
         public static string GetOfficeConfigParaElement(string key)
         {
-            return ConfigService.GetConfig("office:" + key);
+            string strValue = Convert.ToString(SqlDb.Scalar("SELECT value FROM office_config WHERE name = @0", key));
+            return strValue != "" ? strValue : ConfigService.GetConfig("office:" + key);
+        }
+
+        public static void SetOfficeConfigParaElement(string strName, string strValue)
+        {
+            SqlDb.Execute("REPLACE INTO office_config (name, value) VALUES (@0, @1)", strName, strValue);
         }
     }
 }
