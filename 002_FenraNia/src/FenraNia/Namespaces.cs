@@ -29,3 +29,4 @@ namespace MiniExcelLibs { }
 namespace Newtonsoft.Json { }
 namespace Newtonsoft.Json.Linq { }
 namespace QRCoder { }
+namespace Brasator.YmUpload { }

@@ -12,6 +12,8 @@ namespace Brasator.Base
         public string strAccount;
         public string strDeptId;
         public string strDeptName;
+        /// <summary>The actions the user may take beside an administrator's (none are kept for a user).</summary>
+        public string strAuthIdList = "";
     }
 
     /// <summary>

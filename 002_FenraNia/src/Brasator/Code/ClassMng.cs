@@ -1,4 +1,5 @@
 using System.Data;
+using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.RazorPages;
 using FenraNia.Code;
@@ -24,6 +25,13 @@ namespace Brasator.Code
         public string strPhpIni;
         public string strMoreWebConfigPath;
         public string LogOnUserLoginName;
+        public string strBaseRemoteWan;
+        public string strSystemId;
+        public string strSystemName;
+        public string strAddUpdateEditSql;
+        /// <summary>The key column and value that an insert puts first (none on this database).</summary>
+        public string strOpenGaussInsertKeyColumn = "";
+        public string strOpenGaussInsertKeyValue = "";
         private DataRow rowLoginUser;
 
         /// <summary>Loads the signed-in account's user row (none when the page set no account).</summary>
@@ -70,6 +78,35 @@ namespace Brasator.Code
             if (rowLoginUser == null || !(Convert.ToBoolean(rowLoginUser["IsAdmin"]) || rowLoginUser["UserId"].ToString() == beginUser))
                 return "";
             return "<a href=\"" + page.Url.Page("/flow/query/delete", new { run_id = runId }) + "\">Delete</a>";
+        }
+
+        public DataTable GetFlowTypeDataTableByFlowId(int intFlowId) => SqlDb.Query("SELECT * FROM flow_type WHERE FLOW_ID = @0", intFlowId);
+
+        /// <summary>The SET list "c1=v1,c2=v2" of a comma list of columns and one of SQL values (quoted values may hold commas).</summary>
+        public string GetColumnValueString(string strColumns, string strValues) =>
+            string.Join(",", strColumns.Split(',').Zip(Regex.Matches(strValues, "'(?:[^']|'')*'|[^,]+").Select(m => m.Value), (c, v) => c.Trim() + "=" + v.Trim()));
+
+        public long GetRecordCount(string strSql) => Convert.ToInt64(SqlDb.Scalar("SELECT COUNT(*) FROM (" + strSql + ") T"));
+
+        /// <summary>The title fields of a flow's form; false when none are stored.</summary>
+        public bool GetFormTitleData(int intFlowId, int intFormId, ref string strTitle)
+        {
+            DataTable dtb = SqlDb.Query("SELECT field_title FROM sys_flow_form_title WHERE flow_id = @0 AND form_id = @1", intFlowId, intFormId);
+            if (dtb.Rows.Count == 0)
+                return false;
+            strTitle = dtb.Rows[0]["field_title"].ToString();
+            return true;
+        }
+
+        /// <summary>The administrator holds every right; another user the actions named in his comma list.</summary>
+        public bool CheckLogOnUserAuth(string strAuthIdList, string strAction, int intType) =>
+            rowLoginUser != null && (Convert.ToBoolean(rowLoginUser["IsAdmin"]) || (strAuthIdList ?? "").Split(',').Contains(strAction));
+
+        /// <summary>The links to the pages (?pager=n), the current one as plain text.</summary>
+        public string ShowPager(long lngCurrent, long lngTotal, int intSize)
+        {
+            long lngPages = (lngTotal + intSize - 1) / intSize;
+            return string.Join(" ", Enumerable.Range(1, (int)lngPages).Select(p => p == lngCurrent ? p.ToString() : "<a href=\"?pager=" + p + "\">" + p + "</a>"));
         }
     }
 

@@ -10,6 +10,42 @@ namespace Brasator.Flow
         public int intFlowSort;
         public string strFlowName;
         public string strFlowTypeName;
+        public int intFormId;
+        public int intFormId2;
+        public int intFormId3;
+        public int tmFormTitle1Width;
+        public string strFlowDeptData;
+        public string strFormTitle1Content;
+        public string strFormTitle2Content;
+        public string strFormTitle3Content;
+    }
+
+    public class FlowTypeUtility
+    {
+        private readonly ClassMng clsMng;
+
+        public FlowTypeUtility(ClassMng cls)
+        {
+            clsMng = cls;
+        }
+
+        /// <summary>The flow with its forms and managing departments; null when there is no such flow.</summary>
+        public FlowTypeModel GetFlowTypeDataById(string strId)
+        {
+            DataTable dtb = clsMng.GetFlowTypeDataTableByFlowId(int.TryParse(strId, out int id) ? id : 0);
+            if (dtb.Rows.Count == 0)
+                return null;
+            DataRow row = dtb.Rows[0];
+            return new FlowTypeModel
+            {
+                intFlowId = id, strFlowName = row["FLOW_NAME"].ToString(), strFlowTypeName = row["FLOW_NAME"].ToString(),
+                intFlowSort = Convert.ToInt32(row["IS_FOLDER"]), strFlowDeptData = row["MANAGE_DEPT_ID"].ToString(),
+                intFormId = Convert.ToInt32(row["FORM_ID"]), intFormId2 = Convert.ToInt32(row["FORM_ID2"]), intFormId3 = Convert.ToInt32(row["FORM_ID3"])
+            };
+        }
+
+        /// <summary>The comma list of title fields as a URL query value.</summary>
+        public string FlowTilteFieldToUrl(string strFields) => System.Net.WebUtility.UrlEncode(strFields ?? "");
     }
 
     public class FlowUtility
@@ -21,6 +57,10 @@ namespace Brasator.Flow
         {
             clsMng = cls;
         }
+
+        /// <summary>The users of the departments that manage the flow.</summary>
+        public DataTable GetFlowDeptEmpData(int intFlowId) =>
+            clsMng.GetDataTable("SELECT U.USER_ID, U.USER_NAME FROM T_USER U JOIN flow_type F ON FIND_IN_SET(U.DEPT_ID, F.MANAGE_DEPT_ID) WHERE F.FLOW_ID = " + intFlowId);
 
         /// <summary>Loads the flows into listData, in their order; strAction names the page that asks ("delete": the search and the bin).</summary>
         public void GetLocalFlowTypeData(string strAction)

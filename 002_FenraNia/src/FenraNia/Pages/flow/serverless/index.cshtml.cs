@@ -123,7 +123,7 @@ namespace FenraNia.Pages.flow.serverless
                 long instancesInService=0;
                 string lastDeployed=null;
                 string functionStatus=null;
-                if(intIndex <= intEnd-1)
+                if(intIndex <= intEnd)
                 {
                     this.GetFunctionInfoById(clsMng,functionId,ref functionName,ref functionType,ref documentKeySubstr,ref path,ref groupId,ref createdTime,ref updatedTime,ref description,ref functionVersion,ref instancesInService,ref lastDeployed,ref functionStatus);
                 }

@@ -15,7 +15,6 @@ using Microsoft.Extensions.Localization;
 using Brasator;
 using Brasator.Textbox;
 using Brasator.FenraNia;
-using static Brasator.Task.Approval;
 
 namespace FenraNia.Pages.flow.type
 {
@@ -65,6 +64,8 @@ namespace FenraNia.Pages.flow.type
         public string strMessage;
         public step_editModel(IConfiguration cfg, IStringLocalizer<step_editModel> stringLocalizer)
         {
+            _configuration = cfg;
+            _stringLocalizer = stringLocalizer;
         }
 
         /// <summary>
@@ -183,6 +184,57 @@ namespace FenraNia.Pages.flow.type
 
         public void OnGet()
         {
+            strFlowName = new ClsFlowType { FlowId = intFlowId }.GetFlowName();
+            System.Data.DataTable dtbSteps = FenraNia.Code.SqlDb.Query("SELECT * FROM flow_process WHERE FLOW_ID = @0 AND run_id IS NULL ORDER BY PRCS_ID", intFlowId);
+            System.Data.DataRow row = dtbSteps.Select("PRCS_ID = " + intProcessId).FirstOrDefault();
+            if (row == null)
+            {
+                strMessage = _stringLocalizer["no such step"];
+                return;
+            }
+            string Col(string name) => row[name].ToString();
+            strPrcsId = Col("PRCS_ID");
+            strPrcsName = Col("PRCS_NAME");
+            dataPrcsTo = Col("PRCS_TO");
+            string[] prcsTo = dataPrcsTo.Split(',');
+            listPrcsToLeft = new List<ListboxItem>();
+            listPrcsToRight = new List<ListboxItem>();
+            foreach (System.Data.DataRow step in dtbSteps.Rows)
+                if (step != row)
+                    (prcsTo.Contains(step["PRCS_ID"].ToString()) ? listPrcsToRight : listPrcsToLeft).Add(new ListboxItem { Value = step["PRCS_ID"].ToString(), Text = step["PRCS_NAME"].ToString() });
+            strApprovalFormId = Col("APPROVAL_FORM_ID");
+            listApprovalFormId = new List<SelectListItem>();
+            for (int slot = 0; slot < 3; slot++)
+            {
+                string strName = new ClsFormPriv { FlowId = intFlowId, FlowType = slot }.GetFormName();
+                if (strName != "")
+                    listApprovalFormId.Add(new SelectListItem(strName, slot.ToString(), strApprovalFormId == slot.ToString()));
+            }
+            strApprovalItemId = Col("APPROVAL_ITEM_ID");
+            listApprovalItemId = int.TryParse(strApprovalFormId, out int approvalSlot)
+                ? new ClsFormPriv { FlowId = intFlowId, FlowType = approvalSlot }.GetItemList().Select(i => new SelectListItem(i.Text, i.Value, i.Value == strApprovalItemId)).ToList()
+                : new List<SelectListItem>();
+            strUserFilter = Col("USER_FILTER");
+            strAutoType = Col("AUTO_TYPE");
+            strUserLock = Col("USER_LOCK");
+            isTopDefault = Col("TOP_DEFAULT") == "1";
+            ClsFlowType clsFlowType = new ClsFlowType { FlowId = intFlowId };
+            strAutoUserOp = Col("AUTO_USER_OP");
+            strAutoUserOpName = clsFlowType.GetUserNames(strAutoUserOp);
+            strAutoUser = Col("AUTO_USER");
+            strAutoUserName = clsFlowType.GetUserNames(strAutoUser);
+            strComment = Col("COMMENT_PRIV");
+            strTurnPriv = Col("TURN_PRIV");
+            strAllowBack = Col("ALLOW_BACK");
+            strTimeout = Col("TIMEOUT");
+            strFormsTitle = Col("FORMS_TITLE");
+            strFormsId = Col("FORMS_ID");
+            listFormsId = new ClsFormPriv { FlowId = intFlowId }.GetFormList().Select(i => new SelectListItem(i.Text, i.Value, strFormsId.Split(',').Contains(i.Value))).ToList();
+            strFormsVerifyType = Col("FORMS_VERIFY_TYPE");
+            listFormsVerifyType = new List<SelectListItem> { new SelectListItem("No check", "0", strFormsVerifyType == "0"), new SelectListItem("Check", "1", strFormsVerifyType == "1") };
+            strFormsAttach = Col("FORMS_ATTACH");
+            strFormsBeginUser = Col("FORMS_BEGIN_USER");
+            strFormsBeginUserNames = clsFlowType.GetUserNames(strFormsBeginUser);
         }
 
         /// <summary>
@@ -190,7 +242,19 @@ namespace FenraNia.Pages.flow.type
         /// </summary>
         public ActionResult OnPostSave()
         {
-            return null;
+            int count = FenraNia.Code.SqlDb.Execute("UPDATE flow_process SET PRCS_ID = @0, PRCS_NAME = @1, PRCS_TO = @2, APPROVAL_FORM_ID = @3, APPROVAL_ITEM_ID = @4, "
+                + "USER_FILTER = @5, AUTO_TYPE = @6, USER_LOCK = @7, TOP_DEFAULT = @8, AUTO_USER_OP = @9, AUTO_USER = @10, COMMENT_PRIV = @11, TURN_PRIV = @12, "
+                + "ALLOW_BACK = @13, TIMEOUT = @14, FORMS_TITLE = @15, FORMS_ID = @16, FORMS_VERIFY_TYPE = @17, FORMS_ATTACH = @18, FORMS_BEGIN_USER = @19 "
+                + "WHERE FLOW_ID = @20 AND PRCS_ID = @21 AND run_id IS NULL",
+                int.TryParse(strPrcsId, out int prcsId) ? prcsId : intProcessId, strPrcsName ?? "", dataPrcsTo ?? "", strApprovalFormId ?? "", strApprovalItemId ?? "",
+                strUserFilter ?? "", strAutoType ?? "", strUserLock ?? "", isTopDefault, strAutoUserOp ?? "", strAutoUser ?? "", strComment ?? "", strTurnPriv ?? "",
+                strAllowBack ?? "", strTimeout ?? "", strFormsTitle ?? "", strFormsId ?? "", strFormsVerifyType ?? "", strFormsAttach ?? "", strFormsBeginUser ?? "",
+                intFlowId, intProcessId);
+            if (count == 1)
+                intProcessId = prcsId > 0 ? prcsId : intProcessId;
+            OnGet();
+            strMessage = _stringLocalizer[count == 1 ? "step saved" : "step not saved"];
+            return Page();
         }
 
         /// <summary>
@@ -199,7 +263,8 @@ namespace FenraNia.Pages.flow.type
         /// </summary>
         public ActionResult OnGetSelectFormItemList()
         {
-            return null;
+            int slot = int.TryParse(Request.Query["form_id"], out int id) ? id : 0;
+            return new JsonResult(new ClsFormPriv { FlowId = intFlowId, FlowType = slot }.GetItemList().Select(i => new { i.Value, i.Text }));
         }
     }
 }

@@ -150,6 +150,40 @@ namespace FenraNia.Pages.flow.type
 
         public void OnGet()
         {
+            strFlowName = new ClsFlowType { FlowId = intFlowId }.GetFlowName();
+            System.Data.DataTable dtb = SqlDb.Query("SELECT * FROM flow_process WHERE FLOW_ID = @0 AND PRCS_ID = @1 AND run_id IS NULL", intFlowId, intProcessId);
+            if (dtb.Rows.Count == 0)
+            {
+                strMessage = _stringLocalizer["no such step"];
+                return;
+            }
+            System.Data.DataRow row = dtb.Rows[0];
+            strPrcsId = row["PRCS_ID"].ToString();
+            strPrcsName = row["PRCS_NAME"].ToString();
+            isWithESignature = new ClsConfig().IsWithESignature();
+            // The items of a form slot, those in the step's column chosen.
+            List<SelectListItem> Items(int slot, string column) =>
+                new ClsFormPriv { FlowId = intFlowId, FlowType = slot }.GetItemList()
+                    .Select(i => new SelectListItem(i.Text, i.Value, row[column].ToString().Split(',').Contains(i.Value))).ToList();
+            strFormName = new ClsFormPriv { FlowId = intFlowId, FlowType = 0 }.GetFormName();
+            strFormName2 = new ClsFormPriv { FlowId = intFlowId, FlowType = 1 }.GetFormName();
+            strFormName3 = new ClsFormPriv { FlowId = intFlowId, FlowType = 2 }.GetFormName();
+            listFormItem = Items(0, "PRCS_ITEM");
+            listFormItem2 = Items(1, "PRCS_ITEM2");
+            listFormItem3 = Items(2, "PRCS_ITEM3");
+            listFormHidden = Items(0, "HIDDEN_ITEM");
+            listFormHidden2 = Items(1, "HIDDEN_ITEM2");
+            listFormHidden3 = Items(2, "HIDDEN_ITEM3");
+            bool Flag(string column) => Convert.ToInt32(row[column]) == 1;
+            isAttachPrivNew = Flag("ATTACH_PRIV_NEW");
+            isAttachPrivDelete = Flag("ATTACH_PRIV_DELETE");
+            isForm = Flag("IS_FORM");
+            isForm2 = Flag("IS_FORM2");
+            isForm3 = Flag("IS_FORM3");
+            isSignature = Flag("IS_SIGNATURE");
+            isAttach = Flag("IS_ATTACH");
+            isComment = Flag("IS_COMMENT");
+            isDiagram = Flag("IS_DIAGRAM");
         }
 
         /// <summary>
@@ -157,7 +191,15 @@ namespace FenraNia.Pages.flow.type
         /// </summary>
         public ActionResult OnPostSave()
         {
-            return null;
+            string Join(List<string> items) => string.Join(",", items ?? new List<string>());
+            int count = SqlDb.Execute("UPDATE flow_process SET PRCS_ITEM = @0, PRCS_ITEM2 = @1, PRCS_ITEM3 = @2, HIDDEN_ITEM = @3, HIDDEN_ITEM2 = @4, HIDDEN_ITEM3 = @5, "
+                + "ATTACH_PRIV_NEW = @6, ATTACH_PRIV_DELETE = @7, IS_FORM = @8, IS_FORM2 = @9, IS_FORM3 = @10, IS_SIGNATURE = @11, IS_ATTACH = @12, IS_COMMENT = @13, "
+                + "IS_DIAGRAM = @14 WHERE FLOW_ID = @15 AND PRCS_ID = @16 AND run_id IS NULL",
+                Join(FormItem), Join(FormItem2), Join(FormItem3), Join(FormHidden), Join(FormHidden2), Join(FormHidden3), isAttachPrivNew, isAttachPrivDelete,
+                isForm, isForm2, isForm3, isSignature, isAttach, isComment, isDiagram, intFlowId, intProcessId);
+            OnGet();
+            strMessage = _stringLocalizer[count == 1 ? "step saved" : "step not saved"];
+            return Page();
         }
     }
 }

@@ -122,6 +122,14 @@ namespace FenraNia.Pages.flow.type
                 this.strAutoLen = clsFlowType.AutoLen.ToString();
                 this.strAutoEdit = clsFlowType.AutoEdit;
                 this.strFlowType = clsFlowType.FlowType;
+                this.strRuleOther = clsFlowType.RuleOther;
+                this.isDocxSplitPrint = clsFlowType.Flags[0];
+                this.isPdfSplitPrint = clsFlowType.Flags[1];
+                this.isPrintTemplateSignature = clsFlowType.Flags[2];
+                this.isPrintTemplateAttach = clsFlowType.Flags[3];
+                this.isPrintTemplateComment = clsFlowType.Flags[4];
+                this.isPrintTemplateDiagram = clsFlowType.Flags[5];
+                this.isQueryExcel = clsFlowType.Flags[6];
             }
             else
             {

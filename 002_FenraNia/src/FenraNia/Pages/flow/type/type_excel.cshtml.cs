@@ -98,9 +98,9 @@ namespace FenraNia.Pages.flow.type
 
             clsFormPriv.DomainName = User.FindFirst("DomainName").Value;
             clsFormPriv.FlowId = intFlowId;
-            clsFormPriv.QueryItem = Request.Form["query_item"];
-            clsFormPriv.QueryItem2 = Request.Form["query_item2"];
-            clsFormPriv.QueryItem3 = Request.Form["query_item3"];
+            clsFormPriv.QueryItem = Request.Form["QueryItem"];
+            clsFormPriv.QueryItem2 = Request.Form["QueryItem2"];
+            clsFormPriv.QueryItem3 = Request.Form["QueryItem3"];
 
             string posting_result;
 
