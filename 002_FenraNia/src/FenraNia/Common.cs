@@ -1,4 +1,5 @@
 using System.Data;
+using System.Globalization;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -129,6 +130,24 @@ namespace FenraNia
             for (int i = 0; i < names.Length; i++)
                 step.AppendChild(root.OwnerDocument.CreateElement(names[i])).InnerText = i < values.Length ? values[i] : i == 6 || i == 8 ? "0" : "";
             root.AppendChild(step);
+        }
+
+        public static long? SetObjToLong(object value)
+        {
+            return value is null or DBNull ? null : Convert.ToInt64(value);
+        }
+
+        /// <summary>The date in the text, or DBNull (an SQL value) when there is none.</summary>
+        public static object SetStringToDateTime(string text)
+        {
+            return DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime date) ? date : DBNull.Value;
+        }
+
+        /// <summary>SQL parameters from name, value, name, value, ...; a name without "@" gets one.</summary>
+        public static System.Data.SqlClient.SqlParameter[] SetSqlParametersShort(params object[] nameValuePairs)
+        {
+            return nameValuePairs.Chunk(2).Select(pair => new System.Data.SqlClient.SqlParameter(
+                pair[0].ToString().StartsWith('@') ? pair[0].ToString() : "@" + pair[0], pair[1] ?? DBNull.Value)).ToArray();
         }
 
         /// <summary>
