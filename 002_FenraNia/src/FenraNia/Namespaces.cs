@@ -1,8 +1,8 @@
-// Namespaces that the pages import and use nothing from.
+// Namespaces that the code imports and uses nothing from.
+namespace Brasator.FenraNia.Resources { }
+namespace Brasator.FenraNia.Code { }
 namespace FenraNia.Tables { }
 namespace FenraNia.Movement { }
-namespace FenraNia.Web { }
-namespace FenraNia.Base { }
 namespace Microsoft.FluentUI.AspNetCore.Components { }
 namespace FenraNia.Email { }
 namespace Brasator.Asset { }
@@ -30,3 +30,9 @@ namespace Newtonsoft.Json { }
 namespace Newtonsoft.Json.Linq { }
 namespace QRCoder { }
 namespace Brasator.YmUpload { }
+namespace Amazon.S3 { }
+namespace Amazon.S3.Model { }
+namespace Azure.Storage.Blobs { }
+namespace Azure.Storage.Blobs.Specialized { }
+namespace AngleSharp { }
+namespace AngleSharp.Dom { }

@@ -6,7 +6,15 @@ using Microsoft.Extensions.FileProviders;
 
 var builder = WebApplication.CreateBuilder(args);
 
-builder.Services.AddRazorPages();
+builder.Services.AddRazorPages(options =>
+{
+    // The archive pages that a reply to a CMS column post returns to show the post.
+    options.Conventions.AddPageRoute("/office/mgmt/cms/post/read", "office/mgmt/cms/post/knowledge.shtml");
+    options.Conventions.AddPageRoute("/office/mgmt/cms/post/read", "office/mgmt/cms/post/resource.shtml");
+});
+builder.Services.AddSingleton<FenraNia.CommonLocalizationService>();
+// Pages redirect to URLs with their messages' text in them (Response.Redirect of ASP.NET sent it encoded): send it as UTF-8.
+builder.WebHost.ConfigureKestrel(options => options.ResponseHeaderEncodingSelector = _ => System.Text.Encoding.UTF8);
 builder.Services.AddAuthentication(CookieAuthenticationDefaults.AuthenticationScheme)
     .AddCookie(options =>
     {
@@ -29,6 +37,7 @@ builder.Services.AddRateLimiter(options => options.AddFixedWindowLimiter("openEn
 }));
 builder.Services.AddHttpClient();
 builder.Services.AddHttpContextAccessor();
+builder.Services.AddSingleton<Brasator.WkHtmlToPdf.Contracts.IConverter, Brasator.WkHtmlToPdf.Converter>();
 
 var app = builder.Build();
 
@@ -40,6 +49,8 @@ Global.blDebug = app.Environment.IsDevelopment();
 Global.RootPath = Path.GetFullPath(app.Configuration["RootPath"], app.Environment.ContentRootPath);
 ConfigService.Configuration = app.Configuration;
 Directory.CreateDirectory(Global.RootPath);
+Global.strModelsPath = Path.GetRelativePath(Global.RootPath, Path.Combine(app.Environment.ContentRootPath, "models")) + "/";
+Global.xmlPlan.Load(Path.Combine(app.Environment.ContentRootPath, "models", "plan.xml"));
 
 // Kestrel has no server variables; REMOTE_ADDR comes from the connection, as IIS gives it.
 app.Use((context, next) =>
