@@ -87,12 +87,12 @@ namespace FenraNia.Tests
         {
             HttpClient admin = await web.SignIn("admin", "admin123");
             int from = NewFlow("Exported"), to = NewFlow("Target");
-            SqlDb.Execute("UPDATE flow_type SET MANAGE_USER_ID = '2' WHERE FLOW_ID = @0", from);
+            SqlDb.Execute("UPDATE flow_type SET MANAGE_USER_ID = '1,3' WHERE FLOW_ID = @0", from);
             SqlDb.Execute("UPDATE flow_process SET PRCS_NAME = 'Check' WHERE FLOW_ID = @0 AND PRCS_ID = 2", from);
             HttpResponseMessage export = await admin.GetAsync("/flow/type/type_export_xml?flow_id=" + from);
             Assert.Equal("application/xml", export.Content.Headers.ContentType.MediaType);
             Assert.Contains("import success", await Import(admin, to, await export.Content.ReadAsStringAsync()));
-            Assert.Equal("Exported", Value("SELECT FLOW_NAME FROM flow_type WHERE FLOW_ID = @0 AND MANAGE_USER_ID = '2'", to));
+            Assert.Equal("Exported", Value("SELECT FLOW_NAME FROM flow_type WHERE FLOW_ID = @0 AND MANAGE_USER_ID = '1,3'", to));
             Assert.Equal("Apply,Check", Value("SELECT GROUP_CONCAT(PRCS_NAME ORDER BY PRCS_ID) FROM flow_process WHERE FLOW_ID = @0", to));
         }
 
