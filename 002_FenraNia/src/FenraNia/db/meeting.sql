@@ -14,7 +14,7 @@ CREATE TABLE tbm_meeting_room (
 );
 
 -- attendee: user ids, to_content: department ids, each list as "1-2". from_user_id: "U" + user id.
--- room_id 0: another place.
+-- room_id 0: another place. repeat_id: 0 none, 1, 2, or 3 on the weekdays listed.
 CREATE TABLE tbm_meeting_mgmt (
     meeting_id BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
     room_id INT NOT NULL DEFAULT 0,
@@ -32,6 +32,8 @@ CREATE TABLE tbm_meeting_mgmt (
     content TEXT NULL,
     richtext TEXT NULL,
     is_multi_day INT NOT NULL DEFAULT 0,
+    repeat_id INT NOT NULL DEFAULT 0,
+    weekdays VARCHAR(20) NOT NULL DEFAULT '',
     is_publish INT NOT NULL DEFAULT 1,
     from_user_id VARCHAR(20) NOT NULL DEFAULT '',
     from_dept_id INT NOT NULL DEFAULT 0,
@@ -88,4 +90,4 @@ CREATE VIEW fl_meeting_room AS
 
 CREATE VIEW fl_meeting AS
     SELECT meeting_id AS meetingId, room_id AS meetingRoomId, title AS subject, content, start_time AS beginTime, end_time AS endTime,
-        attendee, to_content, from_user_id, create_time FROM tbm_meeting_mgmt;
+        attendee, to_content, from_user_id, create_time, repeat_id AS repeatId, weekdays FROM tbm_meeting_mgmt;

@@ -2,7 +2,10 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.RazorPages;
 using System.Data;
+using Brasator.FenraNia.Office;
+using Brasator.Framework;
 using Microsoft.Extensions.Localization;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace FenraNia.Pages.office.meeting
 {
@@ -35,7 +38,14 @@ namespace FenraNia.Pages.office.meeting
 		/// </summary>
 		public long TotalPages
 		{
-			get;
+			get
+			{
+				if (PageSize < 1) return 0;
+				if (TotalItems % PageSize == 0)
+					return TotalItems / PageSize;
+				else
+					return TotalItems / PageSize + 1;
+			}
 		}
 
 		public DataTable dtbMeeting;
@@ -49,6 +59,15 @@ namespace FenraNia.Pages.office.meeting
 
 		public void OnGet()
 		{
+			_userId = BasePage.CurrentUser.UserId;
+			DataTable dtbAll = new MeetingManager().GetDataTable(BasePage.CurrentUser.GroupId, "");
+			TotalItems = dtbAll.Rows.Count;
+			PageSize = Global.intDefaultPageSize;
+			CurrentPage = Math.Max(1, Math.Min(CurrentPage, TotalPages));
+			dtbMeeting = dtbAll.Clone();
+			foreach (DataRow row in dtbAll.Rows.Cast<DataRow>().Skip((int)((CurrentPage - 1) * PageSize)).Take(PageSize))
+				dtbMeeting.ImportRow(row);
+			strPager = Global.MakePagination("office/meeting/all", (int)CurrentPage, PageSize, 50, TotalItems, "[tag:id]", "30", "", -1);
 		}
 
 		/// <summary>
@@ -56,27 +75,32 @@ namespace FenraNia.Pages.office.meeting
 		/// </summary>
 		public ActionResult OnGetSelectRoom()
 		{
-			return null;
+			return Query().OnGetSelectRoom();
 		}
 
 		public string GetSchedule(long meetingId)
 		{
-			return null;
+			return Query().GetSchedule(meetingId);
 		}
 
 		public string GetUserNames(string userIds)
 		{
-			return null;
+			return Query().GetUserNames(userIds);
 		}
 
 		public string GetMeetingRoom(int roomId)
 		{
-			return null;
+			return Query().GetMeetingRoom(roomId);
 		}
 
 		public string GetDeptNames(string deptIds)
 		{
-			return null;
+			return Query().GetDeptNames(deptIds);
+		}
+
+		queryModel Query()
+		{
+			return new queryModel(HttpContext.RequestServices.GetRequiredService<IStringLocalizer<queryModel>>()) { PageContext = PageContext };
 		}
 	}
 }

@@ -2,7 +2,10 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.RazorPages;
 using System.Data;
+using Brasator.FenraNia.Office;
+using Brasator.Framework;
 using Microsoft.Extensions.Localization;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace FenraNia.Pages.office.meeting
 {
@@ -37,6 +40,12 @@ namespace FenraNia.Pages.office.meeting
 
 		public void OnGet()
 		{
+			_userId = BasePage.CurrentUser.UserId.ToString();
+			string strWhere = "and (a.from_user_id = CONCAT('U', @0) or FIND_IN_SET(@0, REPLACE(a.attendee, '-', ','))"
+				+ " or FIND_IN_SET((SELECT DepartmentId FROM users WHERE UserId = @0), REPLACE(a.to_content, '-', ',')))";
+			if (strQueryId != null)
+				strWhere += " and a.meetingId = @1";
+			dtbMeeting = new MeetingManager().GetDataTable(BasePage.CurrentUser.GroupId, strWhere, _userId, strQueryId);
 		}
 
 		/// <summary>
@@ -44,27 +53,32 @@ namespace FenraNia.Pages.office.meeting
 		/// </summary>
 		public ActionResult OnGetSelectRoom()
 		{
-			return null;
+			return Query().OnGetSelectRoom();
 		}
 
 		public string GetSchedule(long meetingId)
 		{
-			return null;
+			return Query().GetSchedule(meetingId);
 		}
 
 		public string GetUserNames(string userIds)
 		{
-			return null;
+			return Query().GetUserNames(userIds);
 		}
 
 		public string GetMeetingRoom(int roomId)
 		{
-			return null;
+			return Query().GetMeetingRoom(roomId);
 		}
 
 		public string GetDeptNames(string deptIds)
 		{
-			return null;
+			return Query().GetDeptNames(deptIds);
+		}
+
+		queryModel Query()
+		{
+			return new queryModel(HttpContext.RequestServices.GetRequiredService<IStringLocalizer<queryModel>>()) { PageContext = PageContext };
 		}
 	}
 }

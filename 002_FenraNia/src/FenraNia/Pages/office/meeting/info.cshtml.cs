@@ -73,26 +73,48 @@ namespace FenraNia.Pages.office.meeting
 
 		public void OnGet()
 		{
+			mgmt.meeting.mgmt.infoModel info = Load(this, intMeetingId);
+			meetingData = info.meetingData;
+			strMeetingTitle = info.strMeetingTitle;
+			strDeptName = info.strDeptName;
+			strUserName = info.strUserName;
+			strCreateTime = info.strCreateTime;
+			listRecord = info.listRecord;
+			strAttachMaxSize = info.strAttachMaxSize;
+		}
+
+		/// <summary>The meeting and its minutes as meeting management's info page loads them.</summary>
+		public static mgmt.meeting.mgmt.infoModel Load(PageModel page, long intMeetingId)
+		{
+			mgmt.meeting.mgmt.infoModel info = Twin(page);
+			info.intMeetingId = intMeetingId;
+			info.OnGet();
+			return info;
+		}
+
+		static mgmt.meeting.mgmt.infoModel Twin(PageModel page)
+		{
+			return new mgmt.meeting.mgmt.infoModel(page.HttpContext.RequestServices.GetRequiredService<IStringLocalizer<mgmt.meeting.mgmt.infoModel>>()) { PageContext = page.PageContext };
 		}
 
 		public string GetSchedule(long meetingId)
 		{
-			return null;
+			return Twin(this).GetSchedule(meetingId);
 		}
 
 		public string GetUserNames(string userIds)
 		{
-			return null;
+			return Twin(this).GetUserNames(userIds);
 		}
 
 		public string GetMeetingRoom(int roomId)
 		{
-			return null;
+			return Twin(this).GetMeetingRoom(roomId);
 		}
 
 		public string GetDeptNames(string deptIds)
 		{
-			return null;
+			return Twin(this).GetDeptNames(deptIds);
 		}
 	}
 }

@@ -56,14 +56,14 @@ namespace FenraNia.Pages.office.meeting
             if (strBeginTime != "" && strBeginTime != null)
             {
                 DateTime dtTime = DateTime.Parse(strBeginTime);
-                beginTime = DateTime.Parse(dtTime.ToString("yyyyMMdd") + " 00:00:00").ToString("yyyy-MM-dd HH:mm:ss");
+                beginTime = DateTime.Parse(dtTime.ToString("yyyy-MM-dd") + " 00:00:00").ToString("yyyy-MM-dd HH:mm:ss");
                 strWhere = " and a.beginTime>'" + beginTime + "' ";
             }
             string endTime = "";
             if (strEndTime != "" && strEndTime != null)
             {
                 DateTime dtTime = DateTime.Parse(strEndTime);
-                endTime = DateTime.Parse(dtTime.ToString("yyyyMMdd") + " 23:59:59").ToString("yyyy-MM-dd HH:mm:ss");
+                endTime = DateTime.Parse(dtTime.ToString("yyyy-MM-dd") + " 23:59:59").ToString("yyyy-MM-dd HH:mm:ss");
                 strWhere += " and a.beginTime<'" + endTime + "' ";
             }
 
@@ -134,7 +134,7 @@ namespace FenraNia.Pages.office.meeting
 
             if (userIds == "") return strResult;
 
-            aryIds = userIds.Split(',');
+            aryIds = userIds.Split('-');
             aryNames = new string[aryIds.Length];
             for (int i = 0; i < aryIds.Length; ++i)
             {
@@ -171,7 +171,7 @@ namespace FenraNia.Pages.office.meeting
 
             if (deptIds == "") return strResult;
 
-            aryIds = deptIds.Split(',');
+            aryIds = deptIds.Split('-');
             aryNames = new string[aryIds.Length];
             for (int i = 0; i < aryIds.Length; ++i)
             {

@@ -43,8 +43,17 @@ namespace FenraNia.Pages.office.meeting
 
         public void OnGet()
         {
-
-
+            mgmt.meeting.mgmt.infoModel info = infoModel.Load(this, intMeetingId);
+            strMeetingTitle = info.strMeetingTitle;
+            strDeptName = info.strDeptName;
+            strUserName = info.strUserName;
+            strCreateTime = info.strCreateTime;
+            strTempGuid = new TableManager("FenraNia", Request, Response).GenerateTempFile(strGroupId);
+            intMaxFileSize = Brasator.FenraNia.Comm.File.getMaxUploadMB() * Global.int1024 * Global.int1024;
+            strAttachMaxSize = info.strAttachMaxSize;
+            strStorageError = Global.getStorageError();
+            meetingData = info.meetingData;
+            listRecord = info.listRecord;
         }
 
         public void OnPost()
@@ -55,6 +64,7 @@ namespace FenraNia.Pages.office.meeting
             if (blnSuccess)
             {
                 strMessage = _stringLocalizer["PageText0092"];
+                isPosted = true;
             }
             else
             {

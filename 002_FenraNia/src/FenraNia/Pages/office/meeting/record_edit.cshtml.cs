@@ -41,7 +41,17 @@ namespace FenraNia.Pages.office.meeting
 
         public void OnGet()
         {
-
+            mgmt.meeting.mgmt.infoModel info = infoModel.Load(this, intMeetingId);
+            strMeetingTitle = info.strMeetingTitle;
+            strDeptName = info.strDeptName;
+            strUserName = info.strUserName;
+            strCreateTime = info.strCreateTime;
+            strTempGuid = new TableManager("FenraNia", Request, Response).GenerateTempFile(strGroupId);
+            intMaxFileSize = Brasator.FenraNia.Comm.File.getMaxUploadMB() * Global.int1024 * Global.int1024;
+            strAttachMaxSize = info.strAttachMaxSize;
+            strStorageError = Global.getStorageError();
+            strRecordContent = info.listRecord.FirstOrDefault(record => record.strFromUserId == "U" + intUserId)?.strContent;
+            strAttach = Convert.ToString(SqlDb.Scalar("SELECT GROUP_CONCAT(file_name SEPARATOR ', ') FROM tbm_meeting_mgmt_attach WHERE form_name = 'MeetingMinutes' AND foreign_id = @0", intMeetingId));
         }
 
         public void OnPost()
@@ -53,6 +63,7 @@ namespace FenraNia.Pages.office.meeting
             if (blnSuccess)
             {
                 strMessage = _stringLocalizer["PageText0092"];
+                isPosted = true;
             }
             else
             {
