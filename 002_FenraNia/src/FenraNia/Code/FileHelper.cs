@@ -17,6 +17,12 @@ namespace FenraNia.Code
             WriteFile(path, Encoding.UTF8.GetBytes(text));
         }
 
+        public static void DeleteIfExists(string path)
+        {
+            if (File.Exists(path))
+                File.Delete(path);
+        }
+
         /// <summary>Fills the part with the HTML, as UTF-8.</summary>
         public static void FeedHtml(AlternativeFormatImportPart part, string html)
         {
