@@ -5,3 +5,5 @@ namespace FenraNia.Web { }
 namespace FenraNia.Base { }
 namespace Microsoft.FluentUI.AspNetCore.Components { }
 namespace FenraNia.Email { }
+namespace FenraNia.Base.SysAdmin { }
+namespace FenraNia.Base.Enterprise { }

@@ -29,6 +29,7 @@ builder.Services.AddRateLimiter(options => options.AddFixedWindowLimiter("openEn
 }));
 builder.Services.AddHttpClient();
 builder.Services.AddHttpContextAccessor();
+builder.Services.Configure<AppSetting>(builder.Configuration.GetSection("AppSetting"));
 
 var app = builder.Build();
 
@@ -54,6 +55,7 @@ app.UseSession();
 app.UseAuthentication();
 app.UseAuthorization();
 app.MapRazorPages();
+app.MapPost("/FenraNia/FlowAPI/form/view", FlowAPI.FormView);
 
 app.Run();
 

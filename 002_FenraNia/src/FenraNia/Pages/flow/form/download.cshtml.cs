@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.RazorPages;
+using System.Data;
 
 
 using FenraNia;
@@ -13,7 +14,7 @@ namespace FenraNia.Pages.flow.form
     /// Only signed-in users reach this page.
     /// </summary>
     [Authorize]
-    public class downloadModel : PageModel
+    public partial class downloadModel : PageModel
     {
         #region 屬性定義
 
@@ -24,9 +25,27 @@ namespace FenraNia.Pages.flow.form
 
         #region 方法定義
 
-        public ActionResult OnGetAsync()
+        /// <summary>Sends the attachment, fetched from the storage into attachments/download/.</summary>
+        public async Task<ActionResult> OnGetAsync()
         {
-            return null;
+            if (!ValidateAttachId(strAttachId ?? ""))
+                return BadRequest();
+
+            DataRow drwAttachment = this._commonService.AttachmentRepository.Get(strAttachId);
+
+            if (drwAttachment == null)
+                return NotFound();
+
+            string strFileName = strAttachId + "." + DataTypeTools.GetString(drwAttachment, "file_extension");
+            string strFilePath = Path.Combine(new WebPathTools(_fileProviderFactory).GetRootPath(), "attachments/download", strFileName);
+
+            if (!System.IO.File.Exists(strFilePath))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(strFilePath));
+                await new WebStorageTools(_fileProviderFactory).CopyToLocalAsync(optAppSetting, drwAttachment, strAttachId, strFilePath);
+            }
+
+            return PhysicalFile(strFilePath, "application/octet-stream", strFileName);
         }
 
         /// <summary>

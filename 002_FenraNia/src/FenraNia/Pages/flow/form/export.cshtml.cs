@@ -38,9 +38,17 @@ namespace FenraNia.Pages.flow.form
 
         #region 方法定義
 
+        /// <summary>The form's stored definition as an XML download.</summary>
         public ActionResult OnGet()
         {
-            return null;
+            string strXml = new CommonService().EFormRepository.GetXml(intFormId);
+
+            if (strXml == null)
+                return NotFound();
+
+            strXml = "<?xml version=\"1.0\" encoding=\"utf-8\"?>" + "\n" + strXml;
+
+            return File(System.Text.Encoding.UTF8.GetBytes(strXml), "application/xml", $"form_{intFormId}.xml");
         }
 
         #endregion

@@ -48,7 +48,7 @@ namespace FenraNia.Pages.flow.form
 
         /// <summary>
         /// Makes sure a local copy of the attachment image exists under attachments/images,
-        /// fetching it from the configured storage when missing.
+        /// fetching it from the configured storage when missing, and answers it.
         /// </summary>
         public async Task<ActionResult> OnGetAsync()
         {
@@ -88,10 +88,6 @@ namespace FenraNia.Pages.flow.form
 
                     if (drwAttachment != null)
                     {
-                        string strFormId = drwAttachment["form_id"].ToString();
-                        string strFlowId = drwAttachment["flow_id"].ToString();
-                        string strProcessId = drwAttachment["process_id"].ToString();
-
                         fileExtension = DataTypeTools.GetString(drwAttachment, "file_extension");
 
                         // The cached name appends the stored extension: id "abc" with "png" gives
@@ -103,63 +99,12 @@ namespace FenraNia.Pages.flow.form
                             return null;
 
                         if (!System.IO.File.Exists(strImagesFilePath))
-                        {
-                            if (optAppSetting.Value.StorageKind == FenraNia.Code.FlowEnum.StorageKind.AWS_S3)
-                            {
-                                // Object keys follow formId/flowId/processId/id.extension, e.g.
-                                // "3/7/12/abc.png".
-                                string keyName = strFormId + "/" + strFlowId + "/" + strProcessId + "/" + attachmentId + "." + fileExtension;
-
-                                using (var client = new AmazonS3Client(optAppSetting.Value.AwsS3AccessKeyId, optAppSetting.Value.AwsS3SecretAccessKey, optAppSetting.Value.RegionEndpoint))
-                                {
-                                    var getObjectRequest = new GetObjectRequest
-                                    {
-                                        BucketName = optAppSetting.Value.StorageBucket,
-                                        Key = keyName,
-                                    };
-
-                                    // The response is awaited before File.Create, so a failed
-                                    // request creates no local file.
-                                    using (GetObjectResponse response = await client.GetObjectAsync(getObjectRequest))
-                                    using (Stream responseStream = response.ResponseStream)
-                                    using (FileStream fileStream = System.IO.File.Create(strImagesFilePath))
-                                    {
-                                        await responseStream.CopyToAsync(fileStream);
-                                    }
-                                }
-                            }
-                            else if (optAppSetting.Value.StorageKind == FenraNia.Code.FlowEnum.StorageKind.Azure_Blob)
-                            {
-                                string blobName = strFormId + "/" + strFlowId + "/" + strProcessId + "/" + attachmentId + "." + fileExtension;
-
-                                // Create a BlobServiceClient object which will be used to create a container client
-                                BlobServiceClient blobServiceClient = new BlobServiceClient(optAppSetting.Value.StorageConnectionString);
-
-                                string containerName = "fenrania";
-
-                                BlobContainerClient containerClient = blobServiceClient.GetBlobContainerClient(containerName);
-
-                                // Get a reference to a blob
-                                BlobClient blobClient = containerClient.GetBlobClient(blobName);
-
-                                using (FileStream fileStream = System.IO.File.Create(strImagesFilePath))
-                                {
-                                    Response response = await blobClient.DownloadToAsync(fileStream);
-                                }
-                            }
-                            else
-                            {
-                                // Local storage paths omit the form id, unlike the S3 and Azure
-                                // keys.
-                                string strAttachFilePath = strFlowId + "/" + strProcessId + "/" + attachmentId + "." + fileExtension;
-
-                                WebStorageTools jsStorage = new WebStorageTools(_fileProviderFactory);
-
-                                jsStorage.CopyFile(strAttachFilePath, strImagesFilePath, optAppSetting.Value.UploadMode);
-                            }
-                        }
+                            await new WebStorageTools(_fileProviderFactory).CopyToLocalAsync(optAppSetting, drwAttachment, attachmentId, strImagesFilePath);
                     }
                 }
+
+                if (System.IO.File.Exists(strImagesFilePath))
+                    return PhysicalFile(strImagesFilePath, GeneralTool.GetContentType(strImagesFilePath));
             }
             catch (Exception ex)
             {

@@ -3,11 +3,9 @@ using Microsoft.AspNetCore.Mvc.RazorPages;
 using Microsoft.Extensions.Localization;
 using FenraNia.Base.SysAdmin;
 using System.Data;
-using FenraNia.Common.EDB;
 using FenraNia.Code;
 using FenraNia.Base;
 using System.Text.Json;
-using FenraNia.Common.DAO;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using System.Resources;
 using Microsoft.Extensions.Options;
@@ -158,6 +156,30 @@ namespace FenraNia.Pages.flow.form
         #region  OnPost
         public void OnPost()
 		{
+			try
+			{
+				WebPaFormInfo FormInfo = new WebPaFormInfo
+				{
+					_formName = strFormName, _isLandscapePrint = isLandscapePrint, _tableBorderColor = strTableBorderColor,
+					_tableBorderListViewColor = strTableBorderListViewColor, _docxPageSize = strDocxPageSize, _docxPageBreak = strDocxPageBreak,
+					_pdfMargins = strPdfMargins, _pdfPageSize = strPdfPageSize, _pdfPageNumberTemplate = strPdfPageNumberTemplate,
+					_pdfPageNumberPosition = strPdfPageNumberPosition, _pdfDocumentProperty = strPdfDocumentProperty, _culture = strCulture, _formRemark = strFormRemark,
+					// int.Parse throws on an empty or non-numeric margin: nothing is stored and the error shows.
+					_attributes = new Dictionary<string, object>
+					{
+						["DocxCustomMarginsTop"] = int.Parse(strDocxCustomMarginsTop), ["DocxCustomMarginsBottom"] = int.Parse(strDocxCustomMarginsBottom),
+						["DocxCustomMarginsLeft"] = int.Parse(strDocxCustomMarginsLeft), ["DocxCustomMarginsRight"] = int.Parse(strDocxCustomMarginsRight),
+						["PdfCustomMarginsTop"] = int.Parse(strPdfCustomMarginsTop), ["PdfCustomMarginsBottom"] = int.Parse(strPdfCustomMarginsBottom),
+						["PdfCustomMarginsLeft"] = int.Parse(strPdfCustomMarginsLeft), ["PdfCustomMarginsRight"] = int.Parse(strPdfCustomMarginsRight)
+					}
+				};
+				FormInfo.InsertFormInfo(new CommonService());
+				strMessage = _stringLocalizer["MsgSaveSuccessed"].Value;
+			}
+			catch (Exception ex)
+			{
+				strMessage = ex.Message;
+			}
 		}
         #endregion
 

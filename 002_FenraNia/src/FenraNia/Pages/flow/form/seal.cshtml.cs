@@ -4,7 +4,6 @@ using Microsoft.Extensions.Localization;
 using FenraNia.Base.SysAdmin;
 using System.Text.Encodings.Web;
 using System.Data;
-using FenraNia.Common.EDB;
 using FenraNia.Code;
 using FenraNia.Base;
 using System.Text.Json;

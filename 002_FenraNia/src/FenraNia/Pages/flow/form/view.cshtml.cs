@@ -7,7 +7,6 @@ using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Net.Http.Json;
-using FenraNia.Common.DAO;
 using FenraNia.Code;
 using FenraNia.Base;
 using Microsoft.AspNetCore.Authorization;
@@ -39,7 +38,7 @@ namespace FenraNia.Pages.flow.form
 			try
 			{
 				var httpClient = _httpClientFactory.CreateClient();
-				var uri = new Uri("http://localhost:19051/FenraNia/FlowAPI/form/view");
+				var uri = new Uri(ConfigService.GetConfig("FlowApiUrl") + "form/view");
 				MultipartFormDataContent multipartFormDataContent;
 				multipartFormDataContent = new MultipartFormDataContent {
 					{ new StringContent(intFormId.ToString()), "form_id" },
