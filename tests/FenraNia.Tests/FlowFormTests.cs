@@ -1,4 +1,8 @@
 using System.Net;
+using Amazon.S3;
+using Amazon.S3.Model;
+using Azure.Storage.Blobs;
+using Microsoft.Extensions.Configuration;
 using FenraNia.Code;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
@@ -25,6 +29,13 @@ namespace FenraNia.Tests
             Directory.CreateDirectory(Path.Combine(WebFactory.RootPath, "upload/form/1/2"));
             File.WriteAllText(Path.Combine(WebFactory.RootPath, "upload/form/1/2", strId + ".png"), strContent);
             SqlDb.Execute("INSERT INTO form_attachment (id, form_id, flow_id, process_id, file_extension) VALUES (@0, 1, 1, 2, 'png')", strId);
+        }
+
+        static async Task<HttpClient> SignIn(WebApplicationFactory<Program> app)
+        {
+            HttpClient admin = app.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+            await WebFactory.PostForm(admin, "/login", new() { ["strAccount"] = "admin", ["strPassword"] = "admin123" });
+            return admin;
         }
 
         [Fact]
@@ -92,8 +103,7 @@ namespace FenraNia.Tests
                 builder.UseSetting("FlowApiUrl", "http://localhost/FenraNia/FlowAPI/");
                 builder.ConfigureServices(services => services.AddHttpClient(Options.DefaultName).ConfigurePrimaryHttpMessageHandler(() => api.Server.CreateHandler()));
             });
-            HttpClient admin = api.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
-            await WebFactory.PostForm(admin, "/login", new() { ["strAccount"] = "admin", ["strPassword"] = "admin123" });
+            HttpClient admin = await SignIn(api);
             string html = await admin.GetStringAsync("/flow/form/view?form_id=" + NewForm("Preview form"));
             Assert.Contains("<h1>Preview form</h1>", html);
             Assert.Contains("<p>html</p>", html);
@@ -129,6 +139,28 @@ namespace FenraNia.Tests
             Assert.Equal("image/png", response.Content.Headers.ContentType.MediaType);
             Assert.Equal("image bytes", await response.Content.ReadAsStringAsync());
             Assert.DoesNotContain("image bytes", await admin.GetStringAsync("/flow/form/images?id=..%2F..%2Fupload%2Fform%2F1%2F2%2Fimg1.png"));
+        }
+
+        /// <summary>Needs scripts/stores: S3 on moto_server (its endpoint from AWS_ENDPOINT_URL_S3), Azure Blob on Azurite.</summary>
+        [Fact]
+        public async Task ImagesFetchesFromTheS3AndBlobStores()
+        {
+            Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_S3", Environment.GetEnvironmentVariable("AWS_ENDPOINT_URL_S3") ?? "http://127.0.0.1:5090");
+            using (AmazonS3Client s3 = new AmazonS3Client("fenrania", "fenrania", Amazon.RegionEndpoint.USEast1))
+            {
+                await s3.PutBucketAsync("fenrania");
+                await s3.PutObjectAsync(new PutObjectRequest { BucketName = "fenrania", Key = "1/1/2/s3img.png", ContentBody = "from S3" });
+            }
+            IConfiguration config = web.Services.GetRequiredService<IConfiguration>();
+            BlobContainerClient container = new BlobServiceClient(config["AppSetting:StorageConnectionString"]).GetBlobContainerClient("fenrania");
+            await container.CreateIfNotExistsAsync();
+            await container.GetBlobClient("1/1/2/blobimg.png").UploadAsync(BinaryData.FromString("from the blob"), true);
+            foreach ((string strKind, string strId, string strContent) in new[] { ("AWS_S3", "s3img", "from S3"), ("Azure_Blob", "blobimg", "from the blob") })
+            {
+                SqlDb.Execute("INSERT INTO form_attachment (id, form_id, flow_id, process_id, file_extension) VALUES (@0, 1, 1, 2, 'png')", strId);
+                HttpClient admin = await SignIn(web.WithWebHostBuilder(builder => builder.UseSetting("AppSetting:StorageKind", strKind)));
+                Assert.Equal(strContent, await admin.GetStringAsync("/flow/form/images?id=" + strId));
+            }
         }
 
         [Fact]
