@@ -1,9 +1,12 @@
-// Namespaces that the pages import and use nothing from.
+// Namespaces that the code imports and uses nothing from.
 namespace FenraNia.Tables { }
 namespace FenraNia.Movement { }
 namespace FenraNia.Web { }
-namespace FenraNia.Base { }
 namespace Microsoft.FluentUI.AspNetCore.Components { }
 namespace FenraNia.Email { }
 namespace FenraNia.Base.SysAdmin { }
 namespace FenraNia.Base.Enterprise { }
+namespace Amazon.S3 { }
+namespace Amazon.S3.Model { }
+namespace Azure.Storage.Blobs { }
+namespace Azure.Storage.Blobs.Specialized { }
