@@ -1,4 +1,5 @@
 // Namespaces that the code imports and uses nothing from.
+namespace Brasator.FenraNia.Resources { }
 namespace FenraNia.Tables { }
 namespace FenraNia.Movement { }
 namespace FenraNia.Web { }
