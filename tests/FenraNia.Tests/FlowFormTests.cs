@@ -23,12 +23,13 @@ namespace FenraNia.Tests
         static Dictionary<string, string> Margins(Func<string, string, string> name, string strValue) =>
             (from kind in new[] { "Docx", "Pdf" } from side in new[] { "Top", "Bottom", "Left", "Right" } select name(kind, side)).ToDictionary(key => key, _ => strValue);
 
-        /// <summary>A file of the local store, and its attachment row.</summary>
-        static void Attachment(string strId, string strContent)
+        /// <summary>Signs in as the administrator, with a file of the local store and its attachment row.</summary>
+        async Task<HttpClient> Attachment(string strId, string strContent)
         {
             Directory.CreateDirectory(Path.Combine(WebFactory.RootPath, "upload/form/1/2"));
             File.WriteAllText(Path.Combine(WebFactory.RootPath, "upload/form/1/2", strId + ".png"), strContent);
             SqlDb.Execute("INSERT INTO form_attachment (id, form_id, flow_id, process_id, file_extension) VALUES (@0, 1, 1, 2, 'png')", strId);
+            return await web.SignIn("admin", "admin123");
         }
 
         static async Task<HttpClient> SignIn(WebApplicationFactory<Program> app)
@@ -122,8 +123,7 @@ namespace FenraNia.Tests
         [Fact]
         public async Task DownloadSendsTheStoredFileAndRefusesABadId()
         {
-            HttpClient admin = await web.SignIn("admin", "admin123");
-            Attachment("dl1", "stored file");
+            HttpClient admin = await Attachment("dl1", "stored file");
             HttpResponseMessage response = await admin.GetAsync("/flow/form/download?attach_id=dl1");
             Assert.Equal("dl1.png", response.Content.Headers.ContentDisposition.FileName);
             Assert.Equal("stored file", await response.Content.ReadAsStringAsync());
@@ -133,8 +133,7 @@ namespace FenraNia.Tests
         [Fact]
         public async Task ImagesAnswersTheImageAndNothingOutsideItsFolder()
         {
-            HttpClient admin = await web.SignIn("admin", "admin123");
-            Attachment("img1", "image bytes");
+            HttpClient admin = await Attachment("img1", "image bytes");
             HttpResponseMessage response = await admin.GetAsync("/flow/form/images?id=img1");
             Assert.Equal("image/png", response.Content.Headers.ContentType.MediaType);
             Assert.Equal("image bytes", await response.Content.ReadAsStringAsync());
