@@ -63,6 +63,13 @@ namespace FenraNia.Code
             });
         }
 
+        /// <summary>The rows as lists of column values, which go to JSON (a DataTable can't).</summary>
+        public static List<Dictionary<string, object>> Rows(DataTable table)
+        {
+            return table.Rows.Cast<DataRow>().Select(row => table.Columns.Cast<DataColumn>()
+                .ToDictionary(col => col.ColumnName, col => row[col] is DBNull ? null : row[col])).ToList();
+        }
+
         public static object Scalar(string sql, params object[] args)
         {
             return Run(sql, args, cmd => cmd.ExecuteScalar());
@@ -71,6 +78,35 @@ namespace FenraNia.Code
         public static int Execute(string sql, params object[] args)
         {
             return Run(sql, args, cmd => cmd.ExecuteNonQuery());
+        }
+
+        /// <summary>
+        /// Runs the statements in one transaction. current_IDENT in a statement stands for the id of the INSERT
+        /// before it.
+        /// </summary>
+        public static void ExecuteTransaction(IEnumerable<(string sql, object[] args)> statements)
+        {
+            BeginTransaction();
+            bool done = false;
+            try
+            {
+                long id = 0;
+                foreach ((string sql, object[] args) in statements)
+                {
+                    long inserted = Run(sql.Replace("current_IDENT", "@current_IDENT"), [.. args, new MySqlParameter("@current_IDENT", id)], cmd =>
+                    {
+                        cmd.ExecuteNonQuery();
+                        return cmd.LastInsertedId;
+                    });
+                    if (sql.TrimStart().StartsWith("INSERT", StringComparison.OrdinalIgnoreCase))
+                        id = inserted;
+                }
+                done = true;
+            }
+            finally
+            {
+                EndTransaction(done);
+            }
         }
 
         /// <summary>
