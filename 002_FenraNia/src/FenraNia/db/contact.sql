@@ -48,5 +48,5 @@ CREATE TABLE DOM_CONTACT_GROUP (
     version INT NOT NULL DEFAULT 1
 );
 
--- The departments as the contact pages read them: one company (0) holds them all.
-CREATE VIEW DEPARTMENT AS SELECT CAST(DepartmentId AS SIGNED) AS id, 0 AS company_id, Name AS name FROM departments;
+-- The departments as the contact pages read them (id, company_id 0: one company holds them all, name) are the view
+-- DEPARTMENT of flow.sql.

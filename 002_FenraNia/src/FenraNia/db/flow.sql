@@ -7,7 +7,8 @@ CREATE VIEW USER AS SELECT * FROM T_USER;
 CREATE VIEW T_DEPARTMENT AS
     SELECT DepartmentId AS DEPT_ID, Name AS DEPT_NAME, 0 AS DEPT_PARENT, DepartmentId AS ORDER_NO, DepartmentId AS CLASS_NO
     FROM departments;
-CREATE VIEW DEPARTMENT AS SELECT * FROM T_DEPARTMENT;
+-- The contact pages read id, company_id (one company, 0) and name.
+CREATE VIEW DEPARTMENT AS SELECT T.*, CAST(T.DEPT_ID AS SIGNED) AS id, 0 AS company_id, T.DEPT_NAME AS name FROM T_DEPARTMENT T;
 
 -- Categories of flows.
 CREATE TABLE T_FLOW_TYPE (
