@@ -5,6 +5,8 @@ namespace FenraNia.Tables { }
 namespace FenraNia.Movement { }
 namespace Microsoft.FluentUI.AspNetCore.Components { }
 namespace FenraNia.Email { }
+namespace FenraNia.Base.SysAdmin { }
+namespace FenraNia.Base.Enterprise { }
 namespace Brasator.Asset { }
 namespace Brasator.Cache { }
 namespace Brasator.CloudStorageBase { }

@@ -37,6 +37,7 @@ builder.Services.AddRateLimiter(options => options.AddFixedWindowLimiter("openEn
 }));
 builder.Services.AddHttpClient();
 builder.Services.AddHttpContextAccessor();
+builder.Services.Configure<AppSetting>(builder.Configuration.GetSection("AppSetting"));
 builder.Services.AddHostedService<Brasator.FenraNia.Office.MeetingJobScheduler>();
 builder.Services.AddSingleton<Brasator.WkHtmlToPdf.Contracts.IConverter, Brasator.WkHtmlToPdf.Converter>();
 
@@ -66,6 +67,7 @@ app.UseSession();
 app.UseAuthentication();
 app.UseAuthorization();
 app.MapRazorPages();
+app.MapPost("/FenraNia/FlowAPI/form/view", FlowAPI.FormView);
 
 app.Run();
 
