@@ -47,6 +47,9 @@ namespace FenraNia.Code
                     tables = update.Groups[1].Value + ", " + tables;
                 sql = "UPDATE " + tables + " SET " + string.Join(", ", Split(update.Groups[2].Value, ',').Select(Concat)) + " WHERE " + update.Groups[4].Value;
             }
+            // UPDATE t SET ... WHERE ...: the same joins of text
+            else if ((update = Regex.Match(sql, @"^(\s*update\s+\w+\s+set\s+)(.+?)(\s+where\s+.+)$", RegexOptions.IgnoreCase | RegexOptions.Singleline)).Success)
+                sql = update.Groups[1].Value + string.Join(",", Split(update.Groups[2].Value, ',').Select(Concat)) + update.Groups[3].Value;
             foreach (KeyValuePair<string, string> function in Functions)
             {
                 Match call = Regex.Match(sql, @"\b" + function.Key + @"\s*\(", RegexOptions.IgnoreCase);

@@ -5,6 +5,8 @@ namespace FenraNia.Tables { }
 namespace FenraNia.Movement { }
 namespace Microsoft.FluentUI.AspNetCore.Components { }
 namespace FenraNia.Email { }
+namespace FenraNia.Base.SysAdmin { }
+namespace FenraNia.Base.Enterprise { }
 namespace Brasator.Asset { }
 namespace Brasator.Cache { }
 namespace Brasator.CloudStorageBase { }
@@ -29,6 +31,7 @@ namespace MiniExcelLibs { }
 namespace Newtonsoft.Json { }
 namespace Newtonsoft.Json.Linq { }
 namespace QRCoder { }
+namespace Brasator.YmUpload { }
 namespace Amazon.S3 { }
 namespace Amazon.S3.Model { }
 namespace Azure.Storage.Blobs { }
