@@ -114,7 +114,7 @@ namespace FenraNia
             string.Join(",", SqlDb.Query(sql, ids ?? "").Rows.Cast<DataRow>().Select(r => r[0].ToString()));
 
         /// <summary>The names of the users of a comma list of ids.</summary>
-        public string GetUserNames(string ids) => Names("SELECT Name FROM users WHERE FIND_IN_SET(UserId, @0) ORDER BY UserId", ids);
+        public string GetUserNames(string ids) => User.GetUserNames(ids, ",");
 
         /// <summary>Who may start the flow: the users', departments' and roles' names.</summary>
         public string GetNewPriv(string strNewUser, string strNewDept, string strNewRole) =>

@@ -21,10 +21,11 @@ namespace FenraNia
             return Convert.ToInt64(SqlDb.Scalar("SELECT COUNT(*) FROM Team WHERE Members LIKE CONCAT('%[', @0, ']%') OR (@1 AND OwnerId = @0)", intUserId, isOwnerIncluded)) > 0;
         }
 
-        /// <summary>The names of the users in a comma-separated id list.</summary>
-        public static string GetUserNames(string strUserIds)
+        /// <summary>The names of the users in a comma-separated id list, in id order, joined by strSeparator.</summary>
+        public static string GetUserNames(string strUserIds, string strSeparator = ", ")
         {
-            return Convert.ToString(SqlDb.Scalar("SELECT GROUP_CONCAT(Name ORDER BY UserId SEPARATOR ', ') FROM users WHERE FIND_IN_SET(UserId, @0)", strUserIds));
+            return string.Join(strSeparator, SqlDb.Query("SELECT Name FROM users WHERE FIND_IN_SET(UserId, @0) ORDER BY UserId", strUserIds ?? "").Rows
+                .Cast<System.Data.DataRow>().Select(r => r[0].ToString()));
         }
     }
 }
