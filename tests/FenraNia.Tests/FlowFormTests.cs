@@ -95,8 +95,8 @@ namespace FenraNia.Tests
             Assert.Equal("Form kept", Value("SELECT FORM_NAME FROM form WHERE FORM_ID = @0", id));
         }
 
-        [Fact]
-        public async Task ViewShowsTheFormFromTheFlowApi()
+        /// <summary>Signs in as the administrator to the program whose FlowApiUrl is the program itself.</summary>
+        internal static async Task<HttpClient> SignInWithFlowApi(WebFactory web)
         {
             WebApplicationFactory<Program> api = null;
             api = web.WithWebHostBuilder(builder =>
@@ -104,7 +104,13 @@ namespace FenraNia.Tests
                 builder.UseSetting("FlowApiUrl", "http://localhost/FenraNia/FlowAPI/");
                 builder.ConfigureServices(services => services.AddHttpClient(Options.DefaultName).ConfigurePrimaryHttpMessageHandler(() => api.Server.CreateHandler()));
             });
-            HttpClient admin = await SignIn(api);
+            return await SignIn(api);
+        }
+
+        [Fact]
+        public async Task ViewShowsTheFormFromTheFlowApi()
+        {
+            HttpClient admin = await SignInWithFlowApi(web);
             string html = await admin.GetStringAsync("/flow/form/view?form_id=" + NewForm("Preview form"));
             Assert.Contains("<h1>Preview form</h1>", html);
             Assert.Contains("<p>html</p>", html);

@@ -56,5 +56,55 @@ namespace FenraNia.Tests
             Assert.Contains("operation_success", await admin.GetStringAsync(Url + "fixup_comment_done?run_id=" + id));
             Assert.Equal(4, SqlDb.Scalar("SELECT PRCS_FLAG FROM flow_run_process WHERE RUN_ID = @0 AND PRCS_ID = 2", id));
         }
+
+        /// <summary>A run of the leave form whose first step took a day and two hours, with a comment.</summary>
+        static long FormRun()
+        {
+            long id = NewRun(1, Open, null, (1, "2", 1, 4), (2, "1", 1, 1));
+            SqlDb.Execute("UPDATE flow_run SET FORM_ID = 1 WHERE RUN_ID = @0", id);
+            SqlDb.Execute("UPDATE flow_run_process SET END_TIME = CREATE_TIME + INTERVAL 26 HOUR WHERE RUN_ID = @0 AND PRCS_ID = 1", id);
+            SqlDb.Execute("INSERT INTO flow_run_feedback (RUN_ID, USER_ID, CONTENT) VALUES (@0, '2', 'Please approve')", id);
+            return id;
+        }
+
+        [Fact]
+        public async Task DiagramShowsTheStepsWithTheirHandlersAndTimeTaken()
+        {
+            string html = await (await web.SignIn("user", "user123")).GetStringAsync("/mobile/web/flow/diagram?id=" + FormRun());
+            Assert.Contains("<li>Apply<br />Ordinary User: ", html);
+            Assert.Contains("1daytime_unit_2hourtime_unit_</li><li>Approve<br />Administrator: ", html);
+        }
+
+        [Fact]
+        public async Task PrintShowsTheFormTheStepsAndTheComments()
+        {
+            string html = await (await FlowFormTests.SignInWithFlowApi(web)).GetStringAsync("/mobile/web/flow/print?id=" + FormRun());
+            Assert.Contains("<input name=\"DATA_1\" />", html);
+            Assert.Contains("<li>Approve<br />Administrator: ", html);
+            Assert.Contains(": Please approve</p>", html);
+        }
+
+        [Fact]
+        public async Task GetShowsTheRunAndKeepsAPostedComment()
+        {
+            long id = FormRun();
+            HttpClient admin = await FlowFormTests.SignInWithFlowApi(web);
+            string html = await (await WebFactory.PostForm(admin, Url + "get?id=" + id, new() { ["strCommentContent"] = "Approved" })).Content.ReadAsStringAsync();
+            Assert.Contains("<input name=\"DATA_1\" />", html);
+            Assert.Contains("<a href=\"/mobile/web/flow/diagram?id=" + id + "\">", html);
+            Assert.Equal("Approved", SqlDb.Scalar("SELECT CONTENT FROM flow_run_feedback WHERE RUN_ID = @0 AND USER_ID = '1'", id));
+        }
+
+        [Fact]
+        public async Task GetOfAMissingRunSaysSo()
+        {
+            Assert.Contains("the_workflow_does_not_exist", await (await web.SignIn("user", "user123")).GetStringAsync(Url + "get?id=0"));
+        }
+
+        [Fact]
+        public async Task EsignButtonsOpens()
+        {
+            Assert.Contains("<h1>esign</h1>", await (await web.SignIn("user", "user123")).GetStringAsync(Url + "esign_buttons?id=1"));
+        }
     }
 }

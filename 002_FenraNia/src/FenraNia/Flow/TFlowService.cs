@@ -77,5 +77,20 @@ namespace FenraNia.Flow
             SqlDb.Query("SELECT R.RUN_NAME, R.FLOW_MODEL, P.PRCS_ID, P.FLOW_PRCS, P.PRCS_FLAG, S.PRCS_NAME FROM flow_run_process P JOIN flow_run R ON R.RUN_ID = P.RUN_ID" +
                 " LEFT JOIN flow_process S ON S.FLOW_ID = P.FLOW_ID AND S.PRCS_ID = P.FLOW_PRCS WHERE P.RUN_ID = @0 AND P.USER_ID = @1 ORDER BY P.PRCS_ID DESC",
                 intRunId, intUserId.ToString()).DefaultView;
+
+        /// <summary>A time taken in days, hours and minutes, each part that is not 0 (the monitor's and the mobile diagram's).</summary>
+        public static string TimeSpanFormat(TimeSpan span, Microsoft.Extensions.Localization.IStringLocalizer _stringLocalizer)
+        {
+            string RtStr = "";
+            if (span.Days != 0)
+                RtStr = RtStr + span.Days + _stringLocalizer["day"] + _stringLocalizer["time_unit_"];
+
+            if (span.Hours != 0)
+                RtStr = RtStr + span.Hours + _stringLocalizer["hour"] + _stringLocalizer["time_unit_"];
+
+            if (span.Minutes != 0)
+                RtStr = RtStr + span.Minutes + _stringLocalizer["minute"] + _stringLocalizer["time_unit_"];
+            return RtStr;
+        }
     }
 }

@@ -36,7 +36,13 @@ public class postModel : PageModel
 
     public void OnPost()
     {
-        strResponse = HtmlSanitizer(Request.Form["strContent"]);
+        Store(Request.Form["strContent"]);
+    }
+
+    /// <summary>Keeps the comment, made safe, as the signed-in user's on the run (the mobile run page's too).</summary>
+    public void Store(string strContent)
+    {
+        strResponse = HtmlSanitizer(strContent);
         SqlDb.Execute("INSERT INTO flow_run_feedback (RUN_ID, USER_ID, CONTENT) VALUES (@0, @1, @2)", longRunId, Global.strLoginUserId, strResponse);
     }
 

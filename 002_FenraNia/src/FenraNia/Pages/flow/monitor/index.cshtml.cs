@@ -213,7 +213,7 @@ public class indexModel : PageModel
                     if (END_TIME != DateTime.MinValue)
                     {
                         TimeSpan ts = END_TIME.Subtract(CREATE_TIME);
-                        string cost = TimeSpanFormat(ts);
+                        string cost = FlowRun.TimeSpanFormat(ts, _stringLocalizer);
 
                         if (timeout == 0)
                             return cost;
@@ -271,30 +271,6 @@ public class indexModel : PageModel
 
     public string TimePass(DateTime prcsTime)
     {
-        TimeSpan timeWait = DateTime.Now.Subtract(prcsTime);
-        string rtStr = "";
-        if (timeWait.Days != 0)
-            rtStr = rtStr + timeWait.Days + _stringLocalizer["day"] + _stringLocalizer["time_unit_"];
-
-        if (timeWait.Hours != 0)
-            rtStr = rtStr + timeWait.Hours + _stringLocalizer["hour"] + _stringLocalizer["time_unit_"];
-
-        if (timeWait.Minutes != 0)
-            rtStr = rtStr + timeWait.Minutes + _stringLocalizer["minute"] + _stringLocalizer["time_unit_"];
-        return rtStr;
-    }
-
-    private string TimeSpanFormat(TimeSpan span)
-    {
-        string RtStr = "";
-        if (span.Days != 0)
-            RtStr = RtStr + span.Days + _stringLocalizer["day"] + _stringLocalizer["time_unit_"];
-
-        if (span.Hours != 0)
-            RtStr = RtStr + span.Hours + _stringLocalizer["hour"] + _stringLocalizer["time_unit_"];
-
-        if (span.Minutes != 0)
-            RtStr = RtStr + span.Minutes + _stringLocalizer["minute"] + _stringLocalizer["time_unit_"];
-        return RtStr;
+        return FlowRun.TimeSpanFormat(DateTime.Now.Subtract(prcsTime), _stringLocalizer);
     }
 }

@@ -106,17 +106,56 @@ namespace FenraNia.Pages.mobile.web.flow.list
         /// </summary>
         public void OnGetAsync()
         {
+            strMenu = MyBase.FlowMenu;
+            System.Data.DataRow drwRun = SqlDb.Query("SELECT R.RUN_NAME, R.BEGIN_TIME, R.FLOW_ID, R.FORM_ID, R.PRCS_ID, R.ATTACHMENT_ID, (SELECT S.PRCS_NAME FROM flow_run_process P" +
+                " JOIN flow_process S ON S.FLOW_ID = P.FLOW_ID AND S.PRCS_ID = P.FLOW_PRCS WHERE P.RUN_ID = R.RUN_ID AND P.PRCS_ID = R.PRCS_ID ORDER BY P.OP_FLAG LIMIT 1) AS PRCS_NAME" +
+                " FROM flow_run R WHERE R.RUN_ID = @0", longRunId).Rows.Cast<System.Data.DataRow>().FirstOrDefault();
+            if (drwRun == null)
+            {
+                strErrorMessage = _stringLocalizer["the_workflow_does_not_exist"];
+                return;
+            }
+            strRunName = drwRun["RUN_NAME"].ToString();
+            runStartTime = Convert.ToDateTime(drwRun["BEGIN_TIME"]);
+            strRunTime = FlowLib.GetCurrDateTime();
+            strPrcsName = drwRun["PRCS_NAME"].ToString();
+            longFlowId = Convert.ToInt64(drwRun["FLOW_ID"]);
+            var form = MyBase.Desktop<FenraNia.Pages.flow.form.viewModel>(this);
+            form.intFormId = Convert.ToInt32(drwRun["FORM_ID"]);
+            form.OnGet();
+            strFormHtmlSource = form.strFormHtml;
+            strFormScript = form.strCssHtml;
+            AttachmentView(false, drwRun["ATTACHMENT_ID"].ToString(), strOp);
+            CommentView(longRunId, Convert.ToInt32(drwRun["PRCS_ID"]), Global.strLoginUserId);
+            string commentAttachmentId = "", commentContent = "";
+            GetMyCurrentComment(longRunId, Convert.ToInt32(drwRun["PRCS_ID"]), Global.strLoginUserId, ref commentAttachmentId, ref commentContent);
+            strCommentContent = commentContent;
+            strButtons = string.Join(" | ", new[] { "callback", "data_finish", "delete", "fixup_comment_done", "fixup_back", "fixup_entrust", "fixup_forward", "free_forward", "free_entrust", "free_complete" }
+                .Select(page => $"<a href=\"/mobile/web/flow/list/{page}?run_id={longRunId}\">{_stringLocalizer[page]}</a>"));
+            strGoToDiagram = $"<a href=\"/mobile/web/flow/diagram?id={longRunId}\">{_stringLocalizer["diagram"]}</a>";
+        }
 
+        /// <summary>
+        /// Keeps the posted comment as flow/list/post does, then shows the run again.
+        /// </summary>
+        public void OnPost()
+        {
+            var desktop = MyBase.Desktop<FenraNia.Pages.flow.list.postModel>(this);
+            desktop.longRunId = longRunId;
+            desktop.Store(strCommentContent);
+            OnGetAsync();
         }
 
         private void AttachmentView(bool isOp, string publicAttachmentId, string attachPriv)
         {
-            return;
+            strFiles = MyBase.Desktop<FenraNia.Pages.mobile.web.flow.printModel>(this).AttachmentView(publicAttachmentId);
+            isFiles = strFiles != "";
         }
 
         private void CommentView(long runId, int prcsId, string userId)
         {
-            return;
+            strComment = MyBase.Desktop<FenraNia.Pages.mobile.web.flow.printModel>(this).CommentView(runId);
+            isComment = strComment != "";
         }
 
         /// <summary>
@@ -125,17 +164,7 @@ namespace FenraNia.Pages.mobile.web.flow.list
         /// </summary>
         private void GetMyCurrentComment(long runId, int prcsId, string userId, ref string commentAttachmentId, ref string commentContent)
         {
-            return;
-        }
-
-        /// <summary>
-        /// 判断是否简体或繁体，然后设定格式
-        /// </summary>
-        /// <param name="culture"></param>
-        /// <returns></returns>
-        private string TagFormCulture(string culture)
-        {
-            return "";
+            commentContent = Convert.ToString(SqlDb.Scalar("SELECT CONTENT FROM flow_run_feedback WHERE RUN_ID = @0 AND USER_ID = @1 ORDER BY FEED_ID DESC LIMIT 1", runId, userId));
         }
 
     }
