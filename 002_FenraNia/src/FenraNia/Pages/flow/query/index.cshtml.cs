@@ -171,6 +171,11 @@ namespace FenraNia.Pages.flow.query
         }
         public void OnPost()
         {
+            this.Search(this._httpContext.GetRequestFormString);
+        }
+        /// <summary>The search of the posted keys, each read by formValue (the mobile search hands its own).</summary>
+        public void Search(Func<string, string> formValue)
+        {
             ClassMng cls=new ClassMng();
             cls.strWebRootPath=this._webHostEnvironment.WebRootPath;
             cls.strContentRootPath=this._webHostEnvironment.ContentRootPath;
@@ -200,18 +205,18 @@ namespace FenraNia.Pages.flow.query
                     this.listFlowId.Add(new SelectListItem(){Text=fItem.strFlowName + " ("+fItem.intFlowId + ")",Value=fItem.intFlowId.ToString()});
                 }
             }
-            this.strFlowId=this._httpContext.GetRequestFormString("flow_id");
-            this.strStatus=this._httpContext.GetRequestFormString("status");
-            this.strQueryType=this._httpContext.GetRequestFormString("query_type");
-            this.ToId=this._httpContext.GetRequestFormString("to_id");
-            this.ById=this._httpContext.GetRequestFormString("by_id");
-            this.strRunId=this._httpContext.GetRequestFormString("run_id");
-            this.strRunIdStart=this._httpContext.GetRequestFormString("run_id_start");
-            this.strRunIdEnd=this._httpContext.GetRequestFormString("run_id_end");
-            this.strRunTimeStart=this._httpContext.GetRequestFormString("run_time_start");
-            this.strRunTimeEnd=this._httpContext.GetRequestFormString("run_time_end");
-            this.strRunName=this._httpContext.GetRequestFormString("run_name");
-            this.strLimit=this._httpContext.GetRequestFormString("limit");
+            this.strFlowId=formValue("flow_id");
+            this.strStatus=formValue("status");
+            this.strQueryType=formValue("query_type");
+            this.ToId=formValue("to_id");
+            this.ById=formValue("by_id");
+            this.strRunId=formValue("run_id");
+            this.strRunIdStart=formValue("run_id_start");
+            this.strRunIdEnd=formValue("run_id_end");
+            this.strRunTimeStart=formValue("run_time_start");
+            this.strRunTimeEnd=formValue("run_time_end");
+            this.strRunName=formValue("run_name");
+            this.strLimit=formValue("limit");
             this.isPost=true;
             this.dtbFlowRun=new DataTable();
             this.dtbFlowRun=this.Query(cls,big5Cnt,big5Data);

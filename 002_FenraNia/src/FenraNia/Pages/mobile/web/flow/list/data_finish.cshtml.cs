@@ -68,10 +68,7 @@ namespace FenraNia.Pages.mobile.web.flow.list
         public void OnGet()
         {
             strMenu = MyBase.FlowMenu;
-            var desktop = MyBase.Desktop<FenraNia.Pages.flow.list.data_finishModel>(this);
-            desktop.longRunId = longRunId;
-            desktop.OnGet();
-            strMessage = desktop.strMessage;
+            MyBase.Desktop<FenraNia.Pages.flow.list.data_finishModel>(this, desktop => desktop.OnGet());
         }
     }
 }

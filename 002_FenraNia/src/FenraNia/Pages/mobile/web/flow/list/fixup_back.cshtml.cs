@@ -42,10 +42,14 @@ namespace FenraNia.Pages.mobile.web.flow.list
 
         public void OnGet()
         {
+            strMenu = MyBase.FlowMenu;
+            MyBase.Desktop<FenraNia.Pages.flow.list.fixup_backModel>(this, desktop => desktop.OnGet());
         }
 
         public void OnPost()
         {
+            strMenu = MyBase.FlowMenu;
+            MyBase.Desktop<FenraNia.Pages.flow.list.fixup_backModel>(this, desktop => desktop.OnPost());
         }
     }
 }

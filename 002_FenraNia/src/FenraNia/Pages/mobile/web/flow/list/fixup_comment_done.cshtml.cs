@@ -69,10 +69,7 @@ namespace FenraNia.Pages.mobile.web.flow.list
         public void OnGet()
         {
             strMenu = MyBase.FlowMenu;
-            var desktop = MyBase.Desktop<FenraNia.Pages.flow.list.fixup_comment_doneModel>(this);
-            desktop.longRunId = longRunId;
-            desktop.OnGet();
-            strMessage = desktop.strMessage;
+            MyBase.Desktop<FenraNia.Pages.flow.list.fixup_comment_doneModel>(this, desktop => desktop.OnGet());
         }
     }
 }

@@ -50,9 +50,13 @@ namespace FenraNia.Pages.mobile.web.flow.list
 
         public void OnGet()
         {
+            strMenu = MyBase.FlowMenu;
+            MyBase.Desktop<FenraNia.Pages.flow.list.fixup_entrustModel>(this, desktop => desktop.OnGet());
         }
         public void OnPost()
         {
+            strMenu = MyBase.FlowMenu;
+            MyBase.Desktop<FenraNia.Pages.flow.list.fixup_entrustModel>(this, desktop => desktop.OnPost());
         }
     }
 }

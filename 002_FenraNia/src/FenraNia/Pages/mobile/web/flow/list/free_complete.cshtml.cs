@@ -45,12 +45,14 @@ namespace FenraNia.Pages.mobile.web.flow.list
 
         public void OnGet()
         {
-
+            strMenu = MyBase.FlowMenu;
+            MyBase.Desktop<FenraNia.Pages.flow.monitor.free_completeModel>(this, desktop => desktop.OnGet());
         }
 
         public void OnPost()
         {
-
+            strMenu = MyBase.FlowMenu;
+            MyBase.Desktop<FenraNia.Pages.flow.monitor.free_completeModel>(this, desktop => desktop.OnPost());
         }
 
     }

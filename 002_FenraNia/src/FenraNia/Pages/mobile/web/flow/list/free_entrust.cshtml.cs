@@ -55,12 +55,20 @@ namespace FenraNia.Pages.mobile.web.flow.list
 
         public void OnGet()
         {
-
+            strMenu = MyBase.FlowMenu;
+            MyBase.Desktop<FenraNia.Pages.flow.monitor.free_entrustModel>(this, desktop => desktop.OnGet());
+            sbDept = new System.Text.StringBuilder();
+            ChildDepartment(ref sbDept, 0);
+            strDeptText = sbDept.ToString();
         }
 
         public void OnPost()
         {
-
+            strMenu = MyBase.FlowMenu;
+            MyBase.Desktop<FenraNia.Pages.flow.monitor.free_entrustModel>(this, desktop => desktop.OnPost());
+            sbDept = new System.Text.StringBuilder();
+            ChildDepartment(ref sbDept, 0);
+            strDeptText = sbDept.ToString();
         }
 
         /// <summary>
@@ -68,12 +76,12 @@ namespace FenraNia.Pages.mobile.web.flow.list
         /// </summary>
         private void ChildDepartment(ref System.Text.StringBuilder sbDept, int deptId)
         {
-
+            MyBase.ChildDepartment(sbDept, deptId);
         }
 
         private string GetUserNames(int deptId)
         {
-            return null;
+            return MyBase.GetUserNames(deptId);
         }
 
     }

@@ -2,6 +2,8 @@ using System.Data;
 using System.Data.Common;
 using FenraNia.Code;
 using FenraNia.Base;
+using FenraNia.Flow;
+using FenraNia.Identity;
 
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -50,17 +52,19 @@ namespace FenraNia.Pages.mobile.web.flow.list
 
         public void OnGet()
         {
-
+            strMenu = MyBase.FlowMenu;
         }
 
         public void OnPost()
         {
-
+            strMenu = MyBase.FlowMenu;
+            MyBase.Desktop<FenraNia.Pages.flow.query.indexModel>(this, desktop => desktop.Search(key => key == "run_id" ? strRunId ?? "" : ""));
+            strPrintIcons = string.Concat(dtbFlowRun.Rows.Cast<DataRow>().Select(row => $"<a href=\"/mobile/web/flow/print?id={row["RUN_ID"]}\">{row["RUN_ID"]}</a> "));
         }
 
         public bool DisplayCallback(long runId)
         {
-            return true;
+            return new TFlowService(0).IsReBackPriv(User.GetUserId(), runId);
         }
 
     }
