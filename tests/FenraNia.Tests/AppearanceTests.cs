@@ -44,7 +44,6 @@ namespace FenraNia.Tests
 
         static void SignToken(string token, int minutes)
         {
-            SqlDb.Execute("CREATE TABLE IF NOT EXISTS flow_run (RUN_ID BIGINT NOT NULL PRIMARY KEY, RUN_NAME VARCHAR(200) NOT NULL)");
             SqlDb.Execute("REPLACE INTO flow_run (RUN_ID, RUN_NAME) VALUES (41, 'Purchase run')");
             SqlDb.Execute("INSERT INTO esign_token (token, run_id, expire_time) VALUES (@0, 41, NOW() + INTERVAL @1 MINUTE)", token, minutes);
         }
