@@ -9,7 +9,7 @@ namespace FenraNia.Tests
         const string Open = "0000-00-00 00:00:00";
 
         /// <summary>An open run of the seeded flow at step 1, held by the ordinary user; FLOW_MODEL 1 fixed, 2 free.</summary>
-        static long NewRun(int intFlowModel)
+        internal static long NewRun(int intFlowModel)
         {
             long id = FlowListTests.NewRun(1, Open, null, (1, "2", 1, 1));
             SqlDb.Execute("UPDATE flow_run SET FLOW_MODEL = @1 WHERE RUN_ID = @0", id, intFlowModel);
@@ -18,7 +18,7 @@ namespace FenraNia.Tests
 
         static object Value(string strSql, params object[] args) => SqlDb.Scalar(strSql, args);
 
-        static async Task<string> Post(HttpClient client, string url, Dictionary<string, string> fields) =>
+        internal static async Task<string> Post(HttpClient client, string url, Dictionary<string, string> fields) =>
             await (await WebFactory.PostForm(client, url, fields)).Content.ReadAsStringAsync();
 
         /// <summary>The row of a run in the monitor's list.</summary>

@@ -1,6 +1,7 @@
 using FenraNia.Code;
 using Xunit;
 using static FenraNia.Tests.FlowListTests;
+using static FenraNia.Tests.FlowMonitorTests;
 
 namespace FenraNia.Tests
 {
@@ -56,10 +57,6 @@ namespace FenraNia.Tests
             Assert.Contains("operation_success", await admin.GetStringAsync(Url + "fixup_comment_done?run_id=" + id));
             Assert.Equal(4, SqlDb.Scalar("SELECT PRCS_FLAG FROM flow_run_process WHERE RUN_ID = @0 AND PRCS_ID = 2", id));
         }
-    
-
-        static async Task<string> Post(HttpClient client, string url, Dictionary<string, string> fields) =>
-            await (await WebFactory.PostForm(client, url, fields)).Content.ReadAsStringAsync();
 
         [Fact]
         public async Task QueryFindsARunByNumberAndNoneByAnUnknownOne()
@@ -90,19 +87,11 @@ namespace FenraNia.Tests
             Assert.Equal("1", SqlDb.Scalar("SELECT USER_ID FROM flow_run_process WHERE RUN_ID = @0", id));
         }
 
-        /// <summary>An open run of the seeded flow at step 1, held by the ordinary user; FLOW_MODEL 1 fixed, 2 free.</summary>
-        static long NewModelRun(int intFlowModel)
-        {
-            long id = NewRun(1, Open, null, (1, "2", 1, 1));
-            SqlDb.Execute("UPDATE flow_run SET FLOW_MODEL = @1 WHERE RUN_ID = @0", id, intFlowModel);
-            return id;
-        }
-
         [Fact]
         public async Task FixupForwardListsTheUsersAndHandsTheRunOn()
         {
             (HttpClient user, _) = await SignInBoth();
-            long id = NewModelRun(1);
+            long id = FlowMonitorTests.NewRun(1);
             string url = Url + "fixup_forward?run_id=" + id;
             Assert.Contains("<optgroup label=\"Administration\"><option value=\"1\">Administrator</option></optgroup>", await user.GetStringAsync(url));
             Assert.Contains("operation_success", await Post(user, url, new() { ["prcs_to"] = "2", ["strToUserId"] = "1", ["strHostUserId"] = "1" }));
@@ -113,7 +102,7 @@ namespace FenraNia.Tests
         public async Task FreeForwardHandsTheRunToTheNextStep()
         {
             (HttpClient user, _) = await SignInBoth();
-            long id = NewModelRun(2);
+            long id = FlowMonitorTests.NewRun(2);
             Assert.Contains("operation_success", await Post(user, Url + "free_forward?run_id=" + id, new() { ["ToId"] = "1" }));
             Assert.Equal("1", SqlDb.Scalar("SELECT TO_ID FROM flow_run WHERE RUN_ID = @0 AND PRCS_ID = 2", id));
         }
@@ -122,7 +111,7 @@ namespace FenraNia.Tests
         public async Task FreeEntrustHandsTheStepToAnother()
         {
             (HttpClient user, _) = await SignInBoth();
-            long id = NewModelRun(2);
+            long id = FlowMonitorTests.NewRun(2);
             Assert.Contains("operation_success", await Post(user, Url + "free_entrust?run_id=" + id, new() { ["ToId"] = "1" }));
             Assert.Equal("1", SqlDb.Scalar("SELECT USER_ID FROM flow_run_process WHERE RUN_ID = @0", id));
         }
@@ -131,7 +120,7 @@ namespace FenraNia.Tests
         public async Task FreeCompleteEndsTheRun()
         {
             (HttpClient user, _) = await SignInBoth();
-            long id = NewModelRun(2);
+            long id = FlowMonitorTests.NewRun(2);
             Assert.Contains("operation_success", await Post(user, Url + "free_complete?run_id=" + id, new()));
             Assert.Equal(4, SqlDb.Scalar("SELECT PRCS_FLAG FROM flow_run WHERE RUN_ID = @0", id));
         }
