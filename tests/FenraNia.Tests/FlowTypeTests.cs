@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using FenraNia.Code;
 using Xunit;
 
@@ -30,12 +31,16 @@ namespace FenraNia.Tests
         {
             HttpClient admin = await web.SignIn("admin", "admin123");
             string name = "Purchase " + Guid.NewGuid().ToString("N")[..8];
-            Assert.Contains("successfully added workflow type", await Post(admin, "/flow/type/type_edit", TypeFields(name)));
+            string html = await Post(admin, "/flow/type/type_edit", TypeFields(name));
+            Assert.Contains("successfully added workflow type", html);
             string id = Value("SELECT FLOW_ID FROM flow_type WHERE FLOW_NAME = @0 AND FLOW_MODEL = 2 AND MANAGE_USER_ID = '1'", name);
-            Dictionary<string, string> fields = TypeFields(name + " 2");
-            fields["flow_id"] = id;
-            Assert.Contains("successfully updated workflow type", await Post(admin, "/flow/type/type_edit?flow_id=" + id, fields));
-            Assert.Equal(name + " 2", Value("SELECT FLOW_NAME FROM flow_type WHERE FLOW_ID = @0", id));
+            Assert.Contains($"type_export_xml?flow_id={id}\"", html);
+            // The second save posts the page's flow id and chosen category, kind and form.
+            Dictionary<string, string> fields = new() { ["strFlowName"] = name + " 2", ["strAutoLen"] = "6" };
+            foreach (Match m in Regex.Matches(html, "name=\"(flow_id|strSortId|strFlowType|strFormId)\"(?: value=\"|>(?:(?!</select>).)*?selected=\"selected\" value=\")(\\w+)", RegexOptions.Singleline))
+                fields[m.Groups[1].Value] = m.Groups[2].Value;
+            Assert.Contains("successfully updated workflow type", await Post(admin, "/flow/type/type_edit", fields));
+            Assert.Equal(name + " 2 1 2 1", Value("SELECT CONCAT_WS(' ', FLOW_NAME, FLOW_SORT, FLOW_MODEL, FORM_ID) FROM flow_type WHERE FLOW_ID = @0", id));
         }
 
         [Fact]
@@ -121,6 +126,7 @@ namespace FenraNia.Tests
             }, $"/flow/type/type.set.title.fields?flow_id={id}&sort_id=1");
             Assert.Equal("DATA_1,DATA_2", Value("SELECT field_title FROM sys_flow_form_title WHERE flow_id = @0 AND form_id = @0 AND field_content = 'Name,Days'", id));
             Assert.Equal("DATA_1,DATA_2", Value("SELECT art_rec_fields FROM art WHERE art_id = @0", id));
+            Assert.Contains("checked=\"checked\" /> Days", await admin.GetStringAsync("/flow/type/type.set.title.fields?flow_id=" + id));
         }
 
         [Fact]

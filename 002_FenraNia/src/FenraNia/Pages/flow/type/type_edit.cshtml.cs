@@ -281,6 +281,8 @@ namespace FenraNia.Pages.flow.type
             ClsConfig.SettingDomainGuid(User.FindFirst("AppPath").Value, User.FindFirst("DomainName").Value);
             ClsNotify.SetNow();
             ClsNotify.Notify(ClsConfig.GetValue("WorkflowTypePath"), "");
+            intFlowId = clsFlowType.FlowId;
+            OnGet();
         }
 
         public string GetNewPriv(string strNewUser, string strNewDept, string strNewRole)
