@@ -207,7 +207,7 @@ namespace FenraNia.Tests
             long id = await CreateAlbum("Album with comments");
             HttpClient admin = await web.SignIn("admin", "admin123");
             string url = Mgmt + "/read?id=" + id;
-            Assert.Contains("Line one&#xD;line two", await (await WebFactory.PostForm(admin, url + "&action=addComment", new() { ["strContent"] = "Line one\nline two" }, url)).Content.ReadAsStringAsync());
+            Assert.Contains("Line one&#xD;line two", await (await WebFactory.SendForm(admin, url, "action=addComment", new() { ["strContent"] = "Line one\nline two" })).Content.ReadAsStringAsync());
             await WebFactory.PostForm(admin, url, new() { ["strContent"] = "Not added without the action" });
             object intComment = SqlDb.Scalar("SELECT CmsCommentId FROM cmsComment WHERE CmsPostId = @0", id);
             Assert.Equal(1L, SqlDb.Scalar("SELECT COUNT(*) FROM cmsComment WHERE CmsPostId = @0", id));

@@ -110,7 +110,7 @@ namespace FenraNia.Tests
             long id = await CreatePost("Commented learning");
             HttpClient user = await web.SignIn("user", "user123");
             await WebFactory.PostForm(user, Mgmt + "/read?id=" + id, new() { ["strContent"] = "Not a comment" });
-            await WebFactory.PostForm(user, Mgmt + "/read?id=" + id + "&action=addComment", new() { ["strContent"] = "A comment" }, Mgmt + "/read?id=" + id);
+            await WebFactory.SendForm(user, Mgmt + "/read?id=" + id, "action=addComment", new() { ["strContent"] = "A comment" });
             Assert.Equal("A comment", SqlDb.Scalar("SELECT GROUP_CONCAT(ReplyContent) FROM cmsComment WHERE CmsPostId = @0", id));
             long commentId = Convert.ToInt64(SqlDb.Scalar("SELECT CmsCommentId FROM cmsComment WHERE CmsPostId = @0", id));
             Assert.Contains("A comment", await user.GetStringAsync(Mgmt + "/read?id=" + id));
@@ -127,9 +127,9 @@ namespace FenraNia.Tests
             string strTempGuid = Field(html, "strTempGuid");
             Assert.Equal(32, strTempGuid.Length);
             await admin.PostAsync("/office/mgmt/cms/events/upload_image", Upload("upload", "kept.txt", "kept", ("strTempGuid", strTempGuid), ("strTempType", "cms")));
-            HttpResponseMessage response = await WebFactory.PostForm(admin, Mgmt + $"/edit?id={id}&pager=0", new()
+            HttpResponseMessage response = await WebFactory.SendForm(admin, Mgmt + $"/edit?id={id}&pager=0", Mgmt + "/edit?", new()
             {
-                ["strTempGuid"] = strTempGuid, ["ToId"] = "2", ["ToUser"] = "", ["strPostTitle"] = "Edited learning saved", ["strPostContentRichtext"] = "<p>Saved</p>", ["isPublished"] = "true", ["isAllowComment"] = "false"
+                ["strTempGuid"] = strTempGuid, ["strPostTitle"] = "Edited learning saved", ["strPostContentRichtext"] = "<p>Saved</p>", ["isPublished"] = "true"
             });
             Assert.Equal($"../post/read?type_id=16392580&id={id}&pager=0", response.Headers.Location.OriginalString);
             Assert.Equal("Edited learning saved <p>Saved</p> 0", SqlDb.Scalar("SELECT CONCAT(Subject, ' ', Content, ' ', AllowComment + 0) FROM cmsPost WHERE CmsPostId = @0", id));

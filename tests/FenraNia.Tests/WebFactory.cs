@@ -59,6 +59,20 @@ namespace FenraNia.Tests
             return await client.PostAsync(url, new FormUrlEncodedContent(fields));
         }
 
+        /// <summary>Gets the page, then posts its form whose action holds action as a browser sends it: the form's own inputs
+        /// (its token among them; checkboxes only when given) with the fields given in their place.</summary>
+        public static async Task<HttpResponseMessage> SendForm(HttpClient client, string url, string action, Dictionary<string, string> fields)
+        {
+            Match form = Regex.Match(await client.GetStringAsync(url), "<form [^>]*action=\"([^\"]*" + Regex.Escape(action) + "[^\"]*)\"[^>]*>(.*?)</form>", RegexOptions.Singleline);
+            foreach (Match input in Regex.Matches(form.Groups[2].Value, "<input [^>]*>"))
+            {
+                string Attribute(string strName) => WebUtility.HtmlDecode(Regex.Match(input.Value, " " + strName + "=\"([^\"]*)\"").Groups[1].Value);
+                if (Attribute("type") != "checkbox")
+                    fields.TryAdd(Attribute("name"), Attribute("value"));
+            }
+            return await client.PostAsync(WebUtility.HtmlDecode(form.Groups[1].Value), new FormUrlEncodedContent(fields));
+        }
+
         public async Task<HttpClient> SignIn(string account, string password)
         {
             HttpClient client = Anonymous();
