@@ -126,13 +126,14 @@ namespace FenraNia.Tests
             string html = await admin.GetStringAsync(Mgmt + $"/edit?id={id}&pager=0");
             string strTempGuid = Field(html, "strTempGuid");
             Assert.Equal(32, strTempGuid.Length);
+            Assert.Equal("User", Field(html, "ToUser"));
             await admin.PostAsync("/office/mgmt/cms/events/upload_image", Upload("upload", "kept.txt", "kept", ("strTempGuid", strTempGuid), ("strTempType", "cms")));
             HttpResponseMessage response = await WebFactory.SendForm(admin, Mgmt + $"/edit?id={id}&pager=0", Mgmt + "/edit?", new()
             {
                 ["strTempGuid"] = strTempGuid, ["strPostTitle"] = "Edited learning saved", ["strPostContentRichtext"] = "<p>Saved</p>", ["isPublished"] = "true"
             });
             Assert.Equal($"../post/read?type_id=16392580&id={id}&pager=0", response.Headers.Location.OriginalString);
-            Assert.Equal("Edited learning saved <p>Saved</p> 0", SqlDb.Scalar("SELECT CONCAT(Subject, ' ', Content, ' ', AllowComment + 0) FROM cmsPost WHERE CmsPostId = @0", id));
+            Assert.Equal("Edited learning saved <p>Saved</p> 0 User", SqlDb.Scalar("SELECT CONCAT(Subject, ' ', Content, ' ', AllowComment + 0, ' ', ToUser) FROM cmsPost WHERE CmsPostId = @0", id));
 
             html = await admin.GetStringAsync(Mgmt + $"/edit?id={id}&pager=0");
             string strHome = WebUtility.HtmlDecode(Regex.Match(html, "href=\"(/office/mgmt/cms/learning/edit\\?handler=HomePicture[^\"]+)\"").Groups[1].Value);
@@ -140,6 +141,15 @@ namespace FenraNia.Tests
             string strDelete = strHome.Replace("HomePicture", "DeleteFile");
             Assert.Contains("删除成功！", Regex.Unescape(await admin.GetStringAsync(strDelete)));
             Assert.Contains("文件不存在！", Regex.Unescape(await admin.GetStringAsync(strDelete)));
+        }
+
+        [Fact]
+        public async Task NewSendsAUserWithoutRightsToTheDeniedPage()
+        {
+            HttpClient user = await web.SignIn("user", "user123");
+            string strDenied = (await user.GetAsync(Mgmt + "/new")).Headers.Location.OriginalString;
+            Assert.Equal("/Error/AccessDenied", strDenied);
+            Assert.Contains("Access denied", await user.GetStringAsync(strDenied));
         }
 
         [Fact]

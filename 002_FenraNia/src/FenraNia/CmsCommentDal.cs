@@ -20,7 +20,7 @@ namespace FenraNia
             if (!CmsPostDal.IsUser(strUserId))
                 return Answer(CmsPostDal.Status("session", ""));
             DataTable dtbPost = SqlDb.Query(@"SELECT p.Subject AS post_title, p.Content AS post_content, p.Attachment AS attachment, p.PostToId AS to_id,
-                '' AS to_name, p.ToUser AS to_user, '' AS to_user_name, p.isPublished AS is_published, p.AllowComment AS is_allow_comment
+                '' AS to_name, p.ToUser AS to_user, p.ToUser AS to_user_name, p.isPublished AS is_published, p.AllowComment AS is_allow_comment
                 FROM cmsPost p WHERE p.CmsPostId = @0 AND p.TypeId = @1", intPostId, intTypeId);
             return Answer(CmsPostDal.Status("success", ""), dtbPost, CmsFunction.GetCmsCommentList(intPostId));
         }

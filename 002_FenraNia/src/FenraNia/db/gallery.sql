@@ -65,9 +65,9 @@ BEGIN
         INSERT INTO cmsComment (CmsPostId, UserId, DepartmentId, RoleId, ReplyContent, ContentFormat, ReplyTime, AnswerUserId, AnswerTime)
             SELECT p_intParentId, UserId, p_strDeptId, RoleId, p_htmlContent, 'text', NOW(), UserId, NOW() FROM users WHERE UserId = p_strUserId;
     ELSE
-        INSERT INTO cmsPost (CmsChannelId, CategoryId, TypeId, DepartmentId, PostToId, PostToType, Subject, Content, ContentFormat, isPublished, AllowComment,
+        INSERT INTO cmsPost (CmsChannelId, CategoryId, TypeId, DepartmentId, PostToId, ToUser, PostToType, Subject, Content, ContentFormat, isPublished, AllowComment,
             CreateTime, CreateDepartmentId, CreateUserId, CreateUserRoleId, CmsGuid, ViewCount)
-            SELECT p_intCategoryId, p_intCategoryId, (SELECT MIN(TypeId) FROM CmsType WHERE CategoryId = p_intCategoryId), p_strDeptId, p_strStudentId, 'U', p_strPostTitle, COALESCE(NULLIF(p_htmlContent, ''), p_strPostContent),
+            SELECT p_intCategoryId, p_intCategoryId, (SELECT MIN(TypeId) FROM CmsType WHERE CategoryId = p_intCategoryId), p_strDeptId, p_strStudentId, p_strStudentName, 'U', p_strPostTitle, COALESCE(NULLIF(p_htmlContent, ''), p_strPostContent),
                 'html', p_strPublished = 'Y', p_strAllowComment = 'Y', NOW(), p_strDeptId, UserId, RoleId, UUID(), 0 FROM users WHERE UserId = p_strUserId;
         UPDATE cmsAttachment SET CmsPostId = LAST_INSERT_ID() WHERE CmsPostId = 0 AND CreateUserId = p_strUserId;
     END IF;
