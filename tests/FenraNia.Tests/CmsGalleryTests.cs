@@ -117,13 +117,17 @@ namespace FenraNia.Tests
         }
 
         [Fact]
-        public async Task ManageIndexShowsTheAlbumWithAThumbnailThatGetPictureServes()
+        public async Task ManageIndexShowsEachAlbumWithAThumbnailThatGetPictureServes()
         {
             long id = await CreateAlbum("Managed album", ("cover.png", "managed picture"));
-            string html = await (await web.SignIn("admin", "admin123")).GetStringAsync(Mgmt + "?pager=1");
-            Assert.Contains("Managed album</a>", html);
-            string url = WebUtility.HtmlDecode(Regex.Match(html, "<img src=\"http://[^/]+(/get_picture[^\"]+)\"").Groups[1].Value);
-            Assert.Equal("managed picture", await (await web.SignIn("admin", "admin123")).GetStringAsync(url));
+            long next = await CreateAlbum("Next managed album", ("next.png", "next picture"));
+            HttpClient admin = await web.SignIn("admin", "admin123");
+            string html = await admin.GetStringAsync(Mgmt + "?pager=1");
+            foreach ((long album, string strPicture) in new[] { (id, "managed picture"), (next, "next picture") })
+            {
+                string url = Regex.Match(html, "<img src=\"http://[^/]+(/get_picture[^\"]+)\" [^>]+></td>\\s*<td><a href=\"/office/mgmt/cms/gallery/read\\?id=" + album + "\"").Groups[1].Value;
+                Assert.Equal(strPicture, await admin.GetStringAsync(WebUtility.HtmlDecode(url)));
+            }
         }
 
         [Fact]
@@ -134,7 +138,7 @@ namespace FenraNia.Tests
             long intCover = FileId(id, "b.png");
             Assert.Equal("\"OK\"", await admin.GetStringAsync(Mgmt + "/edit?handler=HomePicture&intGroupId=" + id + "&intHomePicture=" + intCover + "&intCategoryId=5"));
             string html = await admin.GetStringAsync(Mgmt + "?pager=1");
-            Assert.Contains("/get_picture?action=attachment&amp;value=small&amp;id=" + ~((intCover - id) & 0x7FFFFFFF) + "\"", html);
+            Assert.Contains("/get_picture?action=attachment&amp;value=small&amp;id=" + ~((intCover - id) & 0x7FFFFFFF) + "&amp;album=" + id + "\"", html);
             Assert.Contains("/upload/attachment/cms/" + intCover + "_M.png", await (await Member()).GetStringAsync("/office/cms/gallery"));
         }
 

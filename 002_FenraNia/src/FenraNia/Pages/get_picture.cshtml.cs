@@ -8,16 +8,15 @@ namespace FenraNia.Pages
 {
     /// <summary>
     /// A picture that the gallery's thumbnails name (office/mgmt/cms/gallery index): action "attachment", id the number
-    /// that the thumbnail writes for a file of an album, ~((file id - album id) &amp; 0x7FFFFFFF). Files of several albums
-    /// may give one number: the newest of them is served.
+    /// that the thumbnail writes for a file of album "album", ~((file id - album id) &amp; 0x7FFFFFFF).
     /// </summary>
     [Authorize]
     public class get_pictureModel : PageModel
     {
-        public IActionResult OnGet(string action, string value, long id)
+        public IActionResult OnGet(string action, string value, long id, long album)
         {
             System.Data.DataTable dtb = SqlDb.Query(@"SELECT CmsAttachmentId, Attachments FROM cmsAttachment
-                WHERE @0 = 'attachment' AND Attachments LIKE '%/%' AND -CAST((CmsAttachmentId - CmsPostId) & 2147483647 AS SIGNED) - 1 = @1 ORDER BY CmsAttachmentId DESC", action, id);
+                WHERE @0 = 'attachment' AND Attachments LIKE '%/%' AND -CAST((CmsAttachmentId - CmsPostId) & 2147483647 AS SIGNED) - 1 = @1 AND CmsPostId = @2", action, id, album);
             return Picture(this, dtb);
         }
 

@@ -133,7 +133,7 @@ namespace FenraNia.Pages.office.mgmt.cms.gallery
 
                     if (homePicture != "0" && homePicture != "" && homePicture == dtbResult.Rows[i]["intId"].ToString())
                     {
-                        return HttpUtility.HtmlEncode(Request.Scheme + "://" + Request.Host + "/get_picture?action=attachment&value=small&id=" + clsSysSecurity.CleanString(Convert.ToString(intEntId)));
+                        return HttpUtility.HtmlEncode(Request.Scheme + "://" + Request.Host + "/get_picture?action=attachment&value=small&id=" + clsSysSecurity.CleanString(Convert.ToString(intEntId)) + "&album=" + postId);
                     }
 
                 }
@@ -151,7 +151,7 @@ namespace FenraNia.Pages.office.mgmt.cms.gallery
                 {
                     //return first attachment file
                     intEntId = Convert.ToInt64(~((Convert.ToInt64(dtbResult.Rows[0]["intId"]) - Convert.ToInt32(postId)) & 0x7FFFFFFF));
-                    return HttpUtility.HtmlEncode(Request.Scheme + "://" + Request.Host + "/get_picture?action=attachment&value=small&id=" + clsSysSecurity.CleanString(Convert.ToString(intEntId)));
+                    return HttpUtility.HtmlEncode(Request.Scheme + "://" + Request.Host + "/get_picture?action=attachment&value=small&id=" + clsSysSecurity.CleanString(Convert.ToString(intEntId)) + "&album=" + postId);
                 }
             }
         }
