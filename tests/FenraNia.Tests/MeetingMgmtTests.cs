@@ -156,10 +156,11 @@ namespace FenraNia.Tests
         }
 
         [Fact]
-        public async Task HomePictureIsThePng()
+        public async Task HomePictureIsTheRoomsPhoto()
         {
-            HttpResponseMessage response = await (await web.SignIn("admin", "admin123")).GetAsync(Mgmt + "edit?handler=HomePicture");
+            HttpResponseMessage response = await (await web.SignIn("user", "user123")).GetAsync(Mgmt + "edit?handler=HomePicture&id=4");
             Assert.Equal("image/png", response.Content.Headers.ContentType.MediaType);
+            Assert.Equal(File.ReadAllBytes(AppContext.BaseDirectory + "../uploads/homepath/meetingPhoto/meetingRoomSmallC.png"), await response.Content.ReadAsByteArrayAsync());
         }
 
         [Fact]

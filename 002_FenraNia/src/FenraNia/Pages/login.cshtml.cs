@@ -60,6 +60,8 @@ namespace FenraNia.Pages
             {
                 ["UserId"] = strUserId,
                 ["strUserId"] = strUserId,
+                ["user-id"] = strUserId,
+                ["login-user-id"] = strUserId,
                 ["UserName"] = row["Name"].ToString(),
                 ["DeptId"] = strDeptId,
                 ["strUserDepartmentId"] = strDeptId,
