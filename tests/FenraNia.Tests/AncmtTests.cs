@@ -129,6 +129,15 @@ namespace FenraNia.Tests
         }
 
         [Fact]
+        public async Task AnEmptySubjectIsPublishedAndSaved()
+        {
+            long id = await Create("");
+            HttpResponseMessage response = await WebFactory.PostForm(await web.SignIn("admin", "admin123"), "/office/mgmt/ancmt/edit?id=" + id, new() { ["ToUser"] = "U", ["ToId"] = "2", ["strSubject"] = "", ["strBeginDate"] = Day(0), ["strEndDate"] = Day(5), ["strAnnouncementContent"] = "<p>Body</p>" });
+            Assert.Equal("./index?pager=0", response.Headers.Location.ToString());
+            Assert.Equal("U", Column(id, "ToTypeCode"));
+        }
+
+        [Fact]
         public async Task ReadCountsTheViewAndAddsTheReader()
         {
             long id = await Create("Read notice", strFile: "notes.txt");

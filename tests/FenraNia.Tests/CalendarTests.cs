@@ -36,6 +36,7 @@ namespace FenraNia.Tests
             HttpClient user = await web.SignIn("user", "user123");
             long id = await AddEvent(user, " Added event ");
             Assert.Equal("Added event", SqlDb.Scalar("SELECT Title FROM calendar_events WHERE Id = @0 AND UserId = '2'", id));
+            Assert.Equal("", SqlDb.Scalar("SELECT Title FROM calendar_events WHERE Id = @0", await AddEvent(user, "")));
             JsonElement saved = await Post(user, "UpdateEvent", new() { ["longEventId"] = id.ToString(), ["strEventTitle"] = "Timed event", ["IsAllDay"] = "false", ["strStartTime"] = "2026-12-21T10:00", ["strEndTime"] = "2026-12-21T11:30" });
             Assert.True(saved.GetProperty("success").GetBoolean());
             Assert.Equal(new DateTime(2026, 12, 21, 11, 30, 0), SqlDb.Scalar("SELECT EndTime FROM calendar_events WHERE Id = @0 AND Title = 'Timed event' AND AllDay = 0", id));

@@ -200,9 +200,11 @@ namespace FenraNia.Tests
         public async Task MinutesAreWrittenEditedShownAndMailed()
         {
             var (client, id) = await Booked("Minuted meeting");
+            Assert.Contains(System.Text.Encodings.Web.HtmlEncoder.Default.Encode("新增會議記錄內容錯誤!!"), await Post(client, Mgmt + "record?id=" + id, new() { ["strRecordContent"] = "" }));
             await Post(client, Mgmt + "record?id=" + id, new() { ["strRecordContent"] = "<p>First minutes</p>\n" });
             Assert.Equal("<p>First minutes</p>", Scalar("SELECT content FROM tbm_meeting_minutes WHERE foreign_id = @0", id));
             Assert.Contains("&lt;p&gt;First minutes&lt;/p&gt;</textarea>", await client.GetStringAsync(Mgmt + "record_edit?id=" + id));
+            Assert.Contains(System.Text.Encodings.Web.HtmlEncoder.Default.Encode("編輯會議記錄內容錯誤!!"), await Post(client, Mgmt + "record_edit?id=" + id, new() { ["strRecordContent"] = "" }));
             await Post(client, Mgmt + "record_edit?id=" + id, new() { ["strRecordContent"] = "<p>Edited minutes</p>\n" });
             Assert.Contains("<div><p>Edited minutes</p></div>", await client.GetStringAsync(Mgmt + "info?id=" + id));
             await Mail("Meeting minutes: Minuted meeting");

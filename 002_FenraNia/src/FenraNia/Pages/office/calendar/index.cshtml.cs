@@ -24,6 +24,7 @@ namespace FenraNia.Pages.office.calendar
         public string strInitialDate { get; set; }
         
         [BindProperty]
+        [System.ComponentModel.DataAnnotations.DisplayFormat(ConvertEmptyStringToNull = false)]
         public string strEventTitle { get; set; }
         
         [BindProperty]

@@ -67,6 +67,7 @@ namespace FenraNia.Pages.office.mgmt.ancmt
         public bool isImportant { get; set; }
         
         [BindProperty]
+        [System.ComponentModel.DataAnnotations.DisplayFormat(ConvertEmptyStringToNull = false)]
         public string strSubject { get; set; }
         
         [BindProperty]

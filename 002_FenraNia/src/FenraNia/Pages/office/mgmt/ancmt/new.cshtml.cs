@@ -39,6 +39,7 @@ namespace FenraNia.Pages.office.mgmt.ancmt
 		}
 
 		[BindProperty]
+		[System.ComponentModel.DataAnnotations.DisplayFormat(ConvertEmptyStringToNull = false)]
 		public string strSubject
 		{
 			get;

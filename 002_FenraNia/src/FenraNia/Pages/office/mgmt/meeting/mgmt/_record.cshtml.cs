@@ -75,6 +75,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
         }
 
         [BindProperty]
+        [System.ComponentModel.DataAnnotations.DisplayFormat(ConvertEmptyStringToNull = false)]
         public string strRecordContent
         {
             get { return this._recordContent; }
