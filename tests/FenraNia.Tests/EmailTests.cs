@@ -12,20 +12,18 @@ namespace FenraNia.Tests
 
         static string TempFile(string strGuid, string strName) => Path.Combine(FileManager.TempFolder(strGuid), strName);
 
-        /// <summary>Posts office/email/new (or from, whose form it posts) with a file that waits in its temp area.</summary>
+        /// <summary>Posts the form of office/email/new (or of from) as the browser does, with a file.</summary>
         static async Task<string> Post(HttpClient client, string toId, string subject, string strFile = null, byte[] bytes = null, string from = "/office/email/new")
         {
             string html = await client.GetStringAsync(from);
+            MultipartFormDataContent form = new MultipartFormDataContent
+            {
+                { new StringContent(WebFactory.Token(html)), "__RequestVerificationToken" }, { new StringContent(toId), "ToId" }, { new StringContent(subject), "strSubject" },
+                { new StringContent("<p>Body of " + subject + "</p>"), "strEmailContent" }, { new StringContent(Field(html, "strTempGuid")), "strTempGuid" }
+            };
             if (strFile != null)
-            {
-                Directory.CreateDirectory(FileManager.TempFolder(Field(html, "strTempGuid")));
-                File.WriteAllBytes(TempFile(Field(html, "strTempGuid"), strFile), bytes);
-            }
-            return await (await client.PostAsync(from, new FormUrlEncodedContent(new Dictionary<string, string>
-            {
-                ["__RequestVerificationToken"] = WebFactory.Token(html), ["ToId"] = toId, ["strSubject"] = subject,
-                ["strEmailContent"] = "<p>Body of " + subject + "</p>", ["strTempGuid"] = Field(html, "strTempGuid")
-            }))).Content.ReadAsStringAsync();
+                form.Add(new ByteArrayContent(bytes), "files", strFile);
+            return await (await client.PostAsync(from, form)).Content.ReadAsStringAsync();
         }
 
         /// <summary>The admin sends to the user; gives the user's inbox id.</summary>

@@ -47,6 +47,8 @@ namespace FenraNia.Pages.office.email
         public void OnPost()
         {
             EmailManager emgr = new EmailManager();
+            foreach (IFormFile file in Request.Form.Files)
+                FenraNia.Common.SaveFileAsync(file, FileManager.TempFolder(strTempGuid)).Wait();
             long lngTotalSize = FileManager.SizeInBytes(strGroupId, "office_email", strTempGuid);
 
             if (emgr.AllocatedSize(strGroupId) == 0)
