@@ -115,6 +115,9 @@ namespace FenraNia.Tests
             Assert.Contains("<h1>Preview form</h1>", html);
             Assert.Contains("<p>html</p>", html);
             Assert.Contains("var c = \"en_US\";", html);
+            // A form that the API can't give: the error goes to the message page.
+            HttpResponseMessage response = await admin.GetAsync("/flow/form/view?form_id=0");
+            Assert.Contains("api_failed&lt;br /&gt;", await admin.GetStringAsync(new Uri(new Uri("http://localhost/flow/form/view"), response.Headers.Location)));
         }
 
         [Fact]
@@ -182,13 +185,13 @@ namespace FenraNia.Tests
         }
 
         [Fact]
-        public async Task SealRecordsTheAdministratorsSealAndRefusesTheUser()
+        public async Task SealRecordsTheAdministratorsSealShowsTheFormAndRefusesTheUser()
         {
-            HttpClient admin = await web.SignIn("admin", "admin123");
+            HttpClient admin = await SignInWithFlowApi(web);
             HttpClient user = await web.SignIn("user", "user123");
             int id = NewForm("Sealed form");
             HttpResponseMessage response = await admin.GetAsync($"/flow/form/seal?form_id={id}&sort_id=1");
-            Assert.Equal("/main.html?default_page=flow/form/view.html&form_id=" + id, response.Headers.Location.OriginalString);
+            Assert.Contains("<h1>Sealed form</h1>", await admin.GetStringAsync(response.Headers.Location.OriginalString));
             Assert.Equal("1 1", Value("SELECT CONCAT(user_id, ' ', sort_id) FROM form_seal WHERE form_id = @0", id));
             Assert.Contains("error_auth", await user.GetStringAsync($"/flow/form/seal?form_id={id}&sort_id=1"));
             Assert.Equal(1L, Value("SELECT COUNT(*) FROM form_seal WHERE form_id = @0", id));

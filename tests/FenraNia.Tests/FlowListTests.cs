@@ -65,13 +65,21 @@ namespace FenraNia.Tests
         }
 
         [Fact]
-        public async Task MyRunsListsTheUsersFinishedRunsWithAPager()
+        public async Task MyRunsListsTheUsersFinishedRunsWithAPagerAndDeletesAFlaggedOne()
         {
             (HttpClient user, _) = await SignInBoth();
-            long id = NewRun(4, DateTime.Now, null, (1, "2", 1, 4));
+            // Deleted at its first step, the run is listed by the user's second step.
+            long id = NewRun(4, DateTime.Now, 1, (1, "2", 1, 4), (2, "2", 1, 4));
+            SqlDb.Execute("UPDATE flow_run_process SET DELETE_FLAG = 0 WHERE RUN_ID = @0 AND PRCS_ID = 2", id);
             string html = await user.GetStringAsync("/flow/list/my?pager=1");
             Assert.Contains("Run " + id, html);
             Assert.Contains("<b>1</b>", html);
+            // The request that a click on the row's Delete link makes.
+            Assert.Contains($"<a class=\"DeleteAction\" href=\"\" run_id={id} ", html);
+            Assert.Contains("fetch('/flow/list/delete?run_id=' + link.getAttribute('run_id'))", html);
+            Assert.Contains("operation_success", await user.GetStringAsync("/flow/list/delete?run_id=" + id));
+            Assert.Equal(0L, Value("SELECT COUNT(*) FROM flow_run_process WHERE RUN_ID = @0", id));
+            Assert.Equal(0L, Value("SELECT COUNT(*) FROM flow_run WHERE RUN_ID = @0", id));
         }
 
         [Fact]
@@ -82,6 +90,9 @@ namespace FenraNia.Tests
             string html = await user.GetStringAsync("/flow/list/recent?id=");
             Assert.Contains("Run " + id, html);
             Assert.Contains("<option value=\"1\">Leave request</option>", html);
+            // Its link names a page as X.html: the ordinary user's to-do page, which sends on to the list.
+            HttpResponseMessage response = await user.GetAsync("/flow/list/" + html.Split("<p><a href=\"")[1].Split('"')[0]);
+            Assert.Equal("/flow/list/todo_list", response.Headers.Location.OriginalString);
         }
 
         [Fact]
@@ -112,16 +123,6 @@ namespace FenraNia.Tests
             long id = NewRun(3, Open, null, (1, "2", 2, 4), (2, "1", 1, 2));
             Assert.Contains("the_workflow_was_forced_to_end", await admin.GetStringAsync("/flow/list/data_finish?run_id=" + id));
             Assert.Equal(4, Value("SELECT PRCS_FLAG FROM flow_run WHERE RUN_ID = @0 AND END_TIME > NOW() - INTERVAL 1 DAY", id));
-        }
-
-        [Fact]
-        public async Task DeleteRemovesAFinishedFlaggedRun()
-        {
-            (HttpClient user, _) = await SignInBoth();
-            long id = NewRun(4, DateTime.Now, 1, (1, "2", 1, 4));
-            Assert.Contains("operation_success", await user.GetStringAsync("/flow/list/delete?run_id=" + id));
-            Assert.Equal(0L, Value("SELECT COUNT(*) FROM flow_run_process WHERE RUN_ID = @0", id));
-            Assert.Equal(0L, Value("SELECT COUNT(*) FROM flow_run WHERE RUN_ID = @0", id));
         }
 
         [Fact]

@@ -8,6 +8,8 @@ var builder = WebApplication.CreateBuilder(args);
 
 builder.Services.AddRazorPages(options =>
 {
+    // flow/form/view sends its error to main.html's message page: the alert page shows it.
+    options.Conventions.AddPageRoute("/security/flow/alert", "message");
     // The archive pages that a reply to a CMS column post returns to show the post.
     options.Conventions.AddPageRoute("/office/mgmt/cms/post/read", "office/mgmt/cms/post/knowledge.shtml");
     options.Conventions.AddPageRoute("/office/mgmt/cms/post/read", "office/mgmt/cms/post/resource.shtml");
@@ -61,6 +63,21 @@ app.Use((context, next) =>
     return next(context);
 });
 app.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(Global.RootPath) });
+// The images that the pages name, shipped beside the program.
+app.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(Path.Combine(app.Environment.ContentRootPath, "static")) });
+// The pages name page X as X.html, and /main.html?default_page=X.html&... as page X with the rest of the query.
+app.Use((context, next) =>
+{
+    HttpRequest request = context.Request;
+    if (request.Path == "/main.html")
+    {
+        request.Path = "/" + request.Query["default_page"];
+        request.QueryString = QueryString.Create(request.Query.Where(pair => pair.Key != "default_page"));
+    }
+    if (request.Path.Value.EndsWith(".html"))
+        request.Path = request.Path.Value[..^".html".Length];
+    return next(context);
+});
 app.UseRouting();
 app.UseRateLimiter();
 app.UseSession();
