@@ -13,7 +13,8 @@ builder.Services.AddRazorPages(options =>
     // The archive pages that a reply to a CMS column post returns to show the post.
     options.Conventions.AddPageRoute("/office/mgmt/cms/post/read", "office/mgmt/cms/post/knowledge.shtml");
     options.Conventions.AddPageRoute("/office/mgmt/cms/post/read", "office/mgmt/cms/post/resource.shtml");
-    options.Conventions.AddPageRoute("/denied", "Error/AccessDenied"); // the refusal page under the name that learning/new sends to
+    // The refusal page, under the name that learning/new sends to as well.
+    options.Conventions.AddPageRoute("/denied", "Error/AccessDenied");
 });
 builder.Services.AddSingleton<FenraNia.CommonLocalizationService>();
 // Pages redirect to URLs with their messages' text in them (Response.Redirect of ASP.NET sent it encoded): send it as UTF-8.
