@@ -129,12 +129,13 @@ namespace FenraNia.Tests
         }
 
         [Fact]
-        public async Task AnEmptySubjectIsPublishedAndSaved()
+        public async Task AnEmptySubjectAndBodyArePublishedAndSaved()
         {
             long id = await Create("");
-            HttpResponseMessage response = await WebFactory.PostForm(await web.SignIn("admin", "admin123"), "/office/mgmt/ancmt/edit?id=" + id, new() { ["ToUser"] = "U", ["ToId"] = "2", ["strSubject"] = "", ["strBeginDate"] = Day(0), ["strEndDate"] = Day(5), ["strAnnouncementContent"] = "<p>Body</p>" });
+            HttpResponseMessage response = await WebFactory.PostForm(await web.SignIn("admin", "admin123"), "/office/mgmt/ancmt/edit?id=" + id, new() { ["ToUser"] = "U", ["ToId"] = "2", ["strSubject"] = "", ["strBeginDate"] = Day(0), ["strEndDate"] = Day(5), ["strAnnouncementContent"] = "" });
             Assert.Equal("./index?pager=0", response.Headers.Location.ToString());
             Assert.Equal("U", Column(id, "ToTypeCode"));
+            Assert.Equal("", Column(id, "Richtext"));
         }
 
         [Fact]

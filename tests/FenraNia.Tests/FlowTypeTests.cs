@@ -118,7 +118,7 @@ namespace FenraNia.Tests
             HttpClient admin = await web.SignIn("admin", "admin123");
             int id = NewFlow();
             // The page stores the titles under the flow's id as form id.
-            await WebFactory.PostForm(admin, "/flow/type/type.set.title.fields?handler=Save", new()
+            HttpResponseMessage response = await WebFactory.PostForm(admin, "/flow/type/type.set.title.fields?handler=Save", new()
             {
                 ["flow_id"] = id.ToString(), ["sort_id"] = "1", ["listTitleItem[0].Value"] = "DATA_1", ["listTitleItem[0].Text"] = "Name",
                 ["listTitleItem[0].Selected"] = "true", ["listTitleItem[1].Value"] = "DATA_2", ["listTitleItem[1].Text"] = "Days",
@@ -127,6 +127,8 @@ namespace FenraNia.Tests
             Assert.Equal("DATA_1,DATA_2", Value("SELECT field_title FROM sys_flow_form_title WHERE flow_id = @0 AND form_id = @0 AND field_content = 'Name,Days'", id));
             Assert.Equal("DATA_1,DATA_2", Value("SELECT art_rec_fields FROM art WHERE art_id = @0", id));
             Assert.Contains("checked=\"checked\" /> Days", await admin.GetStringAsync("/flow/type/type.set.title.fields?flow_id=" + id));
+            // Save returns to the flow type's own page.
+            Assert.Contains($"type.set.title.fields?flow_id={id}", await admin.GetStringAsync(new Uri(response.RequestMessage.RequestUri, response.Headers.Location)));
         }
 
         [Fact]

@@ -15,6 +15,8 @@ builder.Services.AddRazorPages(options =>
     options.Conventions.AddPageRoute("/office/mgmt/cms/post/read", "office/mgmt/cms/post/resource.shtml");
     // The refusal page, under the name that learning/new sends to as well.
     options.Conventions.AddPageRoute("/denied", "Error/AccessDenied");
+    // The flow type's page, under the name that type.set.title.fields returns to after saving.
+    options.Conventions.AddPageRoute("/flow/type/type_edit", "flow/workflow/type.manage.cshtml");
 });
 builder.Services.AddSingleton<FenraNia.CommonLocalizationService>();
 // Pages redirect to URLs with their messages' text in them (Response.Redirect of ASP.NET sent it encoded): send it as UTF-8.

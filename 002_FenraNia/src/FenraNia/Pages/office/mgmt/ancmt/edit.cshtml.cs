@@ -77,6 +77,7 @@ namespace FenraNia.Pages.office.mgmt.ancmt
         public string strEndDate { get; set; }
         
         [BindProperty]
+        [System.ComponentModel.DataAnnotations.DisplayFormat(ConvertEmptyStringToNull = false)]
         public string strAnnouncementContent { get; set; }
         
         [BindProperty]
