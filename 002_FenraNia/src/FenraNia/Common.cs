@@ -35,11 +35,6 @@ namespace FenraNia
             return blShowText && strLinks != "" ? strText + " " + strLinks : strLinks;
         }
 
-        public static string Display(string strAttachmentId)
-        {
-            return DisplayAttachment(strAttachmentId);
-        }
-
         public static string SetNullToEmpty(object objValue)
         {
             return objValue == null || objValue == DBNull.Value ? "" : objValue.ToString();

@@ -271,7 +271,7 @@ namespace FenraNia.Pages.office.plan
 
         public string Display(string attachmentId)
         {
-            return FenraNia.Common.Display(attachmentId);
+            return FenraNia.Common.DisplayAttachment(attachmentId);
         }
     }
 }
