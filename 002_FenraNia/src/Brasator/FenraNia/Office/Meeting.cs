@@ -46,9 +46,9 @@ namespace Brasator.FenraNia.Office
         public static void sendMeetingNotify(HRMDbContext context, ClaimsPrincipal user, long lngMeetingId, string strUserList, string strDeptList, string strTitle, string strKind)
         {
             string[] aryDepts = strDeptList.Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries);
-            IEnumerable<string> toIds = strUserList.Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries)
+            List<string> toIds = strUserList.Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries)
                 .Concat(SqlDb.Query("SELECT UserId FROM users WHERE FIND_IN_SET(DepartmentId, @0)", string.Join(",", aryDepts)).Rows.Cast<DataRow>().Select(row => row["UserId"].ToString()))
-                .Where(strId => context.users.Any(u => u.UserId == strId)).Distinct();
+                .Where(strId => context.users.Any(u => u.UserId == strId)).Distinct().ToList();
             if (!toIds.Any())
                 return;
             string strSubject = (strKind == "MeetingRecord" ? "Meeting minutes: " : "Meeting notice: ") + strTitle;

@@ -62,13 +62,13 @@ namespace Brasator.FenraNia.Office
         /// <summary>Moves the temp area's files to {storage}/data/userdata/{client}/office/meeting_mgmt/{file id}.</summary>
         static void SaveFiles(ClaimsPrincipal user, long intUserId, long intMeetingId, string strTempGuid)
         {
-            string strPath = Global.strStorageDevice + "/data/userdata/" + Global.getClientId(user) + "/office/meeting_mgmt/";
             string strAttachFileId = "";
             foreach (string strFile in FileManager.TempFiles(strTempGuid))
             {
                 string strFileId = Comm.File.getNewFileId();
-                Directory.CreateDirectory(strPath);
-                System.IO.File.Move(strFile, strPath + strFileId);
+                string strPath = global::Code.tbm_meetingMgmt.FilePath(Global.getClientId(user), strFileId);
+                Directory.CreateDirectory(Path.GetDirectoryName(strPath));
+                System.IO.File.Move(strFile, strPath);
                 strAttachFileId += strFileId + "|?|" + Path.GetFileName(strFile) + "|!|";
             }
             if (strAttachFileId != "")
