@@ -32,13 +32,6 @@ namespace FenraNia.Tests
             return await web.SignIn("admin", "admin123");
         }
 
-        static async Task<HttpClient> SignIn(WebApplicationFactory<Program> app)
-        {
-            HttpClient admin = app.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
-            await WebFactory.PostForm(admin, "/login", new() { ["strAccount"] = "admin", ["strPassword"] = "admin123" });
-            return admin;
-        }
-
         [Fact]
         public async Task IndexShowsTheFormsOfTheCategoryWithTheirFlows()
         {
@@ -104,7 +97,7 @@ namespace FenraNia.Tests
                 builder.UseSetting("FlowApiUrl", "http://localhost/FenraNia/FlowAPI/");
                 builder.ConfigureServices(services => services.AddHttpClient(Options.DefaultName).ConfigurePrimaryHttpMessageHandler(() => api.Server.CreateHandler()));
             });
-            return await SignIn(api);
+            return await WebFactory.SignIn(api, "admin", "admin123");
         }
 
         [Fact]
@@ -166,7 +159,7 @@ namespace FenraNia.Tests
             foreach ((string strKind, string strId, string strContent) in new[] { ("AWS_S3", "s3img", "from S3"), ("Azure_Blob", "blobimg", "from the blob") })
             {
                 SqlDb.Execute("INSERT INTO form_attachment (id, form_id, flow_id, process_id, file_extension) VALUES (@0, 1, 1, 2, 'png')", strId);
-                HttpClient admin = await SignIn(web.WithWebHostBuilder(builder => builder.UseSetting("AppSetting:StorageKind", strKind)));
+                HttpClient admin = await WebFactory.SignIn(web.WithWebHostBuilder(builder => builder.UseSetting("AppSetting:StorageKind", strKind)), "admin", "admin123");
                 Assert.Equal(strContent, await admin.GetStringAsync("/flow/form/images?id=" + strId));
             }
         }

@@ -73,9 +73,12 @@ namespace FenraNia.Tests
             return await client.PostAsync(WebUtility.HtmlDecode(form.Groups[1].Value), new FormUrlEncodedContent(fields));
         }
 
-        public async Task<HttpClient> SignIn(string account, string password)
+        public Task<HttpClient> SignIn(string account, string password) => SignIn(this, account, password);
+
+        /// <summary>Signs in to app, which may be this factory with other settings.</summary>
+        public static async Task<HttpClient> SignIn(WebApplicationFactory<Program> app, string account, string password)
         {
-            HttpClient client = Anonymous();
+            HttpClient client = app.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
             await PostForm(client, "/login", new() { ["strAccount"] = account, ["strPassword"] = password });
             return client;
         }
