@@ -102,12 +102,13 @@ namespace FenraNia.Tests
         }
 
         [Fact]
-        public async Task AFileWithoutFlowXmlImportsNothing()
+        public async Task AFileWithoutFlowXmlOrWithABadStepImportsNothing()
         {
             HttpClient admin = await web.SignIn("admin", "admin123");
             int to = NewFlow("Untouched");
             Assert.Contains("import failed", await Import(admin, to, "<Flow><FLOW_NAME>Other</FLOW_NAME></Flow>"));
             Assert.Contains("import failed", await Import(admin, to, "<FlowXml><FLOW_DOC>no name</FLOW_DOC></FlowXml>"));
+            Assert.Contains("import failed", await Import(admin, to, "<FlowXml><FLOW_NAME>Other</FLOW_NAME><Process><PRCS_ID>x</PRCS_ID></Process></FlowXml>"));
             Assert.Equal("Untouched", Value("SELECT FLOW_NAME FROM flow_type WHERE FLOW_ID = @0", to));
             Assert.Equal("2", Value("SELECT COUNT(*) FROM flow_process WHERE FLOW_ID = @0", to));
         }

@@ -105,20 +105,16 @@ namespace FenraNia
 
         public List<SelectListItem> GetSortList()
         {
-            string strSort = Row()?["FLOW_SORT"].ToString() ?? SortId;
             return SqlDb.Query("SELECT FLOW_TYPE_ID, FLOW_TYPE_NAME FROM T_FLOW_TYPE ORDER BY ORDER_NO").Rows.Cast<DataRow>()
-                .Select(r => new SelectListItem(r["FLOW_TYPE_NAME"].ToString(), r["FLOW_TYPE_ID"].ToString(), r["FLOW_TYPE_ID"].ToString() == strSort)).ToList();
+                .Select(r => new SelectListItem(r["FLOW_TYPE_NAME"].ToString(), r["FLOW_TYPE_ID"].ToString(), r["FLOW_TYPE_ID"].ToString() == SortId)).ToList();
         }
-
-        static string Names(string sql, string ids) =>
-            string.Join(",", SqlDb.Query(sql, ids ?? "").Rows.Cast<DataRow>().Select(r => r[0].ToString()));
 
         /// <summary>The names of the users of a comma list of ids.</summary>
         public string GetUserNames(string ids) => User.GetUserNames(ids, ",");
 
         /// <summary>Who may start the flow: the users', departments' and roles' names.</summary>
         public string GetNewPriv(string strNewUser, string strNewDept, string strNewRole) =>
-            string.Join(",", new[] { GetUserNames(strNewUser), Names("SELECT Name FROM departments WHERE FIND_IN_SET(DepartmentId, @0)", strNewDept), strNewRole ?? "" }
+            string.Join(",", new[] { GetUserNames(strNewUser), Dept.GetDeptNames(strNewDept, ","), strNewRole ?? "" }
                 .Where(s => s != ""));
 
         object[] Values()
@@ -171,6 +167,8 @@ namespace FenraNia
         /// </summary>
         public static void SetXml(int flowId, string xml, bool userOn, string sortId)
         {
+            SqlDb.BeginTransaction();
+            bool done = false;
             try
             {
                 XElement root = XElement.Parse("<FlowXml>" + xml + "</FlowXml>");
@@ -194,10 +192,15 @@ namespace FenraNia
                         .ToDictionary(e => e.Name.LocalName, e => (object)e.Value), "ID", id);
                 }
                 Items["ClsFlowType.PostingResult"] = "";
+                done = true;
             }
             catch (Exception ex) when (ex is System.Xml.XmlException || ex is FormatException || ex is MySqlConnector.MySqlException)
             {
                 Items["ClsFlowType.PostingResult"] = ex.Message;
+            }
+            finally
+            {
+                SqlDb.EndTransaction(done);
             }
         }
 

@@ -244,16 +244,17 @@ namespace FenraNia.Pages.flow.type
         {
             // The handler settings are numbers (flowmonitor.sql); one left empty is 0.
             int Number(string value) => int.TryParse(value, out int number) ? number : 0;
+            int prcsId = int.TryParse(strPrcsId, out int posted) ? posted : intProcessId;
             int count = FenraNia.Code.SqlDb.Execute("UPDATE flow_process SET PRCS_ID = @0, PRCS_NAME = @1, PRCS_TO = @2, APPROVAL_FORM_ID = @3, APPROVAL_ITEM_ID = @4, "
                 + "USER_FILTER = @5, AUTO_TYPE = @6, USER_LOCK = @7, TOP_DEFAULT = @8, AUTO_USER_OP = @9, AUTO_USER = @10, COMMENT_PRIV = @11, TURN_PRIV = @12, "
                 + "ALLOW_BACK = @13, TIMEOUT = @14, FORMS_TITLE = @15, FORMS_ID = @16, FORMS_VERIFY_TYPE = @17, FORMS_ATTACH = @18, FORMS_BEGIN_USER = @19 "
                 + "WHERE FLOW_ID = @20 AND PRCS_ID = @21 AND run_id IS NULL",
-                int.TryParse(strPrcsId, out int prcsId) ? prcsId : intProcessId, strPrcsName ?? "", dataPrcsTo ?? "", strApprovalFormId ?? "", strApprovalItemId ?? "",
+                prcsId, strPrcsName ?? "", dataPrcsTo ?? "", strApprovalFormId ?? "", strApprovalItemId ?? "",
                 Number(strUserFilter), Number(strAutoType), Number(strUserLock), isTopDefault, strAutoUserOp ?? "", strAutoUser ?? "", strComment ?? "", strTurnPriv ?? "",
                 strAllowBack ?? "", Number(strTimeout), strFormsTitle ?? "", strFormsId ?? "", strFormsVerifyType ?? "", strFormsAttach ?? "", strFormsBeginUser ?? "",
                 intFlowId, intProcessId);
             if (count == 1)
-                intProcessId = prcsId > 0 ? prcsId : intProcessId;
+                intProcessId = prcsId;
             OnGet();
             strMessage = _stringLocalizer[count == 1 ? "step saved" : "step not saved"];
             return Page();
