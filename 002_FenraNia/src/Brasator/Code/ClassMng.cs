@@ -57,19 +57,20 @@ namespace Brasator.Code
         public string GetWhereLocaleSqlExpress(string strColumn, string strTable = null) =>
             " AND " + (strTable == null ? "" : strTable + ".") + strColumn + " IS NOT NULL";
 
-        /// <summary>The column, an empty text where it is null, LIKE the given literal.</summary>
+        /// <summary>The column, an empty text where it is null, LIKE the given pattern.</summary>
         public string strCheckEmptyLikeContent(string strColumn, string strLike) => "COALESCE(" + strColumn + ",'') LIKE " + strLike;
 
-        public long GetTableRecordCount(string strTable, string strWhere) =>
-            Convert.ToInt64(SqlDb.Scalar("select count(*) from " + strTable + " where 1=1 " + strWhere));
+        /// <summary>The rows of the table that strWhere keeps; args are its parameters @0, @1, ...</summary>
+        public long GetTableRecordCount(string strTable, string strWhere, params object[] args) =>
+            Convert.ToInt64(SqlDb.Scalar("select count(*) from " + strTable + " where 1=1 " + strWhere, args));
 
-        /// <summary>The page (from 1) of size rows.</summary>
-        public DataTable GetTablePagerData(string strFields, string strTable, string strWhere, string strOrder, string strPage, string strSize)
+        /// <summary>The page (from 1) of size rows; args are strWhere's parameters @0, @1, ...</summary>
+        public DataTable GetTablePagerData(string strFields, string strTable, string strWhere, string strOrder, string strPage, string strSize, params object[] args)
         {
             long lngSize = long.TryParse(strSize, out long size) && size > 0 ? size : 1;
             long lngPage = long.TryParse(strPage, out long page) && page > 0 ? page : 1;
-            return SqlDb.Query("select " + strFields + " from " + strTable + " where 1=1 " + strWhere + " " + strOrder + " limit @0 offset @1",
-                lngSize, (lngPage - 1) * lngSize);
+            return SqlDb.Query("select " + strFields + " from " + strTable + " where 1=1 " + strWhere + " " + strOrder + " limit @" + args.Length + " offset @" + (args.Length + 1),
+                [.. args, lngSize, (lngPage - 1) * lngSize]);
         }
 
         /// <summary>The delete link of a run, for the administrator and for the user who began it; otherwise nothing.</summary>

@@ -60,7 +60,7 @@ namespace Brasator.Flow
 
         /// <summary>The users of the departments that manage the flow.</summary>
         public DataTable GetFlowDeptEmpData(int intFlowId) =>
-            clsMng.GetDataTable("SELECT U.USER_ID, U.USER_NAME FROM T_USER U JOIN flow_type F ON FIND_IN_SET(U.DEPT_ID, F.MANAGE_DEPT_ID) WHERE F.FLOW_ID = " + intFlowId);
+            SqlDb.Query("SELECT U.USER_ID, U.USER_NAME FROM T_USER U JOIN flow_type F ON FIND_IN_SET(U.DEPT_ID, F.MANAGE_DEPT_ID) WHERE F.FLOW_ID = @0", intFlowId);
 
         /// <summary>Loads the flows into listData, in their order; strAction names the page that asks ("delete": the search and the bin).</summary>
         public void GetLocalFlowTypeData(string strAction)

@@ -61,9 +61,9 @@ namespace FenraNia.Flow
             return intCount > 0;
         }
 
-        /// <summary>The steps of the flow's definition that follow a step, with their handler settings.</summary>
+        /// <summary>The steps of the flow's definition that follow a step, and whether their first user is chosen by default.</summary>
         public static DataView NextSteps(int intFlowId, int intFlowPrcs) =>
-            SqlDb.Query("SELECT PRCS_ID, PRCS_NAME, USER_FILTER, AUTO_TYPE, USER_LOCK, TOP_DEFAULT FROM flow_process WHERE FLOW_ID = @0 AND PARENT_PRCS = @1 ORDER BY PRCS_ID",
+            SqlDb.Query("SELECT PRCS_ID, PRCS_NAME, TOP_DEFAULT FROM flow_process WHERE FLOW_ID = @0 AND PARENT_PRCS = @1 ORDER BY PRCS_ID",
                 intFlowId, intFlowPrcs).DefaultView;
 
         /// <summary>The users that a step of the definition allows (USER_ID, USER_NAME, DEPT_ID, DEPT_NAME), its filter applied for a user of the department.</summary>

@@ -19,7 +19,7 @@ namespace FenraNia.Flow
 
         static bool Any(string strSql, params object[] args) => Convert.ToInt64(SqlDb.Scalar("SELECT COUNT(*) FROM " + strSql, args)) > 0;
 
-        static bool IsAdmin(int intUserId) => Any("users WHERE UserId = @0 AND IsAdmin = 1", intUserId.ToString());
+        internal static bool IsAdmin(int intUserId) => Any("users WHERE UserId = @0 AND IsAdmin = 1", intUserId.ToString());
 
         /// <summary>A run can be retracted while it is open and no handler after the first step has done his part.</summary>
         public bool IsReBackPriv(int intUserId, long intRunId) =>

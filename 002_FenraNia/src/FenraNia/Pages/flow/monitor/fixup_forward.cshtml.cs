@@ -88,24 +88,18 @@ namespace FenraNia.Pages.flow.monitor
             }
             intPrcsTo = Conv.ToInt(rowNext["PRCS_ID"]);
             strSelectFlowPrcs = Conv.ToStr(rowNext["PRCS_NAME"]);
-            intUserFilter = Conv.ToInt(rowNext["USER_FILTER"]);
-            intAutoType = Conv.ToInt(rowNext["AUTO_TYPE"]);
-            intUserLock = Conv.ToInt(rowNext["USER_LOCK"]);
             isTopDefault = Conv.ToInt(rowNext["TOP_DEFAULT"]) == 1;
             DataView dvUser = FlowRun.StepUsers(Conv.ToInt(dvStep[0]["FLOW_ID"]), intPrcsTo, User.GetDeptId());
             listHostUserId = dvUser.GetSelectListItem("USER_ID", "USER_NAME");
             if (isTopDefault && dvUser.Count > 0)
             {
                 strPrcsUserId = Conv.ToStr(dvUser[0]["USER_ID"]);
-                strPrcsUserName = Conv.ToStr(dvUser[0]["USER_NAME"]);
             }
-            isUserVisible = dvUser.Count > 0;
-            isNotificationVisible = true;
         }
         public void OnPost()
         {
             OnGet();
-            bool isDone = listFlowPrcs?.Any(item => item.Value == intPrcsTo.ToString()) == true
+            bool isDone = intPrcsTo > 0
                 && FlowRun.Forward(longRunId, User.GetUserId(), intPrcsTo, strToUserId, strHostUserId, isNotification, isWorkflowNoticeCreateUser, isWorkflowNoticeAllUser, _stringLocalizer["forwarded"]);
             OnGet();
             strMessage = _stringLocalizer[isDone ? "operation_success" : "execution_failed"];

@@ -166,7 +166,6 @@ public class indexModel : PageModel
             " LEFT JOIN users U ON U.UserId = P.USER_ID LEFT JOIN departments D ON D.DepartmentId = U.DepartmentId" +
             " WHERE R.FLOW_ID = @0 AND R.END_TIME = @1 AND COALESCE(R.DELETE_FLAG, 0) = 0 AND @2 = 1 ORDER BY R.RUN_ID, P.OP_FLAG",
             intFlowId, SystemValue.Date0, TDeptPriv.HasFlowPriv(intFlowId.ToString()) ? 1 : 0);
-        TotalItems = dvwRun.Count;
         return Page();
     }
 

@@ -149,13 +149,11 @@ namespace FenraNia.Pages.mobile.web.flow.list
         private void AttachmentView(bool isOp, string publicAttachmentId, string attachPriv)
         {
             strFiles = MyBase.Desktop<FenraNia.Pages.mobile.web.flow.printModel>(this).AttachmentView(publicAttachmentId);
-            isFiles = strFiles != "";
         }
 
         private void CommentView(long runId, int prcsId, string userId)
         {
             strComment = MyBase.Desktop<FenraNia.Pages.mobile.web.flow.printModel>(this).CommentView(runId);
-            isComment = strComment != "";
         }
 
         /// <summary>
