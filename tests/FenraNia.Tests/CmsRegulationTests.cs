@@ -154,12 +154,17 @@ namespace FenraNia.Tests
         }
 
         [Fact]
-        public async Task DeleteRemovesTheRegulationAndReturnsToTheIndex()
+        public async Task DeleteRemovesTheRegulationOnlyAndReturnsToTheIndex()
         {
             long id = await CreateRegulation("Deleted regulation");
-            HttpResponseMessage response = await (await web.SignIn("admin", "admin123")).GetAsync(Regulation + "/delete?id=" + id + "&pager=2");
+            HttpClient admin = await web.SignIn("admin", "admin123");
+            HttpResponseMessage response = await admin.GetAsync(Regulation + "/delete?id=" + id + "&pager=2");
             Assert.Equal("index?pager=2", response.Headers.Location.ToString());
             Assert.Null(SqlDb.Scalar("SELECT 1 FROM cmsPost WHERE CmsPostId = @0", id));
+            // An event, which has no column either, stays.
+            long eventId = Convert.ToInt64(SqlDb.Scalar("INSERT INTO cmsPost (CmsChannelId, CategoryId, Subject, isPublished, AllowComment) VALUES (1, 0, 'Event', 1, 1); SELECT LAST_INSERT_ID()"));
+            await admin.GetAsync(Regulation + "/delete?id=" + eventId);
+            Assert.NotNull(SqlDb.Scalar("SELECT 1 FROM cmsPost WHERE CmsPostId = @0", eventId));
         }
     }
 }

@@ -35,10 +35,11 @@ namespace FenraNia.Code
             return ConfigService.GetConfig(strSection + ":" + strKey);
         }
 
-        /// <summary>Deletes a post of the column, with its replies, views and files.</summary>
+        /// <summary>Deletes a post of the column (with no column, as regulation/delete asks: a regulation), with its replies, views and files.</summary>
         public void DeleteCmsPost(string strConnection, int intPostId, string strTypeId)
         {
-            if (SqlDb.Execute("DELETE FROM cmsPost WHERE CmsPostId = @0 AND COALESCE(TypeId, 0) = @1", intPostId, ComFunc.so_int(strTypeId)) == 0)
+            if (SqlDb.Execute("DELETE FROM cmsPost WHERE CmsPostId = @0 AND " + (strTypeId == "" ? "CmsChannelId = @1" : "TypeId = @1"), intPostId,
+                strTypeId == "" ? CmsFunction.Channels["regulation"] : ComFunc.so_int(strTypeId)) == 0)
                 return;
             foreach (string strTable in new[] { "cmsComment", "cmsViewRecord", "cmsAttachment" })
                 SqlDb.Execute("DELETE FROM " + strTable + " WHERE CmsPostId = @0", intPostId);
