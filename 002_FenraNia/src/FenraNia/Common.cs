@@ -118,12 +118,14 @@ namespace FenraNia
             return xmlWorkflow.OuterXml;
         }
 
+        /// <summary>The fields of a workflow step, in their order.</summary>
+        public static readonly string[] StepFields = { "Number", "EnglishName", "WorkflowProgress", "StartTime", "LimitTime", "CompleteTime", "Postponements", "ManagerUserId", "Status" };
+
         static void AddStep(XmlElement root, params string[] values)
         {
             XmlElement step = root.OwnerDocument.CreateElement("Step");
-            string[] names = { "Number", "EnglishName", "WorkflowProgress", "StartTime", "LimitTime", "CompleteTime", "Postponements", "ManagerUserId", "Status" };
-            for (int i = 0; i < names.Length; i++)
-                step.AppendChild(root.OwnerDocument.CreateElement(names[i])).InnerText = i < values.Length ? values[i] : i == 6 || i == 8 ? "0" : "";
+            for (int i = 0; i < StepFields.Length; i++)
+                step.AppendChild(root.OwnerDocument.CreateElement(StepFields[i])).InnerText = i < values.Length ? values[i] : i == 6 || i == 8 ? "0" : "";
             root.AppendChild(step);
         }
 

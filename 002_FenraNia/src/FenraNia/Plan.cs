@@ -90,18 +90,18 @@ namespace FenraNia
         /// <summary>The steps, "|" between them, each as Number`Step`WorkflowProgress`StartTime`LimitTime`CompleteTime`Postponements`ManagerUserId`Status.</summary>
         public static string GetWorkflowList(string strWorkflow, string strLanguageId)
         {
-            string[] names = { "Number", "EnglishName", "WorkflowProgress", "StartTime", "LimitTime", "CompleteTime", "Postponements", "ManagerUserId", "Status" };
-            return string.Join("|", LoadWorkflow(strWorkflow).SelectNodes("/Workflow/Step").Cast<XmlNode>().Select(step => string.Join("`", names.Select(name => Xml.GetNodeText(step, name)))));
+            return string.Join("|", LoadWorkflow(strWorkflow).SelectNodes("/Workflow/Step").Cast<XmlNode>().Select(step => string.Join("`", Common.StepFields.Select(name => Xml.GetNodeText(step, name)))));
         }
 
         /// <summary>The plan's name, completion, department, creator and create date, as the plan pages head them.</summary>
         public static (string, string, string, string, string) GetPlanHeader(long intPlanId, IStringLocalizer localizer)
         {
-            return (GetPlanWorkflowName(GetPlanWorkflow(intPlanId)),
-                GetProgressText(Global.xmlPlan) + ": " + GetPlanCompletedPercent(intPlanId) + "%",
-                localizer["Department"] + ": " + Dept.GetDeptName(GetPlanDeptId(intPlanId), Global.strLoginLanguageId),
-                localizer["Creator"] + ": " + User.GetUserName(GetPlanCreatorId(intPlanId), Global.strLoginLanguageId),
-                localizer["Create Date"] + ": " + Global.GetShortDateString(GetPlanCreateTime(intPlanId)));
+            DataRow plan = GetPlan(intPlanId);
+            return (GetPlanWorkflowName(Convert.ToString(plan["Workflow"])),
+                GetProgressText(Global.xmlPlan) + ": " + Convert.ToInt32(plan["CompletedPercent"]) + "%",
+                localizer["Department"] + ": " + Dept.GetDeptName(Convert.ToInt64(plan["DeptId"]), Global.strLoginLanguageId),
+                localizer["Creator"] + ": " + User.GetUserName(Convert.ToString(plan["CreatorId"]), Global.strLoginLanguageId),
+                localizer["Create Date"] + ": " + Global.GetShortDateString(Convert.ToDateTime(plan["CreateTime"])));
         }
 
         /// <summary>Whether the creator has as many open plans in the team as the plan settings allow.</summary>

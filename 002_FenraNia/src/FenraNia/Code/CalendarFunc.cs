@@ -69,8 +69,9 @@ namespace FenraNia.Code
             dtb.Columns.Add("intDeptDepth", typeof(int));
             dtb.Columns.Add("intIfLeaf", typeof(int));
             dtb.Columns.Add("strDeptName", typeof(string));
+            int intDepth = Depth(deptId) + 1;
             foreach (DataRow row in SqlDb.Query("SELECT d.DepartmentId, d.Name, NOT EXISTS (SELECT 1 FROM departments c WHERE c.ParentId = d.DepartmentId) AS leaf FROM departments d WHERE d.ParentId = @0 ORDER BY d.DepartmentId", deptId.ToString()).Rows)
-                dtb.Rows.Add(Convert.ToInt32(row["DepartmentId"]), Depth(deptId) + 1, Convert.ToInt32(row["leaf"]), row["Name"]);
+                dtb.Rows.Add(Convert.ToInt32(row["DepartmentId"]), intDepth, Convert.ToInt32(row["leaf"]), row["Name"]);
             return dtb;
         }
 

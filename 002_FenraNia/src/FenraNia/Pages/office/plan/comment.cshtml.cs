@@ -95,10 +95,8 @@ public class commentModel : PageModel {
     private void LoadPlan() {
         try {
             (this.strName, this.strPercent, this.strDeptName, this.strCreatorName, this.strCreateDate) = FenraNia.Plan.GetPlanHeader(this.intPlanId, this._stringLocalizer);
-            this.strLastProgress = Convert.ToString(FenraNia.Plan.GetPlan(this.intPlanId)["Progress"]);
             this.strCommentToUserName = FenraNia.Plan.GetCommentUserName(this.strCommentGuid ?? "");
             this.dtbComment = FenraNia.Plan.GetComments(this.intPlanId);
-            this.TotalItems = this.dtbComment.Rows.Count;
         }
         catch(Exception ex) {
             this.strMessage = Global.CompriseLoadErrorMessage(this._stringLocalizer, ex);
