@@ -207,7 +207,6 @@ namespace FenraNia.Tests
             Assert.Contains(System.Text.Encodings.Web.HtmlEncoder.Default.Encode("編輯會議記錄內容錯誤!!"), await Post(client, Mgmt + "record_edit?id=" + id, new() { ["strRecordContent"] = "" }));
             await Post(client, Mgmt + "record_edit?id=" + id, new() { ["strRecordContent"] = "<p>Edited minutes</p>\n" });
             Assert.Contains("<div><p>Edited minutes</p></div>", await client.GetStringAsync(Mgmt + "info?id=" + id));
-            await Mail("Meeting minutes: Minuted meeting");
             for (int i = 0; i < 120 && Convert.ToInt64(Scalar("SELECT COUNT(*) FROM sys_email_inbox WHERE to_id = 2 AND subject = 'Meeting minutes: Minuted meeting'")) < 3; i++)
                 await Task.Delay(500);
             Assert.Equal(3L, Scalar("SELECT COUNT(*) FROM sys_email_inbox WHERE to_id = 2 AND subject = 'Meeting minutes: Minuted meeting'"));

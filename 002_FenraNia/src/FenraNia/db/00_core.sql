@@ -24,3 +24,9 @@ INSERT INTO users (UserId, Account, Password, Name, DepartmentId, RoleId, IsAdmi
 
 -- T-SQL's GETDATE(), which the given SQL of several areas calls.
 CREATE FUNCTION IF NOT EXISTS GETDATE() RETURNS DATETIME RETURN NOW();
+
+-- Office settings by name (SysPara.GetOfficeConfigParaElement), such as MeetingLockTime.
+CREATE TABLE office_config (
+    name VARCHAR(100) NOT NULL PRIMARY KEY,
+    value NVARCHAR(500) NOT NULL
+);

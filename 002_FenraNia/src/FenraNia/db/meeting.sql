@@ -78,12 +78,6 @@ CREATE TABLE tbs_token (
     PRIMARY KEY (table_name, ref_name, ind_key)
 );
 
--- Office settings by name (SysPara.GetOfficeConfigParaElement), such as MeetingLockTime.
-CREATE TABLE office_config (
-    name VARCHAR(100) NOT NULL PRIMARY KEY,
-    value NVARCHAR(500) NOT NULL
-);
-
 -- The user-side names of the same rows.
 CREATE VIEW fl_meeting_room AS
     SELECT room_id AS meetingRoomId, room_name AS meetingRoomName, capacity, location, description FROM tbm_meeting_room;

@@ -59,7 +59,6 @@ namespace FenraNia.Pages.office.meeting
 
 		public void OnGet()
 		{
-			_userId = BasePage.CurrentUser.UserId;
 			DataTable dtbAll = new MeetingManager().GetDataTable(BasePage.CurrentUser.GroupId, "");
 			TotalItems = dtbAll.Rows.Count;
 			PageSize = Global.intDefaultPageSize;

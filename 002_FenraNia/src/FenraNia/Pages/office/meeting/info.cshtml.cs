@@ -80,7 +80,6 @@ namespace FenraNia.Pages.office.meeting
 			strUserName = info.strUserName;
 			strCreateTime = info.strCreateTime;
 			listRecord = info.listRecord;
-			strAttachMaxSize = info.strAttachMaxSize;
 		}
 
 		/// <summary>The meeting and its minutes as meeting management's info page loads them.</summary>

@@ -49,10 +49,8 @@ namespace FenraNia.Pages.office.meeting
             strUserName = info.strUserName;
             strCreateTime = info.strCreateTime;
             strTempGuid = new TableManager("FenraNia", Request, Response).GenerateTempFile(strGroupId);
-            intMaxFileSize = Brasator.FenraNia.Comm.File.getMaxUploadMB() * Global.int1024 * Global.int1024;
             strAttachMaxSize = info.strAttachMaxSize;
             strStorageError = Global.getStorageError();
-            meetingData = info.meetingData;
             listRecord = info.listRecord;
         }
 

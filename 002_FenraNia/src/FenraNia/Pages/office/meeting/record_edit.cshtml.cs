@@ -47,7 +47,6 @@ namespace FenraNia.Pages.office.meeting
             strUserName = info.strUserName;
             strCreateTime = info.strCreateTime;
             strTempGuid = new TableManager("FenraNia", Request, Response).GenerateTempFile(strGroupId);
-            intMaxFileSize = Brasator.FenraNia.Comm.File.getMaxUploadMB() * Global.int1024 * Global.int1024;
             strAttachMaxSize = info.strAttachMaxSize;
             strStorageError = Global.getStorageError();
             strRecordContent = info.listRecord.FirstOrDefault(record => record.strFromUserId == "U" + intUserId)?.strContent;
