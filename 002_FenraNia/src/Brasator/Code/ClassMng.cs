@@ -103,6 +103,19 @@ namespace Brasator.Code
         public bool CheckLogOnUserAuth(string strAuthIdList, string strAction, int intType) =>
             rowLoginUser != null && (Convert.ToBoolean(rowLoginUser["IsAdmin"]) || (strAuthIdList ?? "").Split(',').Contains(strAction));
 
+        /// <summary>The client's host name, or its address where the address has no reverse DNS entry (as REMOTE_HOST gives it).</summary>
+        public static string GetHostName(string strIP)
+        {
+            try
+            {
+                return System.Net.Dns.GetHostEntry(strIP).HostName;
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                return strIP;
+            }
+        }
+
         /// <summary>The links to the pages (?pager=n), the current one as plain text.</summary>
         public string ShowPager(long lngCurrent, long lngTotal, int intSize)
         {

@@ -49,7 +49,7 @@ namespace FenraNia.Pages.flow.query
             clsMng.strConnectionString=this.strConnectionString;
             clsMng.strSiteDataFolder=this.strSiteDataFolder;
             clsMng.strBaseRemoteIP=this._httpContext.GetServerVariable("REMOTE_ADDR");
-            clsMng.strBaseRemoteHost=Dns.GetHostEntry(clsMng.strBaseRemoteIP).HostName;
+            clsMng.strBaseRemoteHost=ClassMng.GetHostName(clsMng.strBaseRemoteIP);
             clsMng.strUrlRoot=this.strUrlRoot;
             clsMng.strLoginAcctionName=this._userAccount.strAccount;
             clsMng.strFlowRootPath=this.strFlowRootPath;

@@ -144,7 +144,7 @@ namespace FenraNia.Pages.flow.query
             cls.strConnectionString=this.strConnectionString;
             cls.strSiteDataFolder=this.strSiteDataFolder;
             cls.strBaseRemoteIP=this._httpContext.GetServerVariable("REMOTE_ADDR");
-            cls.strBaseRemoteHost=Dns.GetHostEntry(cls.strBaseRemoteIP).HostName;
+            cls.strBaseRemoteHost=ClassMng.GetHostName(cls.strBaseRemoteIP);
             cls.strUrlRoot=this.strUrlRoot;
             cls.strLoginAcctionName=this._userAccount.strAccount;
             cls.strFlowRootPath=this.strFlowRootPath;
@@ -182,7 +182,7 @@ namespace FenraNia.Pages.flow.query
             cls.strConnectionString=this.strConnectionString;
             cls.strSiteDataFolder=this.strSiteDataFolder;
             cls.strBaseRemoteIP=this._httpContext.GetServerVariable("REMOTE_ADDR");
-            cls.strBaseRemoteHost=Dns.GetHostEntry(cls.strBaseRemoteIP).HostName;
+            cls.strBaseRemoteHost=ClassMng.GetHostName(cls.strBaseRemoteIP);
             cls.strUrlRoot=this.strUrlRoot;
             cls.strLoginAcctionName=this._userAccount.strAccount;
             cls.strFlowRootPath=this.strFlowRootPath;

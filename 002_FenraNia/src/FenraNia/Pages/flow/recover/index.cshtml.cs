@@ -113,7 +113,7 @@ namespace FenraNia.Pages.flow.recover
             cls.strConnectionString=this.strConnectionString;
             cls.strSiteDataFolder=this.strSiteDataFolder;
             cls.strBaseRemoteIP=this._httpContext.GetServerVariable("REMOTE_ADDR");
-            cls.strBaseRemoteHost=Dns.GetHostEntry(cls.strBaseRemoteIP).HostName;
+            cls.strBaseRemoteHost=ClassMng.GetHostName(cls.strBaseRemoteIP);
             cls.strUrlRoot=this.strUrlRoot;
             cls.strFlowRootPath=this.strFlowRootPath;
             cls.strFlowPhpExec=this.strPhpExec;
@@ -166,7 +166,7 @@ namespace FenraNia.Pages.flow.recover
             cls.strConnectionString=this.strConnectionString;
             cls.strSiteDataFolder=this.strSiteDataFolder;
             cls.strBaseRemoteIP=this._httpContext.GetServerVariable("REMOTE_ADDR");
-            cls.strBaseRemoteHost=Dns.GetHostEntry(cls.strBaseRemoteIP).HostName;
+            cls.strBaseRemoteHost=ClassMng.GetHostName(cls.strBaseRemoteIP);
             cls.strUrlRoot=this.strUrlRoot;
             cls.strFlowRootPath=this.strFlowRootPath;
             cls.strFlowPhpExec=this.strPhpExec;
@@ -204,7 +204,7 @@ namespace FenraNia.Pages.flow.recover
             clsMng.strConnectionString=this.strConnectionString;
             clsMng.strSiteDataFolder=this.strSiteDataFolder;
             clsMng.strBaseRemoteIP=this._httpContext.GetServerVariable("REMOTE_ADDR");
-            clsMng.strBaseRemoteHost=Dns.GetHostEntry(clsMng.strBaseRemoteIP).HostName;
+            clsMng.strBaseRemoteHost=ClassMng.GetHostName(clsMng.strBaseRemoteIP);
             clsMng.strUrlRoot=this.strUrlRoot;
             clsMng.strLoginAcctionName=this._userAccount.strAccount;
             clsMng.strFlowRootPath=this.strFlowRootPath;
@@ -243,7 +243,7 @@ namespace FenraNia.Pages.flow.recover
             clsMng.strConnectionString=this.strConnectionString;
             clsMng.strSiteDataFolder=this.strSiteDataFolder;
             clsMng.strBaseRemoteIP=this._httpContext.GetServerVariable("REMOTE_ADDR");
-            clsMng.strBaseRemoteHost=Dns.GetHostEntry(clsMng.strBaseRemoteIP).HostName;
+            clsMng.strBaseRemoteHost=ClassMng.GetHostName(clsMng.strBaseRemoteIP);
             clsMng.strUrlRoot=this.strUrlRoot;
             clsMng.strFlowRootPath=this.strFlowRootPath;
             clsMng.strFlowPhpExec=this.strPhpExec;

@@ -70,7 +70,7 @@ namespace FenraNia.Pages.flow.serverless
             clsMng.strConnectionString=strConnectionString;
             clsMng.strSiteDataFolder=this.strSiteDataFolder;
             clsMng.strBaseRemoteIP=_httpContext.GetServerVariable("REMOTE_ADDR");
-            clsMng.strBaseRemoteHost=Dns.GetHostEntry(clsMng.strBaseRemoteIP).HostName;
+            clsMng.strBaseRemoteHost=ClassMng.GetHostName(clsMng.strBaseRemoteIP);
             clsMng.strUrlRoot=this.strUrlRoot;
             clsMng.strLoginAcctionName=_userAccount.strAccount;
             clsMng.strFlowRootPath=this.strFlowRootPath;
@@ -175,7 +175,7 @@ namespace FenraNia.Pages.flow.serverless
             clsMng.strSiteDataFolder=strSiteDataFolder;
             clsMng.strBaseRemoteWan=strBaseRemoteWan;
             clsMng.strBaseRemoteIP=this._httpContext.GetServerVariable("REMOTE_ADDR");
-            clsMng.strBaseRemoteHost=Dns.GetHostEntry(clsMng.strBaseRemoteIP).HostName;
+            clsMng.strBaseRemoteHost=ClassMng.GetHostName(clsMng.strBaseRemoteIP);
             clsMng.strUrlRoot=this.strUrlRoot;
             clsMng.strSystemId=_userAccount.strDeptId;
             clsMng.strSystemName=_userAccount.strDeptName;

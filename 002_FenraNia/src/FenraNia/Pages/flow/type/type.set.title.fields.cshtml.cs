@@ -115,7 +115,7 @@ namespace FenraNia.Pages.flow.type
             clsMng.strConnectionString=this.strConnectionString;
             clsMng.strSiteDataFolder=this.strSiteDataFolder;
             clsMng.strBaseRemoteIP=this._httpContext.GetServerVariable("REMOTE_ADDR");
-            clsMng.strBaseRemoteHost=Dns.GetHostEntry(clsMng.strBaseRemoteIP).HostName;
+            clsMng.strBaseRemoteHost=ClassMng.GetHostName(clsMng.strBaseRemoteIP);
             clsMng.strUrlRoot=this.strUrlRoot;
             clsMng.strLoginAcctionName=this._userAccount.strAccount;
             clsMng.strFlowRootPath=this.strFlowRootPath;
@@ -161,7 +161,7 @@ namespace FenraNia.Pages.flow.type
             clsMng.strConnectionString=this.strConnectionString;
             clsMng.strSiteDataFolder=this.strSiteDataFolder;
             clsMng.strBaseRemoteIP=this._httpContext.GetServerVariable("REMOTE_ADDR");
-            clsMng.strBaseRemoteHost=Dns.GetHostEntry(clsMng.strBaseRemoteIP).HostName;
+            clsMng.strBaseRemoteHost=ClassMng.GetHostName(clsMng.strBaseRemoteIP);
             clsMng.strUrlRoot=this.strUrlRoot;
             clsMng.strLoginAcctionName=this._userAccount.strAccount;
             clsMng.strFlowRootPath=this.strFlowRootPath;
