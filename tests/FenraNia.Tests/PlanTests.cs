@@ -76,6 +76,14 @@ namespace FenraNia.Tests
         }
 
         [Fact]
+        public async Task QueryShowsABeginDateThatIsNoDateAsWritten()
+        {
+            HttpClient admin = await web.SignIn("admin", "admin123");
+            string html = await (await WebFactory.PostForm(admin, "/office/plan/query", new() { ["query"] = "", ["beginDate"] = "R&D <draft>", ["endDate"] = "" })).Content.ReadAsStringAsync();
+            Assert.Contains("<span class='w3-text-red'>R&amp;D &lt;draft&gt;</span>", html);
+        }
+
+        [Fact]
         public async Task NewGivesTheExampleContentAndATempId()
         {
             string html = await (await web.SignIn("admin", "admin123")).GetStringAsync("/office/plan/new");

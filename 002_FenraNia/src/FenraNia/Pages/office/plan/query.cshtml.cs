@@ -92,7 +92,7 @@ namespace FenraNia.Pages.office.plan
                     strMessage = Global.CompriseMessage(
                         _stringLocalizer["Please enter begin date."],
                         _stringLocalizer["Format: YYYY-MM-DD"],
-                        "<span class='w3-text-red'>" + strBeginDate + "</span>"
+                        "<span class='w3-text-red'>" + System.Net.WebUtility.HtmlEncode(strBeginDate) + "</span>"
                     );
                 }
                 else if (!string.IsNullOrEmpty(strEndDate) && FenraNia.CheckString.IsDateTime(strEndDate) == false)
@@ -100,7 +100,7 @@ namespace FenraNia.Pages.office.plan
                     strMessage = Global.CompriseMessage(
                         _stringLocalizer["Please enter end date (default: today)."],
                         _stringLocalizer["Format: YYYY-MM-DD"],
-                        "<span class='w3-text-red'>" + strEndDate + "</span>"
+                        "<span class='w3-text-red'>" + System.Net.WebUtility.HtmlEncode(strEndDate) + "</span>"
                     );
                 }
                 else
