@@ -139,6 +139,16 @@ namespace FenraNia.Tests
         }
 
         [Fact]
+        public async Task EditPostedWithoutATempIdKeepsTheFilesOfOtherPlans()
+        {
+            long idKept = await CreatePlan("Plan whose file stays", strFile: "stays.txt");
+            long id = await CreatePlan("Plan edited without a temp id");
+            string html = await PostMultipart(await web.SignIn("user", "user123"), "/office/plan/edit?id=" + id, new() { ["strName"] = "Plan edited without a temp id", ["ToId"] = "1", ["ParticipatorId"] = "", ["ManagerId"] = "[2]", ["strStatus"] = "0", ["strCompletedPercent"] = "0", ["strPlanContent"] = "Aim", ["strTempGuid"] = "" });
+            Assert.Contains("Save the plan successfully.", html);
+            Assert.True(File.Exists(Path.Combine(WebFactory.RootPath, "upload/attachment", SqlDb.Scalar("SELECT Attachment FROM plans WHERE Id = @0", idKept).ToString(), "stays.txt")));
+        }
+
+        [Fact]
         public async Task EditDeleteFileDropsTheAttachment()
         {
             long id = await CreatePlan("Plan with a dropped file", strFile: "dropped.txt");

@@ -120,6 +120,10 @@ public class editModel : PageModel {
         try {
             this.LoadPlan();
             var textChecker = new TextChecker();
+            this.strTempGuid = Global.RegMatch(this.strTempGuid ?? "", @"\W");
+            if(this.strTempGuid == "") {
+                this.strTempGuid = Global.Encrypt(Global.RegMatch(FenraNia.Common.GetGuid(), @"\W"), "site");
+            }
             List<FenraNia.Attachment> attachments = await FenraNia.Common.SaveAttachmentsFromFormAsync(this.Request.Form.Files, this.strTempGuid);
             FenraNia.Plan.UpdatePlan(this.intPlanId, textChecker.CheckText(this.strName, false, FenraNia.Ticket.intDefaultSubjectLength, this._oldName),
                 this.ToId ?? this._oldToId, OfficialDocument.ProcessMemberField(this.ParticipatorId ?? "", isRemoveBrackets: false),

@@ -170,7 +170,7 @@ namespace FenraNia.Pages.office.plan
                 TextChecker textChecker = new TextChecker();
                 string strChkLogContent = Global.Left(textChecker.CheckText(strLogContent, false, 1024, ""), 1024);
 
-                strTempGuid = Request.Form["tempGuid"].ToString();
+                strTempGuid = Global.RegMatch(Request.Form["tempGuid"].ToString(), @"\W");
                 if (strTempGuid == null || strTempGuid == "")
                     strTempGuid = Global.Encrypt(Global.RegMatch(FenraNia.Common.GetGuid(), @"\W"), "site");
 

@@ -213,7 +213,7 @@ namespace FenraNia.Pages.office.plan
 
                     strPlanContent = Common.MakeWorkflowFromExample(strPlanContent, strInputDate);
 
-                    strTempGuid = Request.Form["tempGuid"].ToString();
+                    strTempGuid = Global.RegMatch(Request.Form["tempGuid"].ToString(), @"\W");
                     if (strTempGuid == null || strTempGuid == "")
                         strTempGuid = Global.Encrypt(Global.RegMatch(FenraNia.Common.GetGuid(), @"\W"), "site");
 
