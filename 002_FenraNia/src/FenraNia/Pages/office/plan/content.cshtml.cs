@@ -100,6 +100,6 @@ public class contentModel : PageModel {
     }
 
     public string GetWorkflow(long planId) {
-        return new workflowStep().WorkflowProgressByAction(StdStatus.staPlan, this._planId);
+        return new workflowStep().WorkflowProgressByAction(StdStatus.staPlan, planId);
     }
 }
