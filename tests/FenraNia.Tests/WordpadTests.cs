@@ -85,9 +85,19 @@ namespace FenraNia.Tests
             HttpClient user = await web.SignIn("user", "user123");
             long id = await AddDocument(user, "Deleted document");
             await AddDocument(user, "Kept document");
-            Assert.Contains("<h1>Word pad</h1>", await user.GetStringAsync("/office/wordpad?handler=DeleteDocument&wordid=" + id));
+            HttpResponseMessage response = await WebFactory.SendForm(user, "/office/wordpad?search=Deleted document", "wordid=" + id + "&amp;handler=DeleteDocument", new());
+            Assert.Contains("<h1>Word pad</h1>", await response.Content.ReadAsStringAsync());
             Assert.Equal(0, Count("Deleted document"));
             Assert.Equal(1, Count("Kept document"));
+        }
+
+        [Fact]
+        public async Task AGetOfTheDeleteAddressKeepsTheDocument()
+        {
+            HttpClient user = await web.SignIn("user", "user123");
+            long id = await AddDocument(user, "Document kept on a GET");
+            await user.GetStringAsync("/office/wordpad?handler=DeleteDocument&wordid=" + id);
+            Assert.Equal(1, Count("Document kept on a GET"));
         }
 
         [Fact]

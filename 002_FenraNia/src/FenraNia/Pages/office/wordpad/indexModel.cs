@@ -211,7 +211,7 @@ namespace FenraNia.Pages.office.wordpad
         }
 
         //刪除總言語設置
-        public void OnGetDeleteDocument()
+        public void OnPostDeleteDocument()
         {
             //get posting string
             string strWordIdArg = HttpContext.Request.Query["wordid"]; //get wordid from request url
