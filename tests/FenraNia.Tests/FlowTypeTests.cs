@@ -193,9 +193,22 @@ namespace FenraNia.Tests
             string html = await admin.GetStringAsync("/flow/serverless?pager=2");
             Assert.Equal(keys.Skip(10).Take(10), keys.Where(k => html.Contains("<td>" + k + "</td>")));
             Assert.Contains("21 function(s), 3 page(s)", html);
-            await admin.GetStringAsync("/flow/serverless?handler=DelFunction&document_key_substr=" + keys[0]);
+            await WebFactory.SendForm(admin, "/flow/serverless", "document_key_substr=" + keys[0], new());
             Assert.Equal("20", Value("SELECT COUNT(*) FROM sys_function"));
             Assert.Contains(keys[0] + "@1.0", Serverless.Platform.Deleted);
+        }
+
+        [Fact]
+        public async Task ServerlessDeletesNothingOnAGetNorForAUserWithoutTheRight()
+        {
+            HttpClient admin = await web.SignIn("admin", "admin123"), user = await web.SignIn("user", "user123");
+            SqlDb.Execute("DELETE FROM sys_function");
+            string key = NewFunction("kept");
+            await admin.GetStringAsync("/flow/serverless?handler=DelFunction&document_key_substr=" + key);
+            string html = await (await WebFactory.SendForm(user, "/flow/serverless", "document_key_substr=" + key, new())).Content.ReadAsStringAsync();
+            Assert.Contains("notAuthorizedAccessPageTip", html);
+            Assert.DoesNotContain("Deleted.", html);
+            Assert.Equal("1", Value("SELECT COUNT(*) FROM sys_function WHERE document_key_substr = @0", key));
         }
 
         [Fact]

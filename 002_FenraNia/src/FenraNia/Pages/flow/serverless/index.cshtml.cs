@@ -166,7 +166,7 @@ namespace FenraNia.Pages.flow.serverless
             this.strPager=clsMng.ShowPager(CurrentPage,TotalItems,PageSize);
             return ;
         }
-        public void OnGetDelFunction()
+        public void OnPostDelFunction()
         {
             ClassMng clsMng=new ClassMng();
             clsMng.strWebRootPath=this._webHostEnvironment.WebRootPath;
@@ -185,6 +185,11 @@ namespace FenraNia.Pages.flow.serverless
             clsMng.strPhpIni=this.strPhpIni;
             clsMng.strMoreWebConfigPath=this.strMoreWebConfigPath;
             clsMng.InitDataBaseData();
+            if (!clsMng.CheckLogOnUserAuth(_userAccount.strAuthIdList,"type_set_auth",1))
+            {
+                strIsAccessPageRight=GetLocalizer("notAuthorizedAccessPageTip");
+                return ;
+            }
             ApiUtility apiUtility=new ApiUtility(clsMng);
             FunctionModel fm=new FunctionModel();
             fm.strFunctionVersion="1.0";
