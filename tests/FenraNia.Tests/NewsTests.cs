@@ -165,8 +165,17 @@ namespace FenraNia.Tests
         public async Task ManageDeleteRemovesTheItem()
         {
             long id = await CreateNews("Deleted item");
-            await (await web.SignIn("admin", "admin123")).GetStringAsync("/office/mgmt/news/delete?id=" + id);
+            HttpResponseMessage response = await WebFactory.SendForm(await web.SignIn("admin", "admin123"), "/office/mgmt/news/index", "delete?id=" + id + "&amp;", new());
+            Assert.Contains("The news is deleted.", await response.Content.ReadAsStringAsync());
             Assert.Equal(0L, SqlDb.Scalar("SELECT COUNT(*) FROM news WHERE Id = @0", id));
+        }
+
+        [Fact]
+        public async Task AGetOfManageDeleteKeepsTheItem()
+        {
+            long id = await CreateNews("Kept item");
+            Assert.DoesNotContain("The news is deleted.", await (await web.SignIn("admin", "admin123")).GetStringAsync("/office/mgmt/news/delete?id=" + id));
+            Assert.Equal(1L, SqlDb.Scalar("SELECT COUNT(*) FROM news WHERE Id = @0", id));
         }
     }
 }

@@ -20,7 +20,7 @@ namespace FenraNia.Pages.office.mgmt.news
 
         public string strMessage = "";
 
-        public void OnGet()
+        public void OnPost()
         {
             try
             {
