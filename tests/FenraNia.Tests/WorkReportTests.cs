@@ -56,6 +56,14 @@ namespace FenraNia.Tests
         }
 
         [Fact]
+        public async Task AFileNameShowsAsWrittenInTheReceivedAndTheSentList()
+        {
+            await Send("Report with a named file", "4", "R&D <draft>.txt");
+            Assert.Contains("R&amp;D &lt;draft&gt;.txt(2 KB)", await Query(await User(), "/office/workreport/query"));
+            Assert.Contains("R&amp;D &lt;draft&gt;.txt(2 KB)", await (await Admin()).GetStringAsync("/office/workreport/sent"));
+        }
+
+        [Fact]
         public async Task QueryShowsTheFilterThenFindsReceivedReportsBySenderAndDate()
         {
             await Send("Found by sender");

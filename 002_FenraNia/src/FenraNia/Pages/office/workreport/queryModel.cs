@@ -341,7 +341,7 @@ select  TotalCount,
             for (int i = 0; i < arrAttachment.Length - 1; i++)
             {
                 string[] arrFile = arrAttachment[i].Split(":");
-                strReturn = strReturn + "<span class='" + strCss + "'>" + arrFile[0] +
+                strReturn = strReturn + "<span class='" + strCss + "'>" + WebHelper.abqa(arrFile[0]) +
                             "(" + FormatSize(Convert.ToInt64(arrFile[1])) + ")" +
                             "(" + WebHelper.mqbf(arrFile[2]) + ")" +
                             "</span>";

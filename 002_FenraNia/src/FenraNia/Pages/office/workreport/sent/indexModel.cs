@@ -115,7 +115,7 @@ namespace FenraNia.Pages.office.workreport.sent
             for (int i = 0; i < arrAttachment.Length - 1; i++)
             {
                 string[] arrFile = arrAttachment[i].Split(":");
-                strReturn += "<span class='" + strCss + "'>" + arrFile[0] + "(" + FormatSize(Convert.ToInt64(arrFile[1])) + ")(" + WebHelper.mqbf(arrFile[2]) + ")" + "</span>";
+                strReturn += "<span class='" + strCss + "'>" + WebHelper.abqa(arrFile[0]) + "(" + FormatSize(Convert.ToInt64(arrFile[1])) + ")(" + WebHelper.mqbf(arrFile[2]) + ")" + "</span>";
             }
             return strReturn;
         }
