@@ -118,18 +118,42 @@ namespace FenraNia.Tests
         {
             HttpClient admin = await web.SignIn("admin", "admin123");
             int id = NewFlow();
-            // The page stores the titles under the flow's id as form id.
+            // The page stores the titles under the flow and its form (the seeded form 1).
             HttpResponseMessage response = await WebFactory.PostForm(admin, "/flow/type/type.set.title.fields?handler=Save", new()
             {
                 ["flow_id"] = id.ToString(), ["sort_id"] = "1", ["listTitleItem[0].Value"] = "DATA_1", ["listTitleItem[0].Text"] = "Name",
                 ["listTitleItem[0].Selected"] = "true", ["listTitleItem[1].Value"] = "DATA_2", ["listTitleItem[1].Text"] = "Days",
                 ["listTitleItem[1].Selected"] = "true", ["TitleItem"] = "Name,Days"
             }, $"/flow/type/type.set.title.fields?flow_id={id}&sort_id=1");
-            Assert.Equal("DATA_1,DATA_2", Value("SELECT field_title FROM sys_flow_form_title WHERE flow_id = @0 AND form_id = @0 AND field_content = 'Name,Days'", id));
+            Assert.Equal("DATA_1,DATA_2", Value("SELECT field_title FROM sys_flow_form_title WHERE flow_id = @0 AND form_id = 1 AND field_content = 'Name,Days'", id));
             Assert.Equal("DATA_1,DATA_2", Value("SELECT art_rec_fields FROM art WHERE art_id = @0", id));
             Assert.Contains("checked=\"checked\" /> Days", await admin.GetStringAsync("/flow/type/type.set.title.fields?flow_id=" + id));
             // Save returns to the flow type's own page.
             Assert.Contains($"type.set.title.fields?flow_id={id}", await admin.GetStringAsync(new Uri(response.RequestMessage.RequestUri, response.Headers.Location)));
+        }
+
+        [Fact]
+        public async Task TitleFieldsOfASecondFormAreKeptApartFromTheFirstFormsAndNamedByIt()
+        {
+            HttpClient admin = await web.SignIn("admin", "admin123");
+            int id = NewFlow();
+            int form2 = Convert.ToInt32(SqlDb.Scalar("INSERT INTO form (FORM_NAME) VALUES ('Expense form'); SELECT LAST_INSERT_ID()"));
+            SqlDb.Execute("INSERT INTO form_item (FORM_ID, ITEM_ID, ITEM_NAME) VALUES (@0, 'DATA_1', 'Amount'), (@0, 'DATA_2', 'Purpose')", form2);
+            SqlDb.Execute("UPDATE flow_type SET FORM_ID2 = @1 WHERE FLOW_ID = @0", id, form2);
+            await WebFactory.PostForm(admin, "/flow/type/type.set.title.fields?handler=Save", new()
+            {
+                ["flow_id"] = id.ToString(), ["sort_id"] = "1", ["listTitleItem[0].Value"] = "DATA_1", ["listTitleItem[0].Text"] = "Name",
+                ["listTitleItem[0].Selected"] = "true", ["listTitleItem[1].Value"] = "DATA_2", ["listTitleItem[1].Text"] = "Days", ["TitleItem"] = "Name",
+                ["listTitleItem2[0].Value"] = "DATA_1", ["listTitleItem2[0].Text"] = "Amount", ["listTitleItem2[1].Value"] = "DATA_2",
+                ["listTitleItem2[1].Text"] = "Purpose", ["listTitleItem2[1].Selected"] = "true", ["TitleItem2"] = "Purpose"
+            }, $"/flow/type/type.set.title.fields?flow_id={id}&sort_id=1");
+            Assert.Equal("DATA_1", Value("SELECT field_title FROM sys_flow_form_title WHERE flow_id = @0 AND form_id = 1", id));
+            Assert.Equal("DATA_2", Value("SELECT field_title FROM sys_flow_form_title WHERE flow_id = @0 AND form_id = @1", id, form2));
+            Assert.Equal("DATA_1 DATA_2 Expense form", Value("SELECT CONCAT_WS(' ', art_rec_fields, art_other_subview1_fields, art_other_subview1_title) FROM art WHERE art_id = @0", id));
+            string html = await admin.GetStringAsync("/flow/type/type.set.title.fields?flow_id=" + id);
+            Assert.Contains("checked=\"checked\" /> Name", html);
+            Assert.Contains("checked=\"checked\" /> Purpose", html);
+            Assert.DoesNotContain("checked=\"checked\" /> Days", html);
         }
 
         [Fact]

@@ -172,9 +172,11 @@ namespace FenraNia.Pages.flow.type
             big5Count big5Cnt=new big5Count();
             List<big5> big5Data=big5Cnt.LoadData(this.strOA_big5_json_file);
             FlowTypeUtility flowTypeUtility=new FlowTypeUtility(clsMng);
-            FlowTypeModel tm=new FlowTypeModel();
+            FlowTypeModel tm=flowTypeUtility.GetFlowTypeDataById(this._httpContext.PostString("flow_id")) ?? new FlowTypeModel();
             tm.intFlowId=this._httpContext.PostInt("flow_id");
             this.strSortId=this._httpContext.PostString("sort_id");
+            this.strFormName2=new ClsFormPriv().GetFormName(tm.intFormId2);
+            this.strFormName3=new ClsFormPriv().GetFormName(tm.intFormId3);
             string strSql="";
             int i;
             for(i=1; i <= 3;i -= (-1) )
@@ -235,7 +237,7 @@ namespace FenraNia.Pages.flow.type
                         }
                     }
                 }
-                tm.intFormId=this._intFlowId;
+                int intFormId=i == 1 ? tm.intFormId : (i == 2 ? tm.intFormId2 : tm.intFormId3);
                 tm.strFormTitle1Content=strTitleItem;
                 tm.tmFormTitle1Width=10;
                 clsMng.strAddUpdateEditSql="";
@@ -258,15 +260,15 @@ namespace FenraNia.Pages.flow.type
                         strSql="update art set "+strDbUpdateSetCharInit+clsMng.GetColumnValueString(strColumn,strValue)+",art_rec_fields_url='"+flowTypeUtility.FlowTilteFieldToUrl(tm.strFormTitle1Content)+"',art_sub_view_fields_url='"+flowTypeUtility.FlowTilteFieldToUrl(tm.strFormTitle1Content)+"',art_search_form_list_url='"+flowTypeUtility.FlowTilteFieldToUrl(tm.strFormTitle1Content)+"' where art_id='"+intFlowId+"'";
                         clsMng.ExecuteSql(strSql);
                     }
-                    strSql="select field_title,field_content,title_width from sys_flow_form_title where flow_id='"+intFlowId+"' and form_id='"+tm.intFormId+"'";
+                    strSql="select field_title,field_content,title_width from sys_flow_form_title where flow_id='"+intFlowId+"' and form_id='"+intFormId+"'";
                     long lngRecordCount=clsMng.GetRecordCount(strSql);
                     if(lngRecordCount > 0)
                     {
-                        strSql="update sys_flow_form_title set field_title='"+strListTitleItem+"',field_content='"+strTitleItem+"',title_width='"+tm.tmFormTitle1Width+"' where flow_id='"+tm.intFlowId+"' and form_id='"+tm.intFormId+"'";
+                        strSql="update sys_flow_form_title set field_title='"+strListTitleItem+"',field_content='"+strTitleItem+"',title_width='"+tm.tmFormTitle1Width+"' where flow_id='"+tm.intFlowId+"' and form_id='"+intFormId+"'";
                     }
                     else
                     {
-                        strSql="insert into sys_flow_form_title("+clsMng.strOpenGaussInsertKeyColumn+"flow_id,form_id,field_title,field_content,title_width"+") values("+clsMng.strOpenGaussInsertKeyValue+"'"+tm.intFlowId+"','"+tm.intFormId+"','"+strListTitleItem+"','"+strTitleItem+"','"+tm.tmFormTitle1Width+"')";
+                        strSql="insert into sys_flow_form_title("+clsMng.strOpenGaussInsertKeyColumn+"flow_id,form_id,field_title,field_content,title_width"+") values("+clsMng.strOpenGaussInsertKeyValue+"'"+tm.intFlowId+"','"+intFormId+"','"+strListTitleItem+"','"+strTitleItem+"','"+tm.tmFormTitle1Width+"')";
                     }
                     clsMng.ExecuteSql(strSql);
                 }
@@ -290,15 +292,15 @@ namespace FenraNia.Pages.flow.type
                             strSql="update art set "+strDbUpdateSetCharInit+clsMng.GetColumnValueString(strColumn,strValue)+",art_other_subview1_title='"+strFormName2?.Replace("'","''")+"',art_other_subview1_fields_url='"+flowTypeUtility.FlowTilteFieldToUrl(tm.strFormTitle2Content)+"',art_other_subview2_title='"+strFormName2?.Replace("'","''")+"',art_other_subview2_fields_url='"+flowTypeUtility.FlowTilteFieldToUrl(tm.strFormTitle2Content)+"' where art_id='"+intFlowId+"'";
                             clsMng.ExecuteSql(strSql);
                         }
-                        strSql="select field_title,field_content,title_width from sys_flow_form_title where flow_id='"+intFlowId+"' and form_id='"+tm.intFormId+"'";
+                        strSql="select field_title,field_content,title_width from sys_flow_form_title where flow_id='"+intFlowId+"' and form_id='"+intFormId+"'";
                         long lngRecordCount=clsMng.GetRecordCount(strSql);
                         if(lngRecordCount > 0)
                         {
-                            strSql="update sys_flow_form_title set field_title='"+strListTitleItem+"',field_content='"+strTitleItem+"',title_width='"+tm.tmFormTitle1Width+"' where flow_id='"+tm.intFlowId+"' and form_id='"+tm.intFormId+"'";
+                            strSql="update sys_flow_form_title set field_title='"+strListTitleItem+"',field_content='"+strTitleItem+"',title_width='"+tm.tmFormTitle1Width+"' where flow_id='"+tm.intFlowId+"' and form_id='"+intFormId+"'";
                         }
                         else
                         {
-                            strSql="insert into sys_flow_form_title("+clsMng.strOpenGaussInsertKeyColumn+"flow_id,form_id,field_title,field_content,title_width"+") values("+clsMng.strOpenGaussInsertKeyValue+"'"+tm.intFlowId+"','"+tm.intFormId+"','"+strListTitleItem+"','"+strTitleItem+"','"+tm.tmFormTitle1Width+"')";
+                            strSql="insert into sys_flow_form_title("+clsMng.strOpenGaussInsertKeyColumn+"flow_id,form_id,field_title,field_content,title_width"+") values("+clsMng.strOpenGaussInsertKeyValue+"'"+tm.intFlowId+"','"+intFormId+"','"+strListTitleItem+"','"+strTitleItem+"','"+tm.tmFormTitle1Width+"')";
                         }
                         clsMng.ExecuteSql(strSql);
                     }
@@ -322,15 +324,15 @@ namespace FenraNia.Pages.flow.type
                                 strSql="update art set "+strDbUpdateSetCharInit+clsMng.GetColumnValueString(strColumn,strValue)+",art_other_subview2_title='"+strFormName3?.Replace("'","''")+"',art_other_subview2_fields_url='"+flowTypeUtility.FlowTilteFieldToUrl(tm.strFormTitle3Content)+"',art_other_subview3_title='"+strFormName3?.Replace("'","''")+"',art_other_subview3_fields_url='"+flowTypeUtility.FlowTilteFieldToUrl(tm.strFormTitle3Content)+"' where art_id='"+intFlowId+"'";
                                 clsMng.ExecuteSql(strSql);
                             }
-                            strSql="select field_title,field_content,title_width from sys_flow_form_title where flow_id='"+intFlowId+"' and form_id='"+tm.intFormId+"'";
+                            strSql="select field_title,field_content,title_width from sys_flow_form_title where flow_id='"+intFlowId+"' and form_id='"+intFormId+"'";
                             long lngRecordCount=clsMng.GetRecordCount(strSql);
                             if(lngRecordCount > 0)
                             {
-                                strSql="update sys_flow_form_title set field_title='"+strListTitleItem+"',field_content='"+strTitleItem+"',title_width='"+tm.tmFormTitle1Width+"' where flow_id='"+tm.intFlowId+"' and form_id='"+tm.intFormId+"'";
+                                strSql="update sys_flow_form_title set field_title='"+strListTitleItem+"',field_content='"+strTitleItem+"',title_width='"+tm.tmFormTitle1Width+"' where flow_id='"+tm.intFlowId+"' and form_id='"+intFormId+"'";
                             }
                             else
                             {
-                                strSql="insert into sys_flow_form_title("+clsMng.strOpenGaussInsertKeyColumn+"flow_id,form_id,field_title,field_content,title_width"+") values("+clsMng.strOpenGaussInsertKeyValue+"'"+tm.intFlowId+"','"+tm.intFormId+"','"+strListTitleItem+"','"+strTitleItem+"','"+tm.tmFormTitle1Width+"')";
+                                strSql="insert into sys_flow_form_title("+clsMng.strOpenGaussInsertKeyColumn+"flow_id,form_id,field_title,field_content,title_width"+") values("+clsMng.strOpenGaussInsertKeyValue+"'"+tm.intFlowId+"','"+intFormId+"','"+strListTitleItem+"','"+strTitleItem+"','"+tm.tmFormTitle1Width+"')";
                             }
                             clsMng.ExecuteSql(strSql);
                         }

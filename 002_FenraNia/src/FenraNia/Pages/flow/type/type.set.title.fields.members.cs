@@ -16,13 +16,13 @@ public partial class type_set_title_fieldsModel
 
     private bool Validate(object model) => TryValidateModel(model);
 
-    /// <summary>The form's items as a list, the flow's stored title fields chosen (Save keys them by the flow's id), and the form's name.</summary>
+    /// <summary>The form's items as a list, the title fields stored for the flow and this form chosen, and the form's name.</summary>
     private void GetTitleItemByFormId(string strType, string strMulti, string strFormId, ref List<SelectListItem> list, ref string strName)
     {
         int formId = int.TryParse(strFormId, out int id) ? id : 0;
         strName = new ClsFormPriv().GetFormName(formId);
         string strTitle = "";
-        new Brasator.Code.ClassMng().GetFormTitleData(this.intFlowId, this.intFlowId, ref strTitle);
+        new Brasator.Code.ClassMng().GetFormTitleData(this.intFlowId, formId, ref strTitle);
         string[] chosen = strTitle.Split(',');
         foreach (KeyValuePair<string, string> item in ClsFormPriv.FormItems(formId))
             list.Add(new SelectListItem(item.Value, item.Key, chosen.Contains(item.Key)));
