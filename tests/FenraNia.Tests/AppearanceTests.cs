@@ -113,6 +113,18 @@ namespace FenraNia.Tests
         }
 
         [Fact]
+        public async Task ImagesServesAFileWhoseStoredPathNamesItBySignAndId()
+        {
+            long id = Convert.ToInt64(SqlDb.Scalar("INSERT INTO document_file_parameter (module_id, file_path, file_name) VALUES ('325', 'signs/{sign}.png', 'sign.png'); SELECT LAST_INSERT_ID()"));
+            foreach (string strFile in new[] { "signs/" + id + ".png", SqlDb.Scalar("SELECT filestorage_path FROM document_file_attachment WHERE document_file_attachment_id = @0", id).ToString() })
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(WebFactory.RootPath, strFile)));
+                File.WriteAllBytes(Path.Combine(WebFactory.RootPath, strFile), Png);
+            }
+            Assert.Equal(Png, await web.Anonymous().GetByteArrayAsync("/open/images?id=" + id));
+        }
+
+        [Fact]
         public async Task CssServesTheStoredStyles()
         {
             HttpClient guest = web.Anonymous();

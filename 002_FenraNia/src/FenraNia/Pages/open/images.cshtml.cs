@@ -27,7 +27,7 @@ namespace FenraNia.Pages.open
             }
             if (cloudStorageInfo.IndexOf("{sign}") >= 0)
             {
-                strStoragePath = cloudStorageInfo.Replace("{sign}.png", "");
+                strStoragePath = cloudStorageInfo.Replace("{sign}.png", strId + ".png");
             }
             else
             {
