@@ -109,7 +109,7 @@ namespace FenraNia.Pages.office.workreport
             string dbOrRedisName;
             dbOrRedisName = pubCls.CurrentDBName();
             string strReturn = "";
-            string localFilePath = System.IO.Path.Combine(pubCls.GetWebRootPath(), attachmentId, System.IO.Path.GetFileName(attachmentId));
+            string localFilePath = System.IO.Path.Combine("/", attachmentId, System.IO.Path.GetFileName(attachmentId));
             string[] imageExtensions = { ".jpg", ".jpeg", ".png", ".bmp", ".gif", ".tif", ".tiff" };
             string[] videoExtensions = { ".mp4", ".avi", ".mov", ".flv" };
             string[] audioExtensions = { ".mp3", ".wav", ".wma" };
@@ -167,7 +167,8 @@ namespace FenraNia.Pages.office.workreport
                         strReturn = $"<span {strCss} onclick=\"FenraNia.officePreview('{attachmentId}');\"><i class=\"far fa-eye\" title=\"{_stringLocalizer.GetEnString("op119")}/{_stringLocalizer.GetEnString("op119")}\"></i> {_stringLocalizer.GetEnString("op221")}/{_stringLocalizer.GetEnString("op119")}</span>";
                     }
                 }
-                strReturn = $"<span {strCss} onclick=\"downAttachment('{attachmentId}');\"><i class=\"fas fa-download\" title=\"{_stringLocalizer.GetEnString("op221")}\"></i> {_stringLocalizer.GetEnString("op221")}</span>";
+                if (strReturn.Length == 0)
+                    strReturn = $"<span {strCss} onclick=\"downAttachment('{attachmentId}');\"><i class=\"fas fa-download\" title=\"{_stringLocalizer.GetEnString("op221")}\"></i> {_stringLocalizer.GetEnString("op221")}</span>";
             }
             if (pubCls.CheckString(LibEnumHelper.GetEnumDescription(LibEnumHelper.CloudConfig.INSTANTMESSAGING)) == "open")
             {
