@@ -320,11 +320,11 @@ namespace FenraNia.Pages.flow.type
             {
                 for (int j = 1; j <= dtbDepartment.Rows.Count - 1; j++)
                 {
-                    if (Convert.ToInt32(dtbDepartment.Rows[j]["DEPT_PARENT"]) == clsDepartment1.DeptParent)
+                    if (Convert.ToInt32(dtbDepartment.Rows[j]["DEPT_ID"]) == clsDepartment1.DeptParent)
                     {
                         deptParent = (string?)dtbDepartment.Rows[j]["dept_name"];
+                        PrentDeptName(clsDepartment1.DeptParent, ref deptParent, dtbDepartment);
                         deptName = deptParent + "/" + clsDepartment1.DeptName;
-                        PrentDeptName(clsDepartment1.DeptParent, ref deptName, dtbDepartment);
                         break;
                     }
                 }
