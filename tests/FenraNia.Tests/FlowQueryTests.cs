@@ -22,6 +22,9 @@ namespace FenraNia.Tests
 
         static Task<HttpResponseMessage> Search(HttpClient client, Dictionary<string, string> fields) => WebFactory.PostForm(client, "/flow/query", fields);
 
+        /// <summary>The post of a run's button (Delete, Move to the bin, Restore), with the token of the page that shows it.</summary>
+        static async Task<string> Click(HttpClient client, string url) => await (await WebFactory.PostForm(client, url, new(), "/flow/query")).Content.ReadAsStringAsync();
+
         [Fact]
         public async Task SearchFindsRunsByPartOfTheirNameOutsideTheBin()
         {
@@ -53,9 +56,29 @@ namespace FenraNia.Tests
             (long id, _) = NewRun("Expenses");
             SqlDb.Execute("INSERT INTO flow_process (FLOW_ID, PRCS_ID, PRCS_NAME, run_id) VALUES (1, 1, 'Apply', @0)", id);
             await admin.GetStringAsync("/flow/query/delete?run_id=" + id);
+            Assert.Equal(1, Count("SELECT COUNT(*) FROM flow_run WHERE RUN_ID = @0", id));
+            await Click(admin, "/flow/query/delete?run_id=" + id);
             Assert.Equal(0, Count("SELECT COUNT(*) FROM flow_run WHERE RUN_ID = @0", id) + Count("SELECT COUNT(*) FROM flow_run_process WHERE RUN_ID = @0", id)
                 + Count("SELECT COUNT(*) FROM flow_process WHERE run_id = @0", id));
             Assert.Equal(3, Count("SELECT COUNT(*) FROM flow_process WHERE FLOW_ID = @0 AND run_id IS NULL", 1));
+        }
+
+        [Fact]
+        public async Task DeleteRefusesAUserWhoNeitherBeganTheRunNorIsAnAdministrator()
+        {
+            HttpClient user = await web.SignIn("user", "user123");
+            (long id, _) = NewRun("Admin's trip", user: "1");
+            Assert.Contains("you_do_not_have_permission_to_delete_flows", await Click(user, "/flow/query/delete?run_id=" + id));
+            Assert.Equal(1, Count("SELECT COUNT(*) FROM flow_run_process WHERE RUN_ID = @0", id));
+        }
+
+        [Fact]
+        public async Task DeleteWithoutARunDeletesNoRun()
+        {
+            HttpClient admin = await web.SignIn("admin", "admin123");
+            (long id, _) = NewRun("Kept");
+            await Click(admin, "/flow/query/delete");
+            Assert.Equal(1, Count("SELECT COUNT(*) FROM flow_run WHERE RUN_ID = @0", id));
         }
 
         [Fact]
@@ -64,8 +87,8 @@ namespace FenraNia.Tests
             HttpClient admin = await web.SignIn("admin", "admin123");
             (long id, _) = NewRun("Leave for attendance");
             SqlDb.Execute("INSERT INTO attendance_manage (run_id) VALUES (@0)", id);
-            await admin.GetStringAsync("/flow/query/delete?run_id=" + id);
-            await admin.GetStringAsync("/flow/recover/delete?id_str=" + id);
+            await Click(admin, "/flow/query/delete?run_id=" + id);
+            await Click(admin, "/flow/recover/delete?id_str=" + id);
             Assert.Equal(1, Count("SELECT COUNT(*) FROM flow_run WHERE RUN_ID = @0 AND del_flag = 0", id));
         }
 
@@ -76,6 +99,8 @@ namespace FenraNia.Tests
             (long first, _) = NewRun("Purchase");
             (long second, _) = NewRun("Purchase");
             await admin.GetStringAsync("/flow/recover/delete?id_str=" + first + "," + second + ",");
+            Assert.Equal(0, Binned(first) + Binned(second));
+            await Click(admin, "/flow/recover/delete?id_str=" + first + "," + second + ",");
             Assert.Equal(2, Binned(first) + Binned(second));
         }
 
@@ -115,6 +140,8 @@ namespace FenraNia.Tests
             HttpClient admin = await web.SignIn("admin", "admin123");
             (long id, _) = NewRun("Restore by link", binned: 1);
             await admin.GetStringAsync("/flow/recover/recover?id_str=" + id + ",");
+            Assert.Equal(1, Binned(id));
+            await Click(admin, "/flow/recover/recover?id_str=" + id + ",");
             Assert.Equal(0, Binned(id));
             Assert.Equal(1, Count("SELECT COUNT(*) FROM flow_run WHERE RUN_ID = @0 AND del_flag = 0", id));
         }

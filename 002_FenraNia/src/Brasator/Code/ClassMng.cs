@@ -73,12 +73,13 @@ namespace Brasator.Code
                 [.. args, lngSize, (lngPage - 1) * lngSize]);
         }
 
-        /// <summary>The delete link of a run, for the administrator and for the user who began it; otherwise nothing.</summary>
+        /// <summary>The delete button (a post form) of a run, for the administrator and for the user who began it; otherwise nothing.</summary>
         public string DisplayFlowDeleteCheck(long runId, string beginUser, int status, PageModel page)
         {
             if (rowLoginUser == null || !(Convert.ToBoolean(rowLoginUser["IsAdmin"]) || rowLoginUser["UserId"].ToString() == beginUser))
                 return "";
-            return "<a href=\"" + page.Url.Page("/flow/query/delete", new { run_id = runId }) + "\">Delete</a>";
+            return "<form method=\"post\" action=\"" + page.Url.Page("/flow/query/delete", new { run_id = runId }) + "\"><input name=\"__RequestVerificationToken\" type=\"hidden\" value=\""
+                + page.HttpContext.RequestServices.GetRequiredService<Microsoft.AspNetCore.Antiforgery.IAntiforgery>().GetAndStoreTokens(page.HttpContext).RequestToken + "\" /><button type=\"submit\">Delete</button></form>";
         }
 
         public DataTable GetFlowTypeDataTableByFlowId(int intFlowId) => SqlDb.Query("SELECT * FROM flow_type WHERE FLOW_ID = @0", intFlowId);

@@ -41,7 +41,7 @@ namespace FenraNia.Pages.flow.query
             get {return this._longRunId;}
             set {this._longRunId=value;}
         }
-        public void OnGet()
+        public void OnPost()
         {
             ClassMng clsMng=new ClassMng();
             clsMng.strWebRootPath=this._webHostEnvironment.WebRootPath;
@@ -61,8 +61,13 @@ namespace FenraNia.Pages.flow.query
             List<big5> big5Data=big5Cnt.LoadData(this.strOA_big5_json_file);
             string isBatchDel=this._httpContext.GetRequestFormString("batch_del");
             this.longRunId=this._httpContext.GetRequestQueryLong("run_id");
+            if(clsMng.DisplayFlowDeleteCheck(longRunId,Convert.ToString(SqlDb.Scalar("select begin_user from flow_run where run_id=@0",longRunId)),0,this) == "")
+            {
+                strMessage=_stringLocalizer["you_do_not_have_permission_to_delete_flows"];
+                return ;
+            }
             string strSql="";
-            if(longRunId == 0)
+            if(longRunId == 0 && isBatchDel != "")
             {
                 strSql="delete from flow_run where run_id not in (select distinct run_id from attendance_manage)";
                 clsMng.ExecuteSql(strSql);

@@ -64,7 +64,7 @@ namespace FenraNia.Pages.flow.recover
             get {return this._strIds;}
             set {this._strIds=value;}
         }
-        public void OnGet()
+        public void OnPost()
         {
             ClassMng clsMng=new ClassMng();
             clsMng.strWebRootPath=this._webHostEnvironment.WebRootPath;
