@@ -43,6 +43,9 @@ namespace FenraNia.Tests
             return long.Parse(ids.TrimEnd(','));
         }
 
+        /// <summary>The post of a run's action, with the token of the user's list.</summary>
+        static async Task<string> Click(HttpClient client, string url) => await (await WebFactory.PostForm(client, url, new(), "/flow/list/my")).Content.ReadAsStringAsync();
+
         static string FlowFile(string strName) => Path.Combine(WebFactory.RootPath, "upload/flow", strName);
 
         [Fact]
@@ -76,8 +79,11 @@ namespace FenraNia.Tests
             Assert.Contains("<b>1</b>", html);
             // The request that a click on the row's Delete link makes.
             Assert.Contains($"<a class=\"DeleteAction\" href=\"\" run_id={id} ", html);
-            Assert.Contains("fetch('/flow/list/delete?run_id=' + link.getAttribute('run_id'))", html);
-            Assert.Contains("operation_success", await user.GetStringAsync("/flow/list/delete?run_id=" + id));
+            Assert.Contains("fetch('/flow/list/delete?run_id=' + link.getAttribute('run_id'), { method: 'POST', headers: { RequestVerificationToken: ", html);
+            await user.GetStringAsync("/flow/list/delete?run_id=" + id);
+            Assert.Equal(1L, Value("SELECT COUNT(*) FROM flow_run WHERE RUN_ID = @0", id));
+            HttpRequestMessage request = new(HttpMethod.Post, "/flow/list/delete?run_id=" + id) { Headers = { { "RequestVerificationToken", WebFactory.Token(html) } } };
+            Assert.Contains("operation_success", await (await user.SendAsync(request)).Content.ReadAsStringAsync());
             Assert.Equal(0L, Value("SELECT COUNT(*) FROM flow_run_process WHERE RUN_ID = @0", id));
             Assert.Equal(0L, Value("SELECT COUNT(*) FROM flow_run WHERE RUN_ID = @0", id));
         }
@@ -131,8 +137,8 @@ namespace FenraNia.Tests
             (HttpClient user, _) = await SignInBoth();
             long unflagged = NewRun(4, DateTime.Now, null, (1, "2", 1, 4));
             long open = NewRun(1, Open, 1, (1, "2", 1, 2));
-            Assert.Contains("status_updated_cannot_be_deleted", await user.GetStringAsync("/flow/list/delete?run_id=" + unflagged));
-            Assert.Contains("status_updated_cannot_be_deleted", await user.GetStringAsync("/flow/list/delete?run_id=" + open));
+            Assert.Contains("status_updated_cannot_be_deleted", await Click(user, "/flow/list/delete?run_id=" + unflagged));
+            Assert.Contains("status_updated_cannot_be_deleted", await Click(user, "/flow/list/delete?run_id=" + open));
             Assert.Equal(2L, Value("SELECT COUNT(*) FROM flow_run WHERE RUN_ID IN (@0, @1)", unflagged, open));
         }
 
@@ -141,7 +147,9 @@ namespace FenraNia.Tests
         {
             (_, HttpClient admin) = await SignInBoth();
             long id = NewRun(2, Open, null, (1, "2", 2, 4), (2, "1", 1, 12));
-            Assert.Contains("operation_success", await admin.GetStringAsync("/flow/list/fixup_comment_done?run_id=" + id));
+            await admin.GetStringAsync("/flow/list/fixup_comment_done?run_id=" + id);
+            Assert.Equal(12, Value("SELECT PRCS_FLAG FROM flow_run_process WHERE RUN_ID = @0 AND PRCS_ID = 2", id));
+            Assert.Contains("operation_success", await Click(admin, "/flow/list/fixup_comment_done?run_id=" + id));
             Assert.Equal(4, Value("SELECT PRCS_FLAG FROM flow_run_process WHERE RUN_ID = @0 AND PRCS_ID = 2", id));
         }
 
@@ -150,7 +158,7 @@ namespace FenraNia.Tests
         {
             (_, HttpClient admin) = await SignInBoth();
             long id = NewRun(2, Open, null, (1, "2", 1, 2));
-            Assert.Contains("execution_failed", await admin.GetStringAsync("/flow/list/fixup_comment_done?run_id=" + id));
+            Assert.Contains("execution_failed", await Click(admin, "/flow/list/fixup_comment_done?run_id=" + id));
         }
 
         [Fact]

@@ -45,7 +45,9 @@ namespace FenraNia.Tests
         {
             (HttpClient user, _) = await SignInBoth();
             long id = NewRun(4, DateTime.Now, 1, (1, "2", 1, 4));
-            Assert.Contains("operation_success", await user.GetStringAsync(Url + "delete?run_id=" + id));
+            await user.GetStringAsync(Url + "delete?run_id=" + id);
+            Assert.Equal(1L, SqlDb.Scalar("SELECT COUNT(*) FROM flow_run WHERE RUN_ID = @0", id));
+            Assert.Contains("operation_success", await Post(user, Url + "delete?run_id=" + id, new()));
             Assert.Equal(0L, SqlDb.Scalar("SELECT COUNT(*) FROM flow_run WHERE RUN_ID = @0", id));
         }
 
@@ -54,7 +56,9 @@ namespace FenraNia.Tests
         {
             (_, HttpClient admin) = await SignInBoth();
             long id = NewRun(2, Open, null, (1, "2", 2, 4), (2, "1", 1, 12));
-            Assert.Contains("operation_success", await admin.GetStringAsync(Url + "fixup_comment_done?run_id=" + id));
+            await admin.GetStringAsync(Url + "fixup_comment_done?run_id=" + id);
+            Assert.Equal(12, SqlDb.Scalar("SELECT PRCS_FLAG FROM flow_run_process WHERE RUN_ID = @0 AND PRCS_ID = 2", id));
+            Assert.Contains("operation_success", await Post(admin, Url + "fixup_comment_done?run_id=" + id, new()));
             Assert.Equal(4, SqlDb.Scalar("SELECT PRCS_FLAG FROM flow_run_process WHERE RUN_ID = @0 AND PRCS_ID = 2", id));
         }
 
@@ -160,6 +164,7 @@ namespace FenraNia.Tests
             string html = await Post(admin, Url + "get?id=" + id, new() { ["strCommentContent"] = "Approved" });
             Assert.Contains("<input name=\"DATA_1\" />", html);
             Assert.Contains("<a href=\"/mobile/web/flow/diagram?id=" + id + "\">", html);
+            Assert.Contains("<button type=\"submit\" form=\"comment\" formaction=\"/mobile/web/flow/list/delete?run_id=" + id + "\">", html);
             Assert.Equal("Approved", SqlDb.Scalar("SELECT CONTENT FROM flow_run_feedback WHERE RUN_ID = @0 AND USER_ID = '1'", id));
         }
 

@@ -25,7 +25,7 @@ public class fixup_comment_doneModel : PageModel
 
     public string strMessage { get; set; } = null!;
 
-    public void OnGet()
+    public void OnPost()
     {
         string strSql;
         var TFLowService = new TFlowService(0);

@@ -66,10 +66,10 @@ namespace FenraNia.Pages.mobile.web.flow.list
             }
         }
 
-        public void OnGet()
+        public void OnPost()
         {
             strMenu = MyBase.FlowMenu;
-            MyBase.Desktop<FenraNia.Pages.flow.list.fixup_comment_doneModel>(this, desktop => desktop.OnGet());
+            MyBase.Desktop<FenraNia.Pages.flow.list.fixup_comment_doneModel>(this, desktop => desktop.OnPost());
         }
     }
 }
