@@ -178,6 +178,16 @@ namespace FenraNia.Tests
         }
 
         [Fact]
+        public async Task UploadImageKeepsNoFileThatIsNoImage()
+        {
+            HttpClient admin = await web.SignIn("admin", "admin123");
+            HttpResponseMessage response = await admin.PostAsync("/flow/form/upload_image",
+                new MultipartFormDataContent { { new ByteArrayContent("notes"u8.ToArray()), "upload", "notes.html" } });
+            Assert.Equal("image_upload_failed", await response.Content.ReadAsStringAsync());
+            Assert.False(File.Exists(Path.Combine(WebFactory.RootPath, "FenraNia/FlowAPI/form/control/image/upload/notes.html")));
+        }
+
+        [Fact]
         public async Task SealRecordsTheAdministratorsSealShowsTheFormAndRefusesTheUser()
         {
             HttpClient admin = await SignInWithFlowApi(web);

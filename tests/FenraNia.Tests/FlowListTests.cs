@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;
 using Amazon.S3;
@@ -127,8 +128,17 @@ namespace FenraNia.Tests
         {
             (_, HttpClient admin) = await SignInBoth();
             long id = NewRun(3, Open, null, (1, "2", 2, 4), (2, "1", 1, 2));
-            Assert.Contains("the_workflow_was_forced_to_end", await admin.GetStringAsync("/flow/list/data_finish?run_id=" + id));
-            Assert.Equal(4, Value("SELECT PRCS_FLAG FROM flow_run WHERE RUN_ID = @0 AND END_TIME > NOW() - INTERVAL 1 DAY", id));
+            // On a server whose culture counts years in another calendar (the Thai year is 543 more).
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("th-TH");
+            try
+            {
+                Assert.Contains("the_workflow_was_forced_to_end", await admin.GetStringAsync("/flow/list/data_finish?run_id=" + id));
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = null;
+            }
+            Assert.Equal(4, Value("SELECT PRCS_FLAG FROM flow_run WHERE RUN_ID = @0 AND END_TIME BETWEEN NOW() - INTERVAL 1 DAY AND NOW() + INTERVAL 1 DAY", id));
         }
 
         [Fact]

@@ -27,7 +27,7 @@ namespace FenraNia.Pages.flow.form
 			encoderSettings.AllowCharacters('+');
 			var javaScriptEncoder = System.Text.Encodings.Web.JavaScriptEncoder.Create(encoderSettings);
 
-			if (upload != null && upload.Length > 0)
+			if (upload != null && upload.Length > 0 && GeneralTool.GetContentType(upload.FileName).StartsWith("image/"))
 			{
 				string strWebRootPath = FlowLib.GetWebRootDir();
 				string strPath = "/FenraNia/FlowAPI/form/control/image/upload/";

@@ -43,26 +43,26 @@ public class data_finishModel : PageModel
             System.Data.DataView dv = SystemConfig.DBA!.GetDataView(strSql);
             if (dv.Count > 0)
             {
-                strSql = @$"DELETE FROM flow_run_process WHERE(RUN_ID = '{longRunId}') 
-						AND ((PRCS_FLAG <> '3') AND (PRCS_FLAG <> '4')) ";
-                strSql = _entitySqlBuilder.ParseQuerySql(strSql);
-                SystemConfig.DBA!.ExecuteNonQuery(strSql);
-
-                var scope = SystemConfig.DBA.BeginTransaction();
+                var scope = SystemConfig.DBA!.BeginTransaction();
                 try
                 {
-                    DateTime endTimme = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.UtcNow, "UTC", Configs.OrganizationTimeZone);
-                    strSql = @$"UPDATE flow_run SET PRCS_ID = '0',
-						PRCS_FLAG = '4',TO_ID = NULL,END_TIME = '{endTimme:yyyy-MM-dd HH:mm:ss}',
-						DELETE_FLAG = NULL WHERE RUN_ID=  '{longRunId}'";
+                    strSql = @$"DELETE FROM flow_run_process WHERE(RUN_ID = '{longRunId}') 
+						AND ((PRCS_FLAG <> '3') AND (PRCS_FLAG <> '4')) ";
                     strSql = _entitySqlBuilder.ParseQuerySql(strSql);
                     SystemConfig.DBA.ExecuteNonQuery(strSql);
 
+                    DateTime endTimme = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.UtcNow, "UTC", Configs.OrganizationTimeZone);
+                    strSql = @$"UPDATE flow_run SET PRCS_ID = '0',
+						PRCS_FLAG = '4',TO_ID = NULL,END_TIME = @0,
+						DELETE_FLAG = NULL WHERE RUN_ID=  '{longRunId}'";
+                    strSql = _entitySqlBuilder.ParseQuerySql(strSql);
+                    SystemConfig.DBA.ExecuteNonQuery(strSql, endTimme);
+
                     strSql = @$"UPDATE flow_run_process SET PRCS_FLAG = '4',
-						DELIVER_TIME = '{endTimme:yyyy-MM-dd HH:mm:ss}',
+						DELIVER_TIME = @0,
 						DELETE_FLAG = NULL WHERE RUN_ID='{longRunId}' AND PRCS_FLAG<>'3'";
                     strSql = _entitySqlBuilder.ParseQuerySql(strSql);
-                    SystemConfig.DBA.ExecuteNonQuery(strSql);
+                    SystemConfig.DBA.ExecuteNonQuery(strSql, endTimme);
                 }
                 catch (Exception ex)
                 {
