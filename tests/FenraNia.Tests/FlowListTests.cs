@@ -100,6 +100,8 @@ namespace FenraNia.Tests
             // Its link names a page as X.html: the ordinary user's to-do page, which sends on to the list.
             HttpResponseMessage response = await user.GetAsync("/flow/list/" + html.Split("<p><a href=\"")[1].Split('"')[0]);
             Assert.Equal("/flow/list/todo_list", response.Headers.Location.OriginalString);
+            // Opened from the list's link, without a category.
+            Assert.Contains("<option value=\"\">label_btn_flow_query_all_categories</option>", await user.GetStringAsync("/flow/list/recent"));
         }
 
         [Fact]
@@ -248,6 +250,8 @@ namespace FenraNia.Tests
             HttpResponseMessage response = await WebFactory.PostForm(user, "/flow/list/post?id=" + id, new() { ["strContent"] = "<b>Agreed</b><script>alert(1)</script>" });
             Assert.Contains("<b>Agreed</b>", await response.Content.ReadAsStringAsync());
             Assert.Equal("<b>Agreed</b>", Value("SELECT CONTENT FROM flow_run_feedback WHERE RUN_ID = @0 AND USER_ID = '2'", id));
+            response = await WebFactory.PostForm(user, "/flow/list/post?id=" + id, new() { ["strContent"] = "<div align=\"center\">Agreed</div>" });
+            Assert.Contains("<div align=\"center\">Agreed</div>", await response.Content.ReadAsStringAsync());
         }
 
         [Fact]

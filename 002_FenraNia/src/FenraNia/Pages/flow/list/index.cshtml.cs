@@ -49,7 +49,7 @@ public class indexModel : PageModel
         // 1. 权限检查
         if (!UserPurview.FunctionPurview(this.HttpContext, "100", 1))
         {
-            Response.Redirect("/login", true);
+            Response.Redirect("/login");
             return;
         }
 

@@ -43,7 +43,7 @@ public class myModel : PageModel
     {
         if ((UserPurview.FunctionPurview(this.HttpContext, "100", 1) == false))
         {
-            Response.Redirect("/login", true);
+            Response.Redirect("/login");
             return;
         }
 

@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.RazorPages;
 using System.Data;
 using System.Text;
+using System.Text.Encodings.Web;
 using FenraNia.Code;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.Localization;
@@ -42,7 +43,7 @@ public class org_dept_selectModel : PageModel
     {
         if ((UserPurview.FunctionPurview(this.HttpContext, "95,100", -2) == false))
         {
-            Response.Redirect("/login", true);
+            Response.Redirect("/login");
             return;
         };
 
@@ -104,7 +105,7 @@ public class org_dept_selectModel : PageModel
         SystemValue.DataBase.ReadData("DEPARTMENT", "DEPT_ID, DEPT_NAME", $"CLASS_NO LIKE '{strClassNo}%' AND DEPT_PARENT = {deptId} AND DEPT_ID IN ({strDeptList})", $" ORDER BY ORDER_NO", out DataTable dtbDept);
         for (int i = 0; i < dtbDept.Rows.Count; i++)
         {
-            sbDept.Append($"listSelectDept.options[{index}] = new Option('{strTemp}{dtbDept.Rows[i]["DEPT_NAME"]}','{dtbDept.Rows[i]["DEPT_ID"]}');");
+            sbDept.Append($"listSelectDept.options[{index}] = new Option('{strTemp}{JavaScriptEncoder.Default.Encode(Convert.ToString(dtbDept.Rows[i]["DEPT_NAME"]))}','{dtbDept.Rows[i]["DEPT_ID"]}');");
             index++;
         }
     }

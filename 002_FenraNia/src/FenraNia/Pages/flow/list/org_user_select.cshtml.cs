@@ -37,7 +37,7 @@ public class org_user_selectModel : PageModel
     {
         if ((UserPurview.FunctionPurview(this.HttpContext, "95,100", -2) == false))
         {
-            Response.Redirect("/login", true);
+            Response.Redirect("/login");
             return;
         }
 
@@ -45,7 +45,7 @@ public class org_user_selectModel : PageModel
         if (strItem != null)
         {
             strItemList = "|" + strItem + ",";
-            SystemValue.DataBase.ReadData("DEPARTMENT", "DEPT_ID, DEPT_NAME", "", " ORDER BY ORDER_NO", out DataTable dtbDept);
+            SystemValue.DataBase.ReadData("DEPARTMENT", "DEPT_ID, DEPT_NAME", "DEPT_PARENT = 0", " ORDER BY ORDER_NO", out DataTable dtbDept);
             strDeptUser = $"\ndeptList{this.k} = new Array();\ndeptList{this.k}[0] = new Option('{_stringLocalizer["label_dept_selected_clear"]}','');\n";
             sbDept = new StringBuilder();
             for (Int32 i = 0; i < dtbDept.Rows.Count; i++)

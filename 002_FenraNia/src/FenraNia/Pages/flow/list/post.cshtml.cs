@@ -103,7 +103,7 @@ public class postModel : PageModel
         input = sanitizer.Sanitize(input);
 
 
-        input = Regex.Replace(input, "align=(\"?(left|right|top|bottom|middle|center|justify)\"?)", "align=\"$1\"", RegexOptions.IgnoreCase);
+        input = Regex.Replace(input, "align=(\"?(left|right|top|bottom|middle|center|justify)\"?)", "align=\"$2\"", RegexOptions.IgnoreCase);
 
         input = input.Replace("’", "'").Replace("′", "'");
         input = input.Replace("“", "\"").Replace("”", "\"");

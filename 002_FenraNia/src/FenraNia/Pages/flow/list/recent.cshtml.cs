@@ -44,7 +44,7 @@ public class recentModel : PageModel
     {
         if ((UserPurview.FunctionPurview(this.HttpContext, "100", 1) == false))
         {
-            Response.Redirect("/login", true);
+            Response.Redirect("/login");
             return;
         }
 
@@ -105,7 +105,7 @@ public class recentModel : PageModel
                 break;
         }
 
-        if (Request.Query["id"] == "")
+        if (string.IsNullOrEmpty(Request.Query["id"]))
         {
             listIdOptions.Add(new SelectListItem
             {

@@ -30,7 +30,7 @@ public class todo_idModel : PageModel
 
         if ((UserPurview.FunctionPurview(this.HttpContext, "100", 1) == false))
         {
-            Response.Redirect("/login", true);
+            Response.Redirect("/login");
             return new EmptyResult();
         }
 
