@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;
 using Amazon.S3;
@@ -43,6 +44,9 @@ namespace FenraNia.Tests
             return long.Parse(ids.TrimEnd(','));
         }
 
+        /// <summary>The post of a run's action, with the token of the user's list.</summary>
+        static async Task<string> Click(HttpClient client, string url) => await (await WebFactory.PostForm(client, url, new(), "/flow/list/my")).Content.ReadAsStringAsync();
+
         static string FlowFile(string strName) => Path.Combine(WebFactory.RootPath, "upload/flow", strName);
 
         [Fact]
@@ -76,8 +80,11 @@ namespace FenraNia.Tests
             Assert.Contains("<b>1</b>", html);
             // The request that a click on the row's Delete link makes.
             Assert.Contains($"<a class=\"DeleteAction\" href=\"\" run_id={id} ", html);
-            Assert.Contains("fetch('/flow/list/delete?run_id=' + link.getAttribute('run_id'))", html);
-            Assert.Contains("operation_success", await user.GetStringAsync("/flow/list/delete?run_id=" + id));
+            Assert.Contains("fetch('/flow/list/delete?run_id=' + link.getAttribute('run_id'), { method: 'POST', headers: { RequestVerificationToken: ", html);
+            await user.GetStringAsync("/flow/list/delete?run_id=" + id);
+            Assert.Equal(1L, Value("SELECT COUNT(*) FROM flow_run WHERE RUN_ID = @0", id));
+            HttpRequestMessage request = new(HttpMethod.Post, "/flow/list/delete?run_id=" + id) { Headers = { { "RequestVerificationToken", WebFactory.Token(html) } } };
+            Assert.Contains("operation_success", await (await user.SendAsync(request)).Content.ReadAsStringAsync());
             Assert.Equal(0L, Value("SELECT COUNT(*) FROM flow_run_process WHERE RUN_ID = @0", id));
             Assert.Equal(0L, Value("SELECT COUNT(*) FROM flow_run WHERE RUN_ID = @0", id));
         }
@@ -93,6 +100,8 @@ namespace FenraNia.Tests
             // Its link names a page as X.html: the ordinary user's to-do page, which sends on to the list.
             HttpResponseMessage response = await user.GetAsync("/flow/list/" + html.Split("<p><a href=\"")[1].Split('"')[0]);
             Assert.Equal("/flow/list/todo_list", response.Headers.Location.OriginalString);
+            // Opened from the list's link, without a category.
+            Assert.Contains("<option value=\"\">label_btn_flow_query_all_categories</option>", await user.GetStringAsync("/flow/list/recent"));
         }
 
         [Fact]
@@ -121,8 +130,17 @@ namespace FenraNia.Tests
         {
             (_, HttpClient admin) = await SignInBoth();
             long id = NewRun(3, Open, null, (1, "2", 2, 4), (2, "1", 1, 2));
-            Assert.Contains("the_workflow_was_forced_to_end", await admin.GetStringAsync("/flow/list/data_finish?run_id=" + id));
-            Assert.Equal(4, Value("SELECT PRCS_FLAG FROM flow_run WHERE RUN_ID = @0 AND END_TIME > NOW() - INTERVAL 1 DAY", id));
+            // On a server whose culture counts years in another calendar (the Thai year is 543 more).
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("th-TH");
+            try
+            {
+                Assert.Contains("the_workflow_was_forced_to_end", await admin.GetStringAsync("/flow/list/data_finish?run_id=" + id));
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = null;
+            }
+            Assert.Equal(4, Value("SELECT PRCS_FLAG FROM flow_run WHERE RUN_ID = @0 AND END_TIME BETWEEN NOW() - INTERVAL 1 DAY AND NOW() + INTERVAL 1 DAY", id));
         }
 
         [Fact]
@@ -131,8 +149,8 @@ namespace FenraNia.Tests
             (HttpClient user, _) = await SignInBoth();
             long unflagged = NewRun(4, DateTime.Now, null, (1, "2", 1, 4));
             long open = NewRun(1, Open, 1, (1, "2", 1, 2));
-            Assert.Contains("status_updated_cannot_be_deleted", await user.GetStringAsync("/flow/list/delete?run_id=" + unflagged));
-            Assert.Contains("status_updated_cannot_be_deleted", await user.GetStringAsync("/flow/list/delete?run_id=" + open));
+            Assert.Contains("status_updated_cannot_be_deleted", await Click(user, "/flow/list/delete?run_id=" + unflagged));
+            Assert.Contains("status_updated_cannot_be_deleted", await Click(user, "/flow/list/delete?run_id=" + open));
             Assert.Equal(2L, Value("SELECT COUNT(*) FROM flow_run WHERE RUN_ID IN (@0, @1)", unflagged, open));
         }
 
@@ -141,7 +159,9 @@ namespace FenraNia.Tests
         {
             (_, HttpClient admin) = await SignInBoth();
             long id = NewRun(2, Open, null, (1, "2", 2, 4), (2, "1", 1, 12));
-            Assert.Contains("operation_success", await admin.GetStringAsync("/flow/list/fixup_comment_done?run_id=" + id));
+            await admin.GetStringAsync("/flow/list/fixup_comment_done?run_id=" + id);
+            Assert.Equal(12, Value("SELECT PRCS_FLAG FROM flow_run_process WHERE RUN_ID = @0 AND PRCS_ID = 2", id));
+            Assert.Contains("operation_success", await Click(admin, "/flow/list/fixup_comment_done?run_id=" + id));
             Assert.Equal(4, Value("SELECT PRCS_FLAG FROM flow_run_process WHERE RUN_ID = @0 AND PRCS_ID = 2", id));
         }
 
@@ -150,7 +170,7 @@ namespace FenraNia.Tests
         {
             (_, HttpClient admin) = await SignInBoth();
             long id = NewRun(2, Open, null, (1, "2", 1, 2));
-            Assert.Contains("execution_failed", await admin.GetStringAsync("/flow/list/fixup_comment_done?run_id=" + id));
+            Assert.Contains("execution_failed", await Click(admin, "/flow/list/fixup_comment_done?run_id=" + id));
         }
 
         [Fact]
@@ -230,6 +250,8 @@ namespace FenraNia.Tests
             HttpResponseMessage response = await WebFactory.PostForm(user, "/flow/list/post?id=" + id, new() { ["strContent"] = "<b>Agreed</b><script>alert(1)</script>" });
             Assert.Contains("<b>Agreed</b>", await response.Content.ReadAsStringAsync());
             Assert.Equal("<b>Agreed</b>", Value("SELECT CONTENT FROM flow_run_feedback WHERE RUN_ID = @0 AND USER_ID = '2'", id));
+            response = await WebFactory.PostForm(user, "/flow/list/post?id=" + id, new() { ["strContent"] = "<div align=\"center\">Agreed</div>" });
+            Assert.Contains("<div align=\"center\">Agreed</div>", await response.Content.ReadAsStringAsync());
         }
 
         [Fact]
