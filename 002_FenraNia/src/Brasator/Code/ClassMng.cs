@@ -73,10 +73,14 @@ namespace Brasator.Code
                 [.. args, lngSize, (lngPage - 1) * lngSize]);
         }
 
+        /// <summary>Whether the signed-in user may delete a run: the administrator, or the user who began it.</summary>
+        public bool CheckFlowDeleteAuth(string beginUser) =>
+            rowLoginUser != null && (Convert.ToBoolean(rowLoginUser["IsAdmin"]) || rowLoginUser["UserId"].ToString() == beginUser);
+
         /// <summary>The delete button (a post form) of a run, for the administrator and for the user who began it; otherwise nothing.</summary>
         public string DisplayFlowDeleteCheck(long runId, string beginUser, int status, PageModel page)
         {
-            if (rowLoginUser == null || !(Convert.ToBoolean(rowLoginUser["IsAdmin"]) || rowLoginUser["UserId"].ToString() == beginUser))
+            if (!CheckFlowDeleteAuth(beginUser))
                 return "";
             return "<form method=\"post\" action=\"" + page.Url.Page("/flow/query/delete", new { run_id = runId }) + "\"><input name=\"__RequestVerificationToken\" type=\"hidden\" value=\""
                 + page.HttpContext.RequestServices.GetRequiredService<Microsoft.AspNetCore.Antiforgery.IAntiforgery>().GetAndStoreTokens(page.HttpContext).RequestToken + "\" /><button type=\"submit\">Delete</button></form>";

@@ -126,7 +126,7 @@ namespace FenraNia.Code
             if (Convert.ToInt64(Scalar("SELECT COUNT(*) FROM information_schema.tables WHERE table_schema = DATABASE()")) > 0)
                 return;
             using MySqlConnection db = Open();
-            foreach (string file in Directory.GetFiles(folder, "*.sql").Order())
+            foreach (string file in Directory.GetFiles(folder, "*.sql").Order(StringComparer.Ordinal))
                 new MySqlCommand(File.ReadAllText(file), db).ExecuteNonQuery();
         }
     }

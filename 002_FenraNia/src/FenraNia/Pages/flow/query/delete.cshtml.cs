@@ -61,7 +61,7 @@ namespace FenraNia.Pages.flow.query
             List<big5> big5Data=big5Cnt.LoadData(this.strOA_big5_json_file);
             string isBatchDel=this._httpContext.GetRequestFormString("batch_del");
             this.longRunId=this._httpContext.GetRequestQueryLong("run_id");
-            if(clsMng.DisplayFlowDeleteCheck(longRunId,Convert.ToString(SqlDb.Scalar("select begin_user from flow_run where run_id=@0",longRunId)),0,this) == "")
+            if(!clsMng.CheckFlowDeleteAuth(Convert.ToString(SqlDb.Scalar("select begin_user from flow_run where run_id=@0",longRunId))))
             {
                 strMessage=_stringLocalizer["you_do_not_have_permission_to_delete_flows"];
                 return ;
