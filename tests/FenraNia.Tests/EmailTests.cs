@@ -38,6 +38,10 @@ namespace FenraNia.Tests
         static async Task<string> Query(HttpClient client, Dictionary<string, string> fields) =>
             await (await WebFactory.PostForm(client, "/office/email/query", fields)).Content.ReadAsStringAsync();
 
+        /// <summary>Posts the Delete form that the page shows for the mail.</summary>
+        static async Task<string> Delete(HttpClient client, string page, object id, int boxType) =>
+            await (await WebFactory.SendForm(client, page, "/office/email/delete?id=" + id + "&amp;box_type=" + boxType, new())).Content.ReadAsStringAsync();
+
         [Fact]
         public async Task NewSendsAnInboxAndAnOutboxRow()
         {
@@ -135,13 +139,13 @@ namespace FenraNia.Tests
         {
             long id = await Send("Deleted mail");
             HttpClient user = await web.SignIn("user", "user123");
-            Assert.Contains("PageText0092", await user.GetStringAsync("/office/email/delete?id=" + id + "&box_type=1"));
+            Assert.Contains("PageText0092", await Delete(user, "/office/email/read?id=" + id, id, 1));
             Assert.Equal(1, Inbox("deleted", id));
-            Assert.Contains("PageText0092", await user.GetStringAsync("/office/email/delete?id=" + id + "&box_type=2"));
+            Assert.Contains("PageText0092", await (await WebFactory.PostForm(user, "/office/email/delete?id=" + id + "&box_type=2", new())).Content.ReadAsStringAsync());
             Assert.Null(Inbox("deleted", id));
             object outboxId = SqlDb.Scalar("SELECT MAX(id) FROM sys_email_outbox WHERE subject = 'Deleted mail'");
-            Assert.Contains("The mail was not found.", await user.GetStringAsync("/office/email/delete?id=" + outboxId + "&box_type=3"));
-            Assert.Contains("PageText0092", await (await web.SignIn("admin", "admin123")).GetStringAsync("/office/email/delete?id=" + outboxId + "&box_type=3"));
+            Assert.Contains("The mail was not found.", await (await WebFactory.PostForm(user, "/office/email/delete?id=" + outboxId + "&box_type=3", new())).Content.ReadAsStringAsync());
+            Assert.Contains("PageText0092", await Delete(await web.SignIn("admin", "admin123"), "/office/email/sent", outboxId, 3));
             Assert.Equal(1, SqlDb.Scalar("SELECT deleted FROM sys_email_outbox WHERE id = @0", outboxId));
         }
 
@@ -198,6 +202,39 @@ namespace FenraNia.Tests
             object attachment = SqlDb.Scalar("SELECT attachment FROM sys_email_inbox WHERE subject = 'Forwarded mail'");
             Assert.NotEqual(Inbox("attachment", id), attachment);
             Assert.Equal(new byte[] { 3, 1, 4, 1, 5 }, await (await web.SignIn("admin", "admin123")).GetByteArrayAsync("/file/download?id=" + attachment + "&mo=2"));
+        }
+
+        [Fact]
+        public async Task ADeleteAddressOpenedAsAGetKeepsTheMail()
+        {
+            long id = await Send("Kept mail");
+            await (await web.SignIn("user", "user123")).GetStringAsync("/office/email/delete?id=" + id + "&box_type=1");
+            Assert.Equal(0, Inbox("deleted", id));
+        }
+
+        [Fact]
+        public async Task ReadShowsNoOtherUsersMailNorLinksToIt()
+        {
+            long before = await Send("Mail before");
+            Assert.Contains("PageText0092", await Post(await web.SignIn("user", "user123"), "1", "Mail to the administrator"));
+            long other = Convert.ToInt64(SqlDb.Scalar("SELECT MAX(id) FROM sys_email_inbox WHERE subject = 'Mail to the administrator'"));
+            long after = await Send("Mail after");
+            HttpClient user = await web.SignIn("user", "user123");
+            Assert.DoesNotContain("Body of Mail to the administrator", await user.GetStringAsync("/office/email/read?id=" + other));
+            string html = await user.GetStringAsync("/office/email/read?id=" + before);
+            Assert.Contains("read?id=" + after + "'", html);
+            Assert.DoesNotContain("read?id=" + other + "'", html);
+        }
+
+        [Fact]
+        public async Task AnAttachmentsNameShowsAsText()
+        {
+            long id = await Send("Named file mail", "R&D <draft>.txt", [1]);
+            const string strShown = ">R&amp;D &lt;draft&gt;.txt";
+            HttpClient user = await web.SignIn("user", "user123");
+            Assert.Contains(strShown + "</a>", await user.GetStringAsync("/office/email/read?id=" + id));
+            Assert.Contains(strShown + " (", await Query(user, new() { ["strType"] = "in", ["strReadFlag"] = "-2", ["strSubject"] = "Named file" }));
+            Assert.Contains(strShown + " (", await (await web.SignIn("admin", "admin123")).GetStringAsync("/office/email/sent"));
         }
     }
 }

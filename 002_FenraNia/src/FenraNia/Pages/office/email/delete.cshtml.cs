@@ -26,7 +26,7 @@ namespace FenraNia.Pages.office.email
         public string strBoxType { get; set; }
         public string strMessage;
 
-        public void OnGet()
+        public void OnPost()
         {
             EmailManager emgr = new EmailManager();
             bool blnSuccess;

@@ -34,8 +34,9 @@ namespace FenraNia.Pages.office.email
             strFromName = _stringLocalizer["邮件-内部信息查看发件人"].Value;    // 发件人
             strSendTime = _stringLocalizer["邮件-内部信息查看发件时间"].Value;  // 发件时间
             strToName = _stringLocalizer["邮件-内部信息查看收件人"].Value;      // 收件人
-            string strSql = "select * from sys_email_inbox where id=" + intEmailId;
-            System.Data.DataSet dstWork = DbHelperSQL.SQLHelper.Query(strSql);
+            var toIdParameter = Common.SetSqlParametersShort("@to_id", Person.getPersonId(this.HttpContext));
+            string strSql = "select * from sys_email_inbox where id=" + intEmailId + " and to_id=@to_id";
+            System.Data.DataSet dstWork = DbHelperSQL.SQLHelper.Query(strSql, toIdParameter);
             if (dstWork.Tables[0].Rows.Count > 0)
             {
                 var dr = dstWork.Tables[0].Rows[0];
@@ -114,7 +115,7 @@ namespace FenraNia.Pages.office.email
                         {
                             if (Common.SetObjToInt(dataRow["id"]) != 0L)
                             {
-                                strAttachment = strAttachment + "<a target='_blank' href='/file/download?id=" + Common.SetObjToInt(dataRow["id"]) + "&mo=2'>" + Common.SetNullToEmpty(dataRow["file_name"]) + "</a><br>";
+                                strAttachment = strAttachment + "<a target='_blank' href='/file/download?id=" + Common.SetObjToInt(dataRow["id"]) + "&mo=2'>" + System.Net.WebUtility.HtmlEncode(Common.SetNullToEmpty(dataRow["file_name"])) + "</a><br>";
                             }
                         }
                     }
@@ -133,16 +134,16 @@ namespace FenraNia.Pages.office.email
                     }
                 }
             }
-            strSql = "select max(id) from sys_email_inbox where id<" + intEmailId;
-            object objStaff = SQLHelper.GetScalar(strSql);
+            strSql = "select max(id) from sys_email_inbox where id<" + intEmailId + " and to_id=@to_id";
+            object objStaff = SQLHelper.GetScalar(strSql, toIdParameter);
             strBeforeNext = "【";
             if (!Common.SetNullToEmpty(objStaff).Equals(""))
             {
                 strBeforeNext = strBeforeNext + "<a href='/office/email/read?id=" + objStaff + "'>" + _stringLocalizer["邮件-内部信息列表查看上一封"].Value + "</a>&nbsp;";     // 上一封
             }
             strBeforeNext = strBeforeNext + "|&nbsp;";
-            strSql = "select min(id) from sys_email_inbox where id>" + intEmailId;
-            objStaff = SQLHelper.GetScalar(strSql);
+            strSql = "select min(id) from sys_email_inbox where id>" + intEmailId + " and to_id=@to_id";
+            objStaff = SQLHelper.GetScalar(strSql, toIdParameter);
             if (!Common.SetNullToEmpty(objStaff).Equals(""))
             {
                 strBeforeNext = strBeforeNext + "<a href='/office/email/read?id=" + objStaff + "'>" + _stringLocalizer["邮件-内部信息列表查看下一封"].Value + "</a>"; // 下一封

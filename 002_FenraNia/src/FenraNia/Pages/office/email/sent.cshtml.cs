@@ -106,7 +106,7 @@ namespace FenraNia.Pages.office.email
             }
             else
             {
-                return "<span class=\"" + strCss + "\">" + "<a target=\"_blank\" class=\"" + strCss3 + "\" href=\"/file/download?id=" + attachmentId + "&mo=2\">" + fileName + " (" + FormatSize(long.Parse(fileSize)) + ")</a></span>";
+                return "<span class=\"" + strCss + "\">" + "<a target=\"_blank\" class=\"" + System.Net.WebUtility.HtmlEncode(strCss3) + "\" href=\"/file/download?id=" + attachmentId + "&mo=2\">" + System.Net.WebUtility.HtmlEncode(fileName) + " (" + FormatSize(long.Parse(fileSize)) + ")</a></span>";
             }
         }
     }
