@@ -88,6 +88,46 @@ namespace FenraNia.Tests
         }
 
         [Fact]
+        public async Task DeleteFileAnswersTheTextWithItsQuotesOrNoneWhenNotRead()
+        {
+            string strDraft = Path.Combine(WebFactory.RootPath, "upload/temp/quoted.txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(strDraft));
+            HttpClient admin = await web.SignIn("admin", "admin123");
+            async Task<string> Content() => System.Text.Json.JsonDocument.Parse(await admin.GetStringAsync("/office/mgmt/ancmt/edit?handler=DeleteFile&strAttachment=quoted.txt")).RootElement.GetProperty("content").GetString();
+            File.WriteAllText(strDraft, "say \"hi\"");
+            Assert.Equal("say \\\"hi\\\"", await Content());
+            File.WriteAllText(strDraft, "unread");
+            string strPath = ConfigService.Configuration["app:office:attachment:path"];
+            ConfigService.Configuration["app:office:attachment:path"] = "";
+            try
+            {
+                Assert.Equal("", await Content());
+            }
+            finally
+            {
+                ConfigService.Configuration["app:office:attachment:path"] = strPath;
+            }
+        }
+
+        [Fact]
+        public async Task EditOpensAnAnnouncementToSeveralUsers()
+        {
+            long id = await Create("Several users notice", "U", "1,2");
+            Assert.Contains("value=\"Several users notice\"", await (await web.SignIn("admin", "admin123")).GetStringAsync("/office/mgmt/ancmt/edit?id=" + id));
+        }
+
+        [Fact]
+        public async Task DeleteIsTheListsButtonNotAGet()
+        {
+            long id = await Create("Kept notice");
+            HttpClient admin = await web.SignIn("admin", "admin123");
+            await admin.GetAsync("/office/mgmt/ancmt/delete?id=" + id);
+            Assert.Equal(1L, SqlDb.Scalar("SELECT COUNT(*) FROM announcements WHERE AnnouncementId = @0", id));
+            await WebFactory.SendForm(admin, "/office/mgmt/ancmt/index", "/office/mgmt/ancmt/delete?id=" + id + "&amp;", new());
+            Assert.Equal(0L, SqlDb.Scalar("SELECT COUNT(*) FROM announcements WHERE AnnouncementId = @0", id));
+        }
+
+        [Fact]
         public async Task HomePictureRedirectsToTheChosenImageOrTheDefault()
         {
             Directory.CreateDirectory(Path.Combine(WebFactory.RootPath, "uploader/fenrania/7"));
@@ -101,7 +141,7 @@ namespace FenraNia.Tests
         public async Task DeleteRemovesTheAnnouncementAndGoesBackToTheList()
         {
             long id = await Create("Deleted notice");
-            HttpResponseMessage response = await (await web.SignIn("admin", "admin123")).GetAsync("/office/mgmt/ancmt/delete?id=" + id + "&pager=3");
+            HttpResponseMessage response = await WebFactory.PostForm(await web.SignIn("admin", "admin123"), "/office/mgmt/ancmt/delete?id=" + id + "&pager=3", new());
             Assert.Equal("./index?pager=3", response.Headers.Location.ToString());
             Assert.Equal(0L, SqlDb.Scalar("SELECT COUNT(*) FROM announcements WHERE AnnouncementId = @0", id));
         }
@@ -113,7 +153,7 @@ namespace FenraNia.Tests
             HttpClient user = await web.SignIn("user", "user123");
             HttpResponseMessage response = await WebFactory.PostForm(user, "/office/mgmt/ancmt/edit?id=" + id, new() { ["ToUser"] = "D", ["ToId"] = "2", ["strSubject"] = "Changed", ["strBeginDate"] = Day(0), ["strEndDate"] = Day(5) });
             Assert.Contains("msgNoPermission", await response.Content.ReadAsStringAsync());
-            Assert.Contains("msgNoPermission", await user.GetStringAsync("/office/mgmt/ancmt/delete?id=" + id));
+            Assert.Contains("msgNoPermission", await (await WebFactory.PostForm(user, "/office/mgmt/ancmt/delete?id=" + id, new())).Content.ReadAsStringAsync());
             Assert.Equal("Guarded notice", Column(id, "Subject"));
         }
 

@@ -34,7 +34,7 @@ namespace FenraNia.Pages.office.mgmt.ancmt
         [BindProperty (Name = "pager", SupportsGet = true)]
         public long intPage { get; set; }
 
-        public void OnGet()
+        public void OnPost()
         {
             var dbContext = new HRMDbContext(FenraNia.Code.SQLConn.HRMDbContext());
             var session = new FenraNia.Code.SessionService(this.HttpContext);

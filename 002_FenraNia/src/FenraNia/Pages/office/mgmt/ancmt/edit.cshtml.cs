@@ -196,12 +196,12 @@ namespace FenraNia.Pages.office.mgmt.ancmt
                 case "U":
 
                     var clsUser = dbContext.users.Where(x => x.UserId == ToId).Execute();
-                    this.ToUserName = clsUser[0].Name;
+                    this.ToUserName = clsUser.FirstOrDefault()?.Name;
                     break;
 
                 case "D":
                     var clsDept = dbContext.departments.Where(x => x.DepartmentId == ToId).Execute();
-                    this.ToUserName =  clsDept[0].Name;
+                    this.ToUserName =  clsDept.FirstOrDefault()?.Name;
                     break;
             }
         }
@@ -436,7 +436,7 @@ namespace FenraNia.Pages.office.mgmt.ancmt
                 
                 System.IO.File.Delete(strTempPath + strAttachment);
                 
-                return new JsonResult(new { Content = strAnnouncementContent.Replace('"', '\\') });
+                return new JsonResult(new { Content = (strAnnouncementContent ?? "").Replace("\"", "\\\"") });
                 
             }
             
