@@ -185,5 +185,64 @@ namespace FenraNia.Tests
             Assert.Equal(1, (await Get(user, "/office/contact?handler=SelectContact&is_public=false&group_id=0")).GetProperty("status").GetInt32());
             Assert.Equal(1, (await Post(user, "/office/contact", "AddContact", new() { ["strContactName"] = "No book" })).GetProperty("status").GetInt32());
         }
+
+        /// <summary>Adds a contact to a book in two new groups; gives the two groups' ids and the contact's.</summary>
+        async Task<(long, long, long)> AddInTwoGroups(HttpClient client, string isPublic, string contact)
+        {
+            long first = await AddGroupAndContact(client, "/office/contact", isPublic, contact + ", first group", contact);
+            await Post(client, "/office/contact", "AddGroup", new() { ["is_public"] = isPublic, ["strGroupName"] = contact + ", second group" });
+            long second = Id("DOM_CONTACT_GROUP", contact + ", second group"), contactId = Id("DOM_CONTACT", contact);
+            SqlDb.Execute("INSERT INTO DOM_CONTACT_RELATION (person_id, contact_id, group_id, status) VALUES (2, @0, @1, 0)", contactId, second);
+            return (first, second, contactId);
+        }
+
+        [Fact]
+        public async Task RemovingAContactFromOneGroupKeepsItInTheOtherAndFromItsLastDeletesIt()
+        {
+            HttpClient user = await web.SignIn("user", "user123");
+            (long first, long second, long contactId) = await AddInTwoGroups(user, "false", "In two groups");
+            await Get(user, "/office/contact?handler=DeleteContact&contact_id=" + contactId + "&group_id=" + first);
+            Assert.Equal(["In two groups"], Names(await Get(user, Book("/office/contact", "SelectContact", "false", second))));
+            Assert.Equal(1L, SqlDb.Scalar("SELECT COUNT(*) FROM DOM_CONTACT_RELATION WHERE contact_id = @0 AND group_id = -1 AND status = 0", contactId));
+            await Get(user, "/office/contact?handler=DeleteContact&contact_id=" + contactId + "&group_id=" + second);
+            Assert.Equal(-1, SqlDb.Scalar("SELECT status FROM DOM_CONTACT WHERE id = @0", contactId));
+        }
+
+        [Fact]
+        public async Task AContactTakenFromOneGroupIsUngroupedWhenItsOtherGroupGoes()
+        {
+            HttpClient user = await web.SignIn("user", "user123");
+            (long first, long second, long contactId) = await AddInTwoGroups(user, "true", "Public in two groups");
+            await Get(user, "/office/contact?handler=DeleteContact&contact_id=" + contactId + "&group_id=" + first);
+            await Get(user, "/office/contact?handler=DeleteGroup&group_id=" + second);
+            Assert.Contains("Public in two groups", Names(await Get(user, Book("/office/contact", "SelectContact", "true", -1))));
+            Assert.Contains("Public in two groups", Names(await Get(user, "/office/contact/public?handler=SelectContact&page_num=1&page_size=100&group_id=-1")));
+        }
+
+        [Fact]
+        public async Task DeletingTheGroupOfADeletedContactGivesItsOwnUngroupedRow()
+        {
+            HttpClient user = await web.SignIn("user", "user123");
+            long groupId = await AddGroupAndContact(user, "/office/contact", "false", "Group of the deleted", "Deleted before its group");
+            long contactId = Id("DOM_CONTACT", "Deleted before its group");
+            SqlDb.Execute("UPDATE DOM_CONTACT SET status = -1 WHERE id = @0", contactId);
+            await Get(user, "/office/contact?handler=DeleteGroup&group_id=" + groupId);
+            Assert.Equal(1L, SqlDb.Scalar("SELECT COUNT(*) FROM DOM_CONTACT_RELATION WHERE contact_id = @0 AND group_id = -1", contactId));
+        }
+
+        [Fact]
+        public async Task AnotherUsersContactAndGroupAreNeitherChangedNorDeleted()
+        {
+            HttpClient user = await web.SignIn("user", "user123");
+            HttpClient admin = await web.SignIn("admin", "admin123");
+            long groupId = await AddGroupAndContact(user, "/office/contact", "false", "Guarded group", "Guarded contact");
+            long contactId = Id("DOM_CONTACT", "Guarded contact");
+            Assert.Equal(1, (await Post(admin, "/office/contact", "UpdateContact", new() { ["is_public"] = "false", ["intContactId"] = contactId.ToString(), ["intGroupId"] = groupId.ToString(), ["intContactGroupId"] = groupId.ToString(), ["strContactName"] = "Changed" })).GetProperty("status").GetInt32());
+            Assert.Equal(1, (await Get(admin, "/office/contact?handler=DeleteContact&group_id=-1&contact_id=" + contactId)).GetProperty("status").GetInt32());
+            Assert.Equal(1, (await Post(admin, "/office/contact", "UpdateGroup", new() { ["intGroupId"] = groupId.ToString(), ["strGroupName"] = "Changed" })).GetProperty("status").GetInt32());
+            Assert.Equal(1, (await Get(admin, "/office/contact?handler=DeleteGroup&group_id=" + groupId)).GetProperty("status").GetInt32());
+            Assert.Equal(["Guarded contact"], Names(await Get(user, Book("/office/contact", "SelectContact", "false", groupId))));
+            Assert.Contains("Guarded group", Names(await Get(user, "/office/contact?handler=SelectContactGroup&is_public=false")));
+        }
     }
 }

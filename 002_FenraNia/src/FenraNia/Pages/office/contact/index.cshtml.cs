@@ -135,7 +135,7 @@ namespace FenraNia.Pages.office.contact
             if (intGroupId == -1)
             {
                 sqlWhere.Add("a.group_cnt = 0");
-                sqlWhere.Add("a.id NOT IN (SELECT contact_id FROM DOM_CONTACT_RELATION b WHERE a.id = b.contact_id AND b.status = 0)");
+                sqlWhere.Add("a.id NOT IN (SELECT contact_id FROM DOM_CONTACT_RELATION b WHERE a.id = b.contact_id AND b.group_id <> -1 AND b.status = 0)");
             }
             else
             {
@@ -291,7 +291,7 @@ namespace FenraNia.Pages.office.contact
         public ActionResult OnPostUpdateContact()
         {
 
-            if (intContactId == 0)
+            if (intContactId == 0 || !IsOwnRow("DOM_CONTACT", intContactId))
             {
                 return new JsonResult(new
                 {
@@ -385,7 +385,7 @@ namespace FenraNia.Pages.office.contact
         public ActionResult OnGetDeleteContact()
         {
 
-            if (!int.TryParse(Request.Query["contact_id"], out int intContactId) || intContactId == 0)
+            if (!int.TryParse(Request.Query["contact_id"], out int intContactId) || intContactId == 0 || !IsOwnRow("DOM_CONTACT", intContactId))
             {
                 return new JsonResult(new
                 {
@@ -448,9 +448,9 @@ namespace FenraNia.Pages.office.contact
                     )
                 );
 
-                // 先检查联系人是否在任意一个分组里，是则将两者关系变更为未分组状态，否则删除联系人
+                // 先检查联系人是否还在任意一个分组里（未分组关系不算），是则联系人分组总数改为 -1，表示在多个分组中，并插入未分组关系，否则删除联系人
 
-                int intTemp = (int)SQLHelper.GetScalar("SELECT COUNT(0) FROM DOM_CONTACT_RELATION WHERE contact_id=@id AND status=0",
+                int intTemp = (int)SQLHelper.GetScalar("SELECT COUNT(0) FROM DOM_CONTACT_RELATION WHERE contact_id=@id AND group_id <> -1 AND status=0",
                     Common.SetSqlParametersShort("@id", intContactId));
 
                 if (intTemp > 0)    // 当联系人在任意一个分组里时
@@ -459,7 +459,7 @@ namespace FenraNia.Pages.office.contact
                     var paramsList = new List<(string sql, System.Data.SqlClient.SqlParameter[] ps)>();
 
                     // 第一条：更新联系人分组数
-                    string updateContactSql = "UPDATE DOM_CONTACT SET group_cnt=0," +
+                    string updateContactSql = "UPDATE DOM_CONTACT SET group_cnt=-1," +
                         "update_flag=@update_flag,last_modified=GETDATE() WHERE id=@id";
                     paramsList.Add((updateContactSql,
                         Common.SetSqlParametersShort(
@@ -469,10 +469,11 @@ namespace FenraNia.Pages.office.contact
                     ));
 
                     // 第二条：插入新关系
-                    string addMemberShipSql = "INSERT INTO DOM_CONTACT_RELATION(person_id,contact_id,group_id,update_flag,last_modified,status,create_time,version) VALUES (@person_id,current_IDENT,@group_id, @update_flag, GETDATE(), @status, GETDATE(), @version);";
+                    string addMemberShipSql = "INSERT INTO DOM_CONTACT_RELATION(person_id,contact_id,group_id,update_flag,last_modified,status,create_time,version) VALUES (@person_id,@contact_id,@group_id, @update_flag, GETDATE(), @status, GETDATE(), @version);";
                     paramsList.Add((addMemberShipSql,
                         Common.SetSqlParametersShort(
                             "person_id", Person.getPersonId(HttpContext),
+                            "contact_id", intContactId,
                             "group_id", -1,
                             "update_flag", 1,
                             "last_modified", DateTime.Now,
@@ -549,7 +550,7 @@ namespace FenraNia.Pages.office.contact
 
         public ActionResult OnPostUpdateGroup()
         {
-            if (intGroupId <= 0)
+            if (intGroupId <= 0 || !IsOwnRow("DOM_CONTACT_GROUP", intGroupId))
             {
                 return new JsonResult(new
                 {
@@ -579,7 +580,7 @@ namespace FenraNia.Pages.office.contact
 
         public ActionResult OnGetDeleteGroup()
         {
-            if (!int.TryParse(Request.Query["group_id"], out int intGroupId) || intGroupId == 0)
+            if (!int.TryParse(Request.Query["group_id"], out int intGroupId) || intGroupId == 0 || !IsOwnRow("DOM_CONTACT_GROUP", intGroupId))
             {
                 return new JsonResult(new
                 {
@@ -613,7 +614,7 @@ namespace FenraNia.Pages.office.contact
 
                 foreach (System.Data.DataRow dtrTemp in dstTemp.Tables[0].Rows)
                 {
-                    strSql = "SELECT COUNT(0) FROM DOM_CONTACT_RELATION WHERE contact_id=@id AND status=0";
+                    strSql = "SELECT COUNT(0) FROM DOM_CONTACT_RELATION WHERE contact_id=@id AND group_id <> -1 AND status=0";
                     int intTemp = (int)SQLHelper.GetScalar(strSql, Common.SetSqlParametersShort("@id", dtrTemp["contact_id"]));
 
                     if (intTemp <= 0)  // 在联系人账号删除当前的分组后，连一个分组都没有
@@ -648,10 +649,11 @@ namespace FenraNia.Pages.office.contact
                             ));
 
                             // 第二条：插入新分组关系
-                            string insertMemberShipSql = "INSERT INTO DOM_CONTACT_RELATION(person_id,contact_id,group_id,update_flag,last_modified,status,create_time,version) VALUES (@person_id,current_IDENT,@group_id, @update_flag, GETDATE(), @status, GETDATE(), @version);";
+                            string insertMemberShipSql = "INSERT INTO DOM_CONTACT_RELATION(person_id,contact_id,group_id,update_flag,last_modified,status,create_time,version) VALUES (@person_id,@contact_id,@group_id, @update_flag, GETDATE(), @status, GETDATE(), @version);";
                             paramsList.Add((insertMemberShipSql,
                                 Common.SetSqlParametersShort(
                                     "@person_id", Person.getPersonId(HttpContext),
+                                    "@contact_id", dtrTemp["contact_id"],
                                     "@group_id", -1,
                                     "@update_flag", 1,
                                     "@status", 0,
@@ -791,6 +793,15 @@ namespace FenraNia.Pages.office.contact
                 params1 = CGDList.Count,
                 data = CGDList
             });
+        }
+
+        /// <summary>
+        /// Whether the row (a contact or a group) is in the user's own book or in the public one, the books that the lists show.
+        /// </summary>
+        private bool IsOwnRow(string strTable, long longId)
+        {
+            return (int)SQLHelper.GetScalar("SELECT COUNT(0) FROM " + strTable + " WHERE id=@id AND person_id IN (@person_id,1000000000)",
+                Common.SetSqlParametersShort("@id", longId, "@person_id", Person.getPersonId(HttpContext))) > 0;
         }
 
         /// <summary>

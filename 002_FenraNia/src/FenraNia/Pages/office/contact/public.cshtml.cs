@@ -75,7 +75,7 @@ namespace FenraNia.Pages.office.contact
             if (intGroupId == -1)
             {
                 sqlWhere.Add("a.group_cnt = 0");
-                sqlWhere.Add("a.id NOT IN (SELECT contact_id FROM DOM_CONTACT_RELATION b WHERE a.id = b.contact_id AND b.status = 0)");
+                sqlWhere.Add("a.id NOT IN (SELECT contact_id FROM DOM_CONTACT_RELATION b WHERE a.id = b.contact_id AND b.group_id <> -1 AND b.status = 0)");
             }
             else
             {
