@@ -130,11 +130,13 @@ namespace FenraNia.Tests
         {
             (_, HttpClient admin) = await SignInBoth();
             long id = NewRun(3, Open, null, (1, "2", 2, 4), (2, "1", 1, 2));
+            await admin.GetStringAsync("/flow/list/data_finish?run_id=" + id);
+            Assert.Equal(3, Value("SELECT PRCS_FLAG FROM flow_run WHERE RUN_ID = @0", id));
             // On a server whose culture counts years in another calendar (the Thai year is 543 more).
             CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("th-TH");
             try
             {
-                Assert.Contains("the_workflow_was_forced_to_end", await admin.GetStringAsync("/flow/list/data_finish?run_id=" + id));
+                Assert.Contains("the_workflow_was_forced_to_end", await Click(admin, "/flow/list/data_finish?run_id=" + id));
             }
             finally
             {
@@ -208,7 +210,10 @@ namespace FenraNia.Tests
             long attachId = await Upload(user, id, "form.txt");
             Assert.Equal(attachId + ",", Value("SELECT ATTACHMENT_ID FROM flow_run WHERE RUN_ID = @0", id));
             Assert.Equal("attached text", File.ReadAllText(FlowFile(attachId + "_form.txt")));
-            await user.GetStringAsync($"/flow/list/upload/attachment?handler=Remove&id={id}&attach={attachId}&file={attachId}_form.txt");
+            string url = $"/flow/list/upload/attachment?handler=Remove&id={id}&attach={attachId}&file={attachId}_form.txt";
+            await user.GetStringAsync(url);
+            Assert.True(File.Exists(FlowFile(attachId + "_form.txt")));
+            await Click(user, url);
             Assert.False(File.Exists(FlowFile(attachId + "_form.txt")));
             Assert.True(File.Exists(FlowFile(attachId + "_form.txt." + id)));
         }
@@ -219,7 +224,7 @@ namespace FenraNia.Tests
             (HttpClient user, HttpClient admin) = await SignInBoth();
             long id = NewRun(1, Open, null, (1, "2", 1, 1));
             long attachId = await Upload(user, id, "kept.txt");
-            Assert.Equal("您没有删除该附件的权限", await admin.GetStringAsync($"/flow/list/upload/attachment?handler=Remove&id={id}&attach={attachId}&file={attachId}_kept.txt"));
+            Assert.Equal("您没有删除该附件的权限", await Click(admin, $"/flow/list/upload/attachment?handler=Remove&id={id}&attach={attachId}&file={attachId}_kept.txt"));
             Assert.True(File.Exists(FlowFile(attachId + "_kept.txt")));
         }
 

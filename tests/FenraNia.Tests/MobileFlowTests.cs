@@ -36,7 +36,9 @@ namespace FenraNia.Tests
         {
             (_, HttpClient admin) = await SignInBoth();
             long id = NewRun(3, Open, null, (1, "2", 2, 4), (2, "1", 1, 2));
-            Assert.Contains("the_workflow_was_forced_to_end", await admin.GetStringAsync(Url + "data_finish?run_id=" + id));
+            await admin.GetStringAsync(Url + "data_finish?run_id=" + id);
+            Assert.Equal(3, SqlDb.Scalar("SELECT PRCS_FLAG FROM flow_run WHERE RUN_ID = @0", id));
+            Assert.Contains("the_workflow_was_forced_to_end", await Post(admin, Url + "data_finish?run_id=" + id, new()));
             Assert.Equal(4, SqlDb.Scalar("SELECT PRCS_FLAG FROM flow_run WHERE RUN_ID = @0", id));
         }
 
@@ -165,6 +167,7 @@ namespace FenraNia.Tests
             Assert.Contains("<input name=\"DATA_1\" />", html);
             Assert.Contains("<a href=\"/mobile/web/flow/diagram?id=" + id + "\">", html);
             Assert.Contains("<button type=\"submit\" form=\"comment\" formaction=\"/mobile/web/flow/list/delete?run_id=" + id + "\">", html);
+            Assert.Contains("<button type=\"submit\" form=\"comment\" formaction=\"/mobile/web/flow/list/data_finish?run_id=" + id + "\">", html);
             Assert.Equal("Approved", SqlDb.Scalar("SELECT CONTENT FROM flow_run_feedback WHERE RUN_ID = @0 AND USER_ID = '1'", id));
         }
 

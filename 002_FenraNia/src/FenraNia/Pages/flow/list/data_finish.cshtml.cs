@@ -27,7 +27,7 @@ public class data_finishModel : PageModel
 
     public string strMessage { get; set; } = null!;
 
-    public void OnGet()
+    public void OnPost()
     {
         string strSql;
         var TFLowService = new TFlowService(0);

@@ -48,8 +48,8 @@ public class attachmentModel : PageModel
     }
     #endregion
 
-    #region OnGetRemove 删除附件
-    public ActionResult OnGetRemove()
+    #region OnPostRemove 删除附件
+    public ActionResult OnPostRemove()
     {
         deleteSingleAttach(Request.Query["attach"],
             Request.Query["file"]);
