@@ -105,7 +105,14 @@ namespace FenraNia.Tests
         {
             HttpClient admin = await web.SignIn("admin", "admin123");
             long id = await AddDocument(admin, "Copied document", "<p>Copied body</p>");
-            Assert.Equal("\"New document was cloned and saved success!!\"", await admin.GetStringAsync("/office/wordpad?handler=CloneDocument&wordid=" + id));
+            string url = "/office/wordpad?handler=CloneDocument&wordid=" + id;
+            await admin.GetStringAsync(url);
+            Assert.Equal(1, Count("Copied document"));
+            // The post that the list's Copy button makes, its token in the header.
+            string html = await admin.GetStringAsync("/office/wordpad");
+            Assert.Contains("fetch(\"/office/wordpad?handler=CloneDocument&wordid=\" + id, { method: \"POST\", headers: { RequestVerificationToken: ", html);
+            HttpRequestMessage request = new(HttpMethod.Post, url) { Headers = { { "RequestVerificationToken", WebFactory.Token(html) } } };
+            Assert.Equal("\"New document was cloned and saved success!!\"", await (await admin.SendAsync(request)).Content.ReadAsStringAsync());
             Assert.Equal(2L, SqlDb.Scalar("SELECT COUNT(*) FROM OaWord WHERE OaSubject = 'Copied document' AND OaContent = '&lt;p&gt;Copied body&lt;/p&gt;'"));
         }
 

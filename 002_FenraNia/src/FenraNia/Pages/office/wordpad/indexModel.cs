@@ -232,7 +232,7 @@ namespace FenraNia.Pages.office.wordpad
         }
 
         //複製總言語設置
-        public ActionResult OnGetCloneDocument()
+        public ActionResult OnPostCloneDocument()
         {
             //get posting string
             string strWordIdArg = HttpContext.Request.Query["wordid"]; //get wordid from request url
