@@ -14,6 +14,10 @@ namespace FenraNia.Tests
         static async Task<JsonElement> Post(HttpClient client, string page, string handler, Dictionary<string, string> fields) =>
             JsonDocument.Parse(await (await WebFactory.PostForm(client, page + "?handler=" + handler, fields, page)).Content.ReadAsStringAsync()).RootElement;
 
+        /// <summary>Posts a delete handler as the page's Delete forms do (its keys in the query, the page's token) and gives its JSON.</summary>
+        static async Task<JsonElement> Delete(HttpClient client, string url) =>
+            JsonDocument.Parse(await (await WebFactory.PostForm(client, url, new(), url[..url.IndexOf('?')])).Content.ReadAsStringAsync()).RootElement;
+
         static string[] Names(JsonElement json) => json.GetProperty("data").EnumerateArray().Select(row => row.GetProperty("name").GetString()).ToArray();
 
         static long Id(string table, string name) => Convert.ToInt64(SqlDb.Scalar("SELECT MAX(id) FROM " + table + " WHERE name = @0", name));
@@ -63,7 +67,11 @@ namespace FenraNia.Tests
             HttpClient user = await web.SignIn("user", "user123");
             long groupId = await AddGroupAndContact(user, "/office/contact", "false", "Deleting group", "Deleted contact");
             long contactId = Id("DOM_CONTACT", "Deleted contact");
-            Assert.Equal(0, (await Get(user, "/office/contact?handler=DeleteContact&group_id=-1&contact_id=" + contactId)).GetProperty("status").GetInt32());
+            string url = "/office/contact?handler=DeleteContact&group_id=-1&contact_id=" + contactId;
+            await user.GetAsync(url);
+            Assert.Equal(0, SqlDb.Scalar("SELECT status FROM DOM_CONTACT WHERE id = @0", contactId));
+            Assert.Contains("<form method=\"post\" onsubmit=\"this.action = '?' + new URLSearchParams({ handler: 'DeleteContact', contact_id: this.contact_id.value, group_id: this.group_id.value })\">", await user.GetStringAsync("/office/contact"));
+            Assert.Equal(0, (await Delete(user, url)).GetProperty("status").GetInt32());
             Assert.Empty(Names(await Get(user, Book("/office/contact", "SelectContact", "false", groupId))));
             Assert.Equal(-1, SqlDb.Scalar("SELECT status FROM DOM_CONTACT WHERE id = @0", contactId));
         }
@@ -76,7 +84,11 @@ namespace FenraNia.Tests
             long groupId = Id("DOM_CONTACT_GROUP", "Added group");
             await Post(user, "/office/contact", "UpdateGroup", new() { ["intGroupId"] = groupId.ToString(), ["strGroupName"] = "Renamed group", ["strNotes"] = "new notes" });
             Assert.Equal("new notes", SqlDb.Scalar("SELECT notes FROM DOM_CONTACT_GROUP WHERE id = @0 AND name = 'Renamed group' AND person_id = 2 AND public = 0", groupId));
-            await Get(user, "/office/contact?handler=DeleteGroup&group_id=" + groupId);
+            string url = "/office/contact?handler=DeleteGroup&group_id=" + groupId;
+            await user.GetAsync(url);
+            Assert.Equal(0, SqlDb.Scalar("SELECT status FROM DOM_CONTACT_GROUP WHERE id = @0", groupId));
+            Assert.Contains("<form method=\"post\" onsubmit=\"this.action = '?' + new URLSearchParams({ handler: 'DeleteGroup', group_id: this.group_id.value })\">", await user.GetStringAsync("/office/contact"));
+            await Delete(user, url);
             Assert.DoesNotContain("Renamed group", Names(await Get(user, "/office/contact?handler=SelectContactGroup&is_public=false")));
         }
 
@@ -111,7 +123,7 @@ namespace FenraNia.Tests
             long contactId = Id("DOM_CONTACT", "Managed edited contact");
             await Post(admin, "/office/mgmt/contact", "UpdateContact", new() { ["is_public"] = "true", ["intContactId"] = contactId.ToString(), ["intGroupId"] = groupId.ToString(), ["intContactGroupId"] = groupId.ToString(), ["strContactName"] = "Managed contact, edited" });
             Assert.Equal(["Managed contact, edited"], Names(await Get(admin, Book("/office/mgmt/contact", "SelectContact", "true", groupId))));
-            await Get(admin, "/office/mgmt/contact?handler=DeleteContact&group_id=" + groupId + "&contact_id=" + contactId);
+            await Delete(admin, "/office/mgmt/contact?handler=DeleteContact&group_id=" + groupId + "&contact_id=" + contactId);
             Assert.Equal(-1, SqlDb.Scalar("SELECT status FROM DOM_CONTACT WHERE id = @0", contactId));
         }
 
@@ -123,7 +135,7 @@ namespace FenraNia.Tests
             long groupId = Id("DOM_CONTACT_GROUP", "Managed added group");
             await Post(admin, "/office/mgmt/contact", "UpdateGroup", new() { ["intGroupId"] = groupId.ToString(), ["strGroupName"] = "Managed renamed group" });
             Assert.Contains("Managed renamed group", Names(await Get(admin, Book("/office/mgmt/contact", "SelectGroupTag", "true", "", "&key_id=renamed"))));
-            await Get(admin, "/office/mgmt/contact?handler=DeleteGroup&group_id=" + groupId);
+            await Delete(admin, "/office/mgmt/contact?handler=DeleteGroup&group_id=" + groupId);
             Assert.Equal(-1, SqlDb.Scalar("SELECT status FROM DOM_CONTACT_GROUP WHERE id = @0 AND public = 1", groupId));
         }
 
@@ -148,7 +160,7 @@ namespace FenraNia.Tests
             long deleted = await AddGroupAndContact(user, "/office/contact", "false", "Group to delete", "Only there");
             long kept = await AddGroupAndContact(user, "/office/contact", "false", "Group kept", "Also elsewhere");
             SqlDb.Execute("INSERT INTO DOM_CONTACT_RELATION (person_id, contact_id, group_id, status) VALUES (2, @0, @1, 0)", Id("DOM_CONTACT", "Also elsewhere"), deleted);
-            await Get(user, "/office/contact?handler=DeleteGroup&group_id=" + deleted);
+            await Delete(user, "/office/contact?handler=DeleteGroup&group_id=" + deleted);
             string[] ungrouped = Names(await Get(user, Book("/office/contact", "SelectContact", "false", -1)));
             Assert.Contains("Only there", ungrouped);
             Assert.DoesNotContain("Also elsewhere", ungrouped);
@@ -201,10 +213,10 @@ namespace FenraNia.Tests
         {
             HttpClient user = await web.SignIn("user", "user123");
             (long first, long second, long contactId) = await AddInTwoGroups(user, "false", "In two groups");
-            await Get(user, "/office/contact?handler=DeleteContact&contact_id=" + contactId + "&group_id=" + first);
+            await Delete(user, "/office/contact?handler=DeleteContact&contact_id=" + contactId + "&group_id=" + first);
             Assert.Equal(["In two groups"], Names(await Get(user, Book("/office/contact", "SelectContact", "false", second))));
             Assert.Equal(1L, SqlDb.Scalar("SELECT COUNT(*) FROM DOM_CONTACT_RELATION WHERE contact_id = @0 AND group_id = -1 AND status = 0", contactId));
-            await Get(user, "/office/contact?handler=DeleteContact&contact_id=" + contactId + "&group_id=" + second);
+            await Delete(user, "/office/contact?handler=DeleteContact&contact_id=" + contactId + "&group_id=" + second);
             Assert.Equal(-1, SqlDb.Scalar("SELECT status FROM DOM_CONTACT WHERE id = @0", contactId));
         }
 
@@ -213,8 +225,8 @@ namespace FenraNia.Tests
         {
             HttpClient user = await web.SignIn("user", "user123");
             (long first, long second, long contactId) = await AddInTwoGroups(user, "true", "Public in two groups");
-            await Get(user, "/office/contact?handler=DeleteContact&contact_id=" + contactId + "&group_id=" + first);
-            await Get(user, "/office/contact?handler=DeleteGroup&group_id=" + second);
+            await Delete(user, "/office/contact?handler=DeleteContact&contact_id=" + contactId + "&group_id=" + first);
+            await Delete(user, "/office/contact?handler=DeleteGroup&group_id=" + second);
             Assert.Contains("Public in two groups", Names(await Get(user, Book("/office/contact", "SelectContact", "true", -1))));
             Assert.Contains("Public in two groups", Names(await Get(user, "/office/contact/public?handler=SelectContact&page_num=1&page_size=100&group_id=-1")));
         }
@@ -226,7 +238,7 @@ namespace FenraNia.Tests
             long groupId = await AddGroupAndContact(user, "/office/contact", "false", "Group of the deleted", "Deleted before its group");
             long contactId = Id("DOM_CONTACT", "Deleted before its group");
             SqlDb.Execute("UPDATE DOM_CONTACT SET status = -1 WHERE id = @0", contactId);
-            await Get(user, "/office/contact?handler=DeleteGroup&group_id=" + groupId);
+            await Delete(user, "/office/contact?handler=DeleteGroup&group_id=" + groupId);
             Assert.Equal(1L, SqlDb.Scalar("SELECT COUNT(*) FROM DOM_CONTACT_RELATION WHERE contact_id = @0 AND group_id = -1", contactId));
         }
 
@@ -238,9 +250,9 @@ namespace FenraNia.Tests
             long groupId = await AddGroupAndContact(user, "/office/contact", "false", "Guarded group", "Guarded contact");
             long contactId = Id("DOM_CONTACT", "Guarded contact");
             Assert.Equal(1, (await Post(admin, "/office/contact", "UpdateContact", new() { ["is_public"] = "false", ["intContactId"] = contactId.ToString(), ["intGroupId"] = groupId.ToString(), ["intContactGroupId"] = groupId.ToString(), ["strContactName"] = "Changed" })).GetProperty("status").GetInt32());
-            Assert.Equal(1, (await Get(admin, "/office/contact?handler=DeleteContact&group_id=-1&contact_id=" + contactId)).GetProperty("status").GetInt32());
+            Assert.Equal(1, (await Delete(admin, "/office/contact?handler=DeleteContact&group_id=-1&contact_id=" + contactId)).GetProperty("status").GetInt32());
             Assert.Equal(1, (await Post(admin, "/office/contact", "UpdateGroup", new() { ["intGroupId"] = groupId.ToString(), ["strGroupName"] = "Changed" })).GetProperty("status").GetInt32());
-            Assert.Equal(1, (await Get(admin, "/office/contact?handler=DeleteGroup&group_id=" + groupId)).GetProperty("status").GetInt32());
+            Assert.Equal(1, (await Delete(admin, "/office/contact?handler=DeleteGroup&group_id=" + groupId)).GetProperty("status").GetInt32());
             Assert.Equal(["Guarded contact"], Names(await Get(user, Book("/office/contact", "SelectContact", "false", groupId))));
             Assert.Contains("Guarded group", Names(await Get(user, "/office/contact?handler=SelectContactGroup&is_public=false")));
         }

@@ -382,7 +382,7 @@ namespace FenraNia.Pages.office.contact
 
         }
 
-        public ActionResult OnGetDeleteContact()
+        public ActionResult OnPostDeleteContact()
         {
 
             if (!int.TryParse(Request.Query["contact_id"], out int intContactId) || intContactId == 0 || !IsOwnRow("DOM_CONTACT", intContactId))
@@ -578,7 +578,7 @@ namespace FenraNia.Pages.office.contact
 
         }
 
-        public ActionResult OnGetDeleteGroup()
+        public ActionResult OnPostDeleteGroup()
         {
             if (!int.TryParse(Request.Query["group_id"], out int intGroupId) || intGroupId == 0 || !IsOwnRow("DOM_CONTACT_GROUP", intGroupId))
             {

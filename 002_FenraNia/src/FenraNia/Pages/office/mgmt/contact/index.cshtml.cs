@@ -157,9 +157,9 @@ namespace FenraNia.Pages.office.mgmt.contact
         /// <summary>
         /// 刪除
         /// </summary>
-        public ActionResult OnGetDeleteContact()
+        public ActionResult OnPostDeleteContact()
         {
-            return Book().OnGetDeleteContact();
+            return Book().OnPostDeleteContact();
         }
 
         /// <summary>
@@ -181,9 +181,9 @@ namespace FenraNia.Pages.office.mgmt.contact
         /// <summary>
         /// 刪除種類
         /// </summary>
-        public ActionResult OnGetDeleteGroup()
+        public ActionResult OnPostDeleteGroup()
         {
-            return Book().OnGetDeleteGroup();
+            return Book().OnPostDeleteGroup();
         }
 
         /// <summary>
