@@ -82,7 +82,11 @@ namespace FenraNia.Tests
         {
             Directory.CreateDirectory(Path.Combine(WebFactory.RootPath, "upload/temp"));
             File.WriteAllText(Path.Combine(WebFactory.RootPath, "upload/temp/draft.txt"), "draft text");
-            string json = await (await web.SignIn("admin", "admin123")).GetStringAsync("/office/mgmt/ancmt/edit?handler=DeleteFile&strAttachment=draft.txt");
+            HttpClient admin = await web.SignIn("admin", "admin123");
+            string url = "/office/mgmt/ancmt/edit?handler=DeleteFile&strAttachment=draft.txt";
+            await admin.GetStringAsync(url);
+            Assert.True(File.Exists(Path.Combine(WebFactory.RootPath, "upload/temp/draft.txt")));
+            string json = await (await WebFactory.PostForm(admin, url, new())).Content.ReadAsStringAsync();
             Assert.Contains("draft text", json);
             Assert.False(File.Exists(Path.Combine(WebFactory.RootPath, "upload/temp/draft.txt")));
         }
@@ -93,7 +97,7 @@ namespace FenraNia.Tests
             string strDraft = Path.Combine(WebFactory.RootPath, "upload/temp/quoted.txt");
             Directory.CreateDirectory(Path.GetDirectoryName(strDraft));
             HttpClient admin = await web.SignIn("admin", "admin123");
-            async Task<string> Content() => System.Text.Json.JsonDocument.Parse(await admin.GetStringAsync("/office/mgmt/ancmt/edit?handler=DeleteFile&strAttachment=quoted.txt")).RootElement.GetProperty("content").GetString();
+            async Task<string> Content() => System.Text.Json.JsonDocument.Parse(await (await WebFactory.PostForm(admin, "/office/mgmt/ancmt/edit?handler=DeleteFile&strAttachment=quoted.txt", new())).Content.ReadAsStringAsync()).RootElement.GetProperty("content").GetString();
             File.WriteAllText(strDraft, "say \"hi\"");
             Assert.Equal("say \\\"hi\\\"", await Content());
             File.WriteAllText(strDraft, "unread");

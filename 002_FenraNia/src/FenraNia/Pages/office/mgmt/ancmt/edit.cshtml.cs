@@ -401,7 +401,7 @@ namespace FenraNia.Pages.office.mgmt.ancmt
             return null;
         }
 
-        public ActionResult OnGetDeleteFile()
+        public ActionResult OnPostDeleteFile()
         {
             String strAttachment;
             
