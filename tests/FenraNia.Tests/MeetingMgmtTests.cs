@@ -212,6 +212,37 @@ namespace FenraNia.Tests
             Assert.Equal(3L, Scalar("SELECT COUNT(*) FROM sys_email_inbox WHERE to_id = 2 AND subject = 'Meeting minutes: Minuted meeting'"));
         }
 
+        static async Task<string> Picture(HttpClient client, string name)
+        {
+            MultipartFormDataContent form = new MultipartFormDataContent { { new ByteArrayContent("png"u8.ToArray()), "upload", name } };
+            string script = await (await client.PostAsync(Mgmt + "upload_image?CKEditorFuncNum=7", form)).Content.ReadAsStringAsync();
+            return System.Text.RegularExpressions.Regex.Match(script, "callFunction\\(7, '([^']+)'").Groups[1].Value;
+        }
+
+        static async Task PictureKept(HttpClient client, long id, string name)
+        {
+            string file = Scalar("SELECT file_id FROM tbm_meeting_mgmt_attach WHERE foreign_id = @0 AND file_name = @1", id, name).ToString();
+            Assert.Contains("<img src=\"/data/userdata/fenrania/office/meeting_mgmt/" + file + "\"", Scalar("SELECT content FROM tbm_meeting_minutes WHERE foreign_id = @0", id).ToString());
+            Assert.Equal("png", await client.GetStringAsync("/data/userdata/fenrania/office/meeting_mgmt/" + file));
+            Assert.Equal("png", File.ReadAllText(global::Code.tbm_meetingMgmt.FilePath("fenrania", file)));
+        }
+
+        [Fact]
+        public async Task MinutesKeepTheirTextAndPictures()
+        {
+            var (client, id) = await Booked("Pictured meeting");
+            await Post(client, Mgmt + "record?id=" + id, new() { ["strRecordContent"] = "<p>Written before</p><p><img src=\"" + await Picture(client, "one.png") + "\" /></p><p>Written after</p>\n" });
+            Assert.Contains("<p>Written before", Scalar("SELECT content FROM tbm_meeting_minutes WHERE foreign_id = @0", id).ToString());
+            await PictureKept(client, id, "one.png");
+            string guid = Guid.NewGuid().ToString("N");
+            Directory.CreateDirectory(WebFactory.RootPath + "/data/userdata/temp/" + guid);
+            File.WriteAllText(WebFactory.RootPath + "/data/userdata/temp/" + guid + "/notes.txt", "x");
+            await Post(client, Mgmt + "record_edit?id=" + id, new() { ["strRecordContent"] = "<p>Edited before</p><p><img src=\"" + await Picture(client, "two.png") + "\" /></p>\n", ["strTempGuid"] = guid });
+            Assert.Contains("<p>Edited before", Scalar("SELECT content FROM tbm_meeting_minutes WHERE foreign_id = @0", id).ToString());
+            await PictureKept(client, id, "two.png");
+            Assert.Equal("x", File.ReadAllText(global::Code.tbm_meetingMgmt.FilePath("fenrania", Scalar("SELECT file_id FROM tbm_meeting_mgmt_attach WHERE foreign_id = @0 AND file_name = 'notes.txt'", id).ToString())));
+        }
+
         [Fact]
         public async Task RecordEditClearsTheWaitingFiles()
         {

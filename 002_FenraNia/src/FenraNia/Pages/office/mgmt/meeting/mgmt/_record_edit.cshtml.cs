@@ -129,7 +129,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
             if (strRecordContent.Length > 0)
             {
                 // 增加檔案目錄
-                string strPath = "/data/userdata/" + Global.getClientId(User) + "/work/office/meeting_mgmt/";
+                string strPath = "/data/userdata/" + Global.getClientId(User) + "/office/meeting_mgmt/";
 
                 // 判斷實體路徑是否存在
                 if (Global.getStorageEnable().Equals("N"))
@@ -155,10 +155,11 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
                     // 逐一檢查裡面的圖檔
                     bool isPass = false;
                     int intCount = 1;
+                    int intFrom = 0;
                     while (isPass == false)
                     {
                         // 找出開頭位置
-                        int start = strRecordContent.IndexOf("src=\"");
+                        int start = strRecordContent.IndexOf("src=\"", intFrom);
                         if (start > -1)
                         {
                             // 切除參數之前部分
@@ -171,49 +172,43 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
                                 // 取得完整路徑
                                 string strSrc = strContentHtml.Substring(0, end + 0);
                                 string[] arrSrc1 = strSrc.Split("?");
-                                string strSrc1 = arrSrc1[0].Substring(8, arrSrc1[0].Length - 8);
+                                string strSrc1 = arrSrc1[0].Substring(arrSrc1[0].IndexOf("/temp/") + 1);
 
                                 // 出現官方網站繞過圖片不備份
                                 if (strSrc.IndexOf("/images/logo.png") > -1)
                                 {
                                     intCount++;
-                                    strRecordContent = strRecordContent.Remove(0, end + start + 5);
+                                    intFrom = start + 5;
                                 }
                                 else
                                 {
-                                    if (strSrc1.IndexOf("data/userdata/temp") > -1)
+                                    if (strSrc.IndexOf("data/userdata/temp") > -1)
                                     {
                                         var o = strSrc1.Split('/');
                                         if (o[3] != null && isFileNamePart(o[1]) && isFileNamePart(o[2]) && isFileNamePart(o[3]))
                                         {
-                                            var file = new FileInfo(Global.strStorageDevice + "/temp/webapp/" + o[2] + "/" + o[3]);
+                                            var file = new FileInfo(Global.strStorageDevice + "/data/userdata/temp/webapp/" + o[2] + "/" + o[3]);
 
                                             // 判斷附件路徑是否存在
-                                            if (System.IO.Directory.Exists(Global.strStorageDevice + "/" + o[1] + "/" + o[1] + "/" + Global.getClientId(User) + "/work/office/meeting_mgmt/"))
+                                            if (System.IO.Directory.Exists(Global.strStorageDevice + strPath))
                                             {
-                                                // 取得完整路徑
-                                                var file1 = new FileInfo(Global.strStorageDevice + "/temp/webapp/" + o[2] + "/" + o[3]);
-                                                var strFile = file1.FullName;
-                                                // 將文字內容存到富文字檔中
-                                                System.IO.File.WriteAllText(strFile, strRecordContent, System.Text.Encoding.UTF8);
-
                                                 // 檔名加入OID 判斷目標路徑是否有同名檔
-                                                string strFileId = Brasator.FenraNia.Comm.File.getNewFileId();//新的檔名
-                                                System.IO.File.Move(Global.strStorageDevice + "/temp/webapp/" + o[2] + "/" + o[3], Global.strStorageDevice + "/" + o[1] + "/" + o[1] + "/" + Global.getClientId(User) + "/work/office/meeting_mgmt/" + strFileId);
+                                                string strFileId = Brasator.FenraNia.Comm.File.getNewFileId() + Path.GetExtension(o[3]);//新的檔名
+                                                System.IO.File.Move(file.FullName, Global.strStorageDevice + strPath + strFileId);
                                                 strAttachFileId += strFileId + "|?|" + o[3] + "|!|";
                                                 // 替換成附檔路徑
-                                                strRecordContent = strRecordContent.Replace("/data/userdata/temp/" + o[2] + "/" + o[3], "/data/userdata/" + Global.getClientId(User) + "/work/office/meeting_mgmt/" + strFileId);
-                                                strRecordContent = strRecordContent.Remove(0, end + start + 5);
+                                                strRecordContent = strRecordContent.Replace("/data/userdata/temp/webapp/" + o[2] + "/" + o[3], strPath + strFileId);
+                                                intFrom = start + 5;
                                             }
                                         }
                                         else
                                         {
-                                            strRecordContent = strRecordContent.Remove(0, end + start + 5);
+                                            intFrom = start + 5;
                                         }
                                     }
                                     else
                                     {
-                                        strRecordContent = strRecordContent.Remove(0, end + start + 5);
+                                        intFrom = start + 5;
                                         intCount++;
                                     }
 
@@ -251,8 +246,9 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
                 minutes.oid = minutesList[0].Oid;
                 minutes.strContent = strRecordContent;
                 // 增加檔案暫存目錄
-                String strTempGuid = System.Guid.NewGuid().ToString("N");
-                String strTempPath = "/data/userdata/temp/" + strTempGuid + "/";
+                String strTempPath = "/data/userdata/temp/" + this.strTempGuid + "/";
+                if (!isInsideTempFolder(strTempPath))
+                    strTempPath = "/data/userdata/temp/" + System.Guid.NewGuid().ToString("N") + "/";
                 if (Global.getStorageEnable().Equals("N"))
                 {
                     // 判斷實體路徑是否存在
