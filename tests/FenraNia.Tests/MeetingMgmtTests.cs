@@ -62,7 +62,9 @@ namespace FenraNia.Tests
             Assert.Contains("\"room_name\":\"Blue room\"", await client.GetStringAsync("/office/mgmt/meeting/room/index?handler=SelectRoom&intRoomId=" + room));
             await Post(client, "/office/mgmt/meeting/room/index?handler=UpdateRoom", new() { ["intRoomId"] = room.ToString(), ["strRoomName"] = "Green room", ["strCapacity"] = "12" }, "/office/mgmt/meeting/room/index");
             Assert.Equal("Green room", Scalar("SELECT room_name FROM tbm_meeting_room WHERE room_id = @0", room));
-            Assert.Contains("Successfully Deleted", await client.GetStringAsync("/office/mgmt/meeting/room/index?handler=DeleteRoom&intRoomId=" + room));
+            await client.GetStringAsync("/office/mgmt/meeting/room/index?handler=DeleteRoom&intRoomId=" + room);
+            Assert.Equal("Green room", Scalar("SELECT room_name FROM tbm_meeting_room WHERE room_id = @0", room));
+            Assert.Contains("Successfully Deleted", await (await WebFactory.SendForm(client, "/office/mgmt/meeting/room/index", "handler=DeleteRoom", new() { ["intRoomId"] = room.ToString() })).Content.ReadAsStringAsync());
             Assert.Null(Scalar("SELECT room_id FROM tbm_meeting_room WHERE room_id = @0", room));
         }
 
@@ -122,6 +124,8 @@ namespace FenraNia.Tests
             await Post(client, Mgmt + "edit?handler=UpdateSchedule&id=" + id, new() { ["intScheduleId"] = slot.ToString(), ["strScheduleStartDate"] = "2030-01-16", ["strScheduleStartTime"] = "14:30", ["strScheduleEndTime"] = "15:30", ["strMeetingAgenda"] = "Day two b" }, Mgmt + "edit?id=" + id);
             Assert.Contains("<td>14:30 - 15:30</td><td>Day two b</td>", await client.GetStringAsync(Mgmt + "schedule_list?id=" + id));
             await client.GetStringAsync(Mgmt + "edit?handler=DeleteSchedule&intScheduleId=" + slot);
+            Assert.NotNull(Scalar("SELECT schedule_id FROM tbm_meeting_mgmt_Schedule WHERE schedule_id = @0", slot));
+            await WebFactory.SendForm(client, Mgmt + "schedule_list?id=" + id, "intScheduleId=" + slot + "&", new());
             Assert.Null(Scalar("SELECT schedule_id FROM tbm_meeting_mgmt_Schedule WHERE schedule_id = @0", slot));
         }
 
@@ -151,7 +155,10 @@ namespace FenraNia.Tests
             object attach = Scalar("SELECT attach_id FROM tbm_meeting_mgmt_attach WHERE foreign_id = @0", id);
             string path = global::Code.tbm_meetingMgmt.FilePath("fenrania", Scalar("SELECT file_id FROM tbm_meeting_mgmt_attach WHERE foreign_id = @0", id).ToString());
             Assert.True(File.Exists(path));
-            Assert.Contains("Successfully deleted", await client.GetStringAsync(Mgmt + "edit?handler=DeleteFile&attach_id=" + attach));
+            await client.GetStringAsync(Mgmt + "edit?handler=DeleteFile&id=" + id + "&attach_id=" + attach);
+            Assert.Contains("Data not found", await Post(client, Mgmt + "edit?handler=DeleteFile&id=" + (id + 1) + "&attach_id=" + attach, new(), Mgmt + "edit?id=" + (id + 1)));
+            Assert.True(File.Exists(path));
+            Assert.Contains("Successfully deleted", await (await WebFactory.SendForm(client, Mgmt + "edit?id=" + id, "handler=DeleteFile", new())).Content.ReadAsStringAsync());
             Assert.False(File.Exists(path));
         }
 

@@ -173,7 +173,7 @@ namespace Code
         public void deleteMeetingMgmt()
         {
             foreach (DataRow row in SqlDb.Query("SELECT attach_id FROM tbm_meeting_mgmt_attach WHERE foreign_id = @0", meeting_id).Rows)
-                new tbm_meetingMgmt { intAttachId = Convert.ToInt64(row["attach_id"]) }.deleteMeetingFile();
+                new tbm_meetingMgmt { intAttachId = Convert.ToInt64(row["attach_id"]), intMeetingId = meeting_id }.deleteMeetingFile();
             SqlDb.Execute("DELETE FROM tbm_meeting_mgmt_Schedule WHERE meeting_id = @0", meeting_id);
             SqlDb.Execute("DELETE FROM tbm_meeting_mgmt WHERE meeting_id = @0", meeting_id);
         }
@@ -255,7 +255,7 @@ namespace Code
     public class tbm_meetingMgmt
     {
         public const string _tbm_meetingMgmt = "tbm_meeting_mgmt";
-        public long intAttachId;
+        public long intAttachId, intMeetingId;
 
         public static string FilePath(string strClientId, string strFileId)
         {
@@ -264,7 +264,7 @@ namespace Code
 
         public void deleteMeetingFile()
         {
-            DataTable dtb = SqlDb.Query("SELECT client_id, file_id FROM tbm_meeting_mgmt_attach WHERE attach_id = @0", intAttachId);
+            DataTable dtb = SqlDb.Query("SELECT client_id, file_id FROM tbm_meeting_mgmt_attach WHERE attach_id = @0 AND foreign_id = @1", intAttachId, intMeetingId);
             if (dtb.Rows.Count == 0)
                 throw new KeyNotFoundException("Data not found");
             File.Delete(FilePath(dtb.Rows[0]["client_id"].ToString(), dtb.Rows[0]["file_id"].ToString()));

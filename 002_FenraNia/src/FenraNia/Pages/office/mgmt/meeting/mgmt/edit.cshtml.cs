@@ -387,7 +387,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
             return Content(strResult, "application/json");
         }
 
-        public ActionResult OnGetDeleteSchedule()
+        public ActionResult OnPostDeleteSchedule()
         {
             string strResult = "";
             try
@@ -407,13 +407,14 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
         }
         
        
-        public ActionResult OnGetDeleteFile()
+        public ActionResult OnPostDeleteFile()
         {
             string strResult = "";
             try
             {
                 tbm_meetingMgmt objMeetingMgmt = new tbm_meetingMgmt();
                 objMeetingMgmt.intAttachId = Convert.ToInt64(Request.Query["attach_id"]);
+                objMeetingMgmt.intMeetingId = intMeetingId;
                 objMeetingMgmt.deleteMeetingFile();
                 strResult = cWeb.generateJsonMessage("Successfully deleted");
             }

@@ -138,7 +138,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.room
             return Content(strResult, "application/json");
         }
 
-        public ActionResult OnGetDeleteRoom()
+        public ActionResult OnPostDeleteRoom()
         {
             string strResult;
             try
