@@ -144,13 +144,15 @@ namespace FenraNia.Tests
         {
             var (client, id) = await Booked("Filed meeting");
             string html = await client.GetStringAsync(Mgmt + "edit?id=" + id);
-            MultipartFormDataContent form = new MultipartFormDataContent
+            MultipartFormDataContent Form(string name) => new MultipartFormDataContent
             {
                 { new StringContent(WebFactory.Token(html)), "__RequestVerificationToken" }, { new StringContent("Filed meeting"), "strTitle" }, { new StringContent("2030-01-15"), "strStartDate" },
                 { new StringContent("10:00"), "strStartTime" }, { new StringContent("11:00"), "strEndTime" }, { new StringContent(Guid.NewGuid().ToString("N")), "strTempGuid" },
-                { new ByteArrayContent("agenda"u8.ToArray()), "files", "agenda.txt" }
+                { new ByteArrayContent("agenda"u8.ToArray()), "files", name }
             };
-            await client.PostAsync(Mgmt + "edit?id=" + id, form);
+            await client.PostAsync(Mgmt + "edit?id=" + id, Form("tool.exe"));
+            Assert.Equal(0L, Scalar("SELECT COUNT(*) FROM tbm_meeting_mgmt_attach WHERE foreign_id = @0", id));
+            await client.PostAsync(Mgmt + "edit?id=" + id, Form("agenda.txt"));
             Assert.Contains("<li>agenda.txt", await client.GetStringAsync(Mgmt + "edit?id=" + id));
             object attach = Scalar("SELECT attach_id FROM tbm_meeting_mgmt_attach WHERE foreign_id = @0", id);
             string path = global::Code.tbm_meetingMgmt.FilePath("fenrania", Scalar("SELECT file_id FROM tbm_meeting_mgmt_attach WHERE foreign_id = @0", id).ToString());

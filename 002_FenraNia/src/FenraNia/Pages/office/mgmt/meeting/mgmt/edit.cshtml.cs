@@ -273,7 +273,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
                         return;
                     }
                     objFilesUpload.strTempGuid = strTempGuid;
-                    objFilesUpload.strAllowableExtensions = ".jpg,.jpeg,.pdf,.png,.gif,.doc,.docx,.odt,.xlsx,.xlsm,.xls,.odp,.ods,.odt,.pps,.ppsx,.ppt,.pptx,.txt,.xml,.zipx,.7z,.ai,.psd,.mp3,.mp4,.wav,.m4v,.heic,.exe,.msg,";
+                    objFilesUpload.strAllowableExtensions = ".jpg,.jpeg,.pdf,.png,.gif,.doc,.docx,.odt,.xlsx,.xlsm,.xls,.odp,.ods,.odt,.pps,.ppsx,.ppt,.pptx,.txt,.xml,.zipx,.7z,.ai,.psd,.mp3,.mp4,.wav,.m4v,.heic,.msg,";
 
                     foreach (var objFile in Request.Form.Files)
                     {
