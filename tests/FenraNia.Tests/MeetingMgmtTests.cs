@@ -91,6 +91,19 @@ namespace FenraNia.Tests
         }
 
         [Fact]
+        public async Task MultiDayBookingRunsToItsEndAndMeetsClashes()
+        {
+            var (client, room) = await AdminWithRoom("Long room");
+            await Book(client, room, "Day meeting");
+            Dictionary<string, string> fields = new() { ["ToId"] = "2", ["intRoomId"] = room.ToString(), ["IsMultiDay"] = "true", ["strStartDate"] = "2030-01-14", ["strStartTime"] = "09:00", ["strEndTime"] = "2030-01-16 17:00", ["strTitle"] = "Long meeting" };
+            Assert.Contains(System.Text.Encodings.Web.HtmlEncoder.Default.Encode("會議室資源牴觸!!"), await Post(client, Mgmt + "new", fields));
+            fields["strStartDate"] = "2030-01-20";
+            fields["strEndTime"] = "2030-01-22 17:00";
+            Assert.Contains(System.Text.Encodings.Web.HtmlEncoder.Default.Encode("會議申請成功!!"), await Post(client, Mgmt + "new", fields));
+            Assert.Equal(new DateTime(2030, 1, 22, 17, 0, 0), Scalar("SELECT end_time FROM tbm_meeting_mgmt WHERE title = 'Long meeting'"));
+        }
+
+        [Fact]
         public async Task BookingMailsItsAddressees()
         {
             await Booked("Mailed meeting");

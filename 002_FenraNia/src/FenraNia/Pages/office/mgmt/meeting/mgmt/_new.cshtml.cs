@@ -196,7 +196,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
             if (ToId != null)
             {
                 // 判斷會議室是否可使用
-                bool isUseableMeetingRoom = Brasator.FenraNia.Office.MeetingSchedule.checkUsable(User, Convert.ToInt32(intRoomId), Convert.ToDateTime(strStartDate + " " + strStartTime), Convert.ToDateTime(strStartDate + " " + strEndTime), 0);
+                bool isUseableMeetingRoom = Brasator.FenraNia.Office.MeetingSchedule.checkUsable(User, Convert.ToInt32(intRoomId), Convert.ToDateTime(strStartDate + " " + strStartTime), Convert.ToDateTime(IsMultiDay ? strEndTime : strStartDate + " " + strEndTime), 0);
                 // 判斷會議室是否可使用
                 if (isUseableMeetingRoom)
                 {
@@ -208,7 +208,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
                         if (startDateTime <= endDateTime)
                         {
                             // 產生會議室規劃
-                            long intMeetingId = Brasator.FenraNia.Office.MeetingSchedule.addMeeting(User, intRoomId, Convert.ToDateTime(strStartDate + " " + strStartTime), Convert.ToDateTime(strEndTime + " " + strEndTime), strTitle, strMeetingContent, Request.Form["ToId"], isPublished);
+                            long intMeetingId = Brasator.FenraNia.Office.MeetingSchedule.addMeeting(User, intRoomId, Convert.ToDateTime(strStartDate + " " + strStartTime), Convert.ToDateTime(strEndTime), strTitle, strMeetingContent, Request.Form["ToId"], isPublished);
 
                             if (intMeetingId > -1)
                             {
