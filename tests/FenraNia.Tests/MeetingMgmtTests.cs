@@ -204,6 +204,8 @@ namespace FenraNia.Tests
             string html = await Post(client, Mgmt + "query", fields);
             Assert.Contains("Queried meeting</a>", html);
             Assert.Contains("<td>Administration</td>", html);
+            await Post(client, Mgmt + "edit?id=" + MeetingId("Queried meeting"), new() { ["ToId"] = "1-", ["intRoomId"] = room.ToString(), ["strStartDate"] = "2030-01-15", ["strStartTime"] = "10:00", ["strEndTime"] = "11:00", ["strTitle"] = "Queried meeting" });
+            Assert.Contains("<td>Administration</td>", await Post(client, Mgmt + "query", fields));
             fields["intRoomId"] = (room + 100).ToString();
             Assert.DoesNotContain("Queried meeting</a>", await Post(client, Mgmt + "query", fields));
             Assert.Contains("\"strTitle\":\"Queried room\"", await client.GetStringAsync(Mgmt + "query?handler=SelectRoom"));

@@ -182,7 +182,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
             // 儲存輸出
             String strHtml = "";
 
-            var strSplit = deptIds.Split('-');
+            var strSplit = deptIds.Split('-', StringSplitOptions.RemoveEmptyEntries);
             int intCount = 0;
             foreach (string strDeptId in strSplit)
             {
