@@ -240,6 +240,12 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
                                     {
                                         System.IO.Directory.CreateDirectory(Global.strApplicationPath + strTempPath);
                                     }
+
+                                    // 判斷目標實體路徑是否存在
+                                    if (!System.IO.Directory.Exists(Global.strApplicationPath + strPath))
+                                    {
+                                        System.IO.Directory.CreateDirectory(Global.strApplicationPath + strPath);
+                                    }
                                 }
 
                                 string strAttachFileId = "";
@@ -345,6 +351,12 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
                                 if (!System.IO.Directory.Exists(Global.strApplicationPath + strTempPath))
                                 {
                                     System.IO.Directory.CreateDirectory(Global.strApplicationPath + strTempPath);
+                                }
+
+                                // 判斷目標實體路徑是否存在
+                                if (!System.IO.Directory.Exists(Global.strApplicationPath + strPath))
+                                {
+                                    System.IO.Directory.CreateDirectory(Global.strApplicationPath + strPath);
                                 }
                             }
 
