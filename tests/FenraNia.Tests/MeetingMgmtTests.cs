@@ -224,6 +224,8 @@ namespace FenraNia.Tests
         public async Task MinutesAreWrittenEditedShownAndMailed()
         {
             var (client, id) = await Booked("Minuted meeting");
+            Assert.Contains("<textarea name=\"strRecordContent\"></textarea>", await client.GetStringAsync(Mgmt + "record_edit?id=" + id));
+            Assert.Contains(System.Text.Encodings.Web.HtmlEncoder.Default.Encode("編輯會議記錄失敗~請在試一次!!"), await Post(client, Mgmt + "record_edit?id=" + id, new() { ["strRecordContent"] = "<p>No minutes yet</p>\n" }));
             Assert.Contains(System.Text.Encodings.Web.HtmlEncoder.Default.Encode("新增會議記錄內容錯誤!!"), await Post(client, Mgmt + "record?id=" + id, new() { ["strRecordContent"] = "" }));
             await Post(client, Mgmt + "record?id=" + id, new() { ["strRecordContent"] = "<p>First minutes</p>\n" });
             Assert.Equal("<p>First minutes</p>", Scalar("SELECT content FROM tbm_meeting_minutes WHERE foreign_id = @0", id));

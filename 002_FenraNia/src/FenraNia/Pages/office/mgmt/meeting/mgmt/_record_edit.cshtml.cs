@@ -101,7 +101,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
             //取會議資訊
             Brasator.FenraNia.Office.MeetingData meetUseData = Office.getMeetingDataById(User, intMeetingId);
             //取會議記錄
-            Brasator.FenraNia.Office.MeetingMinutesData minute = Brasator.FenraNia.Office.MeetingMinutes.getMeetingMinutesListById(User, intMeetingId)[0];
+            Brasator.FenraNia.Office.MeetingMinutesData minute = Brasator.FenraNia.Office.MeetingMinutes.getMeetingMinutesListById(User, intMeetingId).FirstOrDefault() ?? new Brasator.FenraNia.Office.MeetingMinutesData { strFromUserId = "", strContent = "" };
 
             //判斷是否為發起人或是記錄人 或是 管理者
             if (meetUseData.strFromUserId.Equals("U" + User.FindFirst(ClaimTypes.Sid).Value) || minute.strFromUserId.Equals("U" + User.FindFirst(ClaimTypes.Sid).Value) || Comm.RBAC.hasFunctionAssigned(User, "130"))
@@ -243,7 +243,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
                 Brasator.FenraNia.Office.MeetingMinutes minutes = new Brasator.FenraNia.Office.MeetingMinutes();
                 // 讀取記錄內容
                 List<Brasator.FenraNia.Office.MeetingMinutesData> minutesList = Brasator.FenraNia.Office.MeetingMinutes.getMeetingMinutesListById(User, intMeetingId);
-                minutes.oid = minutesList[0].Oid;
+                minutes.oid = minutesList.FirstOrDefault()?.Oid ?? 0;
                 minutes.strContent = strRecordContent;
                 // 增加檔案暫存目錄
                 String strTempPath = "/data/userdata/temp/" + this.strTempGuid + "/";
@@ -351,7 +351,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
             //取會議資訊
             Brasator.FenraNia.Office.MeetingData meetUseData = Office.getMeetingDataById(User, intMeetingId);
             //取會議記錄
-            Brasator.FenraNia.Office.MeetingMinutesData minute = Brasator.FenraNia.Office.MeetingMinutes.getMeetingMinutesListById(User, intMeetingId)[0];
+            Brasator.FenraNia.Office.MeetingMinutesData minute = Brasator.FenraNia.Office.MeetingMinutes.getMeetingMinutesListById(User, intMeetingId).FirstOrDefault() ?? new Brasator.FenraNia.Office.MeetingMinutesData { strFromUserId = "", strContent = "" };
 
             //判斷是否為發起人或是記錄人 或是 管理者
             if (meetUseData.strFromUserId.Equals("U" + User.FindFirst(ClaimTypes.Sid).Value) || minute.strFromUserId.Equals("U" + User.FindFirst(ClaimTypes.Sid).Value) || Comm.RBAC.hasFunctionAssigned(User, "130"))
