@@ -62,7 +62,9 @@ namespace FenraNia.Tests
             Assert.Contains("\"room_name\":\"Blue room\"", await client.GetStringAsync("/office/mgmt/meeting/room/index?handler=SelectRoom&intRoomId=" + room));
             await Post(client, "/office/mgmt/meeting/room/index?handler=UpdateRoom", new() { ["intRoomId"] = room.ToString(), ["strRoomName"] = "Green room", ["strCapacity"] = "12" }, "/office/mgmt/meeting/room/index");
             Assert.Equal("Green room", Scalar("SELECT room_name FROM tbm_meeting_room WHERE room_id = @0", room));
-            Assert.Contains("Successfully Deleted", await client.GetStringAsync("/office/mgmt/meeting/room/index?handler=DeleteRoom&intRoomId=" + room));
+            await client.GetStringAsync("/office/mgmt/meeting/room/index?handler=DeleteRoom&intRoomId=" + room);
+            Assert.Equal("Green room", Scalar("SELECT room_name FROM tbm_meeting_room WHERE room_id = @0", room));
+            Assert.Contains("Successfully Deleted", await (await WebFactory.SendForm(client, "/office/mgmt/meeting/room/index", "handler=DeleteRoom", new() { ["intRoomId"] = room.ToString() })).Content.ReadAsStringAsync());
             Assert.Null(Scalar("SELECT room_id FROM tbm_meeting_room WHERE room_id = @0", room));
         }
 
@@ -86,6 +88,19 @@ namespace FenraNia.Tests
             Assert.Contains(System.Text.Encodings.Web.HtmlEncoder.Default.Encode("會議室資源牴觸!!"), await Book(client, room, "Clashing booking", "10:30", "11:30"));
             Assert.Equal(0L, Scalar("SELECT COUNT(*) FROM tbm_meeting_mgmt WHERE title = 'Clashing booking'"));
             Assert.Contains(System.Text.Encodings.Web.HtmlEncoder.Default.Encode("會議申請成功!!"), await Book(client, room, "Later booking", "11:00", "12:00"));
+        }
+
+        [Fact]
+        public async Task MultiDayBookingRunsToItsEndAndMeetsClashes()
+        {
+            var (client, room) = await AdminWithRoom("Long room");
+            await Book(client, room, "Day meeting");
+            Dictionary<string, string> fields = new() { ["ToId"] = "2", ["intRoomId"] = room.ToString(), ["IsMultiDay"] = "true", ["strStartDate"] = "2030-01-14", ["strStartTime"] = "09:00", ["strEndTime"] = "2030-01-16 17:00", ["strTitle"] = "Long meeting" };
+            Assert.Contains(System.Text.Encodings.Web.HtmlEncoder.Default.Encode("會議室資源牴觸!!"), await Post(client, Mgmt + "new", fields));
+            fields["strStartDate"] = "2030-01-20";
+            fields["strEndTime"] = "2030-01-22 17:00";
+            Assert.Contains(System.Text.Encodings.Web.HtmlEncoder.Default.Encode("會議申請成功!!"), await Post(client, Mgmt + "new", fields));
+            Assert.Equal(new DateTime(2030, 1, 22, 17, 0, 0), Scalar("SELECT end_time FROM tbm_meeting_mgmt WHERE title = 'Long meeting'"));
         }
 
         [Fact]
@@ -122,6 +137,8 @@ namespace FenraNia.Tests
             await Post(client, Mgmt + "edit?handler=UpdateSchedule&id=" + id, new() { ["intScheduleId"] = slot.ToString(), ["strScheduleStartDate"] = "2030-01-16", ["strScheduleStartTime"] = "14:30", ["strScheduleEndTime"] = "15:30", ["strMeetingAgenda"] = "Day two b" }, Mgmt + "edit?id=" + id);
             Assert.Contains("<td>14:30 - 15:30</td><td>Day two b</td>", await client.GetStringAsync(Mgmt + "schedule_list?id=" + id));
             await client.GetStringAsync(Mgmt + "edit?handler=DeleteSchedule&intScheduleId=" + slot);
+            Assert.NotNull(Scalar("SELECT schedule_id FROM tbm_meeting_mgmt_Schedule WHERE schedule_id = @0", slot));
+            await WebFactory.SendForm(client, Mgmt + "schedule_list?id=" + id, "intScheduleId=" + slot + "&", new());
             Assert.Null(Scalar("SELECT schedule_id FROM tbm_meeting_mgmt_Schedule WHERE schedule_id = @0", slot));
         }
 
@@ -140,18 +157,23 @@ namespace FenraNia.Tests
         {
             var (client, id) = await Booked("Filed meeting");
             string html = await client.GetStringAsync(Mgmt + "edit?id=" + id);
-            MultipartFormDataContent form = new MultipartFormDataContent
+            MultipartFormDataContent Form(string name) => new MultipartFormDataContent
             {
                 { new StringContent(WebFactory.Token(html)), "__RequestVerificationToken" }, { new StringContent("Filed meeting"), "strTitle" }, { new StringContent("2030-01-15"), "strStartDate" },
                 { new StringContent("10:00"), "strStartTime" }, { new StringContent("11:00"), "strEndTime" }, { new StringContent(Guid.NewGuid().ToString("N")), "strTempGuid" },
-                { new ByteArrayContent("agenda"u8.ToArray()), "files", "agenda.txt" }
+                { new ByteArrayContent("agenda"u8.ToArray()), "files", name }
             };
-            await client.PostAsync(Mgmt + "edit?id=" + id, form);
+            await client.PostAsync(Mgmt + "edit?id=" + id, Form("tool.exe"));
+            Assert.Equal(0L, Scalar("SELECT COUNT(*) FROM tbm_meeting_mgmt_attach WHERE foreign_id = @0", id));
+            await client.PostAsync(Mgmt + "edit?id=" + id, Form("agenda.txt"));
             Assert.Contains("<li>agenda.txt", await client.GetStringAsync(Mgmt + "edit?id=" + id));
             object attach = Scalar("SELECT attach_id FROM tbm_meeting_mgmt_attach WHERE foreign_id = @0", id);
             string path = global::Code.tbm_meetingMgmt.FilePath("fenrania", Scalar("SELECT file_id FROM tbm_meeting_mgmt_attach WHERE foreign_id = @0", id).ToString());
             Assert.True(File.Exists(path));
-            Assert.Contains("Successfully deleted", await client.GetStringAsync(Mgmt + "edit?handler=DeleteFile&attach_id=" + attach));
+            await client.GetStringAsync(Mgmt + "edit?handler=DeleteFile&id=" + id + "&attach_id=" + attach);
+            Assert.Contains("Data not found", await Post(client, Mgmt + "edit?handler=DeleteFile&id=" + (id + 1) + "&attach_id=" + attach, new(), Mgmt + "edit?id=" + (id + 1)));
+            Assert.True(File.Exists(path));
+            Assert.Contains("Successfully deleted", await (await WebFactory.SendForm(client, Mgmt + "edit?id=" + id, "handler=DeleteFile", new())).Content.ReadAsStringAsync());
             Assert.False(File.Exists(path));
         }
 
@@ -182,6 +204,8 @@ namespace FenraNia.Tests
             string html = await Post(client, Mgmt + "query", fields);
             Assert.Contains("Queried meeting</a>", html);
             Assert.Contains("<td>Administration</td>", html);
+            await Post(client, Mgmt + "edit?id=" + MeetingId("Queried meeting"), new() { ["ToId"] = "1-", ["intRoomId"] = room.ToString(), ["strStartDate"] = "2030-01-15", ["strStartTime"] = "10:00", ["strEndTime"] = "11:00", ["strTitle"] = "Queried meeting" });
+            Assert.Contains("<td>Administration</td>", await Post(client, Mgmt + "query", fields));
             fields["intRoomId"] = (room + 100).ToString();
             Assert.DoesNotContain("Queried meeting</a>", await Post(client, Mgmt + "query", fields));
             Assert.Contains("\"strTitle\":\"Queried room\"", await client.GetStringAsync(Mgmt + "query?handler=SelectRoom"));
@@ -200,6 +224,8 @@ namespace FenraNia.Tests
         public async Task MinutesAreWrittenEditedShownAndMailed()
         {
             var (client, id) = await Booked("Minuted meeting");
+            Assert.Contains("<textarea name=\"strRecordContent\"></textarea>", await client.GetStringAsync(Mgmt + "record_edit?id=" + id));
+            Assert.Contains(System.Text.Encodings.Web.HtmlEncoder.Default.Encode("編輯會議記錄失敗~請在試一次!!"), await Post(client, Mgmt + "record_edit?id=" + id, new() { ["strRecordContent"] = "<p>No minutes yet</p>\n" }));
             Assert.Contains(System.Text.Encodings.Web.HtmlEncoder.Default.Encode("新增會議記錄內容錯誤!!"), await Post(client, Mgmt + "record?id=" + id, new() { ["strRecordContent"] = "" }));
             await Post(client, Mgmt + "record?id=" + id, new() { ["strRecordContent"] = "<p>First minutes</p>\n" });
             Assert.Equal("<p>First minutes</p>", Scalar("SELECT content FROM tbm_meeting_minutes WHERE foreign_id = @0", id));
@@ -210,6 +236,37 @@ namespace FenraNia.Tests
             for (int i = 0; i < 120 && Convert.ToInt64(Scalar("SELECT COUNT(*) FROM sys_email_inbox WHERE to_id = 2 AND subject = 'Meeting minutes: Minuted meeting'")) < 3; i++)
                 await Task.Delay(500);
             Assert.Equal(3L, Scalar("SELECT COUNT(*) FROM sys_email_inbox WHERE to_id = 2 AND subject = 'Meeting minutes: Minuted meeting'"));
+        }
+
+        static async Task<string> Picture(HttpClient client, string name)
+        {
+            MultipartFormDataContent form = new MultipartFormDataContent { { new ByteArrayContent("png"u8.ToArray()), "upload", name } };
+            string script = await (await client.PostAsync(Mgmt + "upload_image?CKEditorFuncNum=7", form)).Content.ReadAsStringAsync();
+            return System.Text.RegularExpressions.Regex.Match(script, "callFunction\\(7, '([^']+)'").Groups[1].Value;
+        }
+
+        static async Task PictureKept(HttpClient client, long id, string name)
+        {
+            string file = Scalar("SELECT file_id FROM tbm_meeting_mgmt_attach WHERE foreign_id = @0 AND file_name = @1", id, name).ToString();
+            Assert.Contains("<img src=\"/data/userdata/fenrania/office/meeting_mgmt/" + file + "\"", Scalar("SELECT content FROM tbm_meeting_minutes WHERE foreign_id = @0", id).ToString());
+            Assert.Equal("png", await client.GetStringAsync("/data/userdata/fenrania/office/meeting_mgmt/" + file));
+            Assert.Equal("png", File.ReadAllText(global::Code.tbm_meetingMgmt.FilePath("fenrania", file)));
+        }
+
+        [Fact]
+        public async Task MinutesKeepTheirTextAndPictures()
+        {
+            var (client, id) = await Booked("Pictured meeting");
+            await Post(client, Mgmt + "record?id=" + id, new() { ["strRecordContent"] = "<p>Written before</p><p><img src=\"" + await Picture(client, "one.png") + "\" /></p><p>Written after</p>\n" });
+            Assert.Contains("<p>Written before", Scalar("SELECT content FROM tbm_meeting_minutes WHERE foreign_id = @0", id).ToString());
+            await PictureKept(client, id, "one.png");
+            string guid = Guid.NewGuid().ToString("N");
+            Directory.CreateDirectory(WebFactory.RootPath + "/data/userdata/temp/" + guid);
+            File.WriteAllText(WebFactory.RootPath + "/data/userdata/temp/" + guid + "/notes.txt", "x");
+            await Post(client, Mgmt + "record_edit?id=" + id, new() { ["strRecordContent"] = "<p>Edited before</p><p><img src=\"" + await Picture(client, "two.png") + "\" /></p>\n", ["strTempGuid"] = guid });
+            Assert.Contains("<p>Edited before", Scalar("SELECT content FROM tbm_meeting_minutes WHERE foreign_id = @0", id).ToString());
+            await PictureKept(client, id, "two.png");
+            Assert.Equal("x", File.ReadAllText(global::Code.tbm_meetingMgmt.FilePath("fenrania", Scalar("SELECT file_id FROM tbm_meeting_mgmt_attach WHERE foreign_id = @0 AND file_name = 'notes.txt'", id).ToString())));
         }
 
         [Fact]
