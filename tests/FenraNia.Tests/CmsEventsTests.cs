@@ -75,6 +75,7 @@ namespace FenraNia.Tests
             Assert.Contains("Views: 1", html);
             Assert.Contains("/upload/attachment/cmsPosts/" + id + "/", html);
             Assert.Equal("2", SqlDb.Scalar("SELECT UserId FROM cmsViewRecord WHERE CmsPostId = @0", id));
+            Assert.Contains("post_data_not_found", await (await web.SignIn("user", "user123")).GetStringAsync("/office/cms/events/read?id=0"));
         }
 
         [Fact]
@@ -107,12 +108,28 @@ namespace FenraNia.Tests
         }
 
         [Fact]
+        public async Task ManageQueryKeepsTheRowsThatEveryFilterMatchesAndCountsThem()
+        {
+            await CreateEvent("Twice filtered kept", "1");
+            await CreateEvent("Twice filtered dropped", "1");
+            string filter = "[{\"controlLabel\":\"subject\",\"htmlType\":\"text\",\"condSelect\":\"contains\",\"data\":\"kept\",\"condValue2\":\"\"},"
+                + "{\"controlLabel\":\"subject\",\"htmlType\":\"text\",\"condSelect\":\"contains\",\"data\":\"Twice filtered\",\"condValue2\":\"\"}]";
+            string html = await (await WebFactory.PostForm(await web.SignIn("admin", "admin123"), Mgmt + "/query", new() { ["start"] = "0", ["length"] = "50", ["filter"] = filter })).Content.ReadAsStringAsync();
+            Assert.Contains("Twice filtered kept", html);
+            Assert.DoesNotContain("Twice filtered dropped", html);
+            Assert.Contains("<p>1 items.</p>", html);
+        }
+
+        [Fact]
         public async Task UploadImageKeepsTheFileInTheTempFolder()
         {
             string strGuid = Guid.NewGuid().ToString();
             string url = await Upload(await web.SignIn("admin", "admin123"), strGuid, "uploaded text");
             Assert.StartsWith("/upload/temp/1/cms/" + strGuid + "/", url);
             Assert.Equal("uploaded text", File.ReadAllText(WebFactory.RootPath + url));
+            string second = await Upload(await web.SignIn("admin", "admin123"), strGuid, "second text");
+            Assert.Equal("uploaded text", File.ReadAllText(WebFactory.RootPath + url));
+            Assert.Equal("second text", File.ReadAllText(WebFactory.RootPath + second));
         }
 
         [Fact]
@@ -165,7 +182,9 @@ namespace FenraNia.Tests
             string replyFolder = Path.Combine(WebFactory.RootPath, "upload/attachment/cmsReplies", SqlDb.Scalar("SELECT MAX(CmsReplyId) FROM cmsReply").ToString());
             Directory.CreateDirectory(replyFolder);
             File.WriteAllText(Path.Combine(replyFolder, "reply.txt"), "reply file");
-            HttpResponseMessage response = await admin.GetAsync(Mgmt + "/read?handler=DeleteReply&commentId=" + commentId + "&postId=" + id + "&action=delete");
+            await admin.GetAsync(Mgmt + "/read?handler=DeleteReply&commentId=" + commentId + "&postId=" + id + "&action=delete");
+            Assert.Equal(1L, SqlDb.Scalar("SELECT COUNT(*) FROM cmsComment WHERE CmsPostId = @0", id));
+            HttpResponseMessage response = await WebFactory.SendForm(admin, Mgmt + "/read?id=" + id, "handler=DeleteReply", new());
             Assert.Equal("./read?id=" + id, response.Headers.Location.ToString());
             Assert.Equal(0L, SqlDb.Scalar("SELECT COUNT(*) FROM cmsComment WHERE CmsPostId = @0", id));
             Assert.Equal(0L, SqlDb.Scalar("SELECT COUNT(*) FROM cmsReply WHERE CmsCommentId = @0", commentId));
@@ -196,7 +215,10 @@ namespace FenraNia.Tests
             long id = await CreateEvent("Event losing a file", "1");
             string strFile = SqlDb.Scalar("SELECT Attachments FROM cmsAttachment WHERE CmsPostId = @0", id).ToString();
             HttpClient admin = await web.SignIn("admin", "admin123");
-            Assert.Contains(strFile, await admin.GetStringAsync(Mgmt + "/edit?handler=DeleteFile&id=" + id + "&file=" + strFile));
+            string url = Mgmt + "/edit?handler=DeleteFile&id=" + id + "&file=" + strFile;
+            await admin.GetAsync(url);
+            Assert.True(File.Exists(Path.Combine(PostFolder(id), strFile)));
+            Assert.Contains(strFile, await (await WebFactory.PostForm(admin, url, new(), Mgmt + "/edit?id=" + id)).Content.ReadAsStringAsync());
             Assert.False(File.Exists(Path.Combine(PostFolder(id), strFile)));
             Assert.Equal("", SqlDb.Scalar("SELECT Attachments FROM cmsAttachment WHERE CmsPostId = @0", id));
         }
@@ -218,7 +240,9 @@ namespace FenraNia.Tests
             long id = await CreateEvent("Deleted event", "1");
             HttpClient admin = await web.SignIn("admin", "admin123");
             await Comment(admin, Mgmt + "/read?id=" + id, "Comment to go");
-            HttpResponseMessage response = await admin.GetAsync(Mgmt + "/delete?id=" + id + "&pager=2");
+            await admin.GetAsync(Mgmt + "/delete?id=" + id + "&pager=2");
+            Assert.Equal(1L, SqlDb.Scalar("SELECT COUNT(*) FROM cmsPost WHERE CmsPostId = @0", id));
+            HttpResponseMessage response = await WebFactory.PostForm(admin, Mgmt + "/delete?id=" + id + "&pager=2", new(), Mgmt);
             Assert.Equal("index?pager=2", response.Headers.Location.ToString());
             Assert.Equal(0L, SqlDb.Scalar("SELECT (SELECT COUNT(*) FROM cmsPost WHERE CmsPostId = @0) + (SELECT COUNT(*) FROM cmsComment WHERE CmsPostId = @0) + (SELECT COUNT(*) FROM cmsAttachment WHERE CmsPostId = @0)", id));
             Assert.False(Directory.Exists(PostFolder(id)));

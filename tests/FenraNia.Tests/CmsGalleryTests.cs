@@ -75,6 +75,7 @@ namespace FenraNia.Tests
             Assert.Contains("About Read album", html);
             Assert.Contains("Views: 1", html);
             Assert.Contains("<a href='/upload/attachment/cms/" + FileId(id, "read.png") + "_M.png'>read.png</a>", html);
+            Assert.Contains("post_data_not_found", await (await Member()).GetStringAsync("/office/cms/gallery/read?id=0"));
         }
 
         [Fact]
@@ -131,12 +132,25 @@ namespace FenraNia.Tests
         }
 
         [Fact]
+        public async Task ManageIndexLinksEachPage()
+        {
+            for (int i = 1; i <= 5; i++)
+                SqlDb.Execute("INSERT INTO cmsPost (CmsChannelId, CategoryId, Subject, isPublished, AllowComment, CreateTime) VALUES (5, 5, @0, 1, 1, NOW())", "Paged album " + i);
+            string html = await (await web.SignIn("admin", "admin123")).GetStringAsync(Mgmt + "?pager=2");
+            Assert.Contains("href=\"/office/mgmt/cms/gallery/?pager=1\">1</a>", html);
+            Assert.Contains("href=\"/office/mgmt/cms/gallery/?pager=3\">3</a>", html);
+        }
+
+        [Fact]
         public async Task HomePictureMakesTheCoverTheThumbnailOfTheIndex()
         {
             long id = await CreateAlbum("Album with a cover", ("a.png", "first"), ("b.png", "chosen cover"));
             HttpClient admin = await web.SignIn("admin", "admin123");
             long intCover = FileId(id, "b.png");
-            Assert.Equal("\"OK\"", await admin.GetStringAsync(Mgmt + "/edit?handler=HomePicture&intGroupId=" + id + "&intHomePicture=" + intCover + "&intCategoryId=5"));
+            string url = Mgmt + "/edit?handler=HomePicture&intGroupId=" + id + "&intHomePicture=" + intCover + "&intCategoryId=5";
+            await admin.GetAsync(url);
+            Assert.Equal("0", SqlDb.Scalar("SELECT COUNT(*) FROM cmsPost WHERE CmsPostId = @0 AND HomePicture = @1", id, intCover).ToString());
+            Assert.Equal("\"OK\"", await (await WebFactory.PostForm(admin, url, new(), Edit + id)).Content.ReadAsStringAsync());
             string html = await admin.GetStringAsync(Mgmt + "?pager=1");
             Assert.Contains("/get_picture?action=attachment&amp;value=small&amp;id=" + ~((intCover - id) & 0x7FFFFFFF) + "&amp;album=" + id + "\"", html);
             Assert.Contains("/upload/attachment/cms/" + intCover + "_M.png", await (await Member()).GetStringAsync("/office/cms/gallery"));
@@ -177,7 +191,10 @@ namespace FenraNia.Tests
         {
             long id = await CreateAlbum("Album losing a file", ("gone.png", "gone"));
             long intFile = FileId(id, "gone.png");
-            await (await web.SignIn("admin", "admin123")).GetStringAsync(Mgmt + "/edit?handler=DeleteFile&UserId=" + intFile);
+            HttpClient admin = await web.SignIn("admin", "admin123");
+            await admin.GetAsync(Mgmt + "/edit?handler=DeleteFile&UserId=" + intFile);
+            Assert.True(File.Exists(FilePath(intFile, "png")));
+            await WebFactory.PostForm(admin, Mgmt + "/edit?handler=DeleteFile&UserId=" + intFile, new(), Edit + id);
             Assert.False(File.Exists(FilePath(intFile, "png")));
             Assert.Equal(0L, SqlDb.Scalar("SELECT COUNT(*) FROM cmsAttachment WHERE CmsPostId = @0", id));
         }
@@ -189,7 +206,11 @@ namespace FenraNia.Tests
             long intFile = FileId(id, "deleted.png");
             HttpClient admin = await web.SignIn("admin", "admin123");
             await WebFactory.PostForm(admin, "/office/cms/gallery/read?id=" + id, new() { ["strContent"] = "Comment to go" });
-            Assert.Contains("The album is deleted.", await admin.GetStringAsync(Mgmt + "/delete?id=" + id + "&pager=1"));
+            string url = Mgmt + "/delete?id=" + id + "&pager=1";
+            await admin.GetAsync(url);
+            Assert.Equal("/denied", (await WebFactory.PostForm(await Member(), url, new(), Mgmt)).Headers.Location.ToString());
+            Assert.Equal(1L, SqlDb.Scalar("SELECT COUNT(*) FROM cmsPost WHERE CmsPostId = @0", id));
+            Assert.Contains("The album is deleted.", await (await WebFactory.PostForm(admin, url, new(), Mgmt)).Content.ReadAsStringAsync());
             Assert.Equal(0L, SqlDb.Scalar("SELECT (SELECT COUNT(*) FROM cmsPost WHERE CmsPostId = @0) + (SELECT COUNT(*) FROM cmsComment WHERE CmsPostId = @0) + (SELECT COUNT(*) FROM cmsAttachment WHERE CmsPostId = @0)", id));
             Assert.False(File.Exists(FilePath(intFile, "png")));
         }
@@ -215,7 +236,9 @@ namespace FenraNia.Tests
             await WebFactory.PostForm(admin, url, new() { ["strContent"] = "Not added without the action" });
             object intComment = SqlDb.Scalar("SELECT CmsCommentId FROM cmsComment WHERE CmsPostId = @0", id);
             Assert.Equal(1L, SqlDb.Scalar("SELECT COUNT(*) FROM cmsComment WHERE CmsPostId = @0", id));
-            Assert.Contains("The comment is deleted.", await admin.GetStringAsync(url + "&handler=DeleteReply&postid=" + id + "&commentid=" + intComment));
+            await admin.GetAsync(url + "&handler=DeleteReply&postid=" + id + "&commentid=" + intComment);
+            Assert.Equal(1L, SqlDb.Scalar("SELECT COUNT(*) FROM cmsComment WHERE CmsPostId = @0", id));
+            Assert.Contains("The comment is deleted.", await (await WebFactory.SendForm(admin, url, "handler=DeleteReply", new())).Content.ReadAsStringAsync());
             Assert.Equal(0L, SqlDb.Scalar("SELECT COUNT(*) FROM cmsComment WHERE CmsPostId = @0", id));
         }
 

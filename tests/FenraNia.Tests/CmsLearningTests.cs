@@ -110,12 +110,23 @@ namespace FenraNia.Tests
             long id = await CreatePost("Commented learning");
             HttpClient user = await web.SignIn("user", "user123");
             await WebFactory.PostForm(user, Mgmt + "/read?id=" + id, new() { ["strContent"] = "Not a comment" });
-            await WebFactory.SendForm(user, Mgmt + "/read?id=" + id, "action=addComment", new() { ["strContent"] = "A comment" });
+            Assert.Contains("A comment", await (await WebFactory.SendForm(user, Mgmt + "/read?id=" + id, "action=addComment", new() { ["strContent"] = "A comment" })).Content.ReadAsStringAsync());
             Assert.Equal("A comment", SqlDb.Scalar("SELECT GROUP_CONCAT(ReplyContent) FROM cmsComment WHERE CmsPostId = @0", id));
             long commentId = Convert.ToInt64(SqlDb.Scalar("SELECT CmsCommentId FROM cmsComment WHERE CmsPostId = @0", id));
             Assert.Contains("A comment", await user.GetStringAsync(Mgmt + "/read?id=" + id));
-            await user.GetStringAsync(Mgmt + $"/read?handler=DeleteReply&id={id}&postid={id}&commentid={commentId}");
+            await user.GetAsync(Mgmt + $"/read?handler=DeleteReply&id={id}&postid={id}&commentid={commentId}");
+            Assert.NotNull(SqlDb.Scalar("SELECT 1 FROM cmsComment WHERE CmsPostId = @0", id));
+            await WebFactory.SendForm(user, Mgmt + "/read?id=" + id, "handler=DeleteReply", new());
             Assert.Null(SqlDb.Scalar("SELECT 1 FROM cmsComment WHERE CmsPostId = @0", id));
+        }
+
+        [Fact]
+        public async Task ACommentIsDeletedOnlyByItsWriterOrAnAdministrator()
+        {
+            long id = await CreatePost("Learning with the manager's comment");
+            await WebFactory.SendForm(await web.SignIn("admin", "admin123"), Mgmt + "/read?id=" + id, "action=addComment", new() { ["strContent"] = "The manager's comment" });
+            await WebFactory.SendForm(await web.SignIn("user", "user123"), Mgmt + "/read?id=" + id, "handler=DeleteReply", new());
+            Assert.Equal("The manager's comment", SqlDb.Scalar("SELECT ReplyContent FROM cmsComment WHERE CmsPostId = @0", id));
         }
 
         [Fact]
@@ -139,8 +150,11 @@ namespace FenraNia.Tests
             string strHome = WebUtility.HtmlDecode(Regex.Match(html, "href=\"(/office/mgmt/cms/learning/edit\\?handler=HomePicture[^\"]+)\"").Groups[1].Value);
             Assert.Contains("设置成功！", Regex.Unescape(await admin.GetStringAsync(strHome)));
             string strDelete = strHome.Replace("HomePicture", "DeleteFile");
-            Assert.Contains("删除成功！", Regex.Unescape(await admin.GetStringAsync(strDelete)));
-            Assert.Contains("文件不存在！", Regex.Unescape(await admin.GetStringAsync(strDelete)));
+            await admin.GetAsync(strDelete);
+            Assert.Contains("设置成功！", Regex.Unescape(await admin.GetStringAsync(strHome)));
+            string strEdit = Mgmt + $"/edit?id={id}&pager=0";
+            Assert.Contains("删除成功！", Regex.Unescape(await (await WebFactory.PostForm(admin, strDelete, new(), strEdit)).Content.ReadAsStringAsync()));
+            Assert.Contains("文件不存在！", Regex.Unescape(await (await WebFactory.PostForm(admin, strDelete, new(), strEdit)).Content.ReadAsStringAsync()));
         }
 
         [Fact]
@@ -157,9 +171,13 @@ namespace FenraNia.Tests
         {
             long id = await CreatePost("Deleted learning");
             HttpClient admin = await web.SignIn("admin", "admin123");
-            HttpResponseMessage response = await admin.GetAsync(Mgmt + $"/delete?id={id}&pager=0");
+            await admin.GetAsync(Mgmt + $"/delete?id={id}&pager=0");
+            FormUrlEncodedContent form = new FormUrlEncodedContent(new Dictionary<string, string> { ["__RequestVerificationToken"] = WebFactory.Token(await admin.GetStringAsync(Mgmt + "?pager=0")) });
+            HttpResponseMessage response = await admin.PostAsync(Mgmt + $"/delete?id={id}&pager=0", form);
+            Assert.Equal(HttpStatusCode.TemporaryRedirect, response.StatusCode);
             Assert.Equal($"../post/delete?type_id=16392580&id={id}&pager=0", response.Headers.Location.OriginalString);
-            await admin.GetAsync(new Uri(new Uri("http://localhost" + Mgmt + "/delete"), response.Headers.Location));
+            Assert.NotNull(SqlDb.Scalar("SELECT 1 FROM cmsPost WHERE CmsPostId = @0", id));
+            await admin.PostAsync(new Uri(new Uri("http://localhost" + Mgmt + "/delete"), response.Headers.Location), form);
             Assert.Null(SqlDb.Scalar("SELECT 1 FROM cmsPost WHERE CmsPostId = @0", id));
         }
     }

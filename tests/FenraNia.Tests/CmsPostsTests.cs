@@ -36,14 +36,14 @@ namespace FenraNia.Tests
             return id;
         }
 
-        /// <summary>Posts the edit form of post id with the files (name, text), as a browser sends it.</summary>
-        static async Task<HttpResponseMessage> Edit(HttpClient client, string typeId, long id, string title, params (string name, string text)[] files)
+        /// <summary>Posts the edit form of post id, published or not, with the files (name, text), as a browser sends it.</summary>
+        static async Task<HttpResponseMessage> Edit(HttpClient client, string typeId, long id, string title, string published, params (string name, string text)[] files)
         {
             string url = Post + "/edit?type_id=" + typeId + "&id=" + id + "&pager=1";
             string html = await client.GetStringAsync(url);
             MultipartFormDataContent form = new MultipartFormDataContent();
             foreach ((string field, string value) in new[] { ("__RequestVerificationToken", WebFactory.Token(html)), ("strTempGuid", TempGuid(html)), ("ToId", "AllUsers"),
-                ("strPostTitle", title), ("strPostContent", "<p>Edited</p>"), ("isPublished", "true"), ("isAllowComment", "true") })
+                ("strPostTitle", title), ("strPostContent", "<p>Edited</p>"), ("isPublished", published), ("isAllowComment", "true") })
                 form.Add(new StringContent(value), field);
             foreach ((string name, string text) in files)
                 form.Add(new StringContent(text), "files", name);
@@ -55,7 +55,7 @@ namespace FenraNia.Tests
         {
             long id = await CreatePost("1", title);
             HttpClient admin = await web.SignIn("admin", "admin123");
-            await Edit(admin, "1", id, title, (name, "file of " + title));
+            await Edit(admin, "1", id, title, "true", (name, "file of " + title));
             return (admin, id, Regex.Match(SqlDb.Scalar("SELECT Attachment FROM CmsPost WHERE PostId = @0", id).ToString(), "file:(\\d+);").Groups[1].Value);
         }
 
@@ -107,11 +107,23 @@ namespace FenraNia.Tests
         {
             long id = await CreatePost("1", "Edited notice");
             HttpClient admin = await web.SignIn("admin", "admin123");
-            HttpResponseMessage response = await Edit(admin, "1", id, "Edited notice, saved", ("one.txt", "first file"), ("two.txt", "second file"));
+            HttpResponseMessage response = await Edit(admin, "1", id, "Edited notice, saved", "true", ("one.txt", "first file"), ("two.txt", "second file"));
             Assert.StartsWith("/security/flow/alert/", response.Headers.Location.OriginalString);
             Assert.Contains("OK", WebUtility.HtmlDecode(await admin.GetStringAsync(response.Headers.Location.OriginalString)));
             Assert.Matches("^file:\\d+;guid:", SqlDb.Scalar("SELECT Attachment FROM CmsPost WHERE PostId = @0 AND PostTitle = 'Edited notice, saved'", id).ToString());
             Assert.Equal(new[] { "first file", "second file" }, Directory.GetFiles(PostFolder(id)).Select(File.ReadAllText).Order());
+        }
+
+        [Fact]
+        public async Task EditSavesAnUnpublishedPostAndTheFileGivenWithIt()
+        {
+            long id = await CreatePost("1", "Unpublished notice");
+            SqlDb.Execute("UPDATE cmsPost SET CreateUserId = '2' WHERE CmsPostId = @0", id);
+            HttpClient admin = await web.SignIn("admin", "admin123");
+            Assert.StartsWith("/security/flow/alert/", (await Edit(admin, "1", id, "Unpublished notice, saved", "false")).Headers.Location.OriginalString);
+            Assert.Equal(0L, Convert.ToInt64(SqlDb.Scalar("SELECT isPublished FROM cmsPost WHERE CmsPostId = @0 AND Subject = 'Unpublished notice, saved'", id)));
+            await Edit(admin, "1", id, "Unpublished notice, saved", "false", ("draft.txt", "file of the draft"));
+            Assert.Equal("file of the draft", File.ReadAllText(Directory.GetFiles(PostFolder(id)).Single()));
         }
 
         [Fact]
@@ -128,7 +140,10 @@ namespace FenraNia.Tests
         public async Task DeleteFileRemovesTheEntryAndTheFile()
         {
             (HttpClient admin, long id, string code) = await PostWithFile("Notice losing a file", "gone.txt");
-            await admin.GetAsync(Post + "/edit?handler=DeleteFile&type_id=1&id=" + id + "&code=" + code);
+            string url = Post + "/edit?handler=DeleteFile&type_id=1&id=" + id + "&code=" + code;
+            await admin.GetAsync(url);
+            Assert.Single(Directory.GetFiles(PostFolder(id)));
+            await WebFactory.PostForm(admin, url, new(), Post + "/edit?type_id=1&id=" + id + "&pager=1");
             Assert.DoesNotContain("file:", SqlDb.Scalar("SELECT Attachment FROM CmsPost WHERE PostId = @0", id).ToString());
             Assert.Empty(Directory.GetFiles(PostFolder(id)));
         }
@@ -145,7 +160,11 @@ namespace FenraNia.Tests
         public async Task DeleteRemovesThePostAndReturnsToTheIndex()
         {
             long id = await CreatePost("1", "Deleted notice");
-            HttpResponseMessage response = await (await web.SignIn("admin", "admin123")).GetAsync(Post + "/delete?type_id=1&id=" + id + "&pager=1");
+            HttpClient admin = await web.SignIn("admin", "admin123");
+            string url = Post + "/delete?type_id=1&id=" + id + "&pager=1";
+            await admin.GetAsync(url);
+            Assert.Equal(1L, SqlDb.Scalar("SELECT COUNT(*) FROM cmsPost WHERE CmsPostId = @0", id));
+            HttpResponseMessage response = await WebFactory.PostForm(admin, url, new(), Post + "?typeid=1");
             Assert.Equal("index/?typeid=1&pager=1", response.Headers.Location.ToString());
             Assert.Equal(0L, SqlDb.Scalar("SELECT COUNT(*) FROM cmsPost WHERE CmsPostId = @0", id));
         }
@@ -158,7 +177,10 @@ namespace FenraNia.Tests
             HttpResponseMessage response = await WebFactory.PostForm(user, Post + "/read?type_id=1&id=" + id, new() { ["strContent"] = "A reply of the reader" });
             Assert.Contains("A reply of the reader", await user.GetStringAsync(Post + "/" + response.Headers.Location));
             object replyId = SqlDb.Scalar("SELECT CmsCommentId FROM cmsComment WHERE CmsPostId = @0 AND UserId = '2'", id);
-            await user.GetAsync(Post + "/read?handler=DeleteReply&type_id=1&id=" + id + "&reply_id=" + replyId);
+            string url = Post + "/read?handler=DeleteReply&type_id=1&id=" + id + "&reply_id=" + replyId;
+            await user.GetAsync(url);
+            Assert.Equal(1L, SqlDb.Scalar("SELECT COUNT(*) FROM cmsComment WHERE CmsPostId = @0", id));
+            await WebFactory.PostForm(user, url, new(), Post + "/read?type_id=1&id=" + id);
             Assert.Equal(0L, SqlDb.Scalar("SELECT COUNT(*) FROM cmsComment WHERE CmsPostId = @0", id));
         }
 

@@ -13,12 +13,12 @@ namespace FenraNia.Tests
 
         static string PostFolder(long id) => Path.Combine(WebFactory.RootPath, "upload/attachment/cmsPosts", id.ToString());
 
-        /// <summary>Posts the form of the page (html) as a browser sends it, published, with a file when one is named.</summary>
-        static async Task<HttpResponseMessage> Submit(HttpClient client, string url, string html, string title, string file = null)
+        /// <summary>Posts the form of the page (html) as a browser sends it, published unless told, with a file when one is named.</summary>
+        static async Task<HttpResponseMessage> Submit(HttpClient client, string url, string html, string title, string file = null, string published = "true")
         {
             MultipartFormDataContent form = new MultipartFormDataContent();
             string[] fields = ["__RequestVerificationToken", WebFactory.Token(html), "strTempGuid", Regex.Match(html, "name=\"strTempGuid\" value=\"([\\w-]*)\"").Groups[1].Value,
-                "ToId", "AllUsers", "strPostTitle", title, "strPostContent", "<p>Body of " + title + "</p>", "isPublished", "true", "isAllowComment", "true"];
+                "ToId", "AllUsers", "strPostTitle", title, "strPostContent", "<p>Body of " + title + "</p>", "isPublished", published, "isAllowComment", "true"];
             for (int i = 0; i < fields.Length; i += 2)
                 form.Add(new StringContent(fields[i + 1]), fields[i]);
             if (file != null)
@@ -102,6 +102,15 @@ namespace FenraNia.Tests
         }
 
         [Fact]
+        public async Task NewSavesAnUnpublishedRegulationAsADraft()
+        {
+            HttpClient admin = await web.SignIn("admin", "admin123");
+            HttpResponseMessage response = await Submit(admin, Regulation + "/new", await admin.GetStringAsync(Regulation + "/new"), "Draft regulation", null, "false");
+            Assert.Equal("query/", response.Headers.Location.ToString());
+            Assert.Equal(0L, Convert.ToInt64(SqlDb.Scalar("SELECT isPublished FROM cmsPost WHERE Subject = 'Draft regulation' AND CmsChannelId = 3")));
+        }
+
+        [Fact]
         public async Task UploadImageKeepsTheEditorsImageInATempFolder()
         {
             MultipartFormDataContent form = new MultipartFormDataContent { { new ByteArrayContent(Encoding.UTF8.GetBytes("image bytes")), "upload", "photo.png" } };
@@ -123,6 +132,15 @@ namespace FenraNia.Tests
         }
 
         [Fact]
+        public async Task ReadOfARegulationWithoutADateShowsItToTheManagerOnly()
+        {
+            long id = Convert.ToInt64(SqlDb.Scalar("INSERT INTO cmsPost (CmsChannelId, CategoryId, Subject, Content, isPublished, AllowComment) VALUES (3, 0, 'Undated regulation', '<p>Undated</p>', 1, 1); SELECT LAST_INSERT_ID()"));
+            string url = Regulation + "/read?id=" + id + "&pager=1";
+            Assert.Contains("<p>Undated</p>", await (await web.SignIn("admin", "admin123")).GetStringAsync(url));
+            Assert.StartsWith("/security/flow/alert/", (await (await web.SignIn("user", "user123")).GetAsync(url)).Headers.Location.OriginalString);
+        }
+
+        [Fact]
         public async Task CommentIsShownAndADeletedCommentIsGoneFromRead()
         {
             long id = await CreateRegulation("Commented regulation");
@@ -131,6 +149,8 @@ namespace FenraNia.Tests
             Assert.Contains("A comment of the reader", await (await WebFactory.PostForm(user, url, new() { ["strContent"] = "A comment of the reader" })).Content.ReadAsStringAsync());
             object code = SqlDb.Scalar("SELECT CmsCommentId FROM cmsComment WHERE CmsPostId = @0", id);
             await user.GetAsync(Regulation + "/read?handler=DeleteReply&id=" + id + "&code=" + code + "&pager=1");
+            Assert.Contains("A comment of the reader", await user.GetStringAsync(url));
+            await WebFactory.SendForm(user, url, "handler=DeleteReply", new());
             Assert.DoesNotContain("A comment of the reader", await user.GetStringAsync(url));
         }
 
@@ -146,7 +166,9 @@ namespace FenraNia.Tests
         public async Task DeleteFileRemovesTheFileFromThePost()
         {
             (HttpClient admin, long id, string code) = await RegulationWithFile("Regulation losing a file");
-            HttpResponseMessage response = await admin.GetAsync(Regulation + "/edit?handler=DeleteFile&id=" + id + "&code=" + code);
+            await admin.GetAsync(Regulation + "/edit?handler=DeleteFile&id=" + id + "&code=" + code);
+            Assert.Single(Directory.GetFiles(PostFolder(id)));
+            HttpResponseMessage response = await WebFactory.SendForm(admin, Regulation + "/edit?id=" + id + "&pager=1", "handler=DeleteFile", new());
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             Assert.DoesNotContain("file:", SqlDb.Scalar("SELECT Attachment FROM CmsPost WHERE PostId = @0", id).ToString());
             Assert.Empty(Directory.GetFiles(PostFolder(id)));
@@ -158,12 +180,14 @@ namespace FenraNia.Tests
         {
             long id = await CreateRegulation("Deleted regulation");
             HttpClient admin = await web.SignIn("admin", "admin123");
-            HttpResponseMessage response = await admin.GetAsync(Regulation + "/delete?id=" + id + "&pager=2");
+            await admin.GetAsync(Regulation + "/delete?id=" + id + "&pager=2");
+            Assert.NotNull(SqlDb.Scalar("SELECT 1 FROM cmsPost WHERE CmsPostId = @0", id));
+            HttpResponseMessage response = await WebFactory.PostForm(admin, Regulation + "/delete?id=" + id + "&pager=2", new(), Regulation);
             Assert.Equal("index?pager=2", response.Headers.Location.ToString());
             Assert.Null(SqlDb.Scalar("SELECT 1 FROM cmsPost WHERE CmsPostId = @0", id));
             // An event, which has no column either, stays.
             long eventId = Convert.ToInt64(SqlDb.Scalar("INSERT INTO cmsPost (CmsChannelId, CategoryId, Subject, isPublished, AllowComment) VALUES (1, 0, 'Event', 1, 1); SELECT LAST_INSERT_ID()"));
-            await admin.GetAsync(Regulation + "/delete?id=" + eventId);
+            await WebFactory.PostForm(admin, Regulation + "/delete?id=" + eventId, new(), Regulation);
             Assert.NotNull(SqlDb.Scalar("SELECT 1 FROM cmsPost WHERE CmsPostId = @0", eventId));
         }
     }

@@ -30,10 +30,10 @@ namespace FenraNia.Component
             SqlDb.Execute("DELETE FROM cmsComment WHERE CmsPostId = @0; DELETE FROM cmsViewRecord WHERE CmsPostId = @0; DELETE FROM cmsPost WHERE CmsPostId = @0", intPostId);
         }
 
-        /// <summary>Deletes comment intCommentId of the post; answers what was done.</summary>
-        public static string Delete(long intPostId, long intCommentId)
+        /// <summary>Deletes comment intCommentId of the post, when it is the user's own or he is an administrator; answers what was done.</summary>
+        public static string Delete(long intPostId, long intCommentId, string strUserId)
         {
-            int intRows = SqlDb.Execute("DELETE FROM cmsComment WHERE CmsCommentId = @0 AND CmsPostId = @1", intCommentId, intPostId);
+            int intRows = SqlDb.Execute("DELETE FROM cmsComment WHERE CmsCommentId = @0 AND CmsPostId = @1 AND (UserId = @2 OR EXISTS (SELECT 1 FROM users WHERE UserId = @2 AND IsAdmin = 1))", intCommentId, intPostId, strUserId);
             return intRows > 0 ? "The comment is deleted.<br />" : "";
         }
     }

@@ -60,7 +60,7 @@ namespace FenraNia.Storage
             return strId;
         }
 
-        /// <summary>Links to the files of head strHeadId; to its uploader and administrators also the links that delete a file or make it the cover.</summary>
+        /// <summary>Links to the files of head strHeadId; to its uploader and administrators also the buttons that delete a file or make it the cover (the page's post form holds them).</summary>
         public static string List(IStringLocalizer localizer, int intCategory, string strHeadId, ClaimsPrincipal user)
         {
             clsUserInfo objUserInfo = new();
@@ -72,8 +72,8 @@ namespace FenraNia.Storage
                     string strAttachments = dr["Attachments"].ToString();
                     string strLink = "<a href=\"" + GetUrl(intId, strAttachments) + "\">" + WebUtility.HtmlEncode(Path.GetFileName(strAttachments)) + "</a>";
                     if (isAdmin || dr["CreateUserId"].ToString() == objUserInfo.GetUserId(user))
-                        strLink += " <a href=\"edit?handler=DeleteFile&UserId=" + intId + "\">" + localizer["Delete"] + "</a> <a href=\"edit?handler=HomePicture&intGroupId=" + strHeadId
-                            + "&intHomePicture=" + intId + "&intCategoryId=" + intCategory + "\">" + localizer["Cover"] + "</a>";
+                        strLink += " <button type=\"submit\" formaction=\"edit?handler=DeleteFile&UserId=" + intId + "\">" + localizer["Delete"] + "</button> <button type=\"submit\" formaction=\"edit?handler=HomePicture&intGroupId=" + strHeadId
+                            + "&intHomePicture=" + intId + "&intCategoryId=" + intCategory + "\">" + localizer["Cover"] + "</button>";
                     return strLink;
                 }));
         }

@@ -57,6 +57,11 @@ namespace FenraNia.Pages.office.cms.events
 			DataTable dtb;
 
 			dtb = CmsFunction.GetAllCmsPostList("event_read", intPostId, 0, 1, 1, 1, "all");
+			if (dtb.Rows.Count == 0)
+			{
+				strMessage = _stringLocalizer["post_data_not_found"];
+				return;
+			}
 			DataRow dr = dtb.Rows[0];
 
 			strPostTitle = dr["strPostTitle"].ToString();

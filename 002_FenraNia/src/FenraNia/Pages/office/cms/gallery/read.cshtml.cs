@@ -61,6 +61,11 @@ public class readModel : PageModel
 			DataTable dtb;
 
 			dtb = CmsFunction.GetAllCmsPostList("gallery_read", intPostId, 0, 1, 1, 1, "all");
+			if (dtb.Rows.Count == 0)
+			{
+				strMessage = _stringLocalizer["post_data_not_found"];
+				return;
+			}
 			DataRow dr = dtb.Rows[0];
 
 			strPostTitle = dr["strPostTitle"].ToString();

@@ -29,7 +29,7 @@ namespace FenraNia.Pages.office.mgmt.cms.events
     public class deleteModel : PageModel
     {
 		/// <summary>
-		/// Both id and pager bind from the query on GET. A missing or non-numeric value leaves 0.
+		/// Both id and pager bind from the query, on the post too. A missing or non-numeric value leaves 0.
 		/// </summary>
 		[BindProperty(Name = "id", SupportsGet = true)]
 		public long intPostId { get; set; }
@@ -39,7 +39,7 @@ namespace FenraNia.Pages.office.mgmt.cms.events
 		private long _postId;
 		private long _page;
 
-		public void OnGet()
+		public void OnPost()
 		{
 			var session = new FenraNia.Code.SessionService(this.HttpContext);
 			if ((session.GetString("strUserId") ?? "") == "" || session.GetString("strUserIsDepartmentManager") != "Y")

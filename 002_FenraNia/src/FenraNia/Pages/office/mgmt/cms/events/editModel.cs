@@ -102,7 +102,7 @@ namespace FenraNia.Pages.office.mgmt.cms.events
 			{
 				string strQuery = "id=" + intPostId + "&pager=" + _page + "&file=" + Uri.EscapeDataString(f);
 				strAttach += "<a href='" + fileService.GetAttachUrl(intPostId, "cmsPosts", f) + "'>" + System.Net.WebUtility.HtmlEncode(f) + "</a> "
-					+ "<a href='edit?handler=DeleteFile&" + strQuery + "'>Delete</a> <a href='edit?handler=HomePicture&" + strQuery + "'>Home picture</a><br />";
+					+ "<button type='submit' formaction='edit?handler=DeleteFile&" + strQuery + "'>Delete</button> <a href='edit?handler=HomePicture&" + strQuery + "'>Home picture</a><br />";
 			}
 
 			strTempGuid = Guid.NewGuid().ToString();
@@ -155,7 +155,7 @@ namespace FenraNia.Pages.office.mgmt.cms.events
 			Response.Redirect("index?pager=" + intPage);
 		}
 
-		public ActionResult OnGetDeleteFile()
+		public ActionResult OnPostDeleteFile()
 		{
 			var dbContext = new HRMDbContext(FenraNia.Code.SQLConn.HRMDbContext());
 			var clsAttachment = dbContext.cmsAttachments.Where(x => x.CmsPostId == intPostId).Execute();

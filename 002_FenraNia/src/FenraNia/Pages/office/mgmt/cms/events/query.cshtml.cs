@@ -117,7 +117,7 @@ namespace FenraNia.Pages.office.mgmt.cms.events
                     var strWhere = p.SqlWhere(dt, vOmit);
                     
                     if (strWhere.Trim() != "") {
-                        strFilterRules = strWhere;            
+                        strFilterRules = (strFilterRules == "" ? "" : strFilterRules + " AND ") + strWhere;
                     }
                 }
             }
@@ -133,7 +133,7 @@ namespace FenraNia.Pages.office.mgmt.cms.events
                 dtNew.ImportRow(dtFiltered.Rows[i]);
             }
             
-            TotalItems = dt.Rows.Count;
+            TotalItems = dtFiltered.Rows.Count;
             
             dtbCmsPost = dtNew;
             

@@ -114,7 +114,7 @@ namespace FenraNia.Pages.office.mgmt.cms.events
         }
         
         
-        public void OnGetDeleteReply()
+        public void OnPostDeleteReply()
         {
             var dbContext = new HRMDbContext(FenraNia.Code.SQLConn.HRMDbContext());
             var session = new FenraNia.Code.SessionService(this.HttpContext);
@@ -145,13 +145,13 @@ namespace FenraNia.Pages.office.mgmt.cms.events
                 return;
             }
             
-            var clsCmsPost1 = dbContext.cmsPosts.Where(x => x.CmsPostId == pid).Execute();
+            var clsCmsPost1 = dbContext.cmsPosts.Where(x => x.CmsPostId == pid && x.PostToType == "U" && x.PostToId == _strUserId).Execute();
             if (clsCmsPost1.Count == 0) {
                 strMessage = _stringLocalizer["notexists"];
                 return;
             }
             
-            var clsCmsComment1 = dbContext.cmsComments.Where(x => x.CmsCommentId == cid).Execute();
+            var clsCmsComment1 = dbContext.cmsComments.Where(x => x.CmsCommentId == cid && x.CmsPostId == pid).Execute();
             if (clsCmsComment1.Count == 0) {
                 strMessage = _stringLocalizer["notexists"];
                 return;

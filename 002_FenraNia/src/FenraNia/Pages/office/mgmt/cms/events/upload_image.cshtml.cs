@@ -43,7 +43,7 @@ namespace FenraNia.Pages.office.mgmt.cms.events
                 return StatusCode(500, new { error = new { message = "您無權限上傳公告附件。"} });
             }
             
-            string strNow = DateTime.Now.ToString("yyyyMMddHHmmss");
+            string strNow = DateTime.Now.ToString("yyyyMMddHHmmssfffffff");
             
             string guid = string.Format("{0:n}", Guid.NewGuid());
             

@@ -26,17 +26,22 @@ namespace FenraNia.Pages.office.mgmt.cms.gallery
         /// <summary>
         /// 刪除文章
         /// </summary>
-        public void OnGet()
+        public void OnPost()
         {
             //轉存 id
             intPostId2 = intPostId;
             intPage2 = intPage;
 
-            //刪除文章
-            string strUserIdSession = new clsUserInfo().GetUserId(User);
-            if (strUserIdSession != "")
+            //刪除文章：只有系統管理者與管理員
+            clsUserInfo objUserInfo = new();
+            string strUserIdSession = objUserInfo.GetUserId(User);
+            if (strUserIdSession != "" && (objUserInfo.GetIsSysMgmt(User) || objUserInfo.GetIsAdmin(User)))
             {
                 clsPostCore.Delete(intPostId);
+            }
+            else
+            {
+                Response.Redirect(ConfigSettings.ApplicationPath + "denied");
             }
 
         }

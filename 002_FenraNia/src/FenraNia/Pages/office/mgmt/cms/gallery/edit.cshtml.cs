@@ -249,11 +249,13 @@ namespace FenraNia.Pages.office.mgmt.cms.gallery
         /// 刪除附檔
         /// </summary>
         /// <returns></returns>
-        public ActionResult OnGetDeleteFile()
+        public ActionResult OnPostDeleteFile()
         {
             string strResult = string.Empty;
+            clsUserInfo objUserInfo = new();
 
-            if(Request.Query["UserId"] != "")
+            //只有上傳者與管理員
+            if(Request.Query["UserId"] != "" && (objUserInfo.GetIsAdmin(User) || Convert.ToString(SqlDb.Scalar("SELECT CreateUserId FROM cmsAttachment WHERE CmsAttachmentId = @0", Convert.ToInt64(Request.Query["UserId"]))) == objUserInfo.GetUserId(User)))
             {
                 clsAttachmentService.Remove(Convert.ToInt64(Request.Query["UserId"]));
             }
@@ -268,7 +270,7 @@ namespace FenraNia.Pages.office.mgmt.cms.gallery
         /// 設定產品首頁圖片 
         /// </summary>
         /// <returns></returns>
-        public ActionResult OnGetHomePicture()
+        public ActionResult OnPostHomePicture()
         {
             string strResult = "OK";
             int intGroupId = Convert.ToInt32(Request.Query["intGroupId"]);

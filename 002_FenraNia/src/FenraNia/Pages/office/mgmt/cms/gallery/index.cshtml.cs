@@ -80,6 +80,11 @@ namespace FenraNia.Pages.office.mgmt.cms.gallery
             if (intPageCount > 1)
             {
                 strPager = "<ul class=\"pagination justify-content-center\">";
+
+                for (long i = 1; i <= intPageCount; i++)
+                {
+                    strPager += "<li class=\"page-item" + (i == intPage2 ? " active" : "") + "\"><a class=\"page-link\" href=\"/office/mgmt/cms/gallery/?pager=" + i + "\">" + i + "</a></li>";
+                }
                 
                 if (intPage2 + 1 <= intPageCount)
                 {

@@ -37,8 +37,8 @@ namespace FenraNia.Pages.office.mgmt.cms.gallery
         [BindProperty(Name = "id", SupportsGet = true)]
         public long intPostId { get; set; }
         /// <summary>
-        /// Comment text binds only on POST, so the GET handlers, including DeleteReply, always see
-        /// it as null.
+        /// Comment text binds only on POST, so OnGet always sees it as null, and DeleteReply, whose
+        /// form sends no text, too.
         /// </summary>
         [BindProperty] public string strContent { get; set; }
 	    
@@ -86,9 +86,9 @@ namespace FenraNia.Pages.office.mgmt.cms.gallery
 			return CmsFunction.GetUserPicturePreviewTemplate(userId, attachmentId, string.Empty, string.Empty, "70", "70", currentCulture);
         }
 
-		public void OnGetDeleteReply()
+		public void OnPostDeleteReply()
 		{
-			strMessage = clsPostCore.Delete(Convert.ToInt64(Request.Query["postid"]), Convert.ToInt64(Request.Query["commentid"]));
+			strMessage = clsPostCore.Delete(Convert.ToInt64(Request.Query["postid"]), Convert.ToInt64(Request.Query["commentid"]), new clsUserInfo().GetUserId(User));
 			OnGet();
 		}
 

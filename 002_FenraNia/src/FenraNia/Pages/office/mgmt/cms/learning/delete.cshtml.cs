@@ -33,7 +33,7 @@ namespace FenraNia.Pages.office.mgmt.cms.learning
         /// <summary>
         /// 通过学习天地文章页直接删除
         /// </summary>
-        public void OnGet()
+        public void OnPost()
         {
             // A negative id returns to the readfile page with the same id and pager. Any other id,
             // including 0, is handed to the column's delete with the id and pager.
@@ -43,7 +43,7 @@ namespace FenraNia.Pages.office.mgmt.cms.learning
                 return;
             }
 
-            Response.Redirect($"../post/delete?type_id=16392580&id={intPostId}&pager={intPage}");
+            Response.Redirect($"../post/delete?type_id=16392580&id={intPostId}&pager={intPage}", false, true);
         }
 
         #endregion

@@ -351,12 +351,12 @@ namespace FenraNia.Pages.office.mgmt.cms.learning
         /// <summary>
         /// 文件删除
         /// </summary>
-        public ActionResult OnGetDeleteFile()
+        public ActionResult OnPostDeleteFile()
         {
             // Deletes one file from a temp or store edit folder and returns JSON text. Checks run
-            // in order and the first failure wins: type, a 32-character id with no path part, a
-            // 10-character hex value, a positive integer folder with a bare file name, then a
-            // style of "", "post" or "learning".
+            // in order and the first failure wins: the user's rights, type, a 32-character id with
+            // no path part, a 10-character hex value, a positive integer folder with a bare file
+            // name, then a style of "", "post" or "learning".
             string strType = GetParam("hType");
             string strStyle = GetParam("hStyle");
             string strId = GetParam("hId");
@@ -366,8 +366,13 @@ namespace FenraNia.Pages.office.mgmt.cms.learning
 
             string jsonResult;
 
+            // 验证权限
+            if(NoPermission())
+            {
+                jsonResult = ComFunc.MessageJson(_stringLocalizer["您没有权限进行该操作！"]).ToString();
+            }
             // 验证编辑ID方式是否合法
-            if(!(strType == "temp" || strType == "store"))
+            else if(!(strType == "temp" || strType == "store"))
             {
                 jsonResult = ComFunc.MessageJson(_stringLocalizer["参数错误！"]).ToString();
             }
@@ -450,8 +455,8 @@ namespace FenraNia.Pages.office.mgmt.cms.learning
         /// </summary>
         public ActionResult OnGetHomePicture()
         {
-            // Runs the same checks as OnGetDeleteFile, except the style must be "post" or
-            // "learning". Only the file's existence is confirmed and nothing on disk changes.
+            // Runs the same checks as OnPostDeleteFile, except the rights, and the style must be
+            // "post" or "learning". Only the file's existence is confirmed and nothing on disk changes.
             string strType = GetParam("hType");
             string strStyle = GetParam("hStyle");
             string strId = GetParam("hId");

@@ -109,10 +109,10 @@ namespace FenraNia.Pages.office.mgmt.cms.learning
         /// <summary>
         /// 刪除回覆
         /// </summary>
-        public void OnGetDeleteReply()
+        public void OnPostDeleteReply()
         {
             //刪除回覆
-            strMessage = clsPostCore.Delete(Convert.ToInt64(Request.Query["postid"]), Convert.ToInt64(Request.Query["commentid"]));
+            strMessage = clsPostCore.Delete(Convert.ToInt64(Request.Query["postid"]), Convert.ToInt64(Request.Query["commentid"]), new clsUserInfo().GetUserId(User));
 
             //重新讀取文章與迴響
             OnGet();
@@ -178,7 +178,7 @@ namespace FenraNia.Pages.office.mgmt.cms.learning
             objSQL.ArrParameters.Add(-1); //@intPageIndex -1 代表顯示全部
             objSQL.ArrParameters.Add(10); //@intPageSize
 
-            dtbCmsComment = clsDataAccess.GetTableBySQL(objSQL.strProcedureName + " " + objSQL.SQLParameters1(), objSQL.ArrParameters);
+            clsSQL objSQLComment = objSQL; //發表新的迴響之後才讀取
 
             //檢查是否有發表新的迴響
             if (Request.Query["action"] == "addComment")
@@ -212,6 +212,7 @@ namespace FenraNia.Pages.office.mgmt.cms.learning
                 Dictionary<string, object> outputParameters;
                 int result = clsDataAccess.ExecuteNonQuery(objSQL.strProcedureName + " " + objSQL.SQLParameters1(), objSQL.ArrParameters, out outputParameters);
             }
+            dtbCmsComment = clsDataAccess.GetTableBySQL(objSQLComment.strProcedureName + " " + objSQLComment.SQLParameters1(), objSQLComment.ArrParameters);
             
         }
 

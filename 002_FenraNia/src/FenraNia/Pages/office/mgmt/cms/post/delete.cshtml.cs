@@ -20,7 +20,7 @@ namespace FenraNia.Pages.office.mgmt.cms.post
         //intPage
         [BindProperty(Name = "pager", SupportsGet = true)] public long intPage { get; set; }
 
-        public void OnGet()
+        public void OnPost()
         {
             //获取窗体参数
             StringValues code = Request.Query["code"];

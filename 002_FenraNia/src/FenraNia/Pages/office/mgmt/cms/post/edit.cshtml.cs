@@ -373,11 +373,12 @@ namespace FenraNia.Pages.office.mgmt.cms.post
                     return;
                 }
             }
-            else if (isGenerateFile)
+            else
             {
                 //状态判断
                 Int64 intPostId2 = this.intPostId;
                 DateTime datInstant = Convert.ToDateTime("2999-12-31");
+                isPostCmsManage = (HttpContext.Session.GetString("IsPostCmsManage") == "True");
 
                 if (isGenerateFile == false)
                 {
@@ -390,6 +391,9 @@ namespace FenraNia.Pages.office.mgmt.cms.post
                 strMessage = cmsPostManage.SaveCmsPost(intPostId2, "", "", strPostTitle, "", strUserId, DateTime.Now, (isPublished == true) ? 1 : 0, strAttach, "regulation", (isAllowComment == true) ? 1 : 0, 0, datInstant, strPostContent, DateTime.Now, ToId, ToUser, isPostCmsManage);
                 if (strMessage == "OK")
                 {
+                    //文件永久存储
+                    cmsPostManage.SetTempUploadData(intPostId2, strTempGuid);
+
                     Microsoft.AspNetCore.Http.HttpResponse response = HttpContext.Response;
                     response.Redirect("/" + "security/flow/alert/?title=" + _stringLocalizer["信息提示"] + "&content=" + ("操作成功！Attachment:"+strAttach) + "&button_text_l=" + _stringLocalizer["返回"] + "&button_href_l=javascript:history.back()");
                 }
@@ -401,7 +405,7 @@ namespace FenraNia.Pages.office.mgmt.cms.post
             }
         }
 
-        public ActionResult OnGetDeleteFile()
+        public ActionResult OnPostDeleteFile()
         {
             //获取窗体参数
             StringValues code = Request.Query["code"];

@@ -140,7 +140,7 @@ namespace FenraNia.Pages.office.mgmt.cms.post
         /// Runs for ?handler=DeleteReply. reply_id is read from the query string, and type_id goes
         /// through so_int without the IsInt check that OnGet applies.
         /// </summary>
-        public void OnGetDeleteReply()
+        public void OnPostDeleteReply()
         {
             long intReplyId = ComFunc.so_int(Request.Query["reply_id"]);
 

@@ -19,7 +19,7 @@ namespace FenraNia.Pages.office.mgmt.cms.regulation
         [BindProperty(Name = "pager", SupportsGet = true)]
         public long intPage { get; set; }
 
-        public void OnGet()
+        public void OnPost()
         {
             CmsPostManage cmsPostManage = new CmsPostManage(ConnectionSecret.Decrypt("iiduKiiiiiidK"), 3);
             cmsPostManage.DeleteCmsPost(ConnectionSecret.Decrypt("iiduKiiiiiidK"), (int)intPostId, "");

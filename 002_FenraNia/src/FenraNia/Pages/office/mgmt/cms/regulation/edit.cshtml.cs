@@ -161,7 +161,7 @@ namespace FenraNia.Pages.office.mgmt.cms.regulation
             Response.Redirect("/" + "security/flow/alert/?title=" + _stringLocalizer["信息提示"] + "&content=" + System.Web.HttpUtility.UrlEncode(strContent) + "&button_text_l=" + _stringLocalizer["返回"] + "&button_href_l=index?pager=" + intPage);
         }
 
-        public ActionResult OnGetDeleteFile()
+        public ActionResult OnPostDeleteFile()
         {
             string strstrResult = string.Empty;
             new CmsPostManage(ConnectionSecret.Decrypt("iiduKiiiiiidK"), 3).DeletePostFile(intPostId, Request.Query["code"]);

@@ -177,8 +177,7 @@ namespace FenraNia.Pages.office.mgmt.cms.regulation
                 }
             }
 
-            //状态判断
-            if (isPublished == true)
+            //存储记录：未发布的存为草稿
             {
                 //初始化参数
                 long intPostId = cmsPostManage.CreateCmsPostId();
@@ -203,11 +202,6 @@ namespace FenraNia.Pages.office.mgmt.cms.regulation
                     response.Redirect("query/");
                     return;
                 }
-            }
-            else
-            {
-                isPost = true;
-                strMessage = _stringLocalizer["正在处理中，请不要关闭窗口..."];
             }
         }
     }

@@ -78,7 +78,7 @@ namespace FenraNia.Pages.office.mgmt.cms.regulation
                 strPostTitle = dtbTemp.Rows[0]["PostTitle"].ToString();
                 strDeptName = dtbTemp.Rows[0]["DeptName"].ToString();
                 strUserName = dtbTemp.Rows[0]["UserName"].ToString();
-                strPostTime = Convert.ToDateTime(dtbTemp.Rows[0]["PostDate"].ToString()).ToString("yyyy-MM-dd HH:mm");
+                strPostTime = dtbTemp.Rows[0]["PostDate"].ToString() == "" ? "" : Convert.ToDateTime(dtbTemp.Rows[0]["PostDate"].ToString()).ToString("yyyy-MM-dd HH:mm");
                 strViewCount = dtbTemp.Rows[0]["ViewCount"].ToString();
                 strPostContent = dtbTemp.Rows[0]["PostContent"].ToString();
                 strAttachment = dtbTemp.Rows[0]["Attachment"].ToString();
@@ -109,7 +109,7 @@ namespace FenraNia.Pages.office.mgmt.cms.regulation
 
 
         //删除回帖
-        public void OnGetDeleteReply()
+        public void OnPostDeleteReply()
         {
             //获取窗体参数
             StringValues code = Request.Query["code"];
@@ -187,7 +187,7 @@ namespace FenraNia.Pages.office.mgmt.cms.regulation
                         strPostTitle = dtbTemp.Rows[0]["PostTitle"].ToString();
                         strDeptName = dtbTemp.Rows[0]["DeptName"].ToString();
                         strUserName = dtbTemp.Rows[0]["UserName"].ToString();
-                        strPostTime = Convert.ToDateTime(dtbTemp.Rows[0]["PostDate"].ToString()).ToString("yyyy-MM-dd HH:mm");
+                        strPostTime = dtbTemp.Rows[0]["PostDate"].ToString() == "" ? "" : Convert.ToDateTime(dtbTemp.Rows[0]["PostDate"].ToString()).ToString("yyyy-MM-dd HH:mm");
                         strViewCount = dtbTemp.Rows[0]["ViewCount"].ToString();
                         strPostContent = dtbTemp.Rows[0]["PostContent"].ToString();
                     }
