@@ -142,6 +142,7 @@ namespace FenraNia.Tests
             (HttpClient admin, long id, string code) = await PostWithFile("Notice losing a file", "gone.txt");
             string url = Post + "/edit?handler=DeleteFile&type_id=1&id=" + id + "&code=" + code;
             await admin.GetAsync(url);
+            await WebFactory.PostForm(await web.SignIn("user", "user123"), url, new(), Post + "/edit?type_id=1&id=" + id + "&pager=1");
             Assert.Single(Directory.GetFiles(PostFolder(id)));
             await WebFactory.PostForm(admin, url, new(), Post + "/edit?type_id=1&id=" + id + "&pager=1");
             Assert.DoesNotContain("file:", SqlDb.Scalar("SELECT Attachment FROM CmsPost WHERE PostId = @0", id).ToString());
@@ -163,6 +164,7 @@ namespace FenraNia.Tests
             HttpClient admin = await web.SignIn("admin", "admin123");
             string url = Post + "/delete?type_id=1&id=" + id + "&pager=1";
             await admin.GetAsync(url);
+            await WebFactory.PostForm(await web.SignIn("user", "user123"), url, new(), Post + "?typeid=1");
             Assert.Equal(1L, SqlDb.Scalar("SELECT COUNT(*) FROM cmsPost WHERE CmsPostId = @0", id));
             HttpResponseMessage response = await WebFactory.PostForm(admin, url, new(), Post + "?typeid=1");
             Assert.Equal("index/?typeid=1&pager=1", response.Headers.Location.ToString());

@@ -35,11 +35,14 @@ namespace FenraNia.Code
             return ConfigService.GetConfig(strSection + ":" + strKey);
         }
 
-        /// <summary>Deletes a post of the column (with no column, as regulation/delete asks: a regulation), with its replies, views and files.</summary>
-        public void DeleteCmsPost(string strConnection, int intPostId, string strTypeId)
+        /// <summary>
+        /// Deletes a post of the column (with no column, as regulation/delete asks: a regulation), with its replies, views and files. As SaveCmsPost,
+        /// a manager of the CMS deletes any post, another user his own.
+        /// </summary>
+        public void DeleteCmsPost(string strConnection, int intPostId, string strTypeId, string strUserId, bool isPostCmsManage)
         {
-            if (SqlDb.Execute("DELETE FROM cmsPost WHERE CmsPostId = @0 AND " + (strTypeId == "" ? "CmsChannelId = @1" : "TypeId = @1"), intPostId,
-                strTypeId == "" ? CmsFunction.Channels["regulation"] : ComFunc.so_int(strTypeId)) == 0)
+            if (SqlDb.Execute("DELETE FROM cmsPost WHERE CmsPostId = @0 AND " + (strTypeId == "" ? "CmsChannelId = @1" : "TypeId = @1") + " AND (@2 OR CreateUserId = @3)", intPostId,
+                strTypeId == "" ? CmsFunction.Channels["regulation"] : ComFunc.so_int(strTypeId), isPostCmsManage, strUserId) == 0)
                 return;
             foreach (string strTable in new[] { "cmsComment", "cmsViewRecord", "cmsAttachment" })
                 SqlDb.Execute("DELETE FROM " + strTable + " WHERE CmsPostId = @0", intPostId);
@@ -55,9 +58,14 @@ namespace FenraNia.Code
             return Directory.Exists(strFolder) && strCode != "" ? Directory.GetFiles(strFolder, Path.GetFileName(strCode) + ".*") : [];
         }
 
-        /// <summary>Removes the file that an attachment id names from post intPostId: from its Attachment, its folder and its list of files.</summary>
-        public void DeletePostFile(long intPostId, string strCode)
+        /// <summary>
+        /// Removes the file that an attachment id names from post intPostId: from its Attachment, its folder and its list of files. As SaveCmsPost,
+        /// a manager of the CMS removes it from any post, another user from his own.
+        /// </summary>
+        public void DeletePostFile(long intPostId, string strCode, string strUserId, bool isPostCmsManage)
         {
+            if (dbUnit.GetDataResult("SELECT PostId FROM CmsPost WHERE PostId = ? AND (? OR CreateUserId = ?)", new object[] { intPostId, isPostCmsManage, strUserId }) == "")
+                return;
             dbUnit.GetDataResult("UPDATE CmsPost SET Attachment = REPLACE(Attachment, ?, '') WHERE PostId = ?", new object[] { "file:" + strCode + ";", intPostId });
             foreach (string strFile in GetPostFiles(intPostId, strCode))
             {

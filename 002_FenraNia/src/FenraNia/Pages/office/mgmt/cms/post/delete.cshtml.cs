@@ -44,7 +44,7 @@ namespace FenraNia.Pages.office.mgmt.cms.post
             //存储记录
             if ((intPostId != 0) && !string.IsNullOrEmpty(strTypeId))
             {
-                cmsPostManage.DeleteCmsPost(ConnectionSecret.Decrypt("iiduKiiiiiidK"), intPostId, strTypeId);
+                cmsPostManage.DeleteCmsPost(ConnectionSecret.Decrypt("iiduKiiiiiidK"), intPostId, strTypeId, strUserId, HttpContext.Session.GetString("IsPostCmsManage") == "True");
 
                 //重定向
                 Microsoft.AspNetCore.Http.HttpResponse response = HttpContext.Response;

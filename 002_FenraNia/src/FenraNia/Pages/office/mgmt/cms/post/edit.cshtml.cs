@@ -421,7 +421,7 @@ namespace FenraNia.Pages.office.mgmt.cms.post
             string strDeptName = (HttpContext.Session.GetString("DeptName") ?? "");
             string strMessage = "";
             string msReq = "file:" + code + ";".ToString();
-            cmsPostManage.DeletePostFile(intPostId, code);
+            cmsPostManage.DeletePostFile(intPostId, code, strUserId, HttpContext.Session.GetString("IsPostCmsManage") == "True");
 
             Microsoft.AspNetCore.Http.HttpResponse response = HttpContext.Response;
             response.Headers.Add("inline", "filename=" + System.Web.HttpUtility.UrlEncode("deletefile.txt") + "");

@@ -22,7 +22,7 @@ namespace FenraNia.Pages.office.mgmt.cms.regulation
         public void OnPost()
         {
             CmsPostManage cmsPostManage = new CmsPostManage(ConnectionSecret.Decrypt("iiduKiiiiiidK"), 3);
-            cmsPostManage.DeleteCmsPost(ConnectionSecret.Decrypt("iiduKiiiiiidK"), (int)intPostId, "");
+            cmsPostManage.DeleteCmsPost(ConnectionSecret.Decrypt("iiduKiiiiiidK"), (int)intPostId, "", HttpContext.Session.GetString("UserId") ?? "", HttpContext.Session.GetString("IsPostCmsManage") == "True");
             Response.Redirect("index?pager=" + intPage);
         }
     }
