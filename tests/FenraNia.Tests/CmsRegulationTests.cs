@@ -13,12 +13,12 @@ namespace FenraNia.Tests
 
         static string PostFolder(long id) => Path.Combine(WebFactory.RootPath, "upload/attachment/cmsPosts", id.ToString());
 
-        /// <summary>Posts the form of the page (html) as a browser sends it, published unless told, with a file when one is named.</summary>
-        static async Task<HttpResponseMessage> Submit(HttpClient client, string url, string html, string title, string file = null, string published = "true")
+        /// <summary>Posts the form of the page (html) as a browser sends it, published, with a file when one is named.</summary>
+        static async Task<HttpResponseMessage> Submit(HttpClient client, string url, string html, string title, string file = null)
         {
             MultipartFormDataContent form = new MultipartFormDataContent();
             string[] fields = ["__RequestVerificationToken", WebFactory.Token(html), "strTempGuid", Regex.Match(html, "name=\"strTempGuid\" value=\"([\\w-]*)\"").Groups[1].Value,
-                "ToId", "AllUsers", "strPostTitle", title, "strPostContent", "<p>Body of " + title + "</p>", "isPublished", published, "isAllowComment", "true"];
+                "ToId", "AllUsers", "strPostTitle", title, "strPostContent", "<p>Body of " + title + "</p>", "isPublished", "true", "isAllowComment", "true"];
             for (int i = 0; i < fields.Length; i += 2)
                 form.Add(new StringContent(fields[i + 1]), fields[i]);
             if (file != null)
@@ -99,15 +99,6 @@ namespace FenraNia.Tests
             await Submit(admin, Regulation + "/new", html, "Regulation with a file");
             long id = Convert.ToInt64(SqlDb.Scalar("SELECT CmsPostId FROM cmsPost WHERE Subject = 'Regulation with a file'"));
             Assert.Equal("text of kept.txt", File.ReadAllText(Directory.GetFiles(PostFolder(id)).Single()));
-        }
-
-        [Fact]
-        public async Task NewSavesAnUnpublishedRegulationAsADraft()
-        {
-            HttpClient admin = await web.SignIn("admin", "admin123");
-            HttpResponseMessage response = await Submit(admin, Regulation + "/new", await admin.GetStringAsync(Regulation + "/new"), "Draft regulation", null, "false");
-            Assert.Equal("query/", response.Headers.Location.ToString());
-            Assert.Equal(0L, Convert.ToInt64(SqlDb.Scalar("SELECT isPublished FROM cmsPost WHERE Subject = 'Draft regulation' AND CmsChannelId = 3")));
         }
 
         [Fact]

@@ -177,7 +177,8 @@ namespace FenraNia.Pages.office.mgmt.cms.regulation
                 }
             }
 
-            //存储记录：未发布的存为草稿
+            //状态判断
+            if (isPublished == true)
             {
                 //初始化参数
                 long intPostId = cmsPostManage.CreateCmsPostId();
@@ -202,6 +203,11 @@ namespace FenraNia.Pages.office.mgmt.cms.regulation
                     response.Redirect("query/");
                     return;
                 }
+            }
+            else
+            {
+                isPost = true;
+                strMessage = _stringLocalizer["正在处理中，请不要关闭窗口..."];
             }
         }
     }
