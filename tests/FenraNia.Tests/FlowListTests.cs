@@ -109,7 +109,9 @@ namespace FenraNia.Tests
         {
             (HttpClient user, _) = await SignInBoth();
             long id = NewRun(1, Open, null, (1, "2", 2, 4), (2, "1", 1, 1));
-            Assert.Contains("operation_success", await user.GetStringAsync("/flow/list/callback?run_id=" + id));
+            await user.GetStringAsync("/flow/list/callback?run_id=" + id);
+            Assert.Equal(2L, Value("SELECT COUNT(*) FROM flow_run_process WHERE RUN_ID = @0", id));
+            Assert.Contains("operation_success", await Click(user, "/flow/list/callback?run_id=" + id));
             Assert.Equal(1L, Value("SELECT COUNT(*) FROM flow_run_process WHERE RUN_ID = @0", id));
             Assert.Equal("2", Value("SELECT TO_ID FROM flow_run WHERE RUN_ID = @0 AND PRCS_ID = 1", id));
         }
@@ -119,9 +121,9 @@ namespace FenraNia.Tests
         {
             (HttpClient user, HttpClient admin) = await SignInBoth();
             long id = NewRun(1, Open, null, (1, "2", 2, 4), (2, "1", 1, 1));
-            Assert.Contains("only_the_user_who_created", await admin.GetStringAsync("/flow/list/callback?run_id=" + id));
+            Assert.Contains("only_the_user_who_created", await Click(admin, "/flow/list/callback?run_id=" + id));
             SqlDb.Execute("UPDATE flow_run_process SET PRCS_FLAG = 4 WHERE RUN_ID = @0 AND PRCS_ID = 2", id);
-            Assert.Contains("you_have_changed_the_data", await user.GetStringAsync("/flow/list/callback?run_id=" + id));
+            Assert.Contains("you_have_changed_the_data", await Click(user, "/flow/list/callback?run_id=" + id));
             Assert.Equal(2L, Value("SELECT COUNT(*) FROM flow_run_process WHERE RUN_ID = @0", id));
         }
 

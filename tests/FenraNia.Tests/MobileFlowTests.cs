@@ -26,8 +26,10 @@ namespace FenraNia.Tests
         {
             (HttpClient user, HttpClient admin) = await SignInBoth();
             long id = NewRun(1, Open, null, (1, "2", 2, 4), (2, "1", 1, 1));
-            Assert.Contains("only_the_user_who_created", await admin.GetStringAsync(Url + "callback?run_id=" + id));
-            Assert.Contains("operation_success", await user.GetStringAsync(Url + "callback?run_id=" + id));
+            Assert.Contains("only_the_user_who_created", await Post(admin, Url + "callback?run_id=" + id, new()));
+            await user.GetStringAsync(Url + "callback?run_id=" + id);
+            Assert.Equal(2L, SqlDb.Scalar("SELECT COUNT(*) FROM flow_run_process WHERE RUN_ID = @0", id));
+            Assert.Contains("operation_success", await Post(user, Url + "callback?run_id=" + id, new()));
             Assert.Equal(1L, SqlDb.Scalar("SELECT COUNT(*) FROM flow_run_process WHERE RUN_ID = @0", id));
         }
 

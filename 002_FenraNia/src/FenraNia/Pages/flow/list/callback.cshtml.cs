@@ -28,7 +28,7 @@ public class callbackModel : PageModel
 
     public string strMessage { get; set; } = null!;
 
-    public void OnGet()
+    public void OnPost()
     {
         string strSql;
         var TFLowService = new TFlowService(0);

@@ -65,10 +65,10 @@ namespace FenraNia.Pages.mobile.web.flow.list
             }
         }
 
-        public void OnGet()
+        public void OnPost()
         {
             strMenu = MyBase.FlowMenu;
-            MyBase.Desktop<FenraNia.Pages.flow.list.callbackModel>(this, desktop => desktop.OnGet());
+            MyBase.Desktop<FenraNia.Pages.flow.list.callbackModel>(this, desktop => desktop.OnPost());
         }
     }
 }

@@ -131,7 +131,7 @@ namespace FenraNia.Pages.mobile.web.flow.list
             GetMyCurrentComment(longRunId, Convert.ToInt32(drwRun["PRCS_ID"]), Global.strLoginUserId, ref commentAttachmentId, ref commentContent);
             strCommentContent = commentContent;
             strButtons = string.Join(" | ", new[] { "callback", "data_finish", "delete", "fixup_comment_done", "fixup_back", "fixup_entrust", "fixup_forward", "free_forward", "free_entrust", "free_complete" }
-                .Select(page => page is "data_finish" or "delete" or "fixup_comment_done"
+                .Select(page => page is "callback" or "data_finish" or "delete" or "fixup_comment_done"
                     ? $"<button type=\"submit\" form=\"comment\" formaction=\"/mobile/web/flow/list/{page}?run_id={longRunId}\">{_stringLocalizer[page]}</button>"
                     : $"<a href=\"/mobile/web/flow/list/{page}?run_id={longRunId}\">{_stringLocalizer[page]}</a>"));
             strGoToDiagram = $"<a href=\"/mobile/web/flow/diagram?id={longRunId}\">{_stringLocalizer["diagram"]}</a>";
