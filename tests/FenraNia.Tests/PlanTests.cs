@@ -154,7 +154,13 @@ namespace FenraNia.Tests
             long id = await CreatePlan("Plan with a dropped file", strFile: "dropped.txt");
             string strFile = Path.Combine(WebFactory.RootPath, "upload/attachment", SqlDb.Scalar("SELECT Attachment FROM plans WHERE Id = @0", id).ToString(), "dropped.txt");
             Assert.True(File.Exists(strFile));
-            Assert.Equal("{\"deleted\":true}", await (await web.SignIn("user", "user123")).GetStringAsync("/office/plan/edit?handler=DeleteFile&id=" + id + "&file=dropped.txt"));
+            HttpClient user = await web.SignIn("user", "user123");
+            string url = "/office/plan/edit?handler=DeleteFile&id=" + id + "&file=dropped.txt";
+            await user.GetAsync(url);
+            Assert.True(File.Exists(strFile));
+            // The post that the page's Delete form makes: the plan and the file in the query, the page's token.
+            Assert.Contains("<form method=\"post\" onsubmit=\"this.action = '?' + new URLSearchParams({ handler: 'DeleteFile', id: '" + id + "', file: this.file.value })\">", await user.GetStringAsync("/office/plan/edit?id=" + id));
+            Assert.Equal("{\"deleted\":true}", await (await WebFactory.PostForm(user, url, new(), "/office/plan/edit?id=" + id)).Content.ReadAsStringAsync());
             Assert.False(File.Exists(strFile));
         }
 
@@ -249,7 +255,9 @@ namespace FenraNia.Tests
             HttpClient user = await web.SignIn("user", "user123");
             await Log(user, id, "20");
             await PostMultipart(user, "/office/plan/comment?id=" + id, new() { ["strCommentContent"] = "Soon gone" });
-            Assert.Contains("The plan is deleted.", await user.GetStringAsync("/office/plan/delete?id=" + id));
+            await user.GetAsync("/office/plan/delete?id=" + id);
+            Assert.Equal(1L, SqlDb.Scalar("SELECT COUNT(*) FROM plans WHERE Id = @0", id));
+            Assert.Contains("The plan is deleted.", await (await WebFactory.SendForm(user, "/office/plan", "/office/plan/delete?id=" + id + "&amp;", new())).Content.ReadAsStringAsync());
             Assert.Equal(0L, SqlDb.Scalar("SELECT (SELECT COUNT(*) FROM plans WHERE Id = @0) + (SELECT COUNT(*) FROM plan_logs WHERE PlanId = @0) + (SELECT COUNT(*) FROM Plan_Comment WHERE PlanId = @0)", id));
         }
     }

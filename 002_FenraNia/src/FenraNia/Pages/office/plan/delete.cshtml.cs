@@ -27,7 +27,7 @@ public class deleteModel : PageModel {
 
     public deleteModel(IStringLocalizer<deleteModel> stringLocalizer) { _stringLocalizer = stringLocalizer; }
 
-    public void OnGet() {
+    public void OnPost() {
         try {
             this.strMessage = "";
             FenraNia.Plan.DeletePlan(this.intPlanId);

@@ -154,7 +154,7 @@ public class editModel : PageModel {
         this.strAttach = FenraNia.Common.DisplayAttachment(this._attachPath);
     }
 
-    public ActionResult OnGetDeleteFile() {
+    public ActionResult OnPostDeleteFile() {
         var json = uplPlan.DeleteFile(this.HttpContext.Request);
         return new ContentResult { Content = JsonSerializer.Serialize(json), ContentType = "application/json" };
     }
