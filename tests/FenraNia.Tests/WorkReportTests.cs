@@ -30,6 +30,9 @@ namespace FenraNia.Tests
             return await response.Content.ReadAsStringAsync();
         }
 
+        /// <summary>The post of a list's Delete button, with the token of the user's list.</summary>
+        static Task<HttpResponseMessage> Delete(HttpClient client, string url) => WebFactory.PostForm(client, url, new(), "/office/workreport");
+
         Task<HttpClient> Admin() => web.SignIn("admin", "admin123");
         Task<HttpClient> User() => web.SignIn("user", "user123");
 
@@ -89,7 +92,9 @@ namespace FenraNia.Tests
         {
             long id = await Send("Report to delete");
             HttpClient admin = await Admin();
-            HttpResponseMessage response = await admin.GetAsync("/office/workreport/delete?id=" + id + "&pager=2");
+            await admin.GetAsync("/office/workreport/delete?id=" + id + "&pager=2");
+            Assert.Equal("0 0", string.Join(" ", SqlDb.Query("SELECT OaDeleteFromFlag, OaDeleteToFlag FROM OaSocial WHERE OaId = @0", id).Rows[0].ItemArray));
+            HttpResponseMessage response = await Delete(admin, "/office/workreport/delete?id=" + id + "&pager=2");
             Assert.Equal("/office/workreport?pager=2", response.Headers.Location.ToString());
             Assert.Equal("1 0", string.Join(" ", SqlDb.Query("SELECT OaDeleteFromFlag, OaDeleteToFlag FROM OaSocial WHERE OaId = @0", id).Rows[0].ItemArray));
             Assert.DoesNotContain("Body of Report to delete", await admin.GetStringAsync("/office/workreport"));
@@ -118,6 +123,8 @@ namespace FenraNia.Tests
             long id = await Send("Sent and deleted");
             HttpClient admin = await Admin();
             await admin.GetAsync("/office/workreport/sent/delete?id=" + id + "&pager=1");
+            Assert.Equal("0 0", string.Join(" ", SqlDb.Query("SELECT OaDeleteFromFlag, OaDeleteToFlag FROM OaSocial WHERE OaId = @0", id).Rows[0].ItemArray));
+            await WebFactory.SendForm(admin, "/office/workreport/sent", "/office/workreport/sent/delete?id=" + id + "&amp;", new());
             Assert.Equal("1 0", string.Join(" ", SqlDb.Query("SELECT OaDeleteFromFlag, OaDeleteToFlag FROM OaSocial WHERE OaId = @0", id).Rows[0].ItemArray));
             Assert.DoesNotContain("Sent and deleted", await admin.GetStringAsync("/office/workreport/sent"));
         }
@@ -162,11 +169,11 @@ namespace FenraNia.Tests
         {
             long id = await Send("Deleted by the receiver");
             HttpClient admin = await Admin(), user = await User();
-            await user.GetAsync("/office/workreport/delete?id=" + id + "&pager=1");
+            await Delete(user, "/office/workreport/delete?id=" + id + "&pager=1");
             Assert.DoesNotContain("Deleted by the receiver", await Query(user, "/office/workreport/query"));
             Assert.Contains("Deleted by the receiver", await admin.GetStringAsync("/office/workreport/sent"));
             long other = await Send("Deleted by the sender");
-            await admin.GetAsync("/office/workreport/sent/delete?id=" + other + "&pager=1");
+            await Delete(admin, "/office/workreport/sent/delete?id=" + other + "&pager=1");
             Assert.Contains("Deleted by the sender", await Query(user, "/office/workreport/query"));
         }
     }

@@ -20,7 +20,7 @@ namespace FenraNia.Pages.office.workreport
         public long intReportId { get; set; }
         [BindProperty(Name = "pager", SupportsGet = true)]
         public long CurrentPage { get; set; }
-        public void OnGet()
+        public void OnPost()
         {
             LibCommon pubCls = new LibCommon(HttpContext);
             List<SqlParameter> _sqlParas = new List<SqlParameter>

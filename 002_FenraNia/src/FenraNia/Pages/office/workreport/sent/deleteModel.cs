@@ -23,7 +23,7 @@ namespace FenraNia.Pages.office.workreport.sent
         long lngReportId, lngPage;
 
         /* get memory */
-        public void OnGet()
+        public void OnPost()
         {
             lngReportId = intReportId;
             lngPage = CurrentPage;
