@@ -99,9 +99,16 @@ namespace FenraNia.Tests
         {
             long id = await Send("Forwarded twice", "drop.txt", [1]);
             HttpClient user = await web.SignIn("user", "user123");
-            string strGuid = Field(await user.GetStringAsync("/office/email/new2?id=" + id + "&action=forward"), "strTempGuid");
+            string html = await user.GetStringAsync("/office/email/new2?id=" + id + "&action=forward");
+            string strGuid = Field(html, "strTempGuid");
             Assert.True(File.Exists(TempFile(strGuid, "drop.txt")));
-            Assert.Equal("{\"status\":1}", await user.GetStringAsync("/office/email/new2?handler=DeleteFile&guid=" + strGuid + "&name=drop.txt"));
+            string url = "/office/email/new2?handler=DeleteFile&guid=" + strGuid + "&name=drop.txt";
+            await user.GetStringAsync(url);
+            Assert.True(File.Exists(TempFile(strGuid, "drop.txt")));
+            // The post that a click on the file's Delete link makes, the page's token in the header.
+            Assert.Contains("onclick=\"fetch(this.href, { method: 'POST', headers: { RequestVerificationToken: ", html);
+            HttpRequestMessage request = new(HttpMethod.Post, url) { Headers = { { "RequestVerificationToken", WebFactory.Token(html) } } };
+            Assert.Equal("{\"status\":1}", await (await user.SendAsync(request)).Content.ReadAsStringAsync());
             Assert.False(File.Exists(TempFile(strGuid, "drop.txt")));
         }
 

@@ -157,7 +157,7 @@ namespace FenraNia.Pages.office.email
             isPost = true;
         }
 
-        public ActionResult OnGetDeleteFile()
+        public ActionResult OnPostDeleteFile()
         {
             TableManager tmgr = new TableManager("FenraNia", Request, Response);
             return tmgr.DeleteTempFile();
