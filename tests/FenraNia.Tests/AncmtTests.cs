@@ -211,7 +211,10 @@ namespace FenraNia.Tests
         {
             long id = await Create("Answered notice");
             object replyId = SqlDb.Scalar("INSERT INTO announcement_comments (AnnouncementId, UserId, Content, CreateTime) VALUES (@0, '2', 'Reply', NOW()); SELECT LAST_INSERT_ID()", id);
-            HttpResponseMessage response = await (await web.SignIn("admin", "admin123")).GetAsync("/office/mgmt/ancmt/read?handler=DeleteReply&id=" + id + "&reply_id=" + replyId);
+            HttpClient admin = await web.SignIn("admin", "admin123");
+            await admin.GetAsync("/office/mgmt/ancmt/read?handler=DeleteReply&id=" + id + "&reply_id=" + replyId);
+            Assert.Equal(1L, SqlDb.Scalar("SELECT COUNT(*) FROM announcement_comments WHERE AnnouncementId = @0", id));
+            HttpResponseMessage response = await WebFactory.SendForm(admin, "/office/mgmt/ancmt/read?id=" + id, "?id=" + id + "&amp;reply_id=" + replyId + "&amp;handler=DeleteReply", new());
             Assert.Equal("read?id=" + id, response.Headers.Location.ToString());
             Assert.Equal(0L, SqlDb.Scalar("SELECT COUNT(*) FROM announcement_comments WHERE AnnouncementId = @0", id));
         }

@@ -114,7 +114,7 @@ namespace FenraNia.Pages.office.mgmt.ancmt
 		/// <summary>
 		/// Named handler, chosen by handler=DeleteReply in the request.
 		/// </summary>
-		public void OnGetDeleteReply()
+		public void OnPostDeleteReply()
 		{
 			FenraNia.Code.SqlDb.Execute("DELETE FROM announcement_comments WHERE Id = @0 AND AnnouncementId = @1", Convert.ToInt64(Request.Query["reply_id"].ToString()), intAnnouncementId);
 			Response.Redirect("read?id=" + intAnnouncementId);
