@@ -189,7 +189,9 @@ namespace FenraNia.Tests
         public async Task DeleteRemovesTheMeetingWithItsSlots()
         {
             var (client, id) = await Booked("Deleted meeting");
-            HttpResponseMessage response = await client.GetAsync(Mgmt + "delete?id=" + id + "&pager=2");
+            await client.GetStringAsync(Mgmt + "delete?id=" + id + "&pager=2");
+            Assert.NotNull(Scalar("SELECT meeting_id FROM tbm_meeting_mgmt WHERE meeting_id = @0", id));
+            HttpResponseMessage response = await WebFactory.PostForm(client, Mgmt + "delete?id=" + id + "&pager=2", new(), Mgmt + "index");
             Assert.Equal("./index?pager=2", response.Headers.Location.OriginalString);
             Assert.Equal(0L, Scalar("SELECT COUNT(*) FROM tbm_meeting_mgmt_Schedule WHERE meeting_id = @0", id));
             Assert.Null(Scalar("SELECT meeting_id FROM tbm_meeting_mgmt WHERE meeting_id = @0", id));
@@ -278,7 +280,9 @@ namespace FenraNia.Tests
             string folder = WebFactory.RootPath + "/data/userdata/temp/" + guid;
             Directory.CreateDirectory(folder);
             File.WriteAllText(folder + "/waiting.txt", "x");
-            HttpResponseMessage response = await client.GetAsync(Mgmt + "record_edit?handler=DeleteFile&id=" + id + "&strTempGuid=" + guid);
+            await client.GetStringAsync(Mgmt + "record_edit?handler=DeleteFile&id=" + id + "&strTempGuid=" + guid);
+            Assert.True(File.Exists(folder + "/waiting.txt"));
+            HttpResponseMessage response = await WebFactory.SendForm(client, Mgmt + "record_edit?id=" + id, "handler=DeleteFile", new() { ["strTempGuid"] = guid });
             Assert.Equal("/office/mgmt/meeting/mgmt/record_edit?id=" + id, response.Headers.Location.OriginalString);
             Assert.False(Directory.Exists(folder));
         }

@@ -110,7 +110,10 @@ namespace FenraNia.Tests
             string guid = Field(await user.GetStringAsync("/office/meeting/record_edit?id=" + id), "strTempGuid");
             Directory.CreateDirectory(FileManager.TempFolder(guid));
             File.WriteAllText(Path.Combine(FileManager.TempFolder(guid), "old.txt"), "old");
-            Assert.Equal("{\"status\":1}", await user.GetStringAsync("/office/meeting/record_edit?handler=DeleteFile&guid=" + guid + "&name=old.txt"));
+            string url = "/office/meeting/record_edit?handler=DeleteFile&id=" + id + "&guid=" + guid + "&name=old.txt";
+            await user.GetStringAsync(url);
+            Assert.True(File.Exists(Path.Combine(FileManager.TempFolder(guid), "old.txt")));
+            Assert.Equal("{\"status\":1}", await (await WebFactory.PostForm(user, url, new(), "/office/meeting/record_edit?id=" + id)).Content.ReadAsStringAsync());
             Assert.False(File.Exists(Path.Combine(FileManager.TempFolder(guid), "old.txt")));
             Assert.Contains("PageText0092", await Post(user, "/office/meeting/record_edit?id=" + id, new() { ["strRecordContent"] = "Final text", ["strTempGuid"] = guid }));
             Assert.Equal("Final text", SqlDb.Scalar("SELECT content FROM tbm_meeting_minutes WHERE foreign_id = @0", id));

@@ -79,7 +79,7 @@ namespace FenraNia.Pages.office.meeting
             }
         }
 
-        public ActionResult OnGetDeleteFile()
+        public ActionResult OnPostDeleteFile()
         {
             TableManager tmgr = new TableManager("FenraNia", Request, Response);
             return tmgr.DeleteTempFile();

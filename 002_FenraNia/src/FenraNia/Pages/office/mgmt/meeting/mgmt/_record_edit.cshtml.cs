@@ -346,7 +346,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
         /// 刪除附檔
         /// </summary>
         /// <returns></returns>
-        public ActionResult OnGetDeleteFile()
+        public ActionResult OnPostDeleteFile()
         {
             //取會議資訊
             Brasator.FenraNia.Office.MeetingData meetUseData = Office.getMeetingDataById(User, intMeetingId);

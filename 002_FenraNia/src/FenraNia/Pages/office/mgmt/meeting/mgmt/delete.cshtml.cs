@@ -16,7 +16,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
         [BindProperty(Name = "pager", SupportsGet = true)]
         public long intPage { get; set; } = 0;
 
-        public void OnGet()
+        public void OnPost()
         {
             cMeetingMgmt objMeeting = new cMeetingMgmt();
             objMeeting.meeting_id = intMeetingId;
