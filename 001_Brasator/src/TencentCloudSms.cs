@@ -36,26 +36,25 @@ public class TencentCloudSms
             HttpProfile = httpProfile
         };
 
-        List<string> smsVerificatonCode = new List<string>();
+        List<string> smsVerificationCode = new List<string>();
         // Codes of up to six characters fill one template parameter. Longer codes split after the
         // fourth character into two, so "12345678" becomes "1234" and "5678". The configured
         // template must take the matching number of parameters.
         if (smsRequest.VerificationCode.Length <= 6)
         {
-            smsVerificatonCode.Add(smsRequest.VerificationCode);
+            smsVerificationCode.Add(smsRequest.VerificationCode);
         }
         else
         {
-            smsVerificatonCode.Add(smsRequest.VerificationCode.Substring(0, 4));
-            smsVerificatonCode.Add(smsRequest.VerificationCode.Substring(4));
+            smsVerificationCode.Add(smsRequest.VerificationCode.Substring(0, 4));
+            smsVerificationCode.Add(smsRequest.VerificationCode.Substring(4));
         }
-        string[] strTemplateParamSet = smsVerificatonCode.ToArray();
         SendSmsRequest req = new SendSmsRequest
         {
             SmsSdkAppId = cfg["SmsProvider:TencentCloud:SmsSdkAppId"],
             SignName = cfg["SmsProvider:TencentCloud:SignName"],
             TemplateId = cfg["SmsProvider:TencentCloud:TemplateId"],
-            TemplateParamSet = strTemplateParamSet,
+            TemplateParamSet = smsVerificationCode.ToArray(),
             PhoneNumberSet = new string[1] { smsRequest.AreaCode + smsRequest.PhoneNumber },
         };
         SmsClient client = new SmsClient(credential, cfg["SmsProvider:TencentCloud:Region"], clientProfile);
