@@ -32,9 +32,3 @@ namespace Newtonsoft.Json { }
 namespace Newtonsoft.Json.Linq { }
 namespace QRCoder { }
 namespace Brasator.YmUpload { }
-namespace Amazon.S3 { }
-namespace Amazon.S3.Model { }
-namespace Azure.Storage.Blobs { }
-namespace Azure.Storage.Blobs.Specialized { }
-namespace AngleSharp { }
-namespace AngleSharp.Dom { }
