@@ -37,14 +37,12 @@ namespace FenraNia.Pages.flow.type
         private List<ListboxItem> listPrcsFrom = new List<ListboxItem>();
         public string[] listBoxbarItems;
         private List<SelectListItem> listForms = new List<SelectListItem>();
-        private string ttmp;
         private List<SelectListItem> listFormsAttach = new List<SelectListItem>();
         private string strFormsAttachId;
         private string strFormsAttachFileName;
         private string strBeginPrcsId;
         private string strBeginPrcsName;
         private bool isFromChange = false;
-        private string ttmpfrom;
         private string strFormsPrintSetting;
         private string strFormsPrintControl;
         private string strFormsPrintControlCheck;
