@@ -304,7 +304,7 @@ namespace FenraNia.Pages.flow.type
             return clsFlowType.GetUserNames(userIds);
         }
 
-        public void PrentDeptName(int deptId, ref string deptName, System.Data.DataTable dtbDepartment)
+        public void ParentDeptName(int deptId, ref string deptName, System.Data.DataTable dtbDepartment)
         {
             string deptParent;
 
@@ -323,7 +323,7 @@ namespace FenraNia.Pages.flow.type
                     if (Convert.ToInt32(dtbDepartment.Rows[j]["DEPT_ID"]) == clsDepartment1.DeptParent)
                     {
                         deptParent = (string?)dtbDepartment.Rows[j]["dept_name"];
-                        PrentDeptName(clsDepartment1.DeptParent, ref deptParent, dtbDepartment);
+                        ParentDeptName(clsDepartment1.DeptParent, ref deptParent, dtbDepartment);
                         deptName = deptParent + "/" + clsDepartment1.DeptName;
                         break;
                     }
