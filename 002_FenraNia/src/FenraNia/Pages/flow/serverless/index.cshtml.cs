@@ -202,31 +202,31 @@ namespace FenraNia.Pages.flow.serverless
         }
         public string GetFlowActionName(string flowActionType)
         {
-            string strFlowActiontName="";
+            string strFlowActionName="";
             switch(flowActionType)
             {
                 case "manual":{
-                    strFlowActiontName=GetLocalizer("strAccessSteps");
+                    strFlowActionName=GetLocalizer("strAccessSteps");
                     break ;
                 }
                 case "auto":{
-                    strFlowActiontName=GetLocalizer("strCentralCallingProcessSteps");
+                    strFlowActionName=GetLocalizer("strCentralCallingProcessSteps");
                     break ;
                 }
                 case "timer":{
-                    strFlowActiontName=GetLocalizer("strTimerTriggerSteps");
+                    strFlowActionName=GetLocalizer("strTimerTriggerSteps");
                     break ;
                 }
                 case "trigger":{
-                    strFlowActiontName=GetLocalizer("strTriggerProcess");
+                    strFlowActionName=GetLocalizer("strTriggerProcess");
                     break ;
                 }
                 case "crontab":{
-                    strFlowActiontName=GetLocalizer("strCrontabTriggerProcess");
+                    strFlowActionName=GetLocalizer("strCrontabTriggerProcess");
                     break ;
                 }
             }
-            return strFlowActiontName;
+            return strFlowActionName;
         }
         public string GetStepName(string prcsId,string prcsName)
         {
