@@ -179,7 +179,7 @@ namespace FenraNia.Pages.flow.type
             this.strFormName3=new ClsFormPriv().GetFormName(tm.intFormId3);
             string strSql="";
             int i;
-            for(i=1; i <= 3;i -= (-1) )
+            for(i=1; i <= 3;i++)
             {
                 string strListTitleItem="";
                 string strTitleItem="";
@@ -253,8 +253,7 @@ namespace FenraNia.Pages.flow.type
                     {
                         strValue="null,null,null,null";
                     }
-                    DataTable dtb=new DataTable();
-                    dtb=clsMng.GetFlowTypeDataTableByFlowId(tm.intFlowId);
+                    DataTable dtb=clsMng.GetFlowTypeDataTableByFlowId(tm.intFlowId);
                     if(dtb.Rows.Count > 0)
                     {
                         strSql="update art set "+strDbUpdateSetCharInit+clsMng.GetColumnValueString(strColumn,strValue)+",art_rec_fields_url='"+flowTypeUtility.FlowTilteFieldToUrl(tm.strFormTitle1Content)+"',art_sub_view_fields_url='"+flowTypeUtility.FlowTilteFieldToUrl(tm.strFormTitle1Content)+"',art_search_form_list_url='"+flowTypeUtility.FlowTilteFieldToUrl(tm.strFormTitle1Content)+"' where art_id='"+intFlowId+"'";
@@ -285,8 +284,7 @@ namespace FenraNia.Pages.flow.type
                         {
                             strValue="null,null";
                         }
-                        DataTable dtb=new DataTable();
-                        dtb=clsMng.GetFlowTypeDataTableByFlowId(tm.intFlowId);
+                        DataTable dtb=clsMng.GetFlowTypeDataTableByFlowId(tm.intFlowId);
                         if(dtb.Rows.Count > 0)
                         {
                             strSql="update art set "+strDbUpdateSetCharInit+clsMng.GetColumnValueString(strColumn,strValue)+",art_other_subview1_title='"+strFormName2?.Replace("'","''")+"',art_other_subview1_fields_url='"+flowTypeUtility.FlowTilteFieldToUrl(tm.strFormTitle2Content)+"',art_other_subview2_title='"+strFormName2?.Replace("'","''")+"',art_other_subview2_fields_url='"+flowTypeUtility.FlowTilteFieldToUrl(tm.strFormTitle2Content)+"' where art_id='"+intFlowId+"'";
@@ -317,8 +315,7 @@ namespace FenraNia.Pages.flow.type
                             {
                                 strValue="null,null";
                             }
-                            DataTable dtb=new DataTable();
-                            dtb=clsMng.GetFlowTypeDataTableByFlowId(tm.intFlowId);
+                            DataTable dtb=clsMng.GetFlowTypeDataTableByFlowId(tm.intFlowId);
                             if(dtb.Rows.Count > 0)
                             {
                                 strSql="update art set "+strDbUpdateSetCharInit+clsMng.GetColumnValueString(strColumn,strValue)+",art_other_subview2_title='"+strFormName3?.Replace("'","''")+"',art_other_subview2_fields_url='"+flowTypeUtility.FlowTilteFieldToUrl(tm.strFormTitle3Content)+"',art_other_subview3_title='"+strFormName3?.Replace("'","''")+"',art_other_subview3_fields_url='"+flowTypeUtility.FlowTilteFieldToUrl(tm.strFormTitle3Content)+"' where art_id='"+intFlowId+"'";
