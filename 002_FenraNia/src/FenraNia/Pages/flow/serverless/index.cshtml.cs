@@ -90,10 +90,8 @@ namespace FenraNia.Pages.flow.serverless
                 strIsAccessPageRight=GetLocalizer("notAuthorizedAccessPageTip");
             }
             PageSize=10;
-            long lngRecordCount;
             string strSql="select function_id from sys_function";
-            DataTable dtb=new DataTable();
-            dtb=clsMng.GetDataTable(strSql);
+            DataTable dtb=clsMng.GetDataTable(strSql);
             functionList=new List<FlowFunctionModel>();
             int j=0;
             long CurrentPage=this.CurrentPage;
@@ -141,15 +139,13 @@ namespace FenraNia.Pages.flow.serverless
                 functionModel.lastDeployed=lastDeployed;
                 functionModel.functionStatus=functionStatus;
                 strSql="select min(run_id) as min_run_id,  max(run_id) as max_run_id, prcs_id from flow_process where flow_run_func='"+functionId+"' and flow_run_func!='0' group by  function_id  order by function_id asc ";
-                DataTable dtbFlowId=new DataTable();
-                dtbFlowId=clsMng.GetDataTable(strSql);
+                DataTable dtbFlowId=clsMng.GetDataTable(strSql);
                 if(dtbFlowId.Rows.Count > 0)
                 {
                     long minRunId=dtbFlowId.Rows[0]["min_run_id"].ToLong();
                     long maxRunId=dtbFlowId.Rows[0]["max_run_id"].ToLong();
                     strSql="select distinct flow_id,prcs_id from flow_process where run_id between '"+minRunId+"' and '"+maxRunId+"' and flow_run_func='"+functionId+"' ";
-                    DataTable dtbFlow=new DataTable();
-                    dtbFlow=clsMng.GetDataTable(strSql);
+                    DataTable dtbFlow=clsMng.GetDataTable(strSql);
                     if(dtbFlow.Rows.Count > 0)
                     {
                         string flowId=dtbFlow.Rows[0]["flow_id"].ToString();
@@ -161,8 +157,7 @@ namespace FenraNia.Pages.flow.serverless
                 this.functionList.Add(functionModel);
                 j=j + 1;
             }
-            lngRecordCount=dtb.Rows.Count;
-            this.TotalItems=lngRecordCount;
+            this.TotalItems=dtb.Rows.Count;
             this.strPager=clsMng.ShowPager(CurrentPage,TotalItems,PageSize);
             return ;
         }
