@@ -251,7 +251,7 @@ namespace FenraNia.Pages.flow.form
                     // PDF margins use the padded width of the DOCX top margin, the larger of the
                     // width above and that value's own length: width 4 and a stored "12345" give
                     // 5.
-                    intMarginCount = this.strDocxCustomMarginsTop.ToString().Length;
+                    intMarginCount = this.strDocxCustomMarginsTop.Length;
 
                     this.strPdfCustomMarginsTop = DataTypeTools.GetString(FormInfo._attributes, "PdfCustomMarginsTop").PadLeft(intMarginCount, '0');
 

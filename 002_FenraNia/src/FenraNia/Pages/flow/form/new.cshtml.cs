@@ -100,8 +100,7 @@ namespace FenraNia.Pages.flow.form
 			CDProjectSetting cdPrjSetting = new CDProjectSetting();
 			cdPrjSetting.Initialize();
 
-			string strDefaultCulture = "";
-			strDefaultCulture = cdPrjSetting.GetValue("default_culture");
+			string strDefaultCulture = cdPrjSetting.GetValue("default_culture");
 			isSupportAllCulture = cdPrjSetting.GetValue("is_cultures_entment").Equals("yes");
 
 			listCulture = FlowLib.HTMLGetCultureList(isSupportAllCulture, strDefaultCulture);

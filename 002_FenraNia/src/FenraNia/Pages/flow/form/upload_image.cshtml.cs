@@ -35,7 +35,7 @@ namespace FenraNia.Pages.flow.form
 
 				if (!Directory.Exists(strDirPath))
 				{
-					DirectoryInfo di = Directory.CreateDirectory(strDirPath);
+					Directory.CreateDirectory(strDirPath);
 				}
 
 				string strName;
