@@ -54,13 +54,13 @@ namespace FenraNia.Pages.office.email
                     {
                         string strSql2 = "select json_value_field from json_value where json_value_type_id=13 and json_value_status=0 and json_value_id=" + dr["to_id"].ToString();
                         object objWork = DbHelperSQL.SQLHelper.GetScalar(strSql2);
-                        var str1 = Common.SetNullToEmpty(objWork);
+                        var strUserName = Common.SetNullToEmpty(objWork);
 
                         var hrPersonInfo = Person.getObject(this.HttpContext);
 
                         // 页面隐藏内部通知系统账号,邮件功能员工都还可以看到
-                        if (str1 != _stringLocalizer["系统内部通知账号"].Value || hrPersonInfo.UserLoginName == _stringLocalizer["开发维护账号"].Value)
-                            strToName = formatUserNameWithDeptName(str1.Trim(), Common.SetNullToEmpty(dr["to_deptname"]));
+                        if (strUserName != _stringLocalizer["系统内部通知账号"].Value || hrPersonInfo.UserLoginName == _stringLocalizer["开发维护账号"].Value)
+                            strToName = formatUserNameWithDeptName(strUserName.Trim(), Common.SetNullToEmpty(dr["to_deptname"]));
                     }
                 }
                 if ("R".Equals(dr["to_type"].ToString()))
@@ -87,13 +87,13 @@ namespace FenraNia.Pages.office.email
                     {
                         string strSql4 = "select json_value_field from json_value where json_value_type_id=13 and json_value_status=0 and json_value_id=" + dr["from_id"].ToString();
                         object objWork3 = DbHelperSQL.SQLHelper.GetScalar(strSql4);
-                        var str1 = Common.SetNullToEmpty(objWork3);
+                        var strUserName = Common.SetNullToEmpty(objWork3);
 
                         var hrPersonInfo = Person.getObject(this.HttpContext);
 
                         // 页面隐藏内部通知系统账号,邮件功能员工都还可以看到
-                        if (str1 != _stringLocalizer["系统内部通知账号"].Value || hrPersonInfo.UserLoginName == _stringLocalizer["开发维护账号"].Value)
-                            strFromName = formatUserNameWithDeptName(str1.Trim(), Common.SetNullToEmpty(dr["from_deptname"]));
+                        if (strUserName != _stringLocalizer["系统内部通知账号"].Value || hrPersonInfo.UserLoginName == _stringLocalizer["开发维护账号"].Value)
+                            strFromName = formatUserNameWithDeptName(strUserName.Trim(), Common.SetNullToEmpty(dr["from_deptname"]));
                     }
                 }
                 strTitle = Common.SetNullToEmpty(dr["subject"]);
@@ -135,18 +135,18 @@ namespace FenraNia.Pages.office.email
                 }
             }
             strSql = "select max(id) from sys_email_inbox where id<" + intEmailId + " and to_id=@to_id";
-            object objStaff = SQLHelper.GetScalar(strSql, toIdParameter);
+            object objEmailId = SQLHelper.GetScalar(strSql, toIdParameter);
             strBeforeNext = "【";
-            if (!Common.SetNullToEmpty(objStaff).Equals(""))
+            if (!Common.SetNullToEmpty(objEmailId).Equals(""))
             {
-                strBeforeNext = strBeforeNext + "<a href='/office/email/read?id=" + objStaff + "'>" + _stringLocalizer["邮件-内部信息列表查看上一封"].Value + "</a>&nbsp;";     // 上一封
+                strBeforeNext = strBeforeNext + "<a href='/office/email/read?id=" + objEmailId + "'>" + _stringLocalizer["邮件-内部信息列表查看上一封"].Value + "</a>&nbsp;";     // 上一封
             }
             strBeforeNext = strBeforeNext + "|&nbsp;";
             strSql = "select min(id) from sys_email_inbox where id>" + intEmailId + " and to_id=@to_id";
-            objStaff = SQLHelper.GetScalar(strSql, toIdParameter);
-            if (!Common.SetNullToEmpty(objStaff).Equals(""))
+            objEmailId = SQLHelper.GetScalar(strSql, toIdParameter);
+            if (!Common.SetNullToEmpty(objEmailId).Equals(""))
             {
-                strBeforeNext = strBeforeNext + "<a href='/office/email/read?id=" + objStaff + "'>" + _stringLocalizer["邮件-内部信息列表查看下一封"].Value + "</a>"; // 下一封
+                strBeforeNext = strBeforeNext + "<a href='/office/email/read?id=" + objEmailId + "'>" + _stringLocalizer["邮件-内部信息列表查看下一封"].Value + "</a>"; // 下一封
             }
             strBeforeNext = strBeforeNext + "&nbsp;】";
         }
