@@ -87,7 +87,7 @@ namespace FenraNia.Pages.office.email
             string fileSize = "";
             string strWork = "";
             System.Data.DataSet dstWork;
-            string strCss3 = "";
+            string strFileCss = "";
             attachmentId = Common.SetNullToEmpty(attachmentId);
             if (!attachmentId.Equals("") && long.TryParse(attachmentId, out long longAttachmentId))
             {
@@ -97,7 +97,7 @@ namespace FenraNia.Pages.office.email
                 {
                     fileName = dstWork.Tables[0].Rows[0][0].ToString();
                     fileSize = dstWork.Tables[0].Rows[0][1].ToString();
-                    strCss3 = sCm.getViewItemText(fileName, 1);
+                    strFileCss = sCm.getViewItemText(fileName, 1);
                 }
             }
             if (fileSize.Equals(""))
@@ -106,7 +106,7 @@ namespace FenraNia.Pages.office.email
             }
             else
             {
-                return "<span class=\"" + strCss + "\">" + "<a target=\"_blank\" class=\"" + System.Net.WebUtility.HtmlEncode(strCss3) + "\" href=\"/file/download?id=" + attachmentId + "&mo=2\">" + System.Net.WebUtility.HtmlEncode(fileName) + " (" + FormatSize(long.Parse(fileSize)) + ")</a></span>";
+                return "<span class=\"" + strCss + "\">" + "<a target=\"_blank\" class=\"" + System.Net.WebUtility.HtmlEncode(strFileCss) + "\" href=\"/file/download?id=" + attachmentId + "&mo=2\">" + System.Net.WebUtility.HtmlEncode(fileName) + " (" + FormatSize(long.Parse(fileSize)) + ")</a></span>";
             }
         }
     }
