@@ -69,17 +69,17 @@ namespace FenraNia.Pages.office.email
 
             if (TotalItems > 0)
             {
-                lngOffset = (CurrentPage - 1) * 10;
+                lngOffset = (CurrentPage - 1) * PageSize;
                 strOffset = lngOffset.ToString();
 
-                lngTemp = 10 * CurrentPage;
+                lngTemp = PageSize * CurrentPage;
                 if (lngTemp > TotalItems)
                 {
-                    lngLimit = TotalItems % 10;
+                    lngLimit = TotalItems % PageSize;
                 }
                 else
                 {
-                    lngLimit = 10;
+                    lngLimit = PageSize;
                 }
                 strLimit = lngLimit.ToString();
 
