@@ -52,7 +52,7 @@ namespace FenraNia.Pages.office.email
             if (intEmailId != 0)
             {
                 strSQLQuery = "SELECT count(*) FROM fl_email_user where emailUserId<@0 and userId=@1";
-                lngOffset = Convert.ToInt64(ORDB.ExecuteScalarForLong(strSQLQuery, intEmailId, intUserId));
+                lngOffset = ORDB.ExecuteScalarForLong(strSQLQuery, intEmailId, intUserId);
 
                 dtbEmail = emgr.ItemGetTotalItems(strGroupId, intUserId);
                 if (dtbEmail.Rows.Count > 0)
@@ -72,7 +72,7 @@ namespace FenraNia.Pages.office.email
                     strTitle = dtbEmail.Rows[0]["title"].ToString();
                     strToName = dtbEmail.Rows[0]["toName"].ToString();
                     strSQLQuery = "SELECT count(*) FROM fl_email_user where emailUserId<@0 and userId=@1";
-                    lngOffset = Convert.ToInt64(ORDB.ExecuteScalarForLong(strSQLQuery, intEmailId, intUserId));
+                    lngOffset = ORDB.ExecuteScalarForLong(strSQLQuery, intEmailId, intUserId);
                 }
             }
 

@@ -40,8 +40,7 @@ namespace FenraNia.Pages.office.email
         public void OnGet()
         {
             TableManager tmgr = new TableManager("FenraNia", Request, Response);
-            string strAttachment = tmgr.GenerateTempFile(strGroupId.ToString());
-            strTempGuid = strAttachment;
+            strTempGuid = tmgr.GenerateTempFile(strGroupId);
         }
 
         public void OnPost()

@@ -65,8 +65,7 @@ namespace FenraNia.Pages.office.email
                         if (dtbEmail.Rows.Count > 0)
                         {
                             TableManager tmgr = new TableManager("FenraNia", Request, Response);
-                            string strAttachment = tmgr.GenerateTempFile(strGroupId.ToString());
-                            strTempGuid = strAttachment;
+                            strTempGuid = tmgr.GenerateTempFile(strGroupId);
                             tmpEmailContent = dtbEmail.Rows[0]["emailContent"].ToString();
                             tmpEmailContent = Brasator.Commons.SafeHtmlEncoder.HtmlDecode(tmpEmailContent);
 
@@ -87,8 +86,7 @@ namespace FenraNia.Pages.office.email
                         if (dtbEmail.Rows.Count > 0)
                         {
                             TableManager tmgr = new TableManager("FenraNia", Request, Response);
-                            string strAttachment = tmgr.GenerateTempFile(strGroupId.ToString());
-                            strTempGuid = strAttachment;
+                            strTempGuid = tmgr.GenerateTempFile(strGroupId);
                             tmpEmailContent = dtbEmail.Rows[0]["emailContent"].ToString();
                             tmpEmailContent = Brasator.Commons.SafeHtmlEncoder.HtmlDecode(tmpEmailContent);
 
@@ -105,7 +103,7 @@ namespace FenraNia.Pages.office.email
                                     if (aryAttachment[i] != "" && aryAttachment[i] != null)
                                     {
                                         BasePage.CurrentUser = umgr.GetItem_fromCache(ORDB.ExecuteScalarForString("select sys_user_id from fl_file where attachmentId=@0", aryAttachment[i]));
-                                        FileManager.AddFile(item.GroupId, "office_email", aryAttachment[i], strGroupId.ToString(), strTempGuid);
+                                        FileManager.AddFile(item.GroupId, "office_email", aryAttachment[i], strGroupId, strTempGuid);
                                     }
                                 }
                                 BasePage.CurrentUser = umgr.GetItem_fromCache(long.Parse(strUserId));
