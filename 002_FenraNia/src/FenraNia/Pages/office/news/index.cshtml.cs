@@ -84,11 +84,11 @@ namespace FenraNia.Pages.office.news
             }
         }
 
-        public string GetNew(string readers)
+        public string GetNew(string createTime)
         {
             string strNew;
 
-            DateTime dtmDateTime = Convert.ToDateTime(readers);
+            DateTime dtmDateTime = Convert.ToDateTime(createTime);
 
             DateTime dtmCurrentDateTime = DateTime.Now;
 

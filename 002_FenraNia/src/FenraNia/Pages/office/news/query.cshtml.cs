@@ -90,18 +90,18 @@ namespace FenraNia.Pages.office.news
             strBeginTime = Request.Form["beginTime"].ToString();
             strEndTime = Request.Form["endTime"].ToString();
 
-            const string BEGINTIME1 = "1976-06-06";
-            const string BEGINTIME2 = "2999-12-31";
+            const string MINBEGINTIME = "1976-06-06";
+            const string MAXENDTIME = "2999-12-31";
             string endTime = Global.GetSmallDateTimeString(DateTime.Now);
             string beginTime = endTime;
 
             if (strBeginTime == "")
-                beginTime = (FenraNia.CheckNumber.IsInt64(Global.GetCookieString(Global.xmlSite, Global.strCkeLoginUserId, false)) == true) ? BEGINTIME1 : beginTime;
+                beginTime = (FenraNia.CheckNumber.IsInt64(Global.GetCookieString(Global.xmlSite, Global.strCkeLoginUserId, false)) == true) ? MINBEGINTIME : beginTime;
             else
                 beginTime = strBeginTime;
 
             if (FenraNia.CheckNumber.IsInt64(Global.GetCookieString(Global.xmlSite, Global.strCkeLoginUserId, false)) == false)
-                endTime = BEGINTIME2;
+                endTime = MAXENDTIME;
 
             string strCondition = " AND [Subject] LIKE N'" + strSubject.Replace("'", "''") + "' AND [CreateTime]>='" + beginTime.Replace("'", "''") + "' AND [CreateTime]<='" + endTime.Replace("'", "''") + "'";
             if (Global.GetCookieString(Global.xmlSite, Global.strCkeLoginUserId, false) == Global.strUnknownUserId)
@@ -117,11 +117,11 @@ namespace FenraNia.Pages.office.news
 
         }
 
-        public string GetNew(string readers)
+        public string GetNew(string createTime)
         {
             string strNew;
 
-            DateTime dtmDateTime = Convert.ToDateTime(readers);
+            DateTime dtmDateTime = Convert.ToDateTime(createTime);
 
             DateTime dtmCurrentDateTime = DateTime.Now;
 
