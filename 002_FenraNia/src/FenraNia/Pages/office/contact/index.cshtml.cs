@@ -165,15 +165,14 @@ namespace FenraNia.Pages.office.contact
                 "WHERE " + string.Join(" AND ", sqlWhere) + " ORDER BY a.id AS $table";
 
 
-            int total, totalT;
+            int total;
             object result;
             int page_num = int.Parse(Request.Query["page_num"]);
             int page_size = int.Parse(Request.Query["page_size"]); 
 
             if (page_num == 1) {
-                totalT = (int)SQLHelper.GetScalar("SELECT COUNT(0) FROM (" + strSql + ") T");
+                total = (int)SQLHelper.GetScalar("SELECT COUNT(0) FROM (" + strSql + ") T");
                 result = SQLHelper.ExecuteDataTableWithPage(strSql, page_size, 0);
-                total = totalT;
 
                 return new JsonResult(new
                 {
@@ -184,7 +183,7 @@ namespace FenraNia.Pages.office.contact
                 });
             }
             
-            totalT = (int)SQLHelper.GetScalar("SELECT COUNT(0) FROM (" + strSql + ") T");
+            total = (int)SQLHelper.GetScalar("SELECT COUNT(0) FROM (" + strSql + ") T");
            
             result = SQLHelper.List(strSql,page_num,page_size);
 
@@ -192,7 +191,7 @@ namespace FenraNia.Pages.office.contact
             {
                 status = 0,
                 message = "ok",
-                params1 = totalT,
+                params1 = total,
                 data = result
             });
 

@@ -105,16 +105,15 @@ namespace FenraNia.Pages.office.contact
                 "WHERE " + string.Join(" AND ", sqlWhere) + " ORDER BY a.id AS $table";
 
 
-            int total, totalT;
+            int total;
             object result;
             int page_num = int.Parse(Request.Query["page_num"]);
             int page_size = int.Parse(Request.Query["page_size"]);
 
             if (page_num == 1)
             {
-                totalT = (int)DbHelperSQL.SQLHelper.GetScalar("SELECT COUNT(0) FROM (" + strSql + ") T");
+                total = (int)DbHelperSQL.SQLHelper.GetScalar("SELECT COUNT(0) FROM (" + strSql + ") T");
                 result = DbHelperSQL.SQLHelper.ExecuteDataTableWithPage(strSql, page_size, 0);
-                total = totalT;
 
                 return new JsonResult(new
                 {
@@ -125,7 +124,7 @@ namespace FenraNia.Pages.office.contact
                 });
             }
 
-            totalT = (int)DbHelperSQL.SQLHelper.GetScalar("SELECT COUNT(0) FROM (" + strSql + ") T");
+            total = (int)DbHelperSQL.SQLHelper.GetScalar("SELECT COUNT(0) FROM (" + strSql + ") T");
 
             result = DbHelperSQL.SQLHelper.List(strSql, page_num, page_size);
 
@@ -133,7 +132,7 @@ namespace FenraNia.Pages.office.contact
             {
                 status = 0,
                 message = "ok",
-                params1 = totalT,
+                params1 = total,
                 data = result
             });
 
