@@ -33,9 +33,6 @@ namespace FenraNia.Pages.office.meeting
 
 		public string strPager;
 
-		/// <summary>
-		/// Get-only, so only the constructor could assign it.
-		/// </summary>
 		public long TotalPages
 		{
 			get

@@ -67,15 +67,15 @@ namespace FenraNia.Pages.office.meeting
                 strWhere += " and a.beginTime<'" + endTime + "' ";
             }
 
-            string strTitle1 = strTitle;
-            if (strTitle1 != "" && strTitle1 != null)
+            string strSqlTitle = strTitle;
+            if (strSqlTitle != "" && strSqlTitle != null)
             {
-                strTitle1 = SafeHtmlEncoder.UrlSqlEncode(strTitle1, 0, 0);
+                strSqlTitle = SafeHtmlEncoder.UrlSqlEncode(strSqlTitle, 0, 0);
             }
 
             if (strTitle != "" && strTitle != null)
             {
-                strWhere += "and subject like '%" + strTitle1 + "%' ";
+                strWhere += "and subject like '%" + strSqlTitle + "%' ";
             }
 
             if (intRoomId != 0)
