@@ -74,8 +74,6 @@ public class indexModel : PageModel
 		
 		private string GetUserNames(int deptId)
 		{
-		    string userNames = CalendarFunc.GetUserNames(deptId);
-	
-			return userNames;
+			return CalendarFunc.GetUserNames(deptId);
 		}
 	}
