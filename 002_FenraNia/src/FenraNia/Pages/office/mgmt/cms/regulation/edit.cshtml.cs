@@ -163,9 +163,9 @@ namespace FenraNia.Pages.office.mgmt.cms.regulation
 
         public ActionResult OnPostDeleteFile()
         {
-            string strstrResult = string.Empty;
+            string strResult = string.Empty;
             new CmsPostManage(ConnectionSecret.Decrypt("iiduKiiiiiidK"), 3).DeletePostFile(intPostId, Request.Query["code"], HttpContext.Session.GetString("UserId") ?? "", HttpContext.Session.GetString("IsPostCmsManage") == "True");
-            return new JsonResult(strstrResult);
+            return new JsonResult(strResult);
         }
 
         public ActionResult OnGetHomePicture()
