@@ -47,17 +47,14 @@ namespace FenraNia.Pages.office.cms.events
 		        bool hasAddPermission = CmsFunction.ValidActionPrivilege(User.Identity.Name, 0);
 				dtbCmsPost = CmsFunction.GetRecentEventList(strPoster, hasAddPermission);
 		        TotalItems = dtbCmsPost.Rows.Count;	
-				long PageCount = TotalPages;
-		        strPager = Pager.CreateDefault().GetPagerHtml(CurrentPage, PageCount, strRecentUrl, Pager.enumType.Page4);
+		        strPager = Pager.CreateDefault().GetPagerHtml(CurrentPage, TotalPages, strRecentUrl, Pager.enumType.Page4);
 		    }
 		}
 			 
 		public string GetNew(string readers)
 		{
 		    string strUserId = User.Identity.Name;
-		    string tmpl = CmsFunction.CheckNewSign(readers, DateTime.Now, strUserId);
-		
-		    return tmpl;
+		    return CmsFunction.CheckNewSign(readers, DateTime.Now, strUserId);
 		}
 	}
 }

@@ -70,7 +70,6 @@ public class queryModel : PageModel
 	    public string GetNew(string readers)
 		{
 			string strUserId = User.Identity.Name;
-			string tmpl = CmsFunction.CheckNewSign(readers, DateTime.Now, strUserId);
-			return tmpl;
+			return CmsFunction.CheckNewSign(readers, DateTime.Now, strUserId);
 		}
 }

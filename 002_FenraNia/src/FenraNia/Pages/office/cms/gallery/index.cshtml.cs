@@ -56,23 +56,18 @@ public class indexModel : PageModel
 			dtbCmsPost = CmsFunction.GetRecentGalleryList(strPoster, PageSize, CurrentPage, paraDate, ref addQueryRows);
 
 			TotalItems = addQueryRows;
-			long PageCount = TotalPages;
-			strPager = Pager.CreateDefault().GetPagerHtml(CurrentPage, PageCount, strRecentUrl, Pager.enumType.Page4);
+			strPager = Pager.CreateDefault().GetPagerHtml(CurrentPage, TotalPages, strRecentUrl, Pager.enumType.Page4);
 		}
 	}
 
 	public string GetNew(string readers)
 	{
 		string strUserId = User.Identity.Name;
-		string tmpl = CmsFunction.CheckNewSign(readers, DateTime.Now, strUserId);
-
-		return tmpl;
+		return CmsFunction.CheckNewSign(readers, DateTime.Now, strUserId);
 	}
 
 	public string DisplayGalleryThumbnail(string postId, string attachmentId, string homePicture)
 	{
-		string imgPreview = CmsFunction.GetGalleryPreview(postId, attachmentId, homePicture);
-
-		return imgPreview;
+		return CmsFunction.GetGalleryPreview(postId, attachmentId, homePicture);
 	}
 }

@@ -89,15 +89,11 @@ public class queryModel : PageModel
 	public string GetNew(string readers)
 	{
 		string strUserId = User.Identity.Name;
-		string tmpl = CmsFunction.CheckNewSign(readers, DateTime.Now, strUserId);
-		
-		return tmpl;
+		return CmsFunction.CheckNewSign(readers, DateTime.Now, strUserId);
 	}
 
 	public string DisplayGalleryThumbnail(string postId, string attachmentId, string homePicture)
 	{
-		string imgPreview = CmsFunction.GetGalleryPreview(postId, attachmentId, homePicture);
-
-		return imgPreview;
+		return CmsFunction.GetGalleryPreview(postId, attachmentId, homePicture);
 	}
 }

@@ -262,8 +262,7 @@ namespace FenraNia.Pages.office.mgmt.cms.gallery
 
             strResult = "執行完成！";
 
-            JsonResult objResult = new JsonResult(strResult);
-            return objResult;
+            return new JsonResult(strResult);
         }
 
         /// <summary>
@@ -291,8 +290,7 @@ namespace FenraNia.Pages.office.mgmt.cms.gallery
             Dictionary<string, object> outputParameters;
             int result = clsDataAccess.ExecuteNonQuery(objSQL.strProcedureName + " " + objSQL.SQLParameters1(), objSQL.ArrParameters, out outputParameters);
 
-            JsonResult objResult = new JsonResult(strResult);
-            return objResult;
+            return new JsonResult(strResult);
         }
 
     }
