@@ -135,7 +135,7 @@ namespace FenraNia.Pages.office.mgmt.cms.learning
             bool blCountResult = clsPostCore.AddView(intPostId);
 
             //取得文章資料
-            DataTable dtbCmsPost = clsPostCore.GetPost(Convert.ToInt64(intPostId));
+            DataTable dtbCmsPost = clsPostCore.GetPost(intPostId);
 
             if (dtbCmsPost.Rows.Count > 0)
             {
