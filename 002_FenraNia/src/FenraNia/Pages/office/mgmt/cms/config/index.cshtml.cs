@@ -93,7 +93,7 @@ namespace FenraNia.Pages.office.mgmt.cms.config
                 });
             }
             
-            var listSysHome = dbContext.sysHomeControls.Where(x => x.Code == model.TypeCodeSelected).Execute();
+            var listSysHome = dbContext.sysHomeControls.Where(x => x.Code == model.TypeCodeSelected).ToList();
             if (listSysHome.Count == 0)
             {
                 return new JsonResult(new { 
@@ -171,7 +171,7 @@ namespace FenraNia.Pages.office.mgmt.cms.config
                 });
             }
             
-            var clsSysHome = dbContext.sysHomeControls.Where(x => x.Code == model.TypeCodeSelected).Execute();
+            var clsSysHome = dbContext.sysHomeControls.Where(x => x.Code == model.TypeCodeSelected).ToList();
             if (clsSysHome.Count == 0)
             {
                 return new JsonResult(new { 
@@ -341,7 +341,7 @@ namespace FenraNia.Pages.office.mgmt.cms.config
                 // simulate (update)
                 else
                 {
-                    clsSysHome = dbContext.sysHomeControls.Where(x => x.Code == jsonModel.TypeCodeSelected && x.LocaleCode == jsonModel.LocaleCodeSelected).Execute()[0];
+                    clsSysHome = dbContext.sysHomeControls.Where(x => x.Code == jsonModel.TypeCodeSelected && x.LocaleCode == jsonModel.LocaleCodeSelected).ToList()[0];
                     clsSysHome.Name = jsonModel.Name;
                     clsSysHome.LocaleCode = jsonModel.LocaleCodeSelected;
                     clsSysHome.LocaleName = jsonModel.LocaleName;

@@ -46,7 +46,7 @@ namespace FenraNia.Pages.office.mgmt.cms.config
                 return "0";
             }
             
-            i = dbContext.sysHomeControls.Where(x => x.Code == typeCode && x.TypeId == dataTypeId && x.LocaleCode == _localization.CurrentCulture).Execute().Count;
+            i = dbContext.sysHomeControls.Where(x => x.Code == typeCode && x.TypeId == dataTypeId && x.LocaleCode == _localization.CurrentCulture).ToList().Count;
             
             return i.ToString();
         }

@@ -50,7 +50,7 @@ namespace FenraNia.Pages.office.mgmt.cms.events
 			_postId = intPostId;
 			_page = intPage;
 			var dbContext = new HRMDbContext(FenraNia.Code.SQLConn.HRMDbContext());
-			var clsCmsPost = dbContext.cmsPosts.Where(x => x.CmsPostId == _postId).Execute();
+			var clsCmsPost = dbContext.cmsPosts.Where(x => x.CmsPostId == _postId).ToList();
 			if (clsCmsPost.Count == 0)
 			{
 				return;
@@ -58,17 +58,17 @@ namespace FenraNia.Pages.office.mgmt.cms.events
 
 			// The post goes with its comments, their replies, its files and their folders.
 			var fileService = new FileService(new AppSettings());
-			foreach (var comment in dbContext.cmsComments.Where(x => x.CmsPostId == _postId).Execute())
+			foreach (var comment in dbContext.cmsComments.Where(x => x.CmsPostId == _postId).ToList())
 			{
-				foreach (var reply in dbContext.cmsReplies.Where(x => x.CmsCommentId == comment.CmsCommentId).Execute())
+				foreach (var reply in dbContext.cmsReplies.Where(x => x.CmsCommentId == comment.CmsCommentId).ToList())
 				{
 					DeleteFolder(fileService.GetAttachPath(reply.CmsReplyId, "", "cmsReplies"));
 					dbContext.cmsReplies.Remove(reply);
 				}
 				dbContext.cmsComments.Remove(comment);
 			}
-			dbContext.cmsAttachments.RemoveRange(dbContext.cmsAttachments.Where(x => x.CmsPostId == _postId).Execute());
-			dbContext.cmsViewRecords.RemoveRange(dbContext.cmsViewRecords.Where(x => x.CmsPostId == _postId).Execute());
+			dbContext.cmsAttachments.RemoveRange(dbContext.cmsAttachments.Where(x => x.CmsPostId == _postId).ToList());
+			dbContext.cmsViewRecords.RemoveRange(dbContext.cmsViewRecords.Where(x => x.CmsPostId == _postId).ToList());
 			dbContext.cmsPosts.Remove(clsCmsPost[0]);
 			dbContext.SaveChanges();
 			DeleteFolder(fileService.GetAttachPath(0, "", "cmsPosts", _postId));

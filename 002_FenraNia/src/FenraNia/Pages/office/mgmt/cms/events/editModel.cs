@@ -90,7 +90,7 @@ namespace FenraNia.Pages.office.mgmt.cms.events
 			_page = intPage;
 			ToId = clsCmsPost.PostToId;
 			ToUser = clsCmsPost.PostToType;
-			ToName = ToUserName = dbContext.users.Where(x => x.UserId == ToId).Execute().FirstOrDefault()?.Name;
+			ToName = ToUserName = dbContext.users.Where(x => x.UserId == ToId).ToList().FirstOrDefault()?.Name;
 			strPostTitle = clsCmsPost.Subject;
 			strPostContent = strPostContentRichtext = clsCmsPost.Content;
 			isPublished = clsCmsPost.Published;
@@ -98,7 +98,7 @@ namespace FenraNia.Pages.office.mgmt.cms.events
 
 			var fileService = new FileService(new AppSettings());
 			strAttach = "";
-			foreach (var f in dbContext.cmsAttachments.Where(x => x.CmsPostId == intPostId).Execute().SelectMany(x => x.Attachments.Split(',', StringSplitOptions.RemoveEmptyEntries)))
+			foreach (var f in dbContext.cmsAttachments.Where(x => x.CmsPostId == intPostId).ToList().SelectMany(x => x.Attachments.Split(',', StringSplitOptions.RemoveEmptyEntries)))
 			{
 				string strQuery = "id=" + intPostId + "&pager=" + _page + "&file=" + Uri.EscapeDataString(f);
 				strAttach += "<a href='" + fileService.GetAttachUrl(intPostId, "cmsPosts", f) + "'>" + System.Net.WebUtility.HtmlEncode(f) + "</a> "
@@ -140,7 +140,7 @@ namespace FenraNia.Pages.office.mgmt.cms.events
 				}
 				fileService.DeleteTempFolder(_strUserId, "cms/" + strTempGuid);
 
-				var clsAttachment = dbContext.cmsAttachments.Where(x => x.CmsPostId == intPostId).Execute();
+				var clsAttachment = dbContext.cmsAttachments.Where(x => x.CmsPostId == intPostId).ToList();
 				if (clsAttachment.Count == 0)
 				{
 					dbContext.cmsAttachments.Add(new cmsAttachment() { CmsPostId = intPostId, CreateUserId = _strUserId, CreateDepartmentId = clsCmsPost.DepartmentId, Attachments = string.Join(",", files.Select(x => x.Name)) });
@@ -158,7 +158,7 @@ namespace FenraNia.Pages.office.mgmt.cms.events
 		public ActionResult OnPostDeleteFile()
 		{
 			var dbContext = new HRMDbContext(FenraNia.Code.SQLConn.HRMDbContext());
-			var clsAttachment = dbContext.cmsAttachments.Where(x => x.CmsPostId == intPostId).Execute();
+			var clsAttachment = dbContext.cmsAttachments.Where(x => x.CmsPostId == intPostId).ToList();
 			string strFile = AttachedFile();
 			if (strFile == null || clsAttachment.Count == 0)
 			{
@@ -189,7 +189,7 @@ namespace FenraNia.Pages.office.mgmt.cms.events
 			{
 				return null;
 			}
-			var clsCmsPost = dbContext.cmsPosts.Where(x => x.CmsPostId == intPostId).Execute();
+			var clsCmsPost = dbContext.cmsPosts.Where(x => x.CmsPostId == intPostId).ToList();
 			if (clsCmsPost.Count == 0)
 			{
 				strMessage = _stringLocalizer["notexists"];

@@ -160,7 +160,7 @@ namespace FenraNia.Pages.office.mgmt.cms.events
             
             (new FileService(new AppSettings())).DeleteTempFolder(_strUserId, "cms/"+strTempGuid);
             
-            var clsCmsPost2 = dbContext.cmsPosts.Where(x => x.IsNewest.Value == true && x.CmsChannelId == 1 && x.CmsGuid.ToString() == strTempGuid).Execute();
+            var clsCmsPost2 = dbContext.cmsPosts.Where(x => x.IsNewest.Value == true && x.CmsChannelId == 1 && x.CmsGuid.ToString() == strTempGuid).ToList();
             if (clsCmsPost2.Count > 0)
             {
                 if (clsCmsPost.CmsPostId == clsCmsPost2[0].CmsPostId){

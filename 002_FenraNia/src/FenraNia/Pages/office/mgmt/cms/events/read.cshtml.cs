@@ -69,7 +69,7 @@ namespace FenraNia.Pages.office.mgmt.cms.events
             
             // query cmsPost, if not exist , return
 
-            var clsCmsPost1 = dbContext.cmsPosts.Where(x => x.CmsPostId == intPostId).Execute();
+            var clsCmsPost1 = dbContext.cmsPosts.Where(x => x.CmsPostId == intPostId).ToList();
             if (clsCmsPost1.Count == 0) {
                 strMessage = _stringLocalizer["notexists"];
                 return;
@@ -82,13 +82,13 @@ namespace FenraNia.Pages.office.mgmt.cms.events
             }
             
             this.strPostTitle = clsCmsPost1[0].Subject;
-            this.strDeptName = (dbContext.departments.Where(x => x.DepartmentId == clsCmsPost1[0].CreateDepartmentId).Execute())[0].Name;
-            this.strUserName = (dbContext.users.Where(x => x.UserId == clsCmsPost1[0].CreateUserId).Execute())[0].Name;
+            this.strDeptName = (dbContext.departments.Where(x => x.DepartmentId == clsCmsPost1[0].CreateDepartmentId).ToList())[0].Name;
+            this.strUserName = (dbContext.users.Where(x => x.UserId == clsCmsPost1[0].CreateUserId).ToList())[0].Name;
             this.strPostTime = ((DateTime) clsCmsPost1[0].CreateTime).ToString("yyyy/MM/dd HH:mm");
             this.strViewCount = clsCmsPost1[0].ViewCount == null ? "N/A" : clsCmsPost1[0].ViewCount.ToString();
             this.strPostContent = clsCmsPost1[0].Content;
             
-            if (dbContext.cmsViewRecords.Where(x => x.CmsPostId == intPostId && x.UserId == _strUserId).Execute().Count == 0) {
+            if (dbContext.cmsViewRecords.Where(x => x.CmsPostId == intPostId && x.UserId == _strUserId).ToList().Count == 0) {
                 dbContext.cmsViewRecords.Add(new cmsViewRecord(){
                     CmsPostId = intPostId,
                     UserId = _strUserId,
@@ -99,7 +99,7 @@ namespace FenraNia.Pages.office.mgmt.cms.events
             
             dbContext.SaveChanges();
             
-            var clsCmsAttachment = dbContext.cmsAttachments.Where(x => x.CmsPostId == intPostId).Execute();
+            var clsCmsAttachment = dbContext.cmsAttachments.Where(x => x.CmsPostId == intPostId).ToList();
             if (clsCmsAttachment.Count > 0) {
                 var attFiles = clsCmsAttachment[0].Attachments.Split(',');
                 
@@ -145,13 +145,13 @@ namespace FenraNia.Pages.office.mgmt.cms.events
                 return;
             }
             
-            var clsCmsPost1 = dbContext.cmsPosts.Where(x => x.CmsPostId == pid && x.PostToType == "U" && x.PostToId == _strUserId).Execute();
+            var clsCmsPost1 = dbContext.cmsPosts.Where(x => x.CmsPostId == pid && x.PostToType == "U" && x.PostToId == _strUserId).ToList();
             if (clsCmsPost1.Count == 0) {
                 strMessage = _stringLocalizer["notexists"];
                 return;
             }
             
-            var clsCmsComment1 = dbContext.cmsComments.Where(x => x.CmsCommentId == cid && x.CmsPostId == pid).Execute();
+            var clsCmsComment1 = dbContext.cmsComments.Where(x => x.CmsCommentId == cid && x.CmsPostId == pid).ToList();
             if (clsCmsComment1.Count == 0) {
                 strMessage = _stringLocalizer["notexists"];
                 return;
@@ -162,7 +162,7 @@ namespace FenraNia.Pages.office.mgmt.cms.events
             }
             
             // *** check if commentReply is under this comment
-            var clsCmsReply1 = dbContext.cmsReplies.Where(x => x.CmsCommentId == cid).Execute();
+            var clsCmsReply1 = dbContext.cmsReplies.Where(x => x.CmsCommentId == cid).ToList();
             
             
             if (clsCmsReply1.Count() > 0) {
@@ -210,7 +210,7 @@ namespace FenraNia.Pages.office.mgmt.cms.events
             
             _intPostId = intPostId;
             
-            var clsCmsPost1 = dbContext.cmsPosts.Where(x => x.CmsPostId == intPostId).Execute();
+            var clsCmsPost1 = dbContext.cmsPosts.Where(x => x.CmsPostId == intPostId).ToList();
             if (clsCmsPost1.Count != 1) {
                 strMessage = _stringLocalizer["notexists"];
                 return;
