@@ -103,14 +103,14 @@ namespace FenraNia.Pages.office.mgmt.cms.events
                 ext = regFilename.Groups[2].Value;
             } 
             
-            string extToFix = FenraNia.Code.ConfigService.GetConfig("app:office:attachment:forbidden_suffixex");
-            if (extToFix == null || extToFix == "") {
-                extToFix = FenraNia.Code.ConfigService.GetConfig("app:hr:forbidden_suffixex");
+            string extForbidden = FenraNia.Code.ConfigService.GetConfig("app:office:attachment:forbidden_suffixex");
+            if (extForbidden == null || extForbidden == "") {
+                extForbidden = FenraNia.Code.ConfigService.GetConfig("app:hr:forbidden_suffixex");
             }
-            if (extToFix != null && extToFix != "")
+            if (extForbidden != null && extForbidden != "")
             {
                 bool bnExit = false;
-                string[] extList = extToFix.Split(',');
+                string[] extList = extForbidden.Split(',');
                 foreach (string el in extList) {
                     if (el.ToLower().Trim() == ext.ToLower().Trim()) {
                         bnExit = true;
