@@ -72,25 +72,25 @@ namespace FenraNia.Pages.office.mgmt.cms.regulation
             bool isPostCmsManage = (HttpContext.Session.GetString("IsPostCmsManage") == "True");
 
             //获取窗体参数
-            StringValues intPage = Request.Form["pager"];
+            StringValues strPage = Request.Form["pager"];
 
             //实例化对象
             CmsPostManage cmsPostManage = new CmsPostManage(ConnectionSecret.Decrypt("iiduKiiiiiidK"), 3);
             Int32 intPageIndex;
             Int32 intPageSize = 10;
             Int64 intTotal;
-            DataTable dtbCmsType;
+            DataTable dtbTemp;
             isPost = false;
             strMessage = "";
 
-            if (Int32.TryParse(intPage.ToString(), out intPageIndex)) { } else { intPageIndex = 1; }
+            if (Int32.TryParse(strPage.ToString(), out intPageIndex)) { } else { intPageIndex = 1; }
             if (Int32.TryParse(strBeginTime, out Int32 intBeginTime)) { strBeginTime = "2000-01-01"; } else { }
             if (Int32.TryParse(strEndTime, out Int32 intEndTime)) { strEndTime = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"); } else { }
             //列表查询
-            dtbCmsType = cmsPostManage.QueryCmsPost(_stringLocalizer, HttpContext, strUserId, isPostCmsManage, false, "4", 0, "regulation", strPostTitle, "", "", "", "", strBeginTime, strEndTime, intPageIndex, intPageSize, out intTotal);
+            dtbTemp = cmsPostManage.QueryCmsPost(_stringLocalizer, HttpContext, strUserId, isPostCmsManage, false, "4", 0, "regulation", strPostTitle, "", "", "", "", strBeginTime, strEndTime, intPageIndex, intPageSize, out intTotal);
             TotalItems = intTotal;
-            dtbCmsPost = dtbCmsType;
-            if (dtbCmsType.Rows.Count > 0) { } else { strMessage = _stringLocalizer["没有符合条件的记录"]; }
+            dtbCmsPost = dtbTemp;
+            if (dtbTemp.Rows.Count > 0) { } else { strMessage = _stringLocalizer["没有符合条件的记录"]; }
         }
     }
 }

@@ -46,7 +46,7 @@ namespace FenraNia.Pages.office.mgmt.cms.regulation
         {
             //获取窗体参数
             StringValues code = Request.Query["code"];
-            StringValues intPage = Request.Query["pager"];
+            StringValues strPage = Request.Query["pager"];
 
             //初始化参数
             string strUserId = (HttpContext.Session.GetString("UserId") ?? "");
@@ -70,7 +70,7 @@ namespace FenraNia.Pages.office.mgmt.cms.regulation
             DataTable dtbTemp;
             strMessage = "";
 
-            if (Int32.TryParse(intPage.ToString(), out intPageIndex)) { } else { intPageIndex = 1; }
+            if (Int32.TryParse(strPage.ToString(), out intPageIndex)) { } else { intPageIndex = 1; }
             //获取记录信息
             dtbTemp = cmsPostManage.GetCmsPostInfo(_stringLocalizer, HttpContext, strUserId, isPostCmsManage, false, intPostId);
             if (dtbTemp.Rows.Count > 0)
@@ -150,7 +150,7 @@ namespace FenraNia.Pages.office.mgmt.cms.regulation
             //获取窗体参数
             StringValues code = Request.Query["code"];
             StringValues pager = Request.Query["pager"];
-            StringValues intPage = Request.Query["pager"];
+            StringValues strPage = Request.Query["pager"];
 
             //初始化参数
             string strUserId = (HttpContext.Session.GetString("UserId") ?? "");
@@ -172,7 +172,7 @@ namespace FenraNia.Pages.office.mgmt.cms.regulation
             Int64 intTotal;
             DataTable dtbTemp;
 
-            if (Int32.TryParse(intPage.ToString(), out intPageIndex)) { } else { intPageIndex = 1; }
+            if (Int32.TryParse(strPage.ToString(), out intPageIndex)) { } else { intPageIndex = 1; }
 
             //发表回复
             if (!string.IsNullOrEmpty(strContent))
