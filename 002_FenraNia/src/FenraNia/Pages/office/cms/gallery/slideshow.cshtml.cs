@@ -81,11 +81,11 @@ public class slideshowModel : PageModel
 			}
 
 			strSql = "SELECT strPostTitle FROM sys_cms_post WHERE lngPostId = '" + intPostId + "' AND intDeletionStateCode = '0'";
-			string obj = handleSql.GetScalar(strSql, "Linkage");
+			string strTitle = handleSql.GetScalar(strSql, "Linkage");
 			
-			if (!string.IsNullOrEmpty(obj))
+			if (!string.IsNullOrEmpty(strTitle))
 			{
-				strPostTitle = obj;
+				strPostTitle = strTitle;
 			}
 		}
 		else
