@@ -116,15 +116,15 @@ namespace FenraNia.Code
         public static string GetGalleryPreview(string strPostId, string strAttachmentId, string strHomePicture)
         {
             string strId = strHomePicture != "0" && strHomePicture != "" ? strHomePicture : strAttachmentId;
-            object strAttachments = SqlDb.Scalar("SELECT Attachments FROM cmsAttachment WHERE CmsAttachmentId = @0 AND CmsPostId = @1", strId, strPostId);
-            return strAttachments == null ? "/transparent.gif" : clsAttachmentService.GetUrl(Convert.ToInt64(strId), strAttachments.ToString());
+            object objAttachments = SqlDb.Scalar("SELECT Attachments FROM cmsAttachment WHERE CmsAttachmentId = @0 AND CmsPostId = @1", strId, strPostId);
+            return objAttachments == null ? "/transparent.gif" : clsAttachmentService.GetUrl(Convert.ToInt64(strId), objAttachments.ToString());
         }
 
-        /// <summary>A preview of picture strAttachmentId of the user, intWidth by intHeight, or "" when there is no such file.</summary>
-        public static string GetUserPicturePreviewTemplate(string strUserId, string strAttachmentId, string strTitle, string strCss, string intWidth, string intHeight, string strCulture)
+        /// <summary>A preview of picture strAttachmentId of the user, strWidth by strHeight, or "" when there is no such file.</summary>
+        public static string GetUserPicturePreviewTemplate(string strUserId, string strAttachmentId, string strTitle, string strCss, string strWidth, string strHeight, string strCulture)
         {
-            object strAttachments = SqlDb.Scalar("SELECT Attachments FROM cmsAttachment WHERE CmsAttachmentId = @0 AND CreateUserId = @1", strAttachmentId, strUserId);
-            return strAttachments == null ? "" : "<img src=\"" + clsAttachmentService.GetUrl(Convert.ToInt64(strAttachmentId), strAttachments.ToString()) + "\" width=\"" + intWidth + "\" height=\"" + intHeight + "\" />";
+            object objAttachments = SqlDb.Scalar("SELECT Attachments FROM cmsAttachment WHERE CmsAttachmentId = @0 AND CreateUserId = @1", strAttachmentId, strUserId);
+            return objAttachments == null ? "" : "<img src=\"" + clsAttachmentService.GetUrl(Convert.ToInt64(strAttachmentId), objAttachments.ToString()) + "\" width=\"" + strWidth + "\" height=\"" + strHeight + "\" />";
         }
 
         /// <summary>The folder of a post among the gallery's dated folders.</summary>
