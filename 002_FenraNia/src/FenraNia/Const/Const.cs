@@ -27,8 +27,8 @@ namespace FenraNia.Const
     {
         public static class Js
         {
-            public static string _(string strTitle, string strMessage) => "<script>alert(" + JsonSerializer.Serialize(strTitle + strMessage) + ");</script>";
-            public static string c() => "<script>window.close();</script>";
+            public static string Alert(string strTitle, string strMessage) => "<script>alert(" + JsonSerializer.Serialize(strTitle + strMessage) + ");</script>";
+            public static string Close() => "<script>window.close();</script>";
             public static string Return() => "<script>history.back();</script>";
         }
     }

@@ -63,8 +63,8 @@ public class fixup_backModel : PageModel
         DataView dvRun = SystemConfig.DBA!.GetDataView(strSql);
         if (dvRun.Count <= 0)
         {
-            Response.Write(JSMin.Js._("", _stringLocalizer["the_workflow_does_not_exist"]));
-            Response.Write(JSMin.Js.c());
+            Response.Write(JSMin.Js.Alert("", _stringLocalizer["the_workflow_does_not_exist"]));
+            Response.Write(JSMin.Js.Close());
             Response.Write(JSMin.Js.Return());
             return;
         }
@@ -74,8 +74,8 @@ public class fixup_backModel : PageModel
         var FLOW_TYPE = Conv.ToInt(dvRun[0]["FLOW_TYPE"]);
         if (PRCS_FLAG != 3)
         {
-            Response.Write(JSMin.Js._("", _stringLocalizer["the_work_has_not_been_approved_and_cannot_be_rolled_back"]));
-            Response.Write(JSMin.Js.c());
+            Response.Write(JSMin.Js.Alert("", _stringLocalizer["the_work_has_not_been_approved_and_cannot_be_rolled_back"]));
+            Response.Write(JSMin.Js.Close());
             Response.Write(JSMin.Js.Return());
             return;
         }
@@ -92,8 +92,8 @@ public class fixup_backModel : PageModel
             //无权回退此流程
             if (User.GetUserPriv() != "1")
             {
-                Response.Write(JSMin.Js._("", _stringLocalizer["you_do_not_have_sufficient_rights_to_rollback_this_workflow"]));
-                Response.Write(JSMin.Js.c());
+                Response.Write(JSMin.Js.Alert("", _stringLocalizer["you_do_not_have_sufficient_rights_to_rollback_this_workflow"]));
+                Response.Write(JSMin.Js.Close());
                 Response.Write(JSMin.Js.Return());
                 return;
             }
@@ -106,8 +106,8 @@ public class fixup_backModel : PageModel
                 var mufa = Conv.ToInt(dvRunProcess[0]["FORM_MULTI_AUTHORIZE"]);
                 if (mufa != 1)
                 {
-                    Response.Write(JSMin.Js._("", _stringLocalizer["you_do_not_have_rights_to_rollback_this_workflow_current_handlers_have_not_signed"]));
-                    Response.Write(JSMin.Js.c());
+                    Response.Write(JSMin.Js.Alert("", _stringLocalizer["you_do_not_have_rights_to_rollback_this_workflow_current_handlers_have_not_signed"]));
+                    Response.Write(JSMin.Js.Close());
                     Response.Write(JSMin.Js.Return());
                     return;
                 }
@@ -119,8 +119,8 @@ public class fixup_backModel : PageModel
                         {
                             if (Conv.ToInt(dvRunProcess[i]["PRCS_FLAG"]) != 4)
                             {
-                                Response.Write(JSMin.Js._("", _stringLocalizer["you_do_not_have_rights_to_rollback_this_workflow_current_handlers_have_not_signed"]));
-                                Response.Write(JSMin.Js.c());
+                                Response.Write(JSMin.Js.Alert("", _stringLocalizer["you_do_not_have_rights_to_rollback_this_workflow_current_handlers_have_not_signed"]));
+                                Response.Write(JSMin.Js.Close());
                                 Response.Write(JSMin.Js.Return());
                                 return;
                             }
