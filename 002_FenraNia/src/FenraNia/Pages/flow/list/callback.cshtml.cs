@@ -31,9 +31,9 @@ public class callbackModel : PageModel
     public void OnPost()
     {
         string strSql;
-        var TFLowService = new TFlowService(0);
+        var TFlowService = new TFlowService(0);
         //是否可以撤回经办
-        var reback = TFLowService.IsReBackPriv(User.GetUserId(), longRunId);
+        var reback = TFlowService.IsReBackPriv(User.GetUserId(), longRunId);
         if (reback)
         {
             //撤回
@@ -83,7 +83,7 @@ public class callbackModel : PageModel
                     strSql = _entitySqlBuilder.ParseQuerySql(strSql);
                     SystemConfig.DBA!.ExecuteNonQuery(strSql);
 
-                    string timeSql = TFLowService.compareTime("max(PRCS_TIME)");
+                    string timeSql = TFlowService.compareTime("max(PRCS_TIME)");
                     strSql = $"SELECT {timeSql} FROM flow_run_process WHERE RUN_ID = {longRunId}";
                     strSql = _entitySqlBuilder.ParseQuerySql(strSql);
                     object prcsTime = SystemConfig.DBA!.GetScalar(strSql);

@@ -30,9 +30,9 @@ public class data_finishModel : PageModel
     public void OnPost()
     {
         string strSql;
-        var TFLowService = new TFlowService(0);
+        var TFlowService = new TFlowService(0);
         //是否拥有强制办结代码段权限
-        var finishPriv = TFLowService.IsFinishPriv(User.GetUserId(), longRunId);
+        var finishPriv = TFlowService.IsFinishPriv(User.GetUserId(), longRunId);
         if (finishPriv)
         {
             strSql = @$"SELECT RUN_ID, RUN_NAME, FLOW_ID, BEGIN_USER, BEGIN_TIME, END_TIME, 

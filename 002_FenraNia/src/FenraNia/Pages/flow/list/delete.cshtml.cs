@@ -31,8 +31,8 @@ public class deleteModel : PageModel
     public void OnPost()
     {
         string strSql;
-        var TFLowService = new TFlowService(0);
-        var deletePriv = TFLowService.IsDeletePriv(User.GetUserId(), longRunId);
+        var TFlowService = new TFlowService(0);
+        var deletePriv = TFlowService.IsDeletePriv(User.GetUserId(), longRunId);
         if (deletePriv)
         {
             strSql = @$"SELECT RUN_ID, RUN_NAME, FLOW_ID, BEGIN_USER, BEGIN_TIME, END_TIME, 

@@ -28,8 +28,8 @@ public class fixup_comment_doneModel : PageModel
     public void OnPost()
     {
         string strSql;
-        var TFLowService = new TFlowService(0);
-        var executePriv = TFLowService.IsRunExecutePriv(User.GetUserId(), longRunId);
+        var TFlowService = new TFlowService(0);
+        var executePriv = TFlowService.IsRunExecutePriv(User.GetUserId(), longRunId);
         if (executePriv)
         {
             strSql = $"UPDATE flow_run_process SET PRCS_FLAG = '4' WHERE RUN_ID = {longRunId} AND PRCS_FLAG = '12'";
