@@ -51,18 +51,18 @@ public class data_finishModel : PageModel
                     strSql = _entitySqlBuilder.ParseQuerySql(strSql);
                     SystemConfig.DBA.ExecuteNonQuery(strSql);
 
-                    DateTime endTimme = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.UtcNow, "UTC", Configs.OrganizationTimeZone);
+                    DateTime endTime = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.UtcNow, "UTC", Configs.OrganizationTimeZone);
                     strSql = @$"UPDATE flow_run SET PRCS_ID = '0',
 						PRCS_FLAG = '4',TO_ID = NULL,END_TIME = @0,
 						DELETE_FLAG = NULL WHERE RUN_ID=  '{longRunId}'";
                     strSql = _entitySqlBuilder.ParseQuerySql(strSql);
-                    SystemConfig.DBA.ExecuteNonQuery(strSql, endTimme);
+                    SystemConfig.DBA.ExecuteNonQuery(strSql, endTime);
 
                     strSql = @$"UPDATE flow_run_process SET PRCS_FLAG = '4',
 						DELIVER_TIME = @0,
 						DELETE_FLAG = NULL WHERE RUN_ID='{longRunId}' AND PRCS_FLAG<>'3'";
                     strSql = _entitySqlBuilder.ParseQuerySql(strSql);
-                    SystemConfig.DBA.ExecuteNonQuery(strSql, endTimme);
+                    SystemConfig.DBA.ExecuteNonQuery(strSql, endTime);
                 }
                 catch (Exception ex)
                 {
