@@ -59,7 +59,7 @@ namespace FenraNia.Data
 
     public static class Utility
     {
-        public static string GetTranErrow(Exception ex) => ex.Message;
+        public static string GetTranError(Exception ex) => ex.Message;
     }
 
     /// <summary>Runs whose attachments were changed.</summary>

@@ -67,7 +67,7 @@ public class data_finishModel : PageModel
                 catch (Exception ex)
                 {
                     scope.Rollback();
-                    strMessage = Utility.GetTranErrow(ex);
+                    strMessage = Utility.GetTranError(ex);
                     return;
                 }
                 try
@@ -78,7 +78,7 @@ public class data_finishModel : PageModel
                 catch (Exception ex)
                 {
                     scope.Rollback();
-                    strMessage = _stringLocalizer["execution_failed"] + Utility.GetTranErrow(ex);
+                    strMessage = _stringLocalizer["execution_failed"] + Utility.GetTranError(ex);
                 }
             }
             else

@@ -41,7 +41,7 @@ public class delete_attachModel : PageModel
         }
         catch (Exception ex)
         {
-            strResponse = $"0\r{_stringLocalizer["execution_failed"]}" + Utility.GetTranErrow(ex);
+            strResponse = $"0\r{_stringLocalizer["execution_failed"]}" + Utility.GetTranError(ex);
         }
     }
 

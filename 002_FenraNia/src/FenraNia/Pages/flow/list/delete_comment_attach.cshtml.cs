@@ -38,7 +38,7 @@ public class delete_comment_attachModel : PageModel
         }
         catch (Exception ex)
         {
-            strResponse = $"0\r{_stringLocalizer["execution_failed"]}" + Utility.GetTranErrow(ex);
+            strResponse = $"0\r{_stringLocalizer["execution_failed"]}" + Utility.GetTranError(ex);
         }
     }
 
