@@ -148,8 +148,7 @@ public class fixup_backModel : PageModel
 						LIMIT 1";
 
             strSql = _entitySqlBuilder.ParseQuerySql(strSql);
-            var _intPrcsId = SystemConfig.DBA.GetSingle(strSql);
-            var intPrcsId = Conv.ToInt(_intPrcsId);
+            var intPrcsId = Conv.ToInt(SystemConfig.DBA.GetSingle(strSql));
             strSql = @$"SELECT
 						PROCESS.PRCS_ID,the_process.PRCS_NAME
 						FROM 

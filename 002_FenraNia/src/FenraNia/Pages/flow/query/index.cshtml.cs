@@ -232,8 +232,7 @@ namespace FenraNia.Pages.flow.query
             clsMng.strConnectionString=this.strConnectionString;
             clsMng.strLoginAcctionName=this._userAccount.strAccount;
             clsMng.InitDataBaseData();
-            string strStyle=clsMng.DisplayFlowDeleteCheck(runId,beginUser,status,this);
-            return strStyle;
+            return clsMng.DisplayFlowDeleteCheck(runId,beginUser,status,this);
         }
     }
 }

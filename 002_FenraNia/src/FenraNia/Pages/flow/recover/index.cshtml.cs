@@ -332,9 +332,7 @@ namespace FenraNia.Pages.flow.recover
             }
             query=query + " and del_flag='1' ";
             this.TotalItems=clsMng.GetTableRecordCount("flow_run",query);
-            DataTable dtbFlowRun=new DataTable();
-            dtbFlowRun=clsMng.GetTablePagerData("*","flow_run",query," order by run_id desc","1","50");
-            return dtbFlowRun;
+            return clsMng.GetTablePagerData("*","flow_run",query," order by run_id desc","1","50");
         }
     }
 }
