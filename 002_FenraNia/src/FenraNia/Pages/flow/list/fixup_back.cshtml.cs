@@ -103,8 +103,8 @@ public class fixup_backModel : PageModel
             //当前流程经办人没有会签 无权回退
             if (Conv.ToInt(dvRunProcess[0]["PRCS_FLAG"]) != 4)
             {
-                var mufa = Conv.ToInt(dvRunProcess[0]["FORM_MULTI_AUTHORIZE"]);
-                if (mufa != 1)
+                var FORM_MULTI_AUTHORIZE = Conv.ToInt(dvRunProcess[0]["FORM_MULTI_AUTHORIZE"]);
+                if (FORM_MULTI_AUTHORIZE != 1)
                 {
                     Response.Write(JSMin.Js.Alert("", _stringLocalizer["you_do_not_have_rights_to_rollback_this_workflow_current_handlers_have_not_signed"]));
                     Response.Write(JSMin.Js.Close());
@@ -168,8 +168,8 @@ public class fixup_backModel : PageModel
             {
                 for (int i = 0; i < dv.Count; i++)
                 {
-                    String SPP = dv[i][TFlowProcessService.fields.PRCS_ID] + "(" + dv[i][TFlowProcessService.fields.PRCS_NAME] + ")";
-                    listPrcsId.Add(new SelectListItem { Text = $@"{_stringLocalizer["back_to_the_step_handled_by_the_main_handler_before_the_second_step"]}{SPP}", Value = SPP });
+                    String strPrcsOption = dv[i][TFlowProcessService.fields.PRCS_ID] + "(" + dv[i][TFlowProcessService.fields.PRCS_NAME] + ")";
+                    listPrcsId.Add(new SelectListItem { Text = $@"{_stringLocalizer["back_to_the_step_handled_by_the_main_handler_before_the_second_step"]}{strPrcsOption}", Value = strPrcsOption });
                 }
             }
         }
@@ -199,8 +199,8 @@ public class fixup_backModel : PageModel
             {
                 for (int i = 0; i < dv.Count; i++)
                 {
-                    var SPP = dv[i][TFlowProcessService.fields.PRCS_ID] + "(" + dv[i][TFlowProcessService.fields.PRCS_NAME] + ")";
-                    listPrcsId.Add(new SelectListItem { Text = $@"{_stringLocalizer["rollback_to_the_step"]}[<span class='big3'>{SPP}</span>]{_stringLocalizer["handled_by_the_main_handler"]}", Value = SPP });
+                    var strPrcsOption = dv[i][TFlowProcessService.fields.PRCS_ID] + "(" + dv[i][TFlowProcessService.fields.PRCS_NAME] + ")";
+                    listPrcsId.Add(new SelectListItem { Text = $@"{_stringLocalizer["rollback_to_the_step"]}[<span class='big3'>{strPrcsOption}</span>]{_stringLocalizer["handled_by_the_main_handler"]}", Value = strPrcsOption });
                 }
             }
         }
