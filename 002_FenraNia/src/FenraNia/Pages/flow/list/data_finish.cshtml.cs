@@ -30,9 +30,9 @@ public class data_finishModel : PageModel
     public void OnPost()
     {
         string strSql;
-        var TFLowService = new TFlowService(0);
+        var TFlowService = new TFlowService(0);
         //是否拥有强制办结代码段权限
-        var finishPriv = TFLowService.IsFinishPriv(User.GetUserId(), longRunId);
+        var finishPriv = TFlowService.IsFinishPriv(User.GetUserId(), longRunId);
         if (finishPriv)
         {
             strSql = @$"SELECT RUN_ID, RUN_NAME, FLOW_ID, BEGIN_USER, BEGIN_TIME, END_TIME, 
@@ -51,23 +51,23 @@ public class data_finishModel : PageModel
                     strSql = _entitySqlBuilder.ParseQuerySql(strSql);
                     SystemConfig.DBA.ExecuteNonQuery(strSql);
 
-                    DateTime endTimme = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.UtcNow, "UTC", Configs.OrganizationTimeZone);
+                    DateTime endTime = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.UtcNow, "UTC", Configs.OrganizationTimeZone);
                     strSql = @$"UPDATE flow_run SET PRCS_ID = '0',
 						PRCS_FLAG = '4',TO_ID = NULL,END_TIME = @0,
 						DELETE_FLAG = NULL WHERE RUN_ID=  '{longRunId}'";
                     strSql = _entitySqlBuilder.ParseQuerySql(strSql);
-                    SystemConfig.DBA.ExecuteNonQuery(strSql, endTimme);
+                    SystemConfig.DBA.ExecuteNonQuery(strSql, endTime);
 
                     strSql = @$"UPDATE flow_run_process SET PRCS_FLAG = '4',
 						DELIVER_TIME = @0,
 						DELETE_FLAG = NULL WHERE RUN_ID='{longRunId}' AND PRCS_FLAG<>'3'";
                     strSql = _entitySqlBuilder.ParseQuerySql(strSql);
-                    SystemConfig.DBA.ExecuteNonQuery(strSql, endTimme);
+                    SystemConfig.DBA.ExecuteNonQuery(strSql, endTime);
                 }
                 catch (Exception ex)
                 {
                     scope.Rollback();
-                    strMessage = Utility.GetTranErrow(ex);
+                    strMessage = Utility.GetTranError(ex);
                     return;
                 }
                 try
@@ -78,7 +78,7 @@ public class data_finishModel : PageModel
                 catch (Exception ex)
                 {
                     scope.Rollback();
-                    strMessage = _stringLocalizer["execution_failed"] + Utility.GetTranErrow(ex);
+                    strMessage = _stringLocalizer["execution_failed"] + Utility.GetTranError(ex);
                 }
             }
             else

@@ -63,8 +63,8 @@ public class fixup_backModel : PageModel
         DataView dvRun = SystemConfig.DBA!.GetDataView(strSql);
         if (dvRun.Count <= 0)
         {
-            Response.Write(JSMin.Js._("", _stringLocalizer["the_workflow_does_not_exist"]));
-            Response.Write(JSMin.Js.c());
+            Response.Write(JSMin.Js.Alert("", _stringLocalizer["the_workflow_does_not_exist"]));
+            Response.Write(JSMin.Js.Close());
             Response.Write(JSMin.Js.Return());
             return;
         }
@@ -74,8 +74,8 @@ public class fixup_backModel : PageModel
         var FLOW_TYPE = Conv.ToInt(dvRun[0]["FLOW_TYPE"]);
         if (PRCS_FLAG != 3)
         {
-            Response.Write(JSMin.Js._("", _stringLocalizer["the_work_has_not_been_approved_and_cannot_be_rolled_back"]));
-            Response.Write(JSMin.Js.c());
+            Response.Write(JSMin.Js.Alert("", _stringLocalizer["the_work_has_not_been_approved_and_cannot_be_rolled_back"]));
+            Response.Write(JSMin.Js.Close());
             Response.Write(JSMin.Js.Return());
             return;
         }
@@ -92,8 +92,8 @@ public class fixup_backModel : PageModel
             //无权回退此流程
             if (User.GetUserPriv() != "1")
             {
-                Response.Write(JSMin.Js._("", _stringLocalizer["you_do_not_have_sufficient_rights_to_rollback_this_workflow"]));
-                Response.Write(JSMin.Js.c());
+                Response.Write(JSMin.Js.Alert("", _stringLocalizer["you_do_not_have_sufficient_rights_to_rollback_this_workflow"]));
+                Response.Write(JSMin.Js.Close());
                 Response.Write(JSMin.Js.Return());
                 return;
             }
@@ -103,11 +103,11 @@ public class fixup_backModel : PageModel
             //当前流程经办人没有会签 无权回退
             if (Conv.ToInt(dvRunProcess[0]["PRCS_FLAG"]) != 4)
             {
-                var mufa = Conv.ToInt(dvRunProcess[0]["FORM_MULTI_AUTHORIZE"]);
-                if (mufa != 1)
+                var FORM_MULTI_AUTHORIZE = Conv.ToInt(dvRunProcess[0]["FORM_MULTI_AUTHORIZE"]);
+                if (FORM_MULTI_AUTHORIZE != 1)
                 {
-                    Response.Write(JSMin.Js._("", _stringLocalizer["you_do_not_have_rights_to_rollback_this_workflow_current_handlers_have_not_signed"]));
-                    Response.Write(JSMin.Js.c());
+                    Response.Write(JSMin.Js.Alert("", _stringLocalizer["you_do_not_have_rights_to_rollback_this_workflow_current_handlers_have_not_signed"]));
+                    Response.Write(JSMin.Js.Close());
                     Response.Write(JSMin.Js.Return());
                     return;
                 }
@@ -119,8 +119,8 @@ public class fixup_backModel : PageModel
                         {
                             if (Conv.ToInt(dvRunProcess[i]["PRCS_FLAG"]) != 4)
                             {
-                                Response.Write(JSMin.Js._("", _stringLocalizer["you_do_not_have_rights_to_rollback_this_workflow_current_handlers_have_not_signed"]));
-                                Response.Write(JSMin.Js.c());
+                                Response.Write(JSMin.Js.Alert("", _stringLocalizer["you_do_not_have_rights_to_rollback_this_workflow_current_handlers_have_not_signed"]));
+                                Response.Write(JSMin.Js.Close());
                                 Response.Write(JSMin.Js.Return());
                                 return;
                             }
@@ -148,8 +148,7 @@ public class fixup_backModel : PageModel
 						LIMIT 1";
 
             strSql = _entitySqlBuilder.ParseQuerySql(strSql);
-            var _intPrcsId = SystemConfig.DBA.GetSingle(strSql);
-            var intPrcsId = Conv.ToInt(_intPrcsId);
+            var intPrcsId = Conv.ToInt(SystemConfig.DBA.GetSingle(strSql));
             strSql = @$"SELECT
 						PROCESS.PRCS_ID,the_process.PRCS_NAME
 						FROM 
@@ -169,8 +168,8 @@ public class fixup_backModel : PageModel
             {
                 for (int i = 0; i < dv.Count; i++)
                 {
-                    String SPP = dv[i][TFlowProcessService.fields.PRCS_ID] + "(" + dv[i][TFlowProcessService.fields.PRCS_NAME] + ")";
-                    listPrcsId.Add(new SelectListItem { Text = $@"{_stringLocalizer["back_to_the_step_handled_by_the_main_handler_before_the_second_step"]}{SPP}", Value = SPP });
+                    String strPrcsOption = dv[i][TFlowProcessService.fields.PRCS_ID] + "(" + dv[i][TFlowProcessService.fields.PRCS_NAME] + ")";
+                    listPrcsId.Add(new SelectListItem { Text = $@"{_stringLocalizer["back_to_the_step_handled_by_the_main_handler_before_the_second_step"]}{strPrcsOption}", Value = strPrcsOption });
                 }
             }
         }
@@ -200,8 +199,8 @@ public class fixup_backModel : PageModel
             {
                 for (int i = 0; i < dv.Count; i++)
                 {
-                    var SPP = dv[i][TFlowProcessService.fields.PRCS_ID] + "(" + dv[i][TFlowProcessService.fields.PRCS_NAME] + ")";
-                    listPrcsId.Add(new SelectListItem { Text = $@"{_stringLocalizer["rollback_to_the_step"]}[<span class='big3'>{SPP}</span>]{_stringLocalizer["handled_by_the_main_handler"]}", Value = SPP });
+                    var strPrcsOption = dv[i][TFlowProcessService.fields.PRCS_ID] + "(" + dv[i][TFlowProcessService.fields.PRCS_NAME] + ")";
+                    listPrcsId.Add(new SelectListItem { Text = $@"{_stringLocalizer["rollback_to_the_step"]}[<span class='big3'>{strPrcsOption}</span>]{_stringLocalizer["handled_by_the_main_handler"]}", Value = strPrcsOption });
                 }
             }
         }
