@@ -183,10 +183,10 @@ namespace FenraNia.Pages.office.mgmt.ancmt
             
             this.ToId = clsAnnouncement[0].ToId;
             this.ToUser = clsAnnouncement[0].ToTypeCode;
-            this.isImportant = (bool) clsAnnouncement[0].Important;
+            this.isImportant = clsAnnouncement[0].Important;
             this.strSubject = clsAnnouncement[0].Subject;
-            this.strBeginDate = ((DateTime) clsAnnouncement[0].BeginDate).ToString("yyyy/MM/dd");
-            this.strEndDate = ((DateTime) clsAnnouncement[0].EndDate).ToString("yyyy/MM/dd");
+            this.strBeginDate = clsAnnouncement[0].BeginDate.ToString("yyyy/MM/dd");
+            this.strEndDate = clsAnnouncement[0].EndDate.ToString("yyyy/MM/dd");
             this.strAnnouncementContent = (clsAnnouncement[0].Richtext ?? "");
             
             this._strAnnouncementContent = clsAnnouncement[0].Content;
@@ -348,7 +348,7 @@ namespace FenraNia.Pages.office.mgmt.ancmt
             }
              
             clsAnnouncement[0].Subject = strSubject;
-            clsAnnouncement[0].Important = (bool) isImportant;
+            clsAnnouncement[0].Important = isImportant;
             clsAnnouncement[0].BeginDate = dAnnouncementBeginTime;
             clsAnnouncement[0].EndDate = dAnnouncementEndTime;
             
