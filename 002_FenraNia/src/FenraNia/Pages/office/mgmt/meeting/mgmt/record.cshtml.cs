@@ -174,8 +174,8 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
                                             strPath = "/temp/webapp/";
 
                                         // 再按照 / 分割 : [0]為temp [1]為webapp [2]為暫存資料夾 [3]為檔名
-                                        var o = strSrc1.Split('/');
-                                        if (o[3] != null && isFileNamePart(o[2]) && isFileNamePart(o[3]))
+                                        var arrPath = strSrc1.Split('/');
+                                        if (arrPath[3] != null && isFileNamePart(arrPath[2]) && isFileNamePart(arrPath[3]))
                                         {
 
 
@@ -183,11 +183,11 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
                                             if (System.IO.Directory.Exists((Global.getStorageEnable().Equals("N") ? Global.strStorageDevice : Global.strApplicationPath) + "/data/userdata/" + Global.getClientId(User) + "/office/meeting_mgmt/"))
                                             {
                                                 //檔名加入OID 判斷目標路徑是否有同名檔
-                                                string strFileId = Brasator.FenraNia.Comm.File.getNewFileId() + Path.GetExtension(o[3]);//新的檔名
-                                                System.IO.File.Move((Global.getStorageEnable().Equals("N") ? Global.strStorageDevice : Global.strApplicationPath) + strPath + o[2] + "/" + o[3], (Global.getStorageEnable().Equals("N") ? Global.strStorageDevice : Global.strApplicationPath) + "/data/userdata/" + Global.getClientId(User) + "/office/meeting_mgmt/" + strFileId);
-                                                strAttachFileId += strFileId + "|?|" + o[3] + "|!|";
+                                                string strFileId = Brasator.FenraNia.Comm.File.getNewFileId() + Path.GetExtension(arrPath[3]);//新的檔名
+                                                System.IO.File.Move((Global.getStorageEnable().Equals("N") ? Global.strStorageDevice : Global.strApplicationPath) + strPath + arrPath[2] + "/" + arrPath[3], (Global.getStorageEnable().Equals("N") ? Global.strStorageDevice : Global.strApplicationPath) + "/data/userdata/" + Global.getClientId(User) + "/office/meeting_mgmt/" + strFileId);
+                                                strAttachFileId += strFileId + "|?|" + arrPath[3] + "|!|";
                                                 // 替換成附檔路徑
-                                                strRecordContent = strRecordContent.Replace("/data/userdata/temp/webapp/" + o[2] + "/" + o[3], "/data/userdata/" + Global.getClientId(User) + "/office/meeting_mgmt/" + strFileId);
+                                                strRecordContent = strRecordContent.Replace("/data/userdata/temp/webapp/" + arrPath[2] + "/" + arrPath[3], "/data/userdata/" + Global.getClientId(User) + "/office/meeting_mgmt/" + strFileId);
                                                 intFrom = start + 5;
                                             }
                                         }

@@ -184,20 +184,20 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
                                 {
                                     if (strSrc.IndexOf("data/userdata/temp") > -1)
                                     {
-                                        var o = strSrc1.Split('/');
-                                        if (o[3] != null && isFileNamePart(o[1]) && isFileNamePart(o[2]) && isFileNamePart(o[3]))
+                                        var arrPath = strSrc1.Split('/');
+                                        if (arrPath[3] != null && isFileNamePart(arrPath[1]) && isFileNamePart(arrPath[2]) && isFileNamePart(arrPath[3]))
                                         {
-                                            var file = new FileInfo(Global.strStorageDevice + "/data/userdata/temp/webapp/" + o[2] + "/" + o[3]);
+                                            var file = new FileInfo(Global.strStorageDevice + "/data/userdata/temp/webapp/" + arrPath[2] + "/" + arrPath[3]);
 
                                             // 判斷附件路徑是否存在
                                             if (System.IO.Directory.Exists(Global.strStorageDevice + strPath))
                                             {
                                                 // 檔名加入OID 判斷目標路徑是否有同名檔
-                                                string strFileId = Brasator.FenraNia.Comm.File.getNewFileId() + Path.GetExtension(o[3]);//新的檔名
+                                                string strFileId = Brasator.FenraNia.Comm.File.getNewFileId() + Path.GetExtension(arrPath[3]);//新的檔名
                                                 System.IO.File.Move(file.FullName, Global.strStorageDevice + strPath + strFileId);
-                                                strAttachFileId += strFileId + "|?|" + o[3] + "|!|";
+                                                strAttachFileId += strFileId + "|?|" + arrPath[3] + "|!|";
                                                 // 替換成附檔路徑
-                                                strRecordContent = strRecordContent.Replace("/data/userdata/temp/webapp/" + o[2] + "/" + o[3], strPath + strFileId);
+                                                strRecordContent = strRecordContent.Replace("/data/userdata/temp/webapp/" + arrPath[2] + "/" + arrPath[3], strPath + strFileId);
                                                 intFrom = start + 5;
                                             }
                                         }
@@ -284,10 +284,10 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
                             FileInfo fileInfo = new FileInfo(item);
                             if (fileInfo.Exists)
                             {
-                                string strFileName1 = Path.GetFileName(item);//檔名
+                                string strFileName = Path.GetFileName(item);//檔名
                                 string strFileId = Brasator.FenraNia.Comm.File.getNewFileId();//新的檔名
-                                System.IO.File.Move((Global.getStorageEnable().Equals("N") ? Global.strStorageDevice : Global.strApplicationPath) + strTempPath + strFileName1, (Global.getStorageEnable().Equals("N") ? Global.strStorageDevice : Global.strApplicationPath) + strPath + strFileId);
-                                strAttachFileId += strFileId + "|?|" + strFileName1 + "|!|";
+                                System.IO.File.Move((Global.getStorageEnable().Equals("N") ? Global.strStorageDevice : Global.strApplicationPath) + strTempPath + strFileName, (Global.getStorageEnable().Equals("N") ? Global.strStorageDevice : Global.strApplicationPath) + strPath + strFileId);
+                                strAttachFileId += strFileId + "|?|" + strFileName + "|!|";
                             }
                         }
                         attach.strFormName = "MeetingMinutes";
@@ -357,7 +357,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
             if (meetUseData.strFromUserId.Equals("U" + User.FindFirst(ClaimTypes.Sid).Value) || minute.strFromUserId.Equals("U" + User.FindFirst(ClaimTypes.Sid).Value) || Comm.RBAC.hasFunctionAssigned(User, "130"))
             {
 
-                string strAttchFileId = "";
+                string strAttachFileId = "";
                 //讀取記錄內容
                 strRecordContent = minute.strContent;
                 HttpContext.Session.SetString("RecordContent", strRecordContent);
@@ -407,7 +407,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
                             FileInfo fileInfo = new FileInfo(item);
                             if (fileInfo.Exists)
                             {
-                                strAttchFileId += item + "|?|" + item + "|!|";
+                                strAttachFileId += item + "|?|" + item + "|!|";
                             }
                         }
                     }
@@ -415,7 +415,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
                 // 刪除暫存檔目錄
                 System.IO.Directory.Delete((Global.getStorageEnable().Equals("N") ? Global.strStorageDevice : Global.strApplicationPath) + strTempPath, true);
 
-                strAttach = strAttchFileId;
+                strAttach = strAttachFileId;
             }
             // 重新導向目前畫面
             return Redirect("/office/mgmt/meeting/mgmt/record_edit?id=" + intMeetingId);
