@@ -170,7 +170,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
                             if (end > -1)
                             {
                                 // 取得完整路徑
-                                string strSrc = strContentHtml.Substring(0, end + 0);
+                                string strSrc = strContentHtml.Substring(0, end);
                                 string[] arrSrc1 = strSrc.Split("?");
                                 string strSrc1 = arrSrc1[0].Substring(arrSrc1[0].IndexOf("/temp/") + 1);
 
