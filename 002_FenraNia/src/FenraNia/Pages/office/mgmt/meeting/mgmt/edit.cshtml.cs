@@ -148,7 +148,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
             userNames.Add(userRow["name"].ToString());
             }
             var userNamesString = string.Join(";", userNames);
-            row["attendee"] = userNamesString.ToString();
+            row["attendee"] = userNamesString;
             AttendeeName = userNamesString;
 
             // 顯示部門名稱
@@ -161,7 +161,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
             }
             //連結所有名稱
             var deptNamesString = string.Join(";", deptNames);
-            row["to_name"] = deptNamesString.ToString();
+            row["to_name"] = deptNamesString;
             ToName = deptNamesString;
 
             //取得會議室下拉式選單
@@ -251,7 +251,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
                 userNames.Add(userRow["name"].ToString());
                 }
                 var userNamesString = string.Join(";", userNames);
-                objMeetingMgmt.meeting_attendee_name = userNamesString.ToString();
+                objMeetingMgmt.meeting_attendee_name = userNamesString;
 
                 objDeptMgmt.strDeptCodes = objMeetingMgmt.to_content;
                 DataSet dsDept = objDeptMgmt.withReader();
@@ -261,7 +261,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
                     deptNames.Add(deptRow["dept_name"].ToString());
                 }
                 var deptNamesString = string.Join(";", deptNames);
-                objMeetingMgmt.to_name = deptNamesString.ToString();
+                objMeetingMgmt.to_name = deptNamesString;
 
                 if (Request.Form.Files.Count > 0)
                 {
@@ -310,11 +310,10 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
         public string MomentShortDatePattern()
         {
             // 轉換.NET格式為moment.js格式
-            var format = DateTimeFormatInfo.CurrentInfo.ShortDatePattern
+            return DateTimeFormatInfo.CurrentInfo.ShortDatePattern
                 .Replace("M", "M")
                 .Replace("d", "D")
                 .Replace("y", "Y");
-            return format;
         }
 
         public ActionResult OnGetSelectSchedule()

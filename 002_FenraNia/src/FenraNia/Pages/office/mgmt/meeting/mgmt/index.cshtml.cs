@@ -30,7 +30,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
 
     [BindProperty(Name = "pager", SupportsGet = true)]
     public long CurrentPage { get; set; } = 0;
-    public long TotalPages { get => (TotalItems / (long)cSite.defPageSize); }
+    public long TotalPages { get => (TotalItems / cSite.defPageSize); }
     public void OnGet()
     {
         cMeetingMgmt objMeeting = new cMeetingMgmt();
@@ -68,7 +68,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
             userNames.Add(userRow["name"].ToString());
             }
             var userNamesString = string.Join(";", userNames);
-            row["attendee"] = userNamesString.ToString();
+            row["attendee"] = userNamesString;
 
             // 顯示部門名稱
             tbm_dept_mstr objDeptMgmt = new tbm_dept_mstr();
@@ -81,7 +81,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
             }
             //連結所有名稱
             var deptNamesString = string.Join(";", deptNames);
-            row["to_name"] = deptNamesString.ToString();
+            row["to_name"] = deptNamesString;
 
             // 會議時段
             // 找到父表格的主鍵和關聯列名
@@ -175,8 +175,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
         deptNames.Add(deptRow["dept_name"].ToString());
         }
         //連結所有名稱
-        var deptNamesString = string.Join(";", deptNames);
-        return deptNamesString;
+        return string.Join(";", deptNames);
     }
     
     }

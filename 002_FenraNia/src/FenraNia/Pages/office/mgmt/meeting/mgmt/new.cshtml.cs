@@ -196,7 +196,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
             if (ToId != null)
             {
                 // 判斷會議室是否可使用
-                bool isUseableMeetingRoom = Brasator.FenraNia.Office.MeetingSchedule.checkUsable(User, Convert.ToInt32(intRoomId), Convert.ToDateTime(strStartDate + " " + strStartTime), Convert.ToDateTime(IsMultiDay ? strEndTime : strStartDate + " " + strEndTime), 0);
+                bool isUseableMeetingRoom = Brasator.FenraNia.Office.MeetingSchedule.checkUsable(User, intRoomId, Convert.ToDateTime(strStartDate + " " + strStartTime), Convert.ToDateTime(IsMultiDay ? strEndTime : strStartDate + " " + strEndTime), 0);
                 // 判斷會議室是否可使用
                 if (isUseableMeetingRoom)
                 {
@@ -216,8 +216,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
                                 string strPath = "/data/userdata/" + Global.getClientId(User) + "/office/meeting_mgmt/";
 
                                 // 暫存檔資料夾路徑
-                                var strGuid = this.strTempGuid;
-                                string strTempPath = "/data/userdata/temp/" + strGuid + "/";
+                                string strTempPath = "/data/userdata/temp/" + this.strTempGuid + "/";
                                 if (!isInsideTempFolder(strTempPath))
                                     strTempPath = "/data/userdata/temp/" + Guid.NewGuid().ToString("N") + "/";
                                 if (Global.getStorageEnable().Equals("N"))
@@ -328,8 +327,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
                             string strPath = "/data/userdata/" + Global.getClientId(User) + "/office/meeting_mgmt/";
 
                             // 暫存檔資料夾路徑
-                            var strGuid = this.strTempGuid;
-                            string strTempPath = "/data/userdata/temp/" + strGuid + "/";
+                            string strTempPath = "/data/userdata/temp/" + this.strTempGuid + "/";
                             if (!isInsideTempFolder(strTempPath))
                                 strTempPath = "/data/userdata/temp/" + Guid.NewGuid().ToString("N") + "/";
                             if (Global.getStorageEnable().Equals("N"))

@@ -137,11 +137,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
         /// <returns></returns>
         public String GetSchedule(long meetingId)
         {
-            List<Programs.WorkSchedule> workScheduleList = null;
-
-            workScheduleList = Programs.WorkSchedule.getScheduleByCalendarId(User, meetingId);
-
-            return System.Text.Json.JsonSerializer.Serialize(workScheduleList); //Json字串
+            return System.Text.Json.JsonSerializer.Serialize(Programs.WorkSchedule.getScheduleByCalendarId(User, meetingId)); //Json字串
         }
 
         /// <summary>

@@ -366,8 +366,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
                 string strPath = "/data/userdata/" + Global.getClientId(User) + "/office/meeting_mgmt/";
 
                 // 暫存檔資料夾路徑
-                var strGuid = this.strTempGuid;
-                string strTempPath = "/data/userdata/temp/" + strGuid + "/";
+                string strTempPath = "/data/userdata/temp/" + this.strTempGuid + "/";
                 if (!isInsideTempFolder(strTempPath))
                     strTempPath = "/data/userdata/temp/" + Guid.NewGuid().ToString("N") + "/";
                 if (Global.getStorageEnable().Equals("N"))
