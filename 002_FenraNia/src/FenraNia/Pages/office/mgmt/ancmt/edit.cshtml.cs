@@ -305,12 +305,12 @@ namespace FenraNia.Pages.office.mgmt.ancmt
                 return;
             }
             
-            var cts = new ConfigService();
+            var configService = new ConfigService();
             var strAttachPath = "";
             
             if (ConfigService.GetConfig("office:attachment:path") != "")
             {
-                strAttachPath = cts.MapPath(ConfigService.GetConfig("office:attachment:path"));
+                strAttachPath = configService.MapPath(ConfigService.GetConfig("office:attachment:path"));
                 if (!System.IO.Directory.Exists(strAttachPath))
                 {
                     System.IO.Directory.CreateDirectory(strAttachPath);
@@ -420,12 +420,12 @@ namespace FenraNia.Pages.office.mgmt.ancmt
                 
             // 正式 XXXX-20210509.csv
             
-            var cts = new ConfigService();
+            var configService = new ConfigService();
             var strTempPath = "";
             
             if (ConfigService.GetConfig("office:attachment:temp_path") != "")
             {
-                strTempPath = cts.MapPath(ConfigService.GetConfig("office:attachment:temp_path"));
+                strTempPath = configService.MapPath(ConfigService.GetConfig("office:attachment:temp_path"));
 
                 if (ConfigService.GetConfig("app:office:attachment:path") != "") {     
                     strAnnouncementContent = System.IO.File.ReadAllText(strTempPath+strAttachment);
@@ -465,8 +465,8 @@ namespace FenraNia.Pages.office.mgmt.ancmt
                 return new JsonResult(new { error = "移除附件: 工號為空。" }) { StatusCode = 500 };
             }
             
-            var cts = new ConfigService();
-            string strTempPath = cts.MapPath(ConfigService.GetConfig("app:office:attachment:temp_path"));
+            var configService = new ConfigService();
+            string strTempPath = configService.MapPath(ConfigService.GetConfig("app:office:attachment:temp_path"));
                 
             if (strTempPath == "") {
                 return new JsonResult(new { error = "附件暫存目錄不存在，請稍後再試。" }) { StatusCode = 500 };
