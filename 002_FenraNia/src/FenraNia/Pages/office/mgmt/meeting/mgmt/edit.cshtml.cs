@@ -428,7 +428,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
         public ActionResult OnGetHomePicture()
         {
             var homePath = AppContext.BaseDirectory; // 基礎目錄
-            var directoryPath = Path.Combine(homePath, @"../uploads/homepath/meetingPhoto/meetingRoom.png");
+            var photoPath = Path.Combine(homePath, @"../uploads/homepath/meetingPhoto/meetingRoom.png");
             // 授權檢查使用 Session
             bool hasSession = HttpContext.Session.Keys.Contains("user-id") &&
                               HttpContext.Session.Keys.Contains("login-user-id");
@@ -442,17 +442,17 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
                 //4.小會議室C
                 if (intMeetingId == 1 || intMeetingId == 2)
                 {
-                    directoryPath = Path.Combine(homePath, @"../uploads/homepath/meetingPhoto/meetingRoomSmall.png");
+                    photoPath = Path.Combine(homePath, @"../uploads/homepath/meetingPhoto/meetingRoomSmall.png");
                 }
                 if (intMeetingId == 4)
                 {
-                    directoryPath = Path.Combine(homePath, @"../uploads/homepath/meetingPhoto/meetingRoomSmallC.png");
+                    photoPath = Path.Combine(homePath, @"../uploads/homepath/meetingPhoto/meetingRoomSmallC.png");
                 }
 
             }
-            if(System.IO.File.Exists(directoryPath))
+            if(System.IO.File.Exists(photoPath))
             {
-                var fileBytes = System.IO.File.ReadAllBytes(directoryPath);
+                var fileBytes = System.IO.File.ReadAllBytes(photoPath);
                 return File(fileBytes, "image/png", "meetingRoom.png");
             }
 
