@@ -13,7 +13,7 @@ namespace Code
         public static int defPagerStyle = 0;
     }
 
-    public static class cc
+    public static class cCommon
     {
         public static string getExceptionMessage(Exception exc)
         {

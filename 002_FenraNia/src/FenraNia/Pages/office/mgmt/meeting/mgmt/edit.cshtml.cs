@@ -303,7 +303,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
             }
             catch (Exception exc)
             {
-                strMessage = cc.getExceptionMessage(exc);
+                strMessage = cCommon.getExceptionMessage(exc);
             }
         }
 

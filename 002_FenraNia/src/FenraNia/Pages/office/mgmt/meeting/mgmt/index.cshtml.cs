@@ -121,7 +121,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.mgmt
         }
         catch(Exception exc)
         {
-        strResult = cWeb.generateErrorJsonMessage(cc.getExceptionMessage(exc));
+        strResult = cWeb.generateErrorJsonMessage(cCommon.getExceptionMessage(exc));
         }
 
         return Content(strResult, "application/json");

@@ -69,7 +69,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.room
             }
             catch(Exception exc)
             {
-                strResult = cWeb.generateErrorJsonMessage(cc.getExceptionMessage(exc));
+                strResult = cWeb.generateErrorJsonMessage(cCommon.getExceptionMessage(exc));
             }
 
             return Content(strResult, "application/json");
@@ -100,7 +100,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.room
             }
             catch(Exception exc)
             {
-                strResult = cWeb.generateErrorJsonMessage(cc.getExceptionMessage(exc));
+                strResult = cWeb.generateErrorJsonMessage(cCommon.getExceptionMessage(exc));
             }
 
             return Content(strResult, "application/json");
@@ -132,7 +132,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.room
             }
             catch(Exception exc)
             {
-                strResult = cWeb.generateErrorJsonMessage(cc.getExceptionMessage(exc));
+                strResult = cWeb.generateErrorJsonMessage(cCommon.getExceptionMessage(exc));
             }
 
             return Content(strResult, "application/json");
@@ -150,7 +150,7 @@ namespace FenraNia.Pages.office.mgmt.meeting.room
             }
             catch(Exception exc)
             {
-                strResult = cWeb.generateErrorJsonMessage(cc.getExceptionMessage(exc));
+                strResult = cWeb.generateErrorJsonMessage(cCommon.getExceptionMessage(exc));
             }
 
             return Content(strResult, "application/json");
