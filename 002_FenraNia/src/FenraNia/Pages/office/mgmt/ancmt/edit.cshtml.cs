@@ -183,10 +183,10 @@ namespace FenraNia.Pages.office.mgmt.ancmt
             
             this.ToId = clsAnnouncement[0].ToId;
             this.ToUser = clsAnnouncement[0].ToTypeCode;
-            this.isImportant = (bool) clsAnnouncement[0].Important;
+            this.isImportant = clsAnnouncement[0].Important;
             this.strSubject = clsAnnouncement[0].Subject;
-            this.strBeginDate = ((DateTime) clsAnnouncement[0].BeginDate).ToString("yyyy/MM/dd");
-            this.strEndDate = ((DateTime) clsAnnouncement[0].EndDate).ToString("yyyy/MM/dd");
+            this.strBeginDate = clsAnnouncement[0].BeginDate.ToString("yyyy/MM/dd");
+            this.strEndDate = clsAnnouncement[0].EndDate.ToString("yyyy/MM/dd");
             this.strAnnouncementContent = (clsAnnouncement[0].Richtext ?? "");
             
             this._strAnnouncementContent = clsAnnouncement[0].Content;
@@ -305,12 +305,12 @@ namespace FenraNia.Pages.office.mgmt.ancmt
                 return;
             }
             
-            var cts = new ConfigService();
+            var configService = new ConfigService();
             var strAttachPath = "";
             
             if (ConfigService.GetConfig("office:attachment:path") != "")
             {
-                strAttachPath = cts.MapPath(ConfigService.GetConfig("office:attachment:path"));
+                strAttachPath = configService.MapPath(ConfigService.GetConfig("office:attachment:path"));
                 if (!System.IO.Directory.Exists(strAttachPath))
                 {
                     System.IO.Directory.CreateDirectory(strAttachPath);
@@ -348,7 +348,7 @@ namespace FenraNia.Pages.office.mgmt.ancmt
             }
              
             clsAnnouncement[0].Subject = strSubject;
-            clsAnnouncement[0].Important = (bool) isImportant;
+            clsAnnouncement[0].Important = isImportant;
             clsAnnouncement[0].BeginDate = dAnnouncementBeginTime;
             clsAnnouncement[0].EndDate = dAnnouncementEndTime;
             
@@ -420,12 +420,12 @@ namespace FenraNia.Pages.office.mgmt.ancmt
                 
             // 正式 XXXX-20210509.csv
             
-            var cts = new ConfigService();
+            var configService = new ConfigService();
             var strTempPath = "";
             
             if (ConfigService.GetConfig("office:attachment:temp_path") != "")
             {
-                strTempPath = cts.MapPath(ConfigService.GetConfig("office:attachment:temp_path"));
+                strTempPath = configService.MapPath(ConfigService.GetConfig("office:attachment:temp_path"));
 
                 if (ConfigService.GetConfig("app:office:attachment:path") != "") {     
                     strAnnouncementContent = System.IO.File.ReadAllText(strTempPath+strAttachment);
@@ -465,8 +465,8 @@ namespace FenraNia.Pages.office.mgmt.ancmt
                 return new JsonResult(new { error = "移除附件: 工號為空。" }) { StatusCode = 500 };
             }
             
-            var cts = new ConfigService();
-            string strTempPath = cts.MapPath(ConfigService.GetConfig("app:office:attachment:temp_path"));
+            var configService = new ConfigService();
+            string strTempPath = configService.MapPath(ConfigService.GetConfig("app:office:attachment:temp_path"));
                 
             if (strTempPath == "") {
                 return new JsonResult(new { error = "附件暫存目錄不存在，請稍後再試。" }) { StatusCode = 500 };
