@@ -33,15 +33,6 @@ namespace Brasator.FenraNia.Data
         }
     }
 
-    public static class QueryableExtensions
-    {
-        /// <summary>Runs the query: the rows it gives are tracked, so SaveChanges keeps what is changed on them.</summary>
-        public static List<T> Execute<T>(this IQueryable<T> query)
-        {
-            return query.ToList();
-        }
-    }
-
     /// <summary>An announcement to one user ("U") or department ("D"); Readers lists the ids of the users who read it.</summary>
     public class announcement
     {

@@ -63,12 +63,12 @@ namespace FenraNia.Pages.office.mgmt.ancmt
             dbContext.uxdepartmentroles.Where(
                 x => x.UserId == _strUserId
                     && x.RoleId == 100534
-            ).Execute();
+            ).ToList();
 
             List<uxdepartmentrole> lstDepartmentRole = dbContext.uxdepartmentroles.Where(
                 x => x.UserId == _strUserId
                 && x.RoleId == 100534)
-                .Execute();
+                .ToList();
                 
             decimal decRoleId;
             if (lstDepartmentRole.Count == 0) {
@@ -92,9 +92,9 @@ namespace FenraNia.Pages.office.mgmt.ancmt
             dbContext.uxregisters.Where(
                 x => x.UserId == _strUserId
                 && x.DepartmentId == _strUserDepartmentId
-            ).Execute();
+            ).ToList();
             
-            List<uxregister> lstUxRegister = dbContext.uxregisters.Where(x => x.UserId == _strUserId && x.DepartmentId == _strUserDepartmentId).Execute();
+            List<uxregister> lstUxRegister = dbContext.uxregisters.Where(x => x.UserId == _strUserId && x.DepartmentId == _strUserDepartmentId).ToList();
 
             if (lstUxRegister.Count == 0) {
                 strMessage = "124"+_stringLocalizer["msgNoPermission"];
@@ -119,7 +119,7 @@ namespace FenraNia.Pages.office.mgmt.ancmt
                 break;
             }
             
-            var clsAnnouncement = dbContext.announcements.Where(x => x.AnnouncementId == intAnnouncementId.ToString()).Execute();
+            var clsAnnouncement = dbContext.announcements.Where(x => x.AnnouncementId == intAnnouncementId.ToString()).ToList();
             
             if (clsAnnouncement.Count == 0)
             {

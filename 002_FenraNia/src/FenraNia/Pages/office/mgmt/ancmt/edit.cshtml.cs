@@ -112,12 +112,12 @@ namespace FenraNia.Pages.office.mgmt.ancmt
             dbContext.uxdepartmentroles.Where(
                 x => x.UserId == _strUserId
                     && x.RoleId == 100534
-            ).Execute();
+            ).ToList();
 
             List<uxdepartmentrole> lstDepartmentRole = dbContext.uxdepartmentroles.Where(
                 x => x.UserId == _strUserId
                 && x.RoleId == 100534
-            ).Execute();
+            ).ToList();
                 
             decimal decRoleId;
             if (lstDepartmentRole.Count == 0) {
@@ -144,9 +144,9 @@ namespace FenraNia.Pages.office.mgmt.ancmt
             dbContext.uxregisters.Where(
                 x => x.UserId == _strUserId
                 && x.DepartmentId == _strUserDepartmentId
-            ).Execute();
+            ).ToList();
             
-            List<uxregister> lstUxRegister = dbContext.uxregisters.Where(x => x.UserId == _strUserId && x.DepartmentId == _strUserDepartmentId).Execute();
+            List<uxregister> lstUxRegister = dbContext.uxregisters.Where(x => x.UserId == _strUserId && x.DepartmentId == _strUserDepartmentId).ToList();
                 
             decimal decEmployeeRoleId;
             if (lstUxRegister.Count == 0) {
@@ -174,7 +174,7 @@ namespace FenraNia.Pages.office.mgmt.ancmt
             }
             
             // begin of query
-            var clsAnnouncement = dbContext.announcements.Where(x => x.AnnouncementId == intAnnouncementId.ToString()).Execute();
+            var clsAnnouncement = dbContext.announcements.Where(x => x.AnnouncementId == intAnnouncementId.ToString()).ToList();
             if (clsAnnouncement.Count == 0)
             {
                 strMessage = _stringLocalizer["notexists"];
@@ -195,12 +195,12 @@ namespace FenraNia.Pages.office.mgmt.ancmt
             {
                 case "U":
 
-                    var clsUser = dbContext.users.Where(x => x.UserId == ToId).Execute();
+                    var clsUser = dbContext.users.Where(x => x.UserId == ToId).ToList();
                     this.ToUserName = clsUser.FirstOrDefault()?.Name;
                     break;
 
                 case "D":
-                    var clsDept = dbContext.departments.Where(x => x.DepartmentId == ToId).Execute();
+                    var clsDept = dbContext.departments.Where(x => x.DepartmentId == ToId).ToList();
                     this.ToUserName =  clsDept.FirstOrDefault()?.Name;
                     break;
             }
@@ -235,12 +235,12 @@ namespace FenraNia.Pages.office.mgmt.ancmt
             dbContext.uxdepartmentroles.Where(
                 x => x.UserId == _strUserId
                 && x.RoleId == 100534
-            ).Execute();
+            ).ToList();
 
             List<uxdepartmentrole> lstDepartmentRole = dbContext.uxdepartmentroles.Where(
                 x => x.UserId == _strUserId
                 && x.RoleId == 100534
-            ).Execute();
+            ).ToList();
                 
             decimal decRoleId;
             if (lstDepartmentRole.Count == 0) {
@@ -264,9 +264,9 @@ namespace FenraNia.Pages.office.mgmt.ancmt
             dbContext.uxregisters.Where(
                 x => x.UserId == _strUserId
                 && x.DepartmentId == _strUserDepartmentId
-            ).Execute();
+            ).ToList();
             
-            List<uxregister> lstUxRegister = dbContext.uxregisters.Where(x=>x.UserId==_strUserId && x.DepartmentId == _strUserDepartmentId).Execute();
+            List<uxregister> lstUxRegister = dbContext.uxregisters.Where(x=>x.UserId==_strUserId && x.DepartmentId == _strUserDepartmentId).ToList();
                 
             decimal decEmployeeRoleId;
             if (lstUxRegister.Count==0) {
@@ -297,7 +297,7 @@ namespace FenraNia.Pages.office.mgmt.ancmt
             
             
             
-            var clsAnnouncement = dbContext.announcements.Where(x => x.AnnouncementId == intAnnouncementId.ToString()).Execute();
+            var clsAnnouncement = dbContext.announcements.Where(x => x.AnnouncementId == intAnnouncementId.ToString()).ToList();
             
             if (clsAnnouncement.Count == 0)
             {
@@ -340,10 +340,10 @@ namespace FenraNia.Pages.office.mgmt.ancmt
             {
                 case "U":
 
-                    var clsUser = dbContext.users.Where(x => x.UserId == ToId).Execute();
+                    var clsUser = dbContext.users.Where(x => x.UserId == ToId).ToList();
                     break;
                 case "D":
-                    var clsDept = dbContext.users.Where(x => x.UserId == ToId).Execute();
+                    var clsDept = dbContext.users.Where(x => x.UserId == ToId).ToList();
                     break;
             }
              

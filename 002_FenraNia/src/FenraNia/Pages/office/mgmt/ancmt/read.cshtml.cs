@@ -102,7 +102,7 @@ namespace FenraNia.Pages.office.mgmt.ancmt
 		/// <summary>The announcement, with strUserId now among its readers; null when there is none.</summary>
 		public static announcement Read(HRMDbContext dbContext, long intAnnouncementId, string strUserId)
 		{
-			var clsAnnouncement = dbContext.announcements.Where(x => x.AnnouncementId == intAnnouncementId.ToString()).Execute();
+			var clsAnnouncement = dbContext.announcements.Where(x => x.AnnouncementId == intAnnouncementId.ToString()).ToList();
 			if (clsAnnouncement.Count == 0)
 				return null;
 			if (!clsAnnouncement[0].Readers.Split(',').Contains(strUserId))

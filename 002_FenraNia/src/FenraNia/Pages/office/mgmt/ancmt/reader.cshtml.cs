@@ -65,7 +65,7 @@ namespace FenraNia.Pages.office.mgmt.ancmt
 			try
 			{
 				var dbContext = new HRMDbContext(FenraNia.Code.SQLConn.HRMDbContext());
-				var clsAnnouncement = dbContext.announcements.Where(x => x.AnnouncementId == intAnnouncementId.ToString()).Execute();
+				var clsAnnouncement = dbContext.announcements.Where(x => x.AnnouncementId == intAnnouncementId.ToString()).ToList();
 				if (clsAnnouncement.Count == 0)
 				{
 					strMessage = _stringLocalizer["notexists"];
