@@ -19,7 +19,7 @@ namespace Brasator.Code
         public string strBaseRemoteIP;
         public string strBaseRemoteHost;
         public string strUrlRoot;
-        public string strLoginAcctionName;
+        public string strLoginAccountName;
         public string strFlowRootPath;
         public string strFlowPhpExec;
         public string strPhpIni;
@@ -37,7 +37,7 @@ namespace Brasator.Code
         /// <summary>Loads the signed-in account's user row (none when the page set no account).</summary>
         public void InitDataBaseData()
         {
-            DataTable dtbUser = SqlDb.Query("SELECT UserId, IsAdmin FROM users WHERE Account = @0", strLoginAcctionName ?? LogOnUserLoginName ?? "");
+            DataTable dtbUser = SqlDb.Query("SELECT UserId, IsAdmin FROM users WHERE Account = @0", strLoginAccountName ?? LogOnUserLoginName ?? "");
             rowLoginUser = dtbUser.Rows.Count > 0 ? dtbUser.Rows[0] : null;
         }
 

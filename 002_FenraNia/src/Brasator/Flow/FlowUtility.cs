@@ -45,7 +45,7 @@ namespace Brasator.Flow
         }
 
         /// <summary>The comma list of title fields as a URL query value.</summary>
-        public string FlowTilteFieldToUrl(string strFields) => System.Net.WebUtility.UrlEncode(strFields ?? "");
+        public string FlowTitleFieldToUrl(string strFields) => System.Net.WebUtility.UrlEncode(strFields ?? "");
     }
 
     public class FlowUtility

@@ -50,7 +50,7 @@ namespace CoreNet.Service
         }
 
         /// <summary>Where the file of record id is kept.</summary>
-        public LibStorageModel LoadStorageInfomation(string moduleId, string id, HttpMethod method)
+        public LibStorageModel LoadStorageInformation(string moduleId, string id, HttpMethod method)
         {
             DataTable dtbFile = SqlDb.Query("SELECT storage_provider, filestorage_path FROM document_file_attachment WHERE document_file_attachment_id = @0 AND module_id = @1", id, moduleId);
             if (dtbFile.Rows.Count == 0)

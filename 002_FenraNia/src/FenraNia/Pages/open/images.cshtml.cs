@@ -46,7 +46,7 @@ namespace FenraNia.Pages.open
                 return NotFound();
             }
             LibStorageModel storageModel;
-            storageModel = pubCls.LoadStorageInfomation("325", strId, System.Net.Http.HttpMethod.Get);
+            storageModel = pubCls.LoadStorageInformation("325", strId, System.Net.Http.HttpMethod.Get);
             List<LibDownloadModel> downloadModelList = new List<LibDownloadModel>
             {
                 new LibDownloadModel { record_id = "1", file_name = "1.png", storage_provider = storageModel.storage_provider, storage_path = storageModel.file_path }

@@ -146,7 +146,7 @@ namespace FenraNia.Pages.flow.query
             cls.strBaseRemoteIP=this._httpContext.GetServerVariable("REMOTE_ADDR");
             cls.strBaseRemoteHost=ClassMng.GetHostName(cls.strBaseRemoteIP);
             cls.strUrlRoot=this.strUrlRoot;
-            cls.strLoginAcctionName=this._userAccount.strAccount;
+            cls.strLoginAccountName=this._userAccount.strAccount;
             cls.strFlowRootPath=this.strFlowRootPath;
             cls.strFlowPhpExec=this.strPhpExec;
             cls.strPhpIni=this.strPhpIni;
@@ -184,7 +184,7 @@ namespace FenraNia.Pages.flow.query
             cls.strBaseRemoteIP=this._httpContext.GetServerVariable("REMOTE_ADDR");
             cls.strBaseRemoteHost=ClassMng.GetHostName(cls.strBaseRemoteIP);
             cls.strUrlRoot=this.strUrlRoot;
-            cls.strLoginAcctionName=this._userAccount.strAccount;
+            cls.strLoginAccountName=this._userAccount.strAccount;
             cls.strFlowRootPath=this.strFlowRootPath;
             cls.strFlowPhpExec=this.strPhpExec;
             cls.strPhpIni=this.strPhpIni;
@@ -230,7 +230,7 @@ namespace FenraNia.Pages.flow.query
         {
             ClassMng clsMng=new ClassMng();
             clsMng.strConnectionString=this.strConnectionString;
-            clsMng.strLoginAcctionName=this._userAccount.strAccount;
+            clsMng.strLoginAccountName=this._userAccount.strAccount;
             clsMng.InitDataBaseData();
             return clsMng.DisplayFlowDeleteCheck(runId,beginUser,status,this);
         }

@@ -206,7 +206,7 @@ namespace FenraNia.Pages.flow.recover
             clsMng.strBaseRemoteIP=this._httpContext.GetServerVariable("REMOTE_ADDR");
             clsMng.strBaseRemoteHost=ClassMng.GetHostName(clsMng.strBaseRemoteIP);
             clsMng.strUrlRoot=this.strUrlRoot;
-            clsMng.strLoginAcctionName=this._userAccount.strAccount;
+            clsMng.strLoginAccountName=this._userAccount.strAccount;
             clsMng.strFlowRootPath=this.strFlowRootPath;
             clsMng.strFlowPhpExec=this.strPhpExec;
             clsMng.strPhpIni=this.strPhpIni;

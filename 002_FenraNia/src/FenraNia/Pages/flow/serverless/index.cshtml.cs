@@ -72,7 +72,7 @@ namespace FenraNia.Pages.flow.serverless
             clsMng.strBaseRemoteIP=_httpContext.GetServerVariable("REMOTE_ADDR");
             clsMng.strBaseRemoteHost=ClassMng.GetHostName(clsMng.strBaseRemoteIP);
             clsMng.strUrlRoot=this.strUrlRoot;
-            clsMng.strLoginAcctionName=_userAccount.strAccount;
+            clsMng.strLoginAccountName=_userAccount.strAccount;
             clsMng.strFlowRootPath=this.strFlowRootPath;
             clsMng.strFlowPhpExec=this.strPhpExec;
             clsMng.strPhpIni=this.strPhpIni;
@@ -174,7 +174,7 @@ namespace FenraNia.Pages.flow.serverless
             clsMng.strUrlRoot=this.strUrlRoot;
             clsMng.strSystemId=_userAccount.strDeptId;
             clsMng.strSystemName=_userAccount.strDeptName;
-            clsMng.strLoginAcctionName=_userAccount.strAccount;
+            clsMng.strLoginAccountName=_userAccount.strAccount;
             clsMng.strFlowRootPath=this.strFlowRootPath;
             clsMng.strFlowPhpExec=this.strPhpExec;
             clsMng.strPhpIni=this.strPhpIni;

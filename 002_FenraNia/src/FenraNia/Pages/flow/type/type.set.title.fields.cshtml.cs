@@ -117,7 +117,7 @@ namespace FenraNia.Pages.flow.type
             clsMng.strBaseRemoteIP=this._httpContext.GetServerVariable("REMOTE_ADDR");
             clsMng.strBaseRemoteHost=ClassMng.GetHostName(clsMng.strBaseRemoteIP);
             clsMng.strUrlRoot=this.strUrlRoot;
-            clsMng.strLoginAcctionName=this._userAccount.strAccount;
+            clsMng.strLoginAccountName=this._userAccount.strAccount;
             clsMng.strFlowRootPath=this.strFlowRootPath;
             clsMng.strFlowPhpExec=this.strPhpExec;
             clsMng.strPhpIni=this.strPhpIni;
@@ -163,7 +163,7 @@ namespace FenraNia.Pages.flow.type
             clsMng.strBaseRemoteIP=this._httpContext.GetServerVariable("REMOTE_ADDR");
             clsMng.strBaseRemoteHost=ClassMng.GetHostName(clsMng.strBaseRemoteIP);
             clsMng.strUrlRoot=this.strUrlRoot;
-            clsMng.strLoginAcctionName=this._userAccount.strAccount;
+            clsMng.strLoginAccountName=this._userAccount.strAccount;
             clsMng.strFlowRootPath=this.strFlowRootPath;
             clsMng.strFlowPhpExec=this.strPhpExec;
             clsMng.strPhpIni=this.strPhpIni;
@@ -256,7 +256,7 @@ namespace FenraNia.Pages.flow.type
                     DataTable dtb=clsMng.GetFlowTypeDataTableByFlowId(tm.intFlowId);
                     if(dtb.Rows.Count > 0)
                     {
-                        strSql="update art set "+strDbUpdateSetCharInit+clsMng.GetColumnValueString(strColumn,strValue)+",art_rec_fields_url='"+flowTypeUtility.FlowTilteFieldToUrl(tm.strFormTitle1Content)+"',art_sub_view_fields_url='"+flowTypeUtility.FlowTilteFieldToUrl(tm.strFormTitle1Content)+"',art_search_form_list_url='"+flowTypeUtility.FlowTilteFieldToUrl(tm.strFormTitle1Content)+"' where art_id='"+intFlowId+"'";
+                        strSql="update art set "+strDbUpdateSetCharInit+clsMng.GetColumnValueString(strColumn,strValue)+",art_rec_fields_url='"+flowTypeUtility.FlowTitleFieldToUrl(tm.strFormTitle1Content)+"',art_sub_view_fields_url='"+flowTypeUtility.FlowTitleFieldToUrl(tm.strFormTitle1Content)+"',art_search_form_list_url='"+flowTypeUtility.FlowTitleFieldToUrl(tm.strFormTitle1Content)+"' where art_id='"+intFlowId+"'";
                         clsMng.ExecuteSql(strSql);
                     }
                     strSql="select field_title,field_content,title_width from sys_flow_form_title where flow_id='"+intFlowId+"' and form_id='"+intFormId+"'";
@@ -287,7 +287,7 @@ namespace FenraNia.Pages.flow.type
                         DataTable dtb=clsMng.GetFlowTypeDataTableByFlowId(tm.intFlowId);
                         if(dtb.Rows.Count > 0)
                         {
-                            strSql="update art set "+strDbUpdateSetCharInit+clsMng.GetColumnValueString(strColumn,strValue)+",art_other_subview1_title='"+strFormName2?.Replace("'","''")+"',art_other_subview1_fields_url='"+flowTypeUtility.FlowTilteFieldToUrl(tm.strFormTitle2Content)+"',art_other_subview2_title='"+strFormName2?.Replace("'","''")+"',art_other_subview2_fields_url='"+flowTypeUtility.FlowTilteFieldToUrl(tm.strFormTitle2Content)+"' where art_id='"+intFlowId+"'";
+                            strSql="update art set "+strDbUpdateSetCharInit+clsMng.GetColumnValueString(strColumn,strValue)+",art_other_subview1_title='"+strFormName2?.Replace("'","''")+"',art_other_subview1_fields_url='"+flowTypeUtility.FlowTitleFieldToUrl(tm.strFormTitle2Content)+"',art_other_subview2_title='"+strFormName2?.Replace("'","''")+"',art_other_subview2_fields_url='"+flowTypeUtility.FlowTitleFieldToUrl(tm.strFormTitle2Content)+"' where art_id='"+intFlowId+"'";
                             clsMng.ExecuteSql(strSql);
                         }
                         strSql="select field_title,field_content,title_width from sys_flow_form_title where flow_id='"+intFlowId+"' and form_id='"+intFormId+"'";
@@ -318,7 +318,7 @@ namespace FenraNia.Pages.flow.type
                             DataTable dtb=clsMng.GetFlowTypeDataTableByFlowId(tm.intFlowId);
                             if(dtb.Rows.Count > 0)
                             {
-                                strSql="update art set "+strDbUpdateSetCharInit+clsMng.GetColumnValueString(strColumn,strValue)+",art_other_subview2_title='"+strFormName3?.Replace("'","''")+"',art_other_subview2_fields_url='"+flowTypeUtility.FlowTilteFieldToUrl(tm.strFormTitle3Content)+"',art_other_subview3_title='"+strFormName3?.Replace("'","''")+"',art_other_subview3_fields_url='"+flowTypeUtility.FlowTilteFieldToUrl(tm.strFormTitle3Content)+"' where art_id='"+intFlowId+"'";
+                                strSql="update art set "+strDbUpdateSetCharInit+clsMng.GetColumnValueString(strColumn,strValue)+",art_other_subview2_title='"+strFormName3?.Replace("'","''")+"',art_other_subview2_fields_url='"+flowTypeUtility.FlowTitleFieldToUrl(tm.strFormTitle3Content)+"',art_other_subview3_title='"+strFormName3?.Replace("'","''")+"',art_other_subview3_fields_url='"+flowTypeUtility.FlowTitleFieldToUrl(tm.strFormTitle3Content)+"' where art_id='"+intFlowId+"'";
                                 clsMng.ExecuteSql(strSql);
                             }
                             strSql="select field_title,field_content,title_width from sys_flow_form_title where flow_id='"+intFlowId+"' and form_id='"+intFormId+"'";
@@ -344,21 +344,21 @@ namespace FenraNia.Pages.flow.type
             if(clsMng.GetFormTitleData(tm.intFlowId,tm.intFormId,ref strTitle))
             {
                 string strTitleText=strTitle?.Replace("'","''");
-                string strTitleUrl=flowTypeUtility.FlowTilteFieldToUrl(strTitle)?.Replace("'","''");
+                string strTitleUrl=flowTypeUtility.FlowTitleFieldToUrl(strTitle)?.Replace("'","''");
                 strSql="update art set art_rec_fields='"+strTitleText+"',art_view_field='"+strTitleText+"',art_sub_view_fields='"+strTitleText+"',art_search_form_list='"+strTitleText+"',art_rec_fields_url='"+strTitleUrl+"',art_sub_view_fields_url='"+strTitleUrl+"',art_search_form_list_url='"+strTitleUrl+"' where art_id='"+tm.intFlowId+"'";
                 clsMng.ExecuteSql(strSql);
             }
             if(clsMng.GetFormTitleData(tm.intFlowId,tm.intFormId2,ref strTitle))
             {
                 string strTitleText=strTitle?.Replace("'","''");
-                string strTitleUrl=flowTypeUtility.FlowTilteFieldToUrl(strTitle)?.Replace("'","''");
+                string strTitleUrl=flowTypeUtility.FlowTitleFieldToUrl(strTitle)?.Replace("'","''");
                 strSql="update art set art_other_subview1_fields='"+strTitleText+"',art_other_subview1_fields_url='"+strTitleUrl+"',art_other_subview2_fields='"+strTitleText+"',art_other_subview2_fields_url='"+strTitleUrl+"'  where art_id='"+tm.intFlowId+"'";
                 clsMng.ExecuteSql(strSql);
             }
             if(clsMng.GetFormTitleData(tm.intFlowId,tm.intFormId3,ref strTitle))
             {
                 string strTitleText=strTitle?.Replace("'","''");
-                string strTitleUrl=flowTypeUtility.FlowTilteFieldToUrl(strTitle)?.Replace("'","''");
+                string strTitleUrl=flowTypeUtility.FlowTitleFieldToUrl(strTitle)?.Replace("'","''");
                 strSql="update art set art_other_subview2_fields='"+strTitleText+"',art_other_subview2_fields_url='"+strTitleUrl+"',art_other_subview3_fields='"+strTitleText+"',art_other_subview3_fields_url='"+strTitleUrl+"' where art_id='"+tm.intFlowId+"'";
                 clsMng.ExecuteSql(strSql);
             }
