@@ -13,7 +13,7 @@ namespace FenraNia
     public static class WebCore
     {
         /// <summary>Set by the pages while they read or write.</summary>
-        public static bool obatRead, obatWrite;
+        public static bool OaRead, OaWrite;
 
         static DataTable Query(string sql, IEnumerable<object> args)
         {
@@ -28,41 +28,41 @@ namespace FenraNia
         }
 
         /// <summary>The signed-in user's id.</summary>
-        public static string obatConnect(bool isPooled, string strConnection, string strDatabase)
+        public static string OaConnect(bool isPooled, string strConnection, string strDatabase)
         {
             return Global.strLoginUserId;
         }
 
-        public static void obatBeginTrans(bool isPooled, string strConnection, string strDatabase)
+        public static void OaBeginTrans(bool isPooled, string strConnection, string strDatabase)
         {
             SqlDb.BeginTransaction();
         }
 
-        public static void obatCommitTrans(bool isPooled, string strConnection, string strDatabase)
+        public static void OaCommitTrans(bool isPooled, string strConnection, string strDatabase)
         {
             SqlDb.EndTransaction(true);
         }
 
         /// <summary>Ends the work: what no commit kept is undone.</summary>
-        public static void obatDisconnect(bool isPooled, string strConnection, string strDatabase)
+        public static void OaDisconnect(bool isPooled, string strConnection, string strDatabase)
         {
             SqlDb.EndTransaction(false);
         }
 
         /// <summary>Runs sql with values for its @names in the order they first appear.</summary>
-        public static void obatExecuteNonQuery(bool isPooled, string strConnection, string strDatabase, string sql, params object[] values)
+        public static void OaExecuteNonQuery(bool isPooled, string strConnection, string strDatabase, string sql, params object[] values)
         {
             Query(sql, Bind(sql, null, values));
         }
 
         /// <summary>The rows of "sql,@name,..." with values for the names after the sql.</summary>
-        public static DataTable obatTable(bool isPooled, string strConnection, string strDatabase, string sqlAndNames, params object[] values)
+        public static DataTable OaTable(bool isPooled, string strConnection, string strDatabase, string sqlAndNames, params object[] values)
         {
             Match names = Regex.Match(sqlAndNames, @"^(.*?)((?:\s*,\s*@\w+)*)\s*$", RegexOptions.Singleline);
             return Query(names.Groups[1].Value, Bind(null, names.Groups[2].Value.Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries), values));
         }
 
-        public static bool obatDataTableCheckEmpty(bool isPooled, string strConnection, string strDatabase, DataTable table)
+        public static bool OaDataTableCheckEmpty(bool isPooled, string strConnection, string strDatabase, DataTable table)
         {
             return table == null || table.Rows.Count == 0;
         }
@@ -81,7 +81,7 @@ namespace FenraNia
         }
 
         /// <summary>Page page (from 1; 0 is 1) of table's rows where the condition holds; returns the count of all such rows.</summary>
-        public static long obatDataSet(ref DataTable table, string tableName, string keyColumn, string orderBy, string where, int pageSize, long page)
+        public static long OaDataSet(ref DataTable table, string tableName, string keyColumn, string orderBy, string where, int pageSize, long page)
         {
             where = where == "" ? "" : " WHERE " + where;
             table = Query("SELECT * FROM " + tableName + where + " ORDER BY " + orderBy + " LIMIT @0 OFFSET @1", [pageSize, (Math.Max(page, 1) - 1) * pageSize]);
@@ -89,19 +89,19 @@ namespace FenraNia
         }
 
         /// <summary>Calls the stored procedure with args bound in order; its rows are kept in the request's Items["obatTable000002"].</summary>
-        public static void obatExecuteSP(string strProcedure, params object[] args)
+        public static void OaExecuteSP(string strProcedure, params object[] args)
         {
             Global.HttpContextAccessor.HttpContext.Items["obatTable000002"] = Query("CALL " + strProcedure + "(" + string.Join(", ", args.Select((arg, i) => "@" + i)) + ")", args);
         }
 
         /// <summary>The setting key of appsettings.json, "" when it is not set.</summary>
-        public static string abaqa(string key)
+        public static string OaGetConfig(string key)
         {
             return ConfigService.GetConfig(key);
         }
 
         /// <summary>The rows of sql with @P1, @P2, ... written as the values of a list that leads each with a comma.</summary>
-        public static DataTable obatWideA(string sql, string args)
+        public static DataTable OaTableCommaArgs(string sql, string args)
         {
             string[] values = args.Split(',');
             for (int i = values.Length - 1; i >= 1; i--)
@@ -109,13 +109,13 @@ namespace FenraNia
             return Query(sql, []);
         }
 
-        public static bool obatCheckInteger(string text)
+        public static bool OaCheckInteger(string text)
         {
             return int.TryParse(text, out _);
         }
 
         /// <summary>Whether text is a date as yyyy-MM-dd.</summary>
-        public static bool obatCheckDateTime6(string text)
+        public static bool OaCheckDate(string text)
         {
             return DateTime.TryParseExact(text, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out _);
         }

@@ -10,7 +10,7 @@ namespace Brasator.Utility
         /// <summary>AES-256-CBC of text as Base64, the random IV first; "" when the site has no key.</summary>
         public string AesEncrypt(string text)
         {
-            string strKey = WebCore.abaqa("AesKey");
+            string strKey = WebCore.OaGetConfig("AesKey");
             if (string.IsNullOrEmpty(strKey))
                 return "";
             using Aes aes = Aes.Create();

@@ -5,7 +5,7 @@ namespace FenraNia.Base
         public static class VarCnf
         {
             /// <summary>The customer's name, the setting "CompanyName".</summary>
-            public static string CompanyName => WebCore.abaqa("CompanyName");
+            public static string CompanyName => WebCore.OaGetConfig("CompanyName");
         }
     }
 }

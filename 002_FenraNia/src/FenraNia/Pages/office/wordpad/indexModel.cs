@@ -86,8 +86,8 @@ namespace FenraNia.Pages.office.wordpad
 
 
             //get dataset
-            WebCore.obatRead = true;
-            TotalItems = WebCore.obatDataSet(ref dtbWord,
+            WebCore.OaRead = true;
+            TotalItems = WebCore.OaDataSet(ref dtbWord,
                                                 "OaWord",
                                                 "OaId",
                                                 "OaSubject Asc,OaId Asc",
@@ -95,7 +95,7 @@ namespace FenraNia.Pages.office.wordpad
                                                 PageSize,
                                                 CurrentPage <= 0 ? 1 : CurrentPage
                                             );
-            WebCore.obatRead = false;
+            WebCore.OaRead = false;
 
             //build return string
             strPager = "";
@@ -115,7 +115,7 @@ namespace FenraNia.Pages.office.wordpad
         public ActionResult OnGetSelectDocument()
         {
             //execute SP
-            WebCore.obatExecuteSP("spOaWord000007Read","");
+            WebCore.OaExecuteSP("spOaWord000007Read","");
 
             //get return string
             DataTable objTable = (DataTable)HttpContext.Items["obatTable000002"];
@@ -148,7 +148,7 @@ namespace FenraNia.Pages.office.wordpad
             }
 
             //convert html code
-            if (string.Compare(WebCore.abaqa("sysServer"), "iis10", true) != 0)
+            if (string.Compare(WebCore.OaGetConfig("sysServer"), "iis10", true) != 0)
             {
                 if (strContent != "")
                 {
@@ -158,17 +158,17 @@ namespace FenraNia.Pages.office.wordpad
 
 
             //set write transaction
-            WebCore.obatWrite = true;
+            WebCore.OaWrite = true;
 
             //execute SP
-            WebCore.obatExecuteSP("spOaWord000007Act", "add", 0, strSubject, strContent);
+            WebCore.OaExecuteSP("spOaWord000007Act", "add", 0, strSubject, strContent);
 
             //get return string
             string strReturn = "0";
 
             //end write transaction
             //restore write transaction
-            WebCore.obatWrite = false;
+            WebCore.OaWrite = false;
 
             return new JsonResult(strReturn);
         }
@@ -195,17 +195,17 @@ namespace FenraNia.Pages.office.wordpad
             }
 
             //set write transaction
-            WebCore.obatWrite = true;
+            WebCore.OaWrite = true;
 
             //execute SP
-            WebCore.obatExecuteSP("spOaWord000007Act", "update", intWordId, strSubject, strContent);
+            WebCore.OaExecuteSP("spOaWord000007Act", "update", intWordId, strSubject, strContent);
 
             //get return string
             string strReturn = "0";
 
             //end write transaction
             //restore write transaction
-            WebCore.obatWrite = false;
+            WebCore.OaWrite = false;
 
             return new JsonResult(strReturn);
         }
@@ -221,14 +221,14 @@ namespace FenraNia.Pages.office.wordpad
             }
 
             //set write transaction
-            WebCore.obatWrite = true;
+            WebCore.OaWrite = true;
 
             //execute SP
-            WebCore.obatExecuteSP("spOaWord000007Act", "delete", strWordIdArg, "", "");
+            WebCore.OaExecuteSP("spOaWord000007Act", "delete", strWordIdArg, "", "");
 
             //end write transation
             //restore write transaction
-            WebCore.obatWrite = false;
+            WebCore.OaWrite = false;
         }
 
         //複製總言語設置
@@ -242,14 +242,14 @@ namespace FenraNia.Pages.office.wordpad
             }
 
             //set write transaction
-            WebCore.obatWrite = true;
+            WebCore.OaWrite = true;
 
             //execute SP
-            WebCore.obatExecuteSP("spOaWord000007Act", "clone", strWordIdArg, "", "");
+            WebCore.OaExecuteSP("spOaWord000007Act", "clone", strWordIdArg, "", "");
 
             //end write transation
             //restore write transaction
-            WebCore.obatWrite = false;
+            WebCore.OaWrite = false;
 
             return new JsonResult("New document was cloned and saved success!!");
         }

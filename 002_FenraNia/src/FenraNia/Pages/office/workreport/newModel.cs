@@ -76,7 +76,7 @@ namespace FenraNia.Pages.office.workreport
             //local declaration
             string strUserId, strEmployee, strToId, strTitle, strType, strContent;
             //get login user data
-            strUserId = WebCore.obatConnect(isPooled, strConnection, strDatabase);
+            strUserId = WebCore.OaConnect(isPooled, strConnection, strDatabase);
 
             //select employee data
             strEmployee = WebCore.OaSelectComma(isPooled, strConnection, strDatabase,
@@ -87,7 +87,7 @@ namespace FenraNia.Pages.office.workreport
             if (strEmployee == "")
             {
                 //中斷連線
-                WebCore.obatDisconnect(isPooled, strConnection, strDatabase);
+                WebCore.OaDisconnect(isPooled, strConnection, strDatabase);
 
                 //return file
                 WebHelper.abrk(HttpContext, "/office/error?messageid=1&returnurl=/office/workreport/new");
@@ -182,7 +182,7 @@ namespace FenraNia.Pages.office.workreport
             //new event
             string strSql;
                 //开始transaction记录
-                WebCore.obatBeginTrans(isPooled, strConnection, strDatabase);
+                WebCore.OaBeginTrans(isPooled, strConnection, strDatabase);
 
                 //insert sql
                 strSql = "Insert OaSocial(OaFromUser,OaToUser,OaTypeId,OaFunction,OaAction,OaExpireTime,OaCreateTime,OaTouchTime,OaReadFlag," +
@@ -205,7 +205,7 @@ namespace FenraNia.Pages.office.workreport
                             "'" + strAttachGuid + "'," + //Caption:小区块标题/档案附件 加密字串:小区块[file:档名;size:档案容量;rfid:档号;face1:存取码1;face2:存取码2|]
                             "N'" + strContent.Replace("'", "''") + "'" +
                     ");";
-                WebCore.obatExecuteNonQuery(isPooled, strConnection, strDatabase, strSql);
+                WebCore.OaExecuteNonQuery(isPooled, strConnection, strDatabase, strSql);
                 //获取新增ID
                 string strSocialId = WebCore.OaSelectComma(isPooled, strConnection, strDatabase,
                                                                 "OaSocial",
@@ -220,7 +220,7 @@ namespace FenraNia.Pages.office.workreport
                 //获取暂时附件guid
                 Guid tempGuid = new Guid(strAttachGuid);
                 //获取附件表数据
-                DataTable dtbFileTable = WebCore.obatTable(isPooled, strConnection, strDatabase,
+                DataTable dtbFileTable = WebCore.OaTable(isPooled, strConnection, strDatabase,
                                                             "select OaId, " +
                                                                     "OaType,  " +
                                                                     "OaStatus, " +
@@ -240,10 +240,10 @@ namespace FenraNia.Pages.office.workreport
                                                                     "where AIOaGuid = @tempguid and OaStatus = 'Y'" +
                                                             ",@tempguid",
                                                             tempGuid);
-                if (WebCore.obatDataTableCheckEmpty(isPooled, strConnection, strDatabase, dtbFileTable) == false)
+                if (WebCore.OaDataTableCheckEmpty(isPooled, strConnection, strDatabase, dtbFileTable) == false)
                 {
                     //update columnkey to real social id
-                    WebCore.obatExecuteNonQuery(isPooled, strConnection, strDatabase,
+                    WebCore.OaExecuteNonQuery(isPooled, strConnection, strDatabase,
                                             "update AA set AA.ColumnKey = OA.OaId from OaSocial OA inner join OaFile AA on AA.AIOaGuid = @tempguid where OA.OaId = @oaid and convert(varchar(30),AIOaGuid) = @tempguid;" +
                                             "update OaSocial set OaCaption = Convert(varchar(max), OaCaption) + '[" +
                                                     "file:' + OaFile.OaTitle + ';" +
@@ -257,9 +257,9 @@ namespace FenraNia.Pages.office.workreport
             }
 
             //結束transaction
-            WebCore.obatCommitTrans(isPooled, strConnection, strDatabase);
+            WebCore.OaCommitTrans(isPooled, strConnection, strDatabase);
                 //中斷連線
-                WebCore.obatDisconnect(isPooled, strConnection, strDatabase);
+                WebCore.OaDisconnect(isPooled, strConnection, strDatabase);
 
                 //return to list page
                 WebHelper.abrk(HttpContext, "/office/workreport/query");

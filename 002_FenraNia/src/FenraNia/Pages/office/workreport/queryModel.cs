@@ -91,7 +91,7 @@ namespace FenraNia.Pages.office.workreport
             }
             if (strReadFlagValue != "")
             {
-                if (WebCore.obatCheckInteger(strReadFlagValue) == false)
+                if (WebCore.OaCheckInteger(strReadFlagValue) == false)
                 {
                     strReadFlagValue = "";
                 }
@@ -104,7 +104,7 @@ namespace FenraNia.Pages.office.workreport
             }
             if (strBegin != "")
             {
-                if (WebCore.obatCheckDateTime6(strBegin) == false)
+                if (WebCore.OaCheckDate(strBegin) == false)
                 {
                     strBegin = "";
                 }
@@ -116,7 +116,7 @@ namespace FenraNia.Pages.office.workreport
             }
             if (strEnd != "")
             {
-                if (WebCore.obatCheckDateTime6(strEnd) == false)
+                if (WebCore.OaCheckDate(strEnd) == false)
                 {
                     strEnd = "";
                 }
@@ -212,8 +212,8 @@ namespace FenraNia.Pages.office.workreport
             //插入待写入的SQL語法
             //set reading and writing transaction
 
-            WebCore.obatRead = true; //設定啟用讀取數據庫
-            WebCore.obatWrite = true; //設定啟用寫入數據庫
+            WebCore.OaRead = true; //設定啟用讀取數據庫
+            WebCore.OaWrite = true; //設定啟用寫入數據庫
 
             //資料處理
 
@@ -222,7 +222,7 @@ namespace FenraNia.Pages.office.workreport
                 if (intReadState == 0)
                 {
                     //Total report
-                    dtbReceivedReport = WebCore.obatWideA(@"
+                    dtbReceivedReport = WebCore.OaTableCommaArgs(@"
 select  TotalCount,
         OKId,
         OKOtherId,
@@ -250,7 +250,7 @@ select  TotalCount,
                 else
                 {
                     //Read report
-                    dtbReceivedReport = WebCore.obatWideA(@"
+                    dtbReceivedReport = WebCore.OaTableCommaArgs(@"
 select  TotalCount,
         OKId,
         OKOtherId,
@@ -279,7 +279,7 @@ select  TotalCount,
             else
             {
                 //Sent report
-                dtbSentReport = WebCore.obatWideA(@"
+                dtbSentReport = WebCore.OaTableCommaArgs(@"
 select  TotalCount,
         OKId,
         OKOtherId,
@@ -306,8 +306,8 @@ select  TotalCount,
 
             //結束transaction
 
-            WebCore.obatRead = false; //設定停用讀取數據庫
-            WebCore.obatWrite = false; //設定停用寫入數據庫
+            WebCore.OaRead = false; //設定停用讀取數據庫
+            WebCore.OaWrite = false; //設定停用寫入數據庫
         }
 
         public string FormatSize(long size)

@@ -55,8 +55,8 @@ namespace FenraNia.Pages.office.workreport.sent
             }
 
             //get dataset
-            WebCore.obatRead = true; //設定啟用讀取數據庫
-            TotalItems = WebCore.obatDataSet(ref dtbReport,
+            WebCore.OaRead = true; //設定啟用讀取數據庫
+            TotalItems = WebCore.OaDataSet(ref dtbReport,
                                     "HelpA000026",
                                     "OKId",
                                     "OKDate Desc,OKId Desc",
@@ -64,7 +64,7 @@ namespace FenraNia.Pages.office.workreport.sent
                                     "'" + WebHelper.msabk1 + "'" + "and OKFunction=" + "'" + WebHelper.msabk2 + "'",
                                     PageSize,
                                     CurrentPage);
-            WebCore.obatRead = false; //設定停用讀取數據庫
+            WebCore.OaRead = false; //設定停用讀取數據庫
 
 
 
