@@ -66,12 +66,12 @@ namespace FenraNia.Pages.office.wordpad
                         if (!string.IsNullOrEmpty(strSavedSearch))
                         {
                             //redirect to query page and add query arguments (if have any)
-                            WebHelper.abrk(HttpContext, "/office/wordpad?search=" + HttpUtility.UrlEncode(strSavedSearch));
+                            WebHelper.OaRedirect(HttpContext, "/office/wordpad?search=" + HttpUtility.UrlEncode(strSavedSearch));
                         }
                         else
                         {
                             //redirect to query page and add query arguments (if have any)
-                            WebHelper.abrk(HttpContext, "/office/wordpad");
+                            WebHelper.OaRedirect(HttpContext, "/office/wordpad");
                         }
                         return;
                     }
@@ -152,7 +152,7 @@ namespace FenraNia.Pages.office.wordpad
             {
                 if (strContent != "")
                 {
-                    strContent = WebHelper.abqa(strContent);
+                    strContent = WebHelper.OaHtmlEncode(strContent);
                 }
             }
 

@@ -17,7 +17,7 @@ namespace FenraNia.Pages.office.wordpad
         public void OnGet()
         {
             //return  文書管理
-            WebHelper.abrk(HttpContext, "/office/wordpad");
+            WebHelper.OaRedirect(HttpContext, "/office/wordpad");
         }
 
     }

@@ -59,10 +59,10 @@ namespace FenraNia.Pages.office.workreport
         {
             listReportType = new List<SelectListItem>
             {
-                new SelectListItem(_stringLocalizer["Daily report"], WebHelper.msabk2),
-                new SelectListItem(_stringLocalizer["Weekly report"], WebHelper.msabk3),
-                new SelectListItem(_stringLocalizer["Monthly report"], WebHelper.msabk4),
-                new SelectListItem(_stringLocalizer["Yearly report"], WebHelper.msabk5)
+                new SelectListItem(_stringLocalizer["Daily report"], WebHelper.OaReportDaily),
+                new SelectListItem(_stringLocalizer["Weekly report"], WebHelper.OaReportWeekly),
+                new SelectListItem(_stringLocalizer["Monthly report"], WebHelper.OaReportMonthly),
+                new SelectListItem(_stringLocalizer["Yearly report"], WebHelper.OaReportYearly)
             };
             intMaxFileSize = Global.digFileSize * 1024 * Global.int1024;
             strAttachMaxSize = Global.digFileSize + " MB";
@@ -90,7 +90,7 @@ namespace FenraNia.Pages.office.workreport
                 WebCore.OaDisconnect(isPooled, strConnection, strDatabase);
 
                 //return file
-                WebHelper.abrk(HttpContext, "/office/error?messageid=1&returnurl=/office/workreport/new");
+                WebHelper.OaRedirect(HttpContext, "/office/error?messageid=1&returnurl=/office/workreport/new");
                 return;
             }
             //get toid
@@ -101,7 +101,7 @@ namespace FenraNia.Pages.office.workreport
             }
             if (strToId != "")
             {
-                strToId = WebHelper.abqd(strToId, 9);
+                strToId = WebHelper.OaCutId(strToId, 9);
             }
             //get report title
             strTitle = strReportTitle;
@@ -111,7 +111,7 @@ namespace FenraNia.Pages.office.workreport
             }
             if (strTitle != "")
             {
-                strTitle = WebHelper.abql(strTitle, 300);
+                strTitle = WebHelper.OaCutText(strTitle, 300);
             }
             //get select report type
             strType = strReportType;
@@ -121,16 +121,16 @@ namespace FenraNia.Pages.office.workreport
             }
             if (strType != "")
             {
-                if (WebHelper.abos(strType) == false)
+                if (WebHelper.OaCheckLong(strType) == false)
                 {
                     strType = "0";
                 }
                 else
                 {
-                    if (new[] { WebHelper.msabk2, //日報
-                                        WebHelper.msabk3, //週報
-                                        WebHelper.msabk4,  //月報
-                                        WebHelper.msabk5,  //年報
+                    if (new[] { WebHelper.OaReportDaily, //日報
+                                        WebHelper.OaReportWeekly, //週報
+                                        WebHelper.OaReportMonthly,  //月報
+                                        WebHelper.OaReportYearly,  //年報
                                     }.Contains(strType) == false)
                     {
                         strType = "0";
@@ -151,7 +151,7 @@ namespace FenraNia.Pages.office.workreport
             {
                 if (strContent != "")
                 {
-                    strContent = WebHelper.abqa(strContent);
+                    strContent = WebHelper.OaHtmlEncode(strContent);
                 }
             }
             //get report time
@@ -262,7 +262,7 @@ namespace FenraNia.Pages.office.workreport
                 WebCore.OaDisconnect(isPooled, strConnection, strDatabase);
 
                 //return to list page
-                WebHelper.abrk(HttpContext, "/office/workreport/query");
+                WebHelper.OaRedirect(HttpContext, "/office/workreport/query");
                 return;
         }
     }

@@ -60,13 +60,13 @@ namespace FenraNia.Pages.office.workreport
                 switch (strReadStatus)
                 {
                     case "0":
-                        strTitle = WebHelper.msabl;
-                        strAttachmentName = WebHelper.msabm;
+                        strTitle = WebHelper.OaTitleUnread;
+                        strAttachmentName = WebHelper.OaStateUnread;
                         strMessage += _stringLocalizer["未读"];
                         break;
                     case "1":
-                        strTitle = WebHelper.msabc;
-                        strAttachmentName = WebHelper.msabd;
+                        strTitle = WebHelper.OaTitleRead;
+                        strAttachmentName = WebHelper.OaStateRead;
                         strMessage += _stringLocalizer["已读"];
                         break;
                 }
@@ -129,7 +129,7 @@ namespace FenraNia.Pages.office.workreport
             }
             if (strFromId != "")
             {
-                if (WebHelper.abos(strFromId) == false)
+                if (WebHelper.OaCheckLong(strFromId) == false)
                 {
                     strFromId = WebCore.OaSelectComma(" EG10 EG", "EG1", "EG10", "EG102='" + strFromId.Replace("'", "''") + "'", ",");
                 }
@@ -245,7 +245,7 @@ select  TotalCount,
         OKReadFlag,
         OKImage 
   from HelpA000026 (@P1, @P2, @P3, @P4, @P5)  order by OKDate Desc;",
-"," + intBox + "," + WebHelper.msabk2 + "," + strWhere + ",0,0");
+"," + intBox + "," + WebHelper.OaReportDaily + "," + strWhere + ",0,0");
                 }
                 else
                 {
@@ -273,7 +273,7 @@ select  TotalCount,
         OKReadFlag,
         OKImage 
   from HelpA000026 (@P1, @P2, @P3, @P4, @P5)  order by OKDate Desc;",
- "," + intBox + "," + WebHelper.msabk2 + "," + strWhere + "," + intReadState + ",0");
+ "," + intBox + "," + WebHelper.OaReportDaily + "," + strWhere + "," + intReadState + ",0");
                 }
             }
             else
@@ -301,7 +301,7 @@ select  TotalCount,
         OKFileMemo,
         OKReadFlag,
         OKImage   from HelpA000026 (@P1, @P2, @P3, @P4, @P5)  order by OKDate Desc;",
-                  "," + intBox + "," + WebHelper.msabk2 + "," + strWhere + ",0,0");
+                  "," + intBox + "," + WebHelper.OaReportDaily + "," + strWhere + ",0,0");
             }
 
             //結束transaction
@@ -314,7 +314,7 @@ select  TotalCount,
         {
             if (size == 0)
             {
-                return WebHelper.abbn;
+                return WebHelper.OaSizeZero;
             }
 
             string[] arrSuffix = { WebHelper.OaSuffixByte, WebHelper.OaSuffixKB, WebHelper.OaSuffixMB, WebHelper.OaSuffixGB, WebHelper.OaSuffixTB, WebHelper.OaSuffixPB };
@@ -341,9 +341,9 @@ select  TotalCount,
             for (int i = 0; i < arrAttachment.Length - 1; i++)
             {
                 string[] arrFile = arrAttachment[i].Split(":");
-                strReturn = strReturn + "<span class='" + strCss + "'>" + WebHelper.abqa(arrFile[0]) +
+                strReturn = strReturn + "<span class='" + strCss + "'>" + WebHelper.OaHtmlEncode(arrFile[0]) +
                             "(" + FormatSize(Convert.ToInt64(arrFile[1])) + ")" +
-                            "(" + WebHelper.mqbf(arrFile[2]) + ")" +
+                            "(" + WebHelper.OaFileIdHtml(arrFile[2]) + ")" +
                             "</span>";
             }
             return strReturn;

@@ -45,7 +45,7 @@ namespace FenraNia.Pages.office.workreport
             lngReportId = intReportId;
             SqlDb.Execute("UPDATE OaSocial SET OaReadFlag = '1' WHERE OaId = @0 AND OaToUser = @1", lngReportId, Global.strLoginUserId);
 
-            WebHelper.abrk(HttpContext, "/office/workreport/query?search=" + strSearch +
+            WebHelper.OaRedirect(HttpContext, "/office/workreport/query?search=" + strSearch +
                                                                             "&type=" + strTypeArg +
                                                                             "&readFlag=" + strReadFlagArg +
                                                                             "&toId=" + strToId +

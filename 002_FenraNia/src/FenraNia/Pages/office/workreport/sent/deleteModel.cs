@@ -28,7 +28,7 @@ namespace FenraNia.Pages.office.workreport.sent
             lngReportId = intReportId;
             lngPage = CurrentPage;
             SqlDb.Execute("UPDATE OaSocial SET OaDeleteFromFlag = '1' WHERE OaId = @0 AND OaFromUser = @1", lngReportId, Global.strLoginUserId);
-            WebHelper.abrk(HttpContext, "/office/workreport/sent?id=" + lngReportId + 
+            WebHelper.OaRedirect(HttpContext, "/office/workreport/sent?id=" + lngReportId + 
                                                                 "&pager=" + lngPage);
             return;
         }

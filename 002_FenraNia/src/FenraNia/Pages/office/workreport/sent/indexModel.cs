@@ -50,7 +50,7 @@ namespace FenraNia.Pages.office.workreport.sent
                 strRead = "/office/workreport/query?send=1" +
                                                 "&pager=" + CurrentPage + "#list" + strRead;
 
-                WebHelper.abrk(HttpContext, strRead);
+                WebHelper.OaRedirect(HttpContext, strRead);
                 return;
             }
 
@@ -61,7 +61,7 @@ namespace FenraNia.Pages.office.workreport.sent
                                     "OKId",
                                     "OKDate Desc,OKId Desc",
                                     "OKStateCount=" +
-                                    "'" + WebHelper.msabk1 + "'" + "and OKFunction=" + "'" + WebHelper.msabk2 + "'",
+                                    "'" + WebHelper.OaBoxSent + "'" + "and OKFunction=" + "'" + WebHelper.OaReportDaily + "'",
                                     PageSize,
                                     CurrentPage);
             WebCore.OaRead = false; //設定停用讀取數據庫
@@ -93,7 +93,7 @@ namespace FenraNia.Pages.office.workreport.sent
         public string FormatSize(long size)
         {
             if (size == 0)
-                return WebHelper.abbn;
+                return WebHelper.OaSizeZero;
 
             string[] suffixes = { WebHelper.OaSuffixByte, WebHelper.OaSuffixKB, WebHelper.OaSuffixMB, WebHelper.OaSuffixGB, WebHelper.OaSuffixTB, WebHelper.OaSuffixPB };
             int index = 0;
@@ -115,7 +115,7 @@ namespace FenraNia.Pages.office.workreport.sent
             for (int i = 0; i < arrAttachment.Length - 1; i++)
             {
                 string[] arrFile = arrAttachment[i].Split(":");
-                strReturn += "<span class='" + strCss + "'>" + WebHelper.abqa(arrFile[0]) + "(" + FormatSize(Convert.ToInt64(arrFile[1])) + ")(" + WebHelper.mqbf(arrFile[2]) + ")" + "</span>";
+                strReturn += "<span class='" + strCss + "'>" + WebHelper.OaHtmlEncode(arrFile[0]) + "(" + FormatSize(Convert.ToInt64(arrFile[1])) + ")(" + WebHelper.OaFileIdHtml(arrFile[2]) + ")" + "</span>";
             }
             return strReturn;
         }

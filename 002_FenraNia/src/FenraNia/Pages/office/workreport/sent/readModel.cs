@@ -38,7 +38,7 @@ namespace FenraNia.Pages.office.workreport.sent
             lngReportId = intReportId;
             lngPage = CurrentPage;
 
-            WebHelper.abrk(HttpContext, "/office/workreport/sent?read=" + lngReportId +
+            WebHelper.OaRedirect(HttpContext, "/office/workreport/sent?read=" + lngReportId +
                                                                 "&pager=" + lngPage);
 
             return;
