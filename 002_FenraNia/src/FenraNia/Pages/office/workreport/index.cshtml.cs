@@ -153,16 +153,16 @@ namespace FenraNia.Pages.office.workreport
                     strReturn = $"<audio controls=\"controls\" src=\"{localFilePath}\" {strCss} ></audio>";
                 }
             }
-            string ossSleepy;
-            ossSleepy = pubCls.ReturnCloudConfig(LibEnumHelper.GetEnumDescription(LibEnumHelper.CloudConfig.OSSSLEEPY), HttpContext.RequestServices.GetRequiredService<IConfiguration>());
+            string previewService;
+            previewService = pubCls.ReturnCloudConfig(LibEnumHelper.GetEnumDescription(LibEnumHelper.CloudConfig.OSSSLEEPY), HttpContext.RequestServices.GetRequiredService<IConfiguration>());
             if ((strReturn.Length == 0))
             {
                 if (docExtensions.Contains(fileExtension) || excelExtensions.Contains(fileExtension) ||
                     pptExtensions.Contains(fileExtension))
                 {
-                    string lowerOssSleepySvc = !string.IsNullOrEmpty(ossSleepy) ? ossSleepy.ToLowerInvariant().Trim() : "";
-                    if (string.Equals(lowerOssSleepySvc, "onlyoffice", StringComparison.OrdinalIgnoreCase)
-                     || string.Equals(lowerOssSleepySvc, "collabora", StringComparison.OrdinalIgnoreCase))
+                    string lowerPreviewService = !string.IsNullOrEmpty(previewService) ? previewService.ToLowerInvariant().Trim() : "";
+                    if (string.Equals(lowerPreviewService, "onlyoffice", StringComparison.OrdinalIgnoreCase)
+                     || string.Equals(lowerPreviewService, "collabora", StringComparison.OrdinalIgnoreCase))
                     {
                         strReturn = $"<span {strCss} onclick=\"FenraNia.officePreview('{attachmentId}');\"><i class=\"far fa-eye\" title=\"{_stringLocalizer.GetEnString("op119")}/{_stringLocalizer.GetEnString("op119")}\"></i> {_stringLocalizer.GetEnString("op221")}/{_stringLocalizer.GetEnString("op119")}</span>";
                     }
