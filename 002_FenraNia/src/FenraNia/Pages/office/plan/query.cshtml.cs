@@ -133,13 +133,13 @@ namespace FenraNia.Pages.office.plan
                     strBeginDate = Request.Form["beginDate"].ToString();
                     strEndDate = Request.Form["endDate"].ToString();
 
-                    const string BEGINDATE1 = "1976-06-06";
-                    const string BEGINDATE2 = "2999-12-31";
+                    const string FIRSTDATE = "1976-06-06";
+                    const string LASTDATE = "2999-12-31";
                     string endDate = Global.GetSmallDateTimeString(DateTime.Now);
                     string beginDate = endDate;
 
                     if (strBeginDate == "")
-                        beginDate = (FenraNia.CheckNumber.IsInt64(strQueryUserId) == true) ? BEGINDATE1 : beginDate;
+                        beginDate = (FenraNia.CheckNumber.IsInt64(strQueryUserId) == true) ? FIRSTDATE : beginDate;
                     else
                         beginDate = strBeginDate;
 
@@ -147,7 +147,7 @@ namespace FenraNia.Pages.office.plan
                         endDate = Global.GetShortDateString(Convert.ToDateTime(strEndDate)) + " 23:59:59";
 
                     if (FenraNia.CheckNumber.IsInt64(strQueryUserId) == false)
-                        endDate = BEGINDATE2;
+                        endDate = LASTDATE;
 
                     string strCondition = " AND ([Name] LIKE N'" + strName.Replace("'", "''") + "' OR [PlanContent] LIKE N'" + strPlanContent.Replace("'", "''") + "') AND [CreateTime]>='" + beginDate.Replace("'", "''") + "' AND [CreateTime]<='" + endDate.Replace("'", "''") + "'";
                     if (FenraNia.CheckNumber.IsInt64(strQueryUserId))
