@@ -115,27 +115,27 @@ public class commentModel : PageModel {
         sbrCode.Append("  <ul class=\"replylist\" cellpadding=\"0\"  cellspacing=\"0\">");
         for(int i = 0, loopTo = dtbComment.Rows.Count - 1; i <= loopTo; i++) {
             this._commentId = Conversion.Val(dtbComment.Rows[i]["Id"].ToString());
-            his oClass = new his();
-            oClass.GetById(this._commentId);
+            planComment oComment = new planComment();
+            oComment.GetById(this._commentId);
             sbrCode.Append("<tr><td>");
-            sbrCode.Append("  <div style=\"float:left\" align=\"center\">" + oClass.strName + "</div>");
+            sbrCode.Append("  <div style=\"float:left\" align=\"center\">" + oComment.strName + "</div>");
 
-            if(oClass.strUserSex == "M") {
+            if(oComment.strUserSex == "M") {
                 sbrCode.Append(" <div style=\"float:left;color: #fff\">(" + LanguageHelper.Translate("男") +
                                ")</div>");
             }
 
-            if(oClass.strUserSex == "F") {
+            if(oComment.strUserSex == "F") {
                 sbrCode.Append(" <div style=\"float:left;color: #e60c0c\">(" +
                                LanguageHelper.Translate("女") + ")</div>");
             }
 
-            sbrCode.Append("<h4>" + oClass.strContent + "</h4>");
+            sbrCode.Append("<h4>" + oComment.strContent + "</h4>");
             sbrCode.Append("<div style=\"float:left\">" +
-                           AesCipher.FormatDateTime(Conversion.Str(oClass.iVarAddTime))
+                           AesCipher.FormatDateTime(Conversion.Str(oComment.iVarAddTime))
                                     .Substring(0, 10) + "</div>");
-            sbrCode.Append("<div style=\"float:right\">" + oClass.strDeptName + "</div>");
-            sbrCode.Append("<div style=\"float:right\"><a href=\"javascript:setItem('" + oClass.strUserId +
+            sbrCode.Append("<div style=\"float:right\">" + oComment.strDeptName + "</div>");
+            sbrCode.Append("<div style=\"float:right\"><a href=\"javascript:setItem('" + oComment.strUserId +
                            "','评论给')\">回复</a> ");
             sbrCode.Append(" </div>");
             sbrCode.Append("</td></tr>");

@@ -4,7 +4,7 @@ using FenraNia.Code;
 namespace FenraNia.Base
 {
     /// <summary>A plan comment (Plan_Comment) with its author.</summary>
-    public class his
+    public class planComment
     {
         public string strUserId;
         public string strName;
