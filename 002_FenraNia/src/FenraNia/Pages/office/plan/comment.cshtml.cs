@@ -105,9 +105,9 @@ public class commentModel : PageModel {
 
     public string GetReply(string strGuid) {
         var sbrCode = new System.Text.StringBuilder();
-        var sbrSql = "select Id from Plan_Comment where ParentGuid = '" + (strGuid ?? "").Replace("'", "''") +
+        var strSql = "select Id from Plan_Comment where ParentGuid = '" + (strGuid ?? "").Replace("'", "''") +
                      "' order by AddTime";
-        var dtbComment = new Access().GetDataTable(sbrSql);
+        var dtbComment = new Access().GetDataTable(strSql);
         if((dtbComment == null) || (dtbComment.Rows.Count == 0)) {
             return "";
         }
@@ -162,8 +162,8 @@ public class commentModel : PageModel {
         var pureName = attachName.Substring(0, index).Trim();
         var ext = attachName.Substring(index).Trim();
         var folderPath = PaiUrlHelper.ContentRoot + "/Attachments/Plan/" + this.intPlanId + "/Comment/" + id;
-        var dic = System.IO.Directory.CreateDirectory(folderPath);
-        foreach(var p in dic.GetFiles()) {
+        var dir = System.IO.Directory.CreateDirectory(folderPath);
+        foreach(var p in dir.GetFiles()) {
             if(p.Name == pureName + ext) {
                 path = folderPath + "/" + p.Name;
                 break;

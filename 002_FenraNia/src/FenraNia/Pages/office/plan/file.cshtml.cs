@@ -96,8 +96,8 @@ public class fileModel : PageModel {
         var pureName = attachName.Substring(0, index).Trim();
         var ext = attachName.Substring(index).Trim();
         var folderPath = PaiUrlHelper.ContentRoot + "/Attachments/Plan/" + this.intPlanId + "/Other/" + id;
-        var dic = System.IO.Directory.CreateDirectory(folderPath);
-        foreach(var p in dic.GetFiles()) {
+        var dir = System.IO.Directory.CreateDirectory(folderPath);
+        foreach(var p in dir.GetFiles()) {
             if(p.Name == pureName + ext) {
                 path = folderPath + "/" + p.Name;
                 break;
