@@ -202,14 +202,14 @@ public class printModel : PageModel {
                                     "<blockquote><p><span style=\"font-size: 9pt;color:red;\">[⑦]</span>");
 
         var glo = new Global();
-        var ooo = new
+        var siteData = new
                   {
                       strSchemaDatabase = glo.GetData(StdData.var_db_schema),
                       strUserNumber = this._userNumber.ToString()
                   };
-        var strChange = rootDirectory + "/Attachments/" + this.intWordId + "_html.docx";
+        var docxFileName = rootDirectory + "/Attachments/" + this.intWordId + "_html.docx";
         //删除文件
-        FileHelper.WriteFile(strChange, "");
+        FileHelper.WriteFile(docxFileName, "");
         MemoryStream ms = new();
         using(var wordDocument = WordprocessingDocument.Create(
                   ms, DocumentFormat.OpenXml.WordprocessingDocumentType.Document)) {
@@ -232,7 +232,7 @@ public class printModel : PageModel {
         }
 
         var bytes = ms.ToArray();
-        System.IO.File.WriteAllBytes(strChange, bytes);
+        System.IO.File.WriteAllBytes(docxFileName, bytes);
         return new RedirectResult("/Attachments/" + this.intWordId + "_html.docx");
     }
 
