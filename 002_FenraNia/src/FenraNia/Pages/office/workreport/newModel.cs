@@ -155,7 +155,7 @@ namespace FenraNia.Pages.office.workreport
                 }
             }
             //get report time
-            var unixTime = DateTime.UtcNow.AddHours(+8).ToString("yyMMddHHmmss");
+            var strReportTime = DateTime.UtcNow.AddHours(+8).ToString("yyMMddHHmmss");
             //get report attachment
             string strAttachGuid = strTempGuid;
             if (strAttachGuid != null)
@@ -193,7 +193,7 @@ namespace FenraNia.Pages.office.workreport
                             "'35'," +
                             "'4'," + //Function = 8:排程 4:記錄事件 2:發送MES 1:寄送Email 8和1:寄送SMS
                             "'" + strType + "'," +
-                            "'22991231235959','" + unixTime + "','" + unixTime + "'" + "," +
+                            "'22991231235959','" + strReportTime + "','" + strReportTime + "'" + "," +
                             "'0','0','0','',";
                 strSql = strSql + "'" + strTitle.Replace("'", "''") + "'," +
                             "'0'," + //Block:0/null:没区块 1:有区块
