@@ -227,10 +227,10 @@ namespace FenraNia.Pages.office.plan
 
                     string strRootPath = Global.strAppPath;
 
-                    string[] strNewsnames = System.IO.Directory.GetFiles(strRootPath + Global.strFileUploadPath + strTempGuid, "*.*");
-                    foreach (string strNewsname in strNewsnames)
+                    string[] strFilePaths = System.IO.Directory.GetFiles(strRootPath + Global.strFileUploadPath + strTempGuid, "*.*");
+                    foreach (string strFilePath in strFilePaths)
                     {
-                        string strFileName = strNewsname.Substring(strRootPath.Length + strPath.Length + 1, strNewsname.Length - strRootPath.Length - strPath.Length - 1);
+                        string strFileName = strFilePath.Substring(strRootPath.Length + strPath.Length + 1, strFilePath.Length - strRootPath.Length - strPath.Length - 1);
                         if (strChkPlanContent.Contains("![网上办公文档附件](/upload/attachment/" + strTempGuid + "/" + strFileName + ")"))
                         {
                             System.IO.File.Move(strRootPath + Global.strFileUploadPath + strTempGuid + "/" + strFileName, strRootPath + Global.strExportPath + strFileName);
