@@ -105,9 +105,9 @@ public class commentModel : PageModel {
 
     public string GetReply(string strGuid) {
         var sbrCode = new System.Text.StringBuilder();
-        var sbrSql = "select Id from Plan_Comment where ParentGuid = '" + (strGuid ?? "").Replace("'", "''") +
+        var strSql = "select Id from Plan_Comment where ParentGuid = '" + (strGuid ?? "").Replace("'", "''") +
                      "' order by AddTime";
-        var dtbComment = new Access().GetDataTable(sbrSql);
+        var dtbComment = new Access().GetDataTable(strSql);
         if((dtbComment == null) || (dtbComment.Rows.Count == 0)) {
             return "";
         }
@@ -115,27 +115,27 @@ public class commentModel : PageModel {
         sbrCode.Append("  <ul class=\"replylist\" cellpadding=\"0\"  cellspacing=\"0\">");
         for(int i = 0, loopTo = dtbComment.Rows.Count - 1; i <= loopTo; i++) {
             this._commentId = Conversion.Val(dtbComment.Rows[i]["Id"].ToString());
-            his oClass = new his();
-            oClass.GetById(this._commentId);
+            planComment oComment = new planComment();
+            oComment.GetById(this._commentId);
             sbrCode.Append("<tr><td>");
-            sbrCode.Append("  <div style=\"float:left\" align=\"center\">" + oClass.strName + "</div>");
+            sbrCode.Append("  <div style=\"float:left\" align=\"center\">" + oComment.strName + "</div>");
 
-            if(oClass.strUserSex == "M") {
+            if(oComment.strUserSex == "M") {
                 sbrCode.Append(" <div style=\"float:left;color: #fff\">(" + LanguageHelper.Translate("男") +
                                ")</div>");
             }
 
-            if(oClass.strUserSex == "F") {
+            if(oComment.strUserSex == "F") {
                 sbrCode.Append(" <div style=\"float:left;color: #e60c0c\">(" +
                                LanguageHelper.Translate("女") + ")</div>");
             }
 
-            sbrCode.Append("<h4>" + oClass.strContent + "</h4>");
+            sbrCode.Append("<h4>" + oComment.strContent + "</h4>");
             sbrCode.Append("<div style=\"float:left\">" +
-                           AesCipher.FormatDateTime(Conversion.Str(oClass.iVarAddTime))
+                           AesCipher.FormatDateTime(Conversion.Str(oComment.iVarAddTime))
                                     .Substring(0, 10) + "</div>");
-            sbrCode.Append("<div style=\"float:right\">" + oClass.strDeptName + "</div>");
-            sbrCode.Append("<div style=\"float:right\"><a href=\"javascript:setItem('" + oClass.strUserId +
+            sbrCode.Append("<div style=\"float:right\">" + oComment.strDeptName + "</div>");
+            sbrCode.Append("<div style=\"float:right\"><a href=\"javascript:setItem('" + oComment.strUserId +
                            "','评论给')\">回复</a> ");
             sbrCode.Append(" </div>");
             sbrCode.Append("</td></tr>");
@@ -162,8 +162,8 @@ public class commentModel : PageModel {
         var pureName = attachName.Substring(0, index).Trim();
         var ext = attachName.Substring(index).Trim();
         var folderPath = PaiUrlHelper.ContentRoot + "/Attachments/Plan/" + this.intPlanId + "/Comment/" + id;
-        var dic = System.IO.Directory.CreateDirectory(folderPath);
-        foreach(var p in dic.GetFiles()) {
+        var dir = System.IO.Directory.CreateDirectory(folderPath);
+        foreach(var p in dir.GetFiles()) {
             if(p.Name == pureName + ext) {
                 path = folderPath + "/" + p.Name;
                 break;

@@ -59,10 +59,10 @@ namespace FenraNia.Pages.office.workreport
         {
             listReportType = new List<SelectListItem>
             {
-                new SelectListItem(_stringLocalizer["Daily report"], WebHelper.msabk2),
-                new SelectListItem(_stringLocalizer["Weekly report"], WebHelper.msabk3),
-                new SelectListItem(_stringLocalizer["Monthly report"], WebHelper.msabk4),
-                new SelectListItem(_stringLocalizer["Yearly report"], WebHelper.msabk5)
+                new SelectListItem(_stringLocalizer["Daily report"], WebHelper.OaReportDaily),
+                new SelectListItem(_stringLocalizer["Weekly report"], WebHelper.OaReportWeekly),
+                new SelectListItem(_stringLocalizer["Monthly report"], WebHelper.OaReportMonthly),
+                new SelectListItem(_stringLocalizer["Yearly report"], WebHelper.OaReportYearly)
             };
             intMaxFileSize = Global.digFileSize * 1024 * Global.int1024;
             strAttachMaxSize = Global.digFileSize + " MB";
@@ -76,7 +76,7 @@ namespace FenraNia.Pages.office.workreport
             //local declaration
             string strUserId, strEmployee, strToId, strTitle, strType, strContent;
             //get login user data
-            strUserId = WebCore.obatConnect(isPooled, strConnection, strDatabase);
+            strUserId = WebCore.OaConnect(isPooled, strConnection, strDatabase);
 
             //select employee data
             strEmployee = WebCore.OaSelectComma(isPooled, strConnection, strDatabase,
@@ -87,10 +87,10 @@ namespace FenraNia.Pages.office.workreport
             if (strEmployee == "")
             {
                 //中斷連線
-                WebCore.obatDisconnect(isPooled, strConnection, strDatabase);
+                WebCore.OaDisconnect(isPooled, strConnection, strDatabase);
 
                 //return file
-                WebHelper.abrk(HttpContext, "/office/error?messageid=1&returnurl=/office/workreport/new");
+                WebHelper.OaRedirect(HttpContext, "/office/error?messageid=1&returnurl=/office/workreport/new");
                 return;
             }
             //get toid
@@ -101,7 +101,7 @@ namespace FenraNia.Pages.office.workreport
             }
             if (strToId != "")
             {
-                strToId = WebHelper.abqd(strToId, 9);
+                strToId = WebHelper.OaCutId(strToId, 9);
             }
             //get report title
             strTitle = strReportTitle;
@@ -111,7 +111,7 @@ namespace FenraNia.Pages.office.workreport
             }
             if (strTitle != "")
             {
-                strTitle = WebHelper.abql(strTitle, 300);
+                strTitle = WebHelper.OaCutText(strTitle, 300);
             }
             //get select report type
             strType = strReportType;
@@ -121,16 +121,16 @@ namespace FenraNia.Pages.office.workreport
             }
             if (strType != "")
             {
-                if (WebHelper.abos(strType) == false)
+                if (WebHelper.OaCheckLong(strType) == false)
                 {
                     strType = "0";
                 }
                 else
                 {
-                    if (new[] { WebHelper.msabk2, //日報
-                                        WebHelper.msabk3, //週報
-                                        WebHelper.msabk4,  //月報
-                                        WebHelper.msabk5,  //年報
+                    if (new[] { WebHelper.OaReportDaily, //日報
+                                        WebHelper.OaReportWeekly, //週報
+                                        WebHelper.OaReportMonthly,  //月報
+                                        WebHelper.OaReportYearly,  //年報
                                     }.Contains(strType) == false)
                     {
                         strType = "0";
@@ -151,11 +151,11 @@ namespace FenraNia.Pages.office.workreport
             {
                 if (strContent != "")
                 {
-                    strContent = WebHelper.abqa(strContent);
+                    strContent = WebHelper.OaHtmlEncode(strContent);
                 }
             }
             //get report time
-            var unixTime = DateTime.UtcNow.AddHours(+8).ToString("yyMMddHHmmss");
+            var strReportTime = DateTime.UtcNow.AddHours(+8).ToString("yyMMddHHmmss");
             //get report attachment
             string strAttachGuid = strTempGuid;
             if (strAttachGuid != null)
@@ -182,7 +182,7 @@ namespace FenraNia.Pages.office.workreport
             //new event
             string strSql;
                 //开始transaction记录
-                WebCore.obatBeginTrans(isPooled, strConnection, strDatabase);
+                WebCore.OaBeginTrans(isPooled, strConnection, strDatabase);
 
                 //insert sql
                 strSql = "Insert OaSocial(OaFromUser,OaToUser,OaTypeId,OaFunction,OaAction,OaExpireTime,OaCreateTime,OaTouchTime,OaReadFlag," +
@@ -193,7 +193,7 @@ namespace FenraNia.Pages.office.workreport
                             "'35'," +
                             "'4'," + //Function = 8:排程 4:記錄事件 2:發送MES 1:寄送Email 8和1:寄送SMS
                             "'" + strType + "'," +
-                            "'22991231235959','" + unixTime + "','" + unixTime + "'" + "," +
+                            "'22991231235959','" + strReportTime + "','" + strReportTime + "'" + "," +
                             "'0','0','0','',";
                 strSql = strSql + "'" + strTitle.Replace("'", "''") + "'," +
                             "'0'," + //Block:0/null:没区块 1:有区块
@@ -205,7 +205,7 @@ namespace FenraNia.Pages.office.workreport
                             "'" + strAttachGuid + "'," + //Caption:小区块标题/档案附件 加密字串:小区块[file:档名;size:档案容量;rfid:档号;face1:存取码1;face2:存取码2|]
                             "N'" + strContent.Replace("'", "''") + "'" +
                     ");";
-                WebCore.obatExecuteNonQuery(isPooled, strConnection, strDatabase, strSql);
+                WebCore.OaExecuteNonQuery(isPooled, strConnection, strDatabase, strSql);
                 //获取新增ID
                 string strSocialId = WebCore.OaSelectComma(isPooled, strConnection, strDatabase,
                                                                 "OaSocial",
@@ -220,7 +220,7 @@ namespace FenraNia.Pages.office.workreport
                 //获取暂时附件guid
                 Guid tempGuid = new Guid(strAttachGuid);
                 //获取附件表数据
-                DataTable dtbFileTable = WebCore.obatTable(isPooled, strConnection, strDatabase,
+                DataTable dtbFileTable = WebCore.OaTable(isPooled, strConnection, strDatabase,
                                                             "select OaId, " +
                                                                     "OaType,  " +
                                                                     "OaStatus, " +
@@ -240,10 +240,10 @@ namespace FenraNia.Pages.office.workreport
                                                                     "where AIOaGuid = @tempguid and OaStatus = 'Y'" +
                                                             ",@tempguid",
                                                             tempGuid);
-                if (WebCore.obatDataTableCheckEmpty(isPooled, strConnection, strDatabase, dtbFileTable) == false)
+                if (WebCore.OaDataTableCheckEmpty(isPooled, strConnection, strDatabase, dtbFileTable) == false)
                 {
                     //update columnkey to real social id
-                    WebCore.obatExecuteNonQuery(isPooled, strConnection, strDatabase,
+                    WebCore.OaExecuteNonQuery(isPooled, strConnection, strDatabase,
                                             "update AA set AA.ColumnKey = OA.OaId from OaSocial OA inner join OaFile AA on AA.AIOaGuid = @tempguid where OA.OaId = @oaid and convert(varchar(30),AIOaGuid) = @tempguid;" +
                                             "update OaSocial set OaCaption = Convert(varchar(max), OaCaption) + '[" +
                                                     "file:' + OaFile.OaTitle + ';" +
@@ -257,12 +257,12 @@ namespace FenraNia.Pages.office.workreport
             }
 
             //結束transaction
-            WebCore.obatCommitTrans(isPooled, strConnection, strDatabase);
+            WebCore.OaCommitTrans(isPooled, strConnection, strDatabase);
                 //中斷連線
-                WebCore.obatDisconnect(isPooled, strConnection, strDatabase);
+                WebCore.OaDisconnect(isPooled, strConnection, strDatabase);
 
                 //return to list page
-                WebHelper.abrk(HttpContext, "/office/workreport/query");
+                WebHelper.OaRedirect(HttpContext, "/office/workreport/query");
                 return;
         }
     }

@@ -60,13 +60,13 @@ namespace FenraNia.Pages.office.workreport
                 switch (strReadStatus)
                 {
                     case "0":
-                        strTitle = WebHelper.msabl;
-                        strAttachmentName = WebHelper.msabm;
+                        strTitle = WebHelper.OaTitleUnread;
+                        strAttachmentName = WebHelper.OaStateUnread;
                         strMessage += _stringLocalizer["未读"];
                         break;
                     case "1":
-                        strTitle = WebHelper.msabc;
-                        strAttachmentName = WebHelper.msabd;
+                        strTitle = WebHelper.OaTitleRead;
+                        strAttachmentName = WebHelper.OaStateRead;
                         strMessage += _stringLocalizer["已读"];
                         break;
                 }
@@ -91,7 +91,7 @@ namespace FenraNia.Pages.office.workreport
             }
             if (strReadFlagValue != "")
             {
-                if (WebCore.obatCheckInteger(strReadFlagValue) == false)
+                if (WebCore.OaCheckInteger(strReadFlagValue) == false)
                 {
                     strReadFlagValue = "";
                 }
@@ -104,7 +104,7 @@ namespace FenraNia.Pages.office.workreport
             }
             if (strBegin != "")
             {
-                if (WebCore.obatCheckDateTime6(strBegin) == false)
+                if (WebCore.OaCheckDate(strBegin) == false)
                 {
                     strBegin = "";
                 }
@@ -116,7 +116,7 @@ namespace FenraNia.Pages.office.workreport
             }
             if (strEnd != "")
             {
-                if (WebCore.obatCheckDateTime6(strEnd) == false)
+                if (WebCore.OaCheckDate(strEnd) == false)
                 {
                     strEnd = "";
                 }
@@ -129,7 +129,7 @@ namespace FenraNia.Pages.office.workreport
             }
             if (strFromId != "")
             {
-                if (WebHelper.abos(strFromId) == false)
+                if (WebHelper.OaCheckLong(strFromId) == false)
                 {
                     strFromId = WebCore.OaSelectComma(" EG10 EG", "EG1", "EG10", "EG102='" + strFromId.Replace("'", "''") + "'", ",");
                 }
@@ -212,8 +212,8 @@ namespace FenraNia.Pages.office.workreport
             //插入待写入的SQL語法
             //set reading and writing transaction
 
-            WebCore.obatRead = true; //設定啟用讀取數據庫
-            WebCore.obatWrite = true; //設定啟用寫入數據庫
+            WebCore.OaRead = true; //設定啟用讀取數據庫
+            WebCore.OaWrite = true; //設定啟用寫入數據庫
 
             //資料處理
 
@@ -222,7 +222,7 @@ namespace FenraNia.Pages.office.workreport
                 if (intReadState == 0)
                 {
                     //Total report
-                    dtbReceivedReport = WebCore.obatWideA(@"
+                    dtbReceivedReport = WebCore.OaTableCommaArgs(@"
 select  TotalCount,
         OKId,
         OKOtherId,
@@ -245,12 +245,12 @@ select  TotalCount,
         OKReadFlag,
         OKImage 
   from HelpA000026 (@P1, @P2, @P3, @P4, @P5)  order by OKDate Desc;",
-"," + intBox + "," + WebHelper.msabk2 + "," + strWhere + ",0,0");
+"," + intBox + "," + WebHelper.OaReportDaily + "," + strWhere + ",0,0");
                 }
                 else
                 {
                     //Read report
-                    dtbReceivedReport = WebCore.obatWideA(@"
+                    dtbReceivedReport = WebCore.OaTableCommaArgs(@"
 select  TotalCount,
         OKId,
         OKOtherId,
@@ -273,13 +273,13 @@ select  TotalCount,
         OKReadFlag,
         OKImage 
   from HelpA000026 (@P1, @P2, @P3, @P4, @P5)  order by OKDate Desc;",
- "," + intBox + "," + WebHelper.msabk2 + "," + strWhere + "," + intReadState + ",0");
+ "," + intBox + "," + WebHelper.OaReportDaily + "," + strWhere + "," + intReadState + ",0");
                 }
             }
             else
             {
                 //Sent report
-                dtbSentReport = WebCore.obatWideA(@"
+                dtbSentReport = WebCore.OaTableCommaArgs(@"
 select  TotalCount,
         OKId,
         OKOtherId,
@@ -301,20 +301,20 @@ select  TotalCount,
         OKFileMemo,
         OKReadFlag,
         OKImage   from HelpA000026 (@P1, @P2, @P3, @P4, @P5)  order by OKDate Desc;",
-                  "," + intBox + "," + WebHelper.msabk2 + "," + strWhere + ",0,0");
+                  "," + intBox + "," + WebHelper.OaReportDaily + "," + strWhere + ",0,0");
             }
 
             //結束transaction
 
-            WebCore.obatRead = false; //設定停用讀取數據庫
-            WebCore.obatWrite = false; //設定停用寫入數據庫
+            WebCore.OaRead = false; //設定停用讀取數據庫
+            WebCore.OaWrite = false; //設定停用寫入數據庫
         }
 
         public string FormatSize(long size)
         {
             if (size == 0)
             {
-                return WebHelper.abbn;
+                return WebHelper.OaSizeZero;
             }
 
             string[] arrSuffix = { WebHelper.OaSuffixByte, WebHelper.OaSuffixKB, WebHelper.OaSuffixMB, WebHelper.OaSuffixGB, WebHelper.OaSuffixTB, WebHelper.OaSuffixPB };
@@ -341,9 +341,9 @@ select  TotalCount,
             for (int i = 0; i < arrAttachment.Length - 1; i++)
             {
                 string[] arrFile = arrAttachment[i].Split(":");
-                strReturn = strReturn + "<span class='" + strCss + "'>" + WebHelper.abqa(arrFile[0]) +
+                strReturn = strReturn + "<span class='" + strCss + "'>" + WebHelper.OaHtmlEncode(arrFile[0]) +
                             "(" + FormatSize(Convert.ToInt64(arrFile[1])) + ")" +
-                            "(" + WebHelper.mqbf(arrFile[2]) + ")" +
+                            "(" + WebHelper.OaFileIdHtml(arrFile[2]) + ")" +
                             "</span>";
             }
             return strReturn;
