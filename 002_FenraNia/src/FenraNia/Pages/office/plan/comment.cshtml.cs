@@ -23,7 +23,7 @@ public class commentModel : PageModel {
 
     private string _storagePath;
 
-    public long intMaxFileSize = Global.digFileSize * 1024 * Global.int1024;
+    public long intMaxFileSize = Global.digFileSize * Global.int1024 * Global.int1024;
 
     public bool isPost;
 

@@ -44,7 +44,7 @@ public class editModel : PageModel {
 
     public string strAttach;
 
-    public long intMaxFileSize = Global.digFileSize * 1024 * Global.int1024;
+    public long intMaxFileSize = Global.digFileSize * Global.int1024 * Global.int1024;
 
     public bool isPost;
 

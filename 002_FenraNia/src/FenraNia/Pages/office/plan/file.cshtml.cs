@@ -17,7 +17,7 @@ public class fileModel : PageModel {
 
     private string _sql;
 
-    public long intMaxFileSize = Global.digFileSize * 1024 * Global.int1024;
+    public long intMaxFileSize = Global.digFileSize * Global.int1024 * Global.int1024;
 
     public bool isPost;
 

@@ -120,7 +120,7 @@ namespace FenraNia.Pages.office.plan
         [BindProperty]
         public string strTempGuid { get => _tempGuid; set => _tempGuid = value; }
 
-        public long intMaxFileSize = Global.digFileSize * 1024 * Global.int1024;
+        public long intMaxFileSize = Global.digFileSize * Global.int1024 * Global.int1024;
         public string strAttachMaxSize = Global.digFileSize.ToString();
         public bool isPost = false;
 

@@ -64,7 +64,7 @@ namespace FenraNia.Pages.office.workreport
                 new SelectListItem(_stringLocalizer["Monthly report"], WebHelper.OaReportMonthly),
                 new SelectListItem(_stringLocalizer["Yearly report"], WebHelper.OaReportYearly)
             };
-            intMaxFileSize = Global.digFileSize * 1024 * Global.int1024;
+            intMaxFileSize = Global.digFileSize * Global.int1024 * Global.int1024;
             strAttachMaxSize = Global.digFileSize + " MB";
             strTempGuid = Guid.NewGuid().ToString();
         }

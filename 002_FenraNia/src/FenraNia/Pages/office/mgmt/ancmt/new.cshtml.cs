@@ -113,7 +113,7 @@ namespace FenraNia.Pages.office.mgmt.ancmt
 		public void OnGet()
 		{
 			strTempGuid = Guid.NewGuid().ToString("N");
-			intMaxFileSize = Global.digFileSize * 1024 * Global.int1024;
+			intMaxFileSize = Global.digFileSize * Global.int1024 * Global.int1024;
 			strAttachMaxSize = Global.digFileSize.ToString();
 			strStorageError = Global.strStorageApiError;
 		}

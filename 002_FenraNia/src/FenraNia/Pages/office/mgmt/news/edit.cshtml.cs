@@ -17,7 +17,7 @@ namespace FenraNia.Pages.office.mgmt.news
 	{
 		private readonly IStringLocalizer<editModel> _stringLocalizer;
 		public string strAttach;
-		public long intMaxFileSize = Global.digFileSize * 1024 * Global.int1024;
+		public long intMaxFileSize = Global.digFileSize * Global.int1024 * Global.int1024;
 		public string strAttachMaxSize = Global.digFileSize.ToString();
 		public bool isPost;
 		public string strMessage;

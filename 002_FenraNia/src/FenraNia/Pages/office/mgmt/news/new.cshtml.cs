@@ -15,7 +15,7 @@ namespace FenraNia.Pages.office.mgmt.news
 	public class newModel : PageModel
 	{
 		private readonly IStringLocalizer<newModel> _stringLocalizer;
-		public long intMaxFileSize = Global.digFileSize * 1024 * Global.int1024;
+		public long intMaxFileSize = Global.digFileSize * Global.int1024 * Global.int1024;
 		public string strAttachMaxSize = Global.digFileSize.ToString();
 		public bool isPost;
 		public string strMessage;
